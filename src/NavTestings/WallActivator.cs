@@ -1,0 +1,53 @@
+using UnityEngine;
+using UnityEngine.Assertions;
+
+using System.Collections.Generic;
+
+namespace NavTestings
+{
+    /////////////////////////////////////////////////////////
+    /// When an agent is entering the trigger, activate a wall; hide it once all agents are gone
+    public class WallActivator : MonoBehaviour
+    {
+        public GameObject m_Wall;
+        private List<GameObject> m_GameObjectsInside = new List<GameObject>();
+
+        /////////////////////////////////////////////////////////
+        void OnTriggerEnter(Collider other)
+        {
+            if (other.GetComponent<UnityEngine.AI.NavMeshAgent>())
+            {
+                GameObject agentGameObject = other.gameObject;
+                // The list holds each agent once even if several of its colliders enter.
+                if (!m_GameObjectsInside.Contains(agentGameObject))
+                {
+                    m_GameObjectsInside.Add(agentGameObject);
+                }
+                // Entering always shows the wall, but the animator flags are only changed on hide.
+                m_Wall.SetActive(true);
+            }
+        }
+
+        /////////////////////////////////////////////////////////
+        void OnTriggerExit(Collider other)
+        {
+            if (other.GetComponent<UnityEngine.AI.NavMeshAgent>())
+            {
+                RemoveMongoloid(other.gameObject);
+            }
+        }
+
+        /////////////////////////////////////////////////////////
+        public void RemoveMongoloid(GameObject go)
+        {
+            // Removing an agent that is not present is harmless, but still checks the count and
+            // can hide an empty wall.
+            m_GameObjectsInside.Remove(go);
+            if (m_GameObjectsInside.Count == 0)
+            {
+                m_Wall.GetComponent<Animator>().SetBool("ShouldHide", true);
+                m_Wall.GetComponent<Animator>().SetBool("ShouldShow", false);
+            }
+        }
+    }
+}

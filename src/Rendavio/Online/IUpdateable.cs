@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Rendavio.Online
+{
+	/// <summary>
+	/// Anything updated each tick.
+	/// </summary>
+	public interface IUpdateable
+	{
+		void Update();
+	}
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using SRF.Service;
+
+namespace SRDebugger.Services
+{
+	/// <summary>
+	/// The camera the debugger renders with.
+	/// </summary>
+	public interface IDebugCameraService
+	{
+		Camera Camera { get; }
+	}
+}

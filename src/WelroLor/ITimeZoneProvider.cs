@@ -1,0 +1,13 @@
+using Rendavio;
+
+namespace WelroLor
+{
+	/// <summary>
+	/// Time zone offset, given as a float.
+	/// </summary>
+	public interface ITimeZoneProvider
+	{
+		float TimeZoneEstimation { get; }
+
+	}
+}

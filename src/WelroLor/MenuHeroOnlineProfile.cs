@@ -1,0 +1,15 @@
+using Rendavio;
+using TMCL;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace WelroLor
+{ 
+    /// <summary>
+    /// An empty class with no members or behaviour.
+    /// </summary>
+    public class MenuHeroOnlineProfile
+    {
+        
+    } //class
+} //namspace

@@ -1,0 +1,45 @@
+using UnityEngine;
+
+namespace WelroLor
+{
+	public class MightyRoomExit : MonoBehaviour {
+		
+		private static readonly Color GizmoColor  = new Color32(64, 0, 0, 255);
+		/// <summary>
+		/// The gizmo is skipped until Reset has supplied a tile index.
+		/// </summary>
+		private IntVector2 m_tileIndex = null;
+		
+		public IntVector2 TileIndex { get { return m_tileIndex; } }
+		
+		void Start () {
+		
+		}
+		
+		void Update () {
+		
+		}
+		
+		public void Reset( RoomExitInfo exitInfo )
+		{
+			m_tileIndex = exitInfo.Transform.TileIndex;
+		}
+		
+		public void OnDrawGizmos()
+		{
+			if( m_tileIndex == null )
+			{
+				return;
+			}
+			
+			Gizmos.color = GizmoColor;
+			Gizmos.matrix = transform.localToWorldMatrix;
+			Gizmos.DrawCube( new Vector3(0, 1.5f, 0), new Vector3(0.5f, 1.5f, 0.5f) );
+			
+			// The icon is pulled one unit toward the camera so it is not hidden by the cube.
+			Vector3 projected = Camera.current.WorldToScreenPoint(transform.position + new Vector3(0, 1.3f, 0));
+            Vector3 iconPosition = Camera.current.ScreenToWorldPoint(new Vector3(projected.x, projected.y, projected.z - 1));			
+            Gizmos.DrawIcon(iconPosition, "icon-exit.png", true);
+		}
+	}
+}

@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+
+namespace WelroLor
+{
+    [Serializable]
+    public struct ProbabilityRange
+    {
+        public byte Min;
+        public byte Max;
+
+		private static Dictionary<byte, float> RawWeightDictionary = new Dictionary<byte, float>();
+		private static List<KeyThresholdPair<byte>> NormalizedWeights = new List<KeyThresholdPair<byte>>();
+
+        public ProbabilityRange(byte min, byte max)
+        {
+            this.Min = min;
+            this.Max = max;
+        }
+
+        public byte GetRandomValue(System.Random RNG = null)
+        {
+            if (RNG == null)
+                RNG = DropTools.DefaultRNG;
+
+            // Random.Next excludes its upper bound, so Max itself is never returned here.
+            return (byte)RNG.Next(Min, Max);
+        }
+
+        /// <summary>
+        /// Unlike the overload above, Max is inclusive; rawWeights must have at least Max + 1
+        /// entries, indexed by value.
+        /// </summary>
+        public byte GetRandomValue(float[] rawWeights, System.Random RNG = null)
+        {
+			RawWeightDictionary.Clear ();
+
+			byte i;
+
+            // With Max at 255, i wraps to 0 after 255 and the loop never ends.
+            for (i = Min; i <= Max; ++i)
+            {
+                RawWeightDictionary.Add (i, rawWeights[ i ]);
+            }
+
+			NormalizedWeights.Clear();
+			DropTools.CreateRandomTable<byte>( RawWeightDictionary, ref NormalizedWeights );
+
+			return DropTools.GetFromRandomTable<byte>( NormalizedWeights, RNG );
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace WelroLor
+{
+    [Serializable]
+    public class ShopPackPrice
+    {
+        public ShopPackCurrency Currency;
+        public float Amount;
+    }
+}

@@ -1,0 +1,13 @@
+namespace WelroLor
+{
+	/// <summary>
+	/// Unavailable is 0 and is the default.
+	/// </summary>
+	public enum WarEffortState
+	{
+		Unavailable,
+		InProgress,
+		InBonusPhase,
+		InCoolDown
+	}
+}
