@@ -1,13 +1,21 @@
 using System;
+using UnityEngine;
 
 namespace Example
 {
-    /// <summary>The start: plays the engine's part (it would load build scene 0) and runs frames.</summary>
+    /// <summary>
+    /// The start: plays the engine's part. The engine would load build scene 0 and run the components on
+    /// its root objects; there are no scene files, so this builds the boot scene's root objects and runs
+    /// frames through the stand-in's player loop until the game quits or the frame limit is reached.
+    /// Usage: dotnet run --project example [frames]
+    /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            Console.WriteLine("No boot scene yet: the game's root is not in the build.");
+            int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
+            int ran = PlayerLoop.Run(frames);
+            Console.WriteLine("Ran " + ran + " frames, " + Time.time.ToString("0.00") + " s of game time.");
             return 0;
         }
     }

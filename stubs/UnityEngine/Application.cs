@@ -1,0 +1,280 @@
+// Stand-in for the Unity engine's player services: Application, Debug (to the console), PlayerPrefs and
+// persistent data (a real folder, moved by the GAME_DATA_PATH environment variable), Resources (files
+// shipped in a Resources folder beside the game's assembly), TextAsset, JsonUtility (handed on to
+// Newtonsoft.Json), Screen, SystemInfo, Input and QualitySettings.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace UnityEngine
+{
+    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
+
+        public static event LogCallback logMessageReceived;
+
+        static string DataRoot
+        {
+            get
+            {
+                string root = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+                if (string.IsNullOrEmpty(root)) root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "WelroLor");
+                return root;
+            }
+        }
+        public static string persistentDataPath { get { return Ensure(Path.Combine(DataRoot, "persistent")); } }
+        public static string temporaryCachePath { get { return Ensure(Path.Combine(DataRoot, "cache")); } }
+        public static string dataPath { get { return AppContext.BaseDirectory; } }
+        static string Ensure(string path) { Directory.CreateDirectory(path); return path; }
+
+        public static string version { get; set; } = "1.0.0";
+        public static bool isPlaying { get { return true; } }
+        public static bool isEditor { get { return false; } }
+        public static bool isMobilePlatform { get { return false; } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool runInBackground { get; set; }
+
+        public static void Quit()
+        {
+            foreach (GameObject go in GameObject.s_all.ToArray())
+                foreach (MonoBehaviour mb in go.m_components.OfType<MonoBehaviour>().ToArray()) mb.CallMessage("OnApplicationQuit", null);
+            PlayerLoop.QuitRequested = true;
+        }
+        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
+        public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod) { return false; }
+
+        internal static void Log(string condition, string stackTrace, LogType type) { logMessageReceived?.Invoke(condition, stackTrace, type); }
+    }
+
+    public static class Debug
+    {
+        public static bool isDebugBuild { get { return true; } }
+
+        static void Write(LogType type, object message)
+        {
+            string text = message == null ? "Null" : message.ToString();
+            (type == LogType.Log ? Console.Out : Console.Error).WriteLine((type == LogType.Log ? "" : type + ": ") + text);
+            Application.Log(text, Environment.StackTrace, type);
+        }
+        public static void Log(object message) { Write(LogType.Log, message); }
+        public static void Log(object message, Object context) { Write(LogType.Log, message); }
+        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
+        public static void LogWarning(object message) { Write(LogType.Warning, message); }
+        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
+        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
+        public static void LogError(object message) { Write(LogType.Error, message); }
+        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
+        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
+        public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
+        public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
+        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+    }
+
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, object> s_values;
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+
+        static Dictionary<string, object> Values
+        {
+            get
+            {
+                if (s_values == null)
+                    s_values = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath)) : new Dictionary<string, object>();
+                return s_values;
+            }
+        }
+        static void Set(string key, object value) { Values[key] = value; Save(); }
+        public static void Save() { File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values)); }
+        public static bool HasKey(string key) { return Values.ContainsKey(key); }
+        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
+        public static void DeleteAll() { Values.Clear(); Save(); }
+        public static void SetInt(string key, int value) { Set(key, value); }
+        public static void SetFloat(string key, float value) { Set(key, value); }
+        public static void SetString(string key, string value) { Set(key, value); }
+        public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out object v) && !(v is string) ? Convert.ToInt32(v) : defaultValue; }
+        public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out object v) && !(v is string) ? Convert.ToSingle(v) : defaultValue; }
+        public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
+        internal static void Forget() { s_values = null; }
+    }
+
+    public class TextAsset : Object
+    {
+        readonly byte[] m_bytes;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { m_bytes = System.Text.Encoding.UTF8.GetBytes(text); }
+        internal TextAsset(byte[] bytes) { m_bytes = bytes; }
+        public string text { get { return System.Text.Encoding.UTF8.GetString(m_bytes); } }
+        public byte[] bytes { get { return m_bytes; } }
+        public override string ToString() { return text; }
+    }
+
+    public static class Resources
+    {
+        /// <summary>The folder the assets are read from: Resources beside the game's assembly.</summary>
+        public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            string dir = Path.GetDirectoryName(Path.Combine(Root, path));
+            if (!Directory.Exists(dir)) return null;
+            string file = Directory.GetFiles(dir, Path.GetFileName(path) + ".*").OrderBy(f => f).FirstOrDefault();
+            if (file == null) return null;
+            Object asset;
+            if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) && file.EndsWith(".json"))
+            {
+                var so = ScriptableObject.CreateInstance(systemTypeInstance);
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
+                asset = so;
+            }
+            else if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(File.ReadAllBytes(file));
+            else return null;
+            asset.name = Path.GetFileName(path);
+            return asset;
+        }
+        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+        public static Object[] FindObjectsOfTypeAll(Type type) { return Object.FindObjectsOfType(type); }
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Object.FindObjectsOfType<T>(); }
+        public static void UnloadAsset(Object assetToUnload) { }
+        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
+    }
+
+    public static class JsonUtility
+    {
+        sealed class FieldsOnly : DefaultContractResolver
+        {
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+            {
+                var fields = new List<MemberInfo>();
+                for (Type t = objectType; t != null && t != typeof(object) && t != typeof(Object); t = t.BaseType)
+                    fields.InsertRange(0, t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !f.IsInitOnly));
+                return fields;
+            }
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                JsonProperty p = base.CreateProperty(member, memberSerialization);
+                p.Readable = p.Writable = true;
+                return p;
+            }
+        }
+
+        static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings
+        {
+            ContractResolver = new FieldsOnly(),
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
+        };
+
+        public static string ToJson(object obj) { return ToJson(obj, false); }
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            if (obj == null) return "";
+            (obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
+            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_settings);
+        }
+        public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
+        public static object FromJson(string json, Type type)
+        {
+            if (string.IsNullOrEmpty(json)) return null;
+            object value = JsonConvert.DeserializeObject(json, type, s_settings);
+            (value as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+            return value;
+        }
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            JsonConvert.PopulateObject(json, objectToOverwrite, s_settings);
+            (objectToOverwrite as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+        }
+    }
+
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+
+    public struct Resolution
+    {
+        public int width;
+        public int height;
+        public int refreshRate;
+    }
+
+    public static class Screen
+    {
+        public static int width { get; set; } = 1280;
+        public static int height { get; set; } = 720;
+        public static float dpi { get; set; } = 320f;
+        public static bool fullScreen { get; set; } = true;
+        public static int sleepTimeout { get; set; }
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+        public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+
+    public static class SystemInfo
+    {
+        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
+        public static string deviceModel { get { return "Stand-in device"; } }
+        public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
+        public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20); } }
+    }
+
+    public enum KeyCode { None = 0, Escape = 27, Space = 32, Mouse0 = 323 }
+
+    public class Gyroscope
+    {
+        public bool enabled { get; set; }
+        public Quaternion attitude { get { return Quaternion.identity; } }
+    }
+
+    /// <summary>No device input: a test or the start feeds the keys, mouse and touches.</summary>
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> s_keysUp = new HashSet<KeyCode>();
+        static readonly HashSet<int> s_mouseDown = new HashSet<int>();
+        public static bool multiTouchEnabled { get; set; } = true;
+        public static Vector3 mousePosition { get; set; }
+        public static Gyroscope gyro { get; } = new Gyroscope();
+        public static bool GetKeyUp(KeyCode key) { return s_keysUp.Contains(key); }
+        public static bool GetMouseButtonDown(int button) { return s_mouseDown.Contains(button); }
+
+        /// <summary>Feeds a key released during the next frame.</summary>
+        public static void FeedKeyUp(KeyCode key) { s_keysUp.Add(key); PlayerLoop.BeforeNextFrameEnds(() => s_keysUp.Remove(key)); }
+        /// <summary>Feeds a mouse button pressed during the next frame.</summary>
+        public static void FeedMouseButtonDown(int button) { s_mouseDown.Add(button); PlayerLoop.BeforeNextFrameEnds(() => s_mouseDown.Remove(button)); }
+    }
+
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; }
+    }
+}

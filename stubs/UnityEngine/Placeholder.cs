@@ -1,2 +1,0 @@
-// Stand-in for the Unity engine (UnityEngine.dll): see stubs/README in the README.
-namespace UnityEngine { }
