@@ -59,18 +59,6 @@ namespace UnityEngine.UI
         }
 
         public int fontSize { get { return m_FontSize; } set { if (m_FontSize == value) return; m_FontSize = value; SetLayoutDirty(); } }
-
-        // A plain estimate, as nothing is laid out: each character half the font size wide, one line per line break.
-        public virtual float preferredWidth
-        {
-            get
-            {
-                int longest = 0;
-                foreach (string line in m_Text.Split('\n')) longest = Math.Max(longest, line.Length);
-                return longest * m_FontSize * 0.5f;
-            }
-        }
-        public virtual float preferredHeight { get { return m_Text.Split('\n').Length * m_FontSize * 1.15f; } }
     }
 
     public class Shadow : UIBehaviour
@@ -101,6 +89,21 @@ namespace UnityEngine.UI
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
         public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
+        public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
+
+        // Interactable itself and not turned off by a CanvasGroup above it (up to one that ignores its parents).
+        public virtual bool IsInteractable()
+        {
+            if (!m_Interactable) return false;
+            for (Transform t = transform; t != null; t = t.parent)
+                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
+                {
+                    if (!group.enabled) continue;
+                    if (!group.interactable) return false;
+                    if (group.ignoreParentGroups) return true;
+                }
+            return true;
+        }
 
         public virtual void Select()
         {
@@ -145,7 +148,6 @@ namespace UnityEngine.UI
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
         public float value { get { return m_Value; } set { Set(value); } }
 

@@ -5,7 +5,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
     public sealed class Canvas : Behaviour
@@ -13,7 +12,9 @@ namespace UnityEngine
         public bool overrideSorting;
         public int sortingOrder;
         public bool pixelPerfect;
-        public RenderMode renderMode;
+
+        // Layout is not computed in the stand-in, so there is nothing to bring up to date.
+        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -26,7 +27,11 @@ namespace UnityEngine
         public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
     }
 
-    public sealed class CanvasRenderer : Component { }
+    public sealed class CanvasRenderer : Component
+    {
+        Mesh m_Mesh;
+        public void SetMesh(Mesh mesh) { m_Mesh = mesh; }
+    }
 
     public sealed class RectTransform : Transform
     {
