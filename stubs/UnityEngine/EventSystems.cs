@@ -31,14 +31,11 @@ namespace UnityEngine.EventSystems
 
     public class EventSystem : UIBehaviour
     {
-        static readonly List<EventSystem> s_systems = new List<EventSystem>();
-        public static EventSystem current { get { return s_systems.Count > 0 ? s_systems[0] : null; } }
+        // The first enabled event system on an active object.
+        public static EventSystem current { get { return FindObjectOfType<EventSystem>(); } }
 
         GameObject m_Selected;
         public GameObject currentSelectedGameObject { get { return m_Selected; } }
-
-        void OnEnable() { s_systems.Add(this); }
-        void OnDisable() { s_systems.Remove(this); }
 
         public void SetSelectedGameObject(GameObject selected)
         {

@@ -172,6 +172,7 @@ namespace UnityEngine.UI
         public int value { get { return m_Value; } set { m_Value = value; } }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
@@ -209,6 +210,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
