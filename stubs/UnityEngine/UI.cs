@@ -76,7 +76,7 @@ namespace UnityEngine.UI
 
         public static ColorBlock defaultColorBlock
         {
-            get { return new ColorBlock { disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f) }; }
+            get { return new ColorBlock { disabledColor = new Color(200f / 255f, 200f / 255f, 200f / 255f, 128f / 255f) }; }
         }
     }
 
