@@ -45,10 +45,10 @@ namespace UnityEngine
         public bool bypassReverbZones;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
 
-        bool m_playing;
-        bool m_paused;
-        float m_startTime;   // game time at which the clip's start is (was) heard
-        float m_pausedAt;    // position in the clip when paused
+        [System.NonSerialized] bool m_playing;
+        [System.NonSerialized] bool m_paused;
+        [System.NonSerialized] float m_startTime;   // game time at which the clip's start is (was) heard
+        [System.NonSerialized] float m_pausedAt;    // position in the clip when paused
 
         float Length { get { return clip == null ? 0f : clip.length; } }
         float Rate { get { return Mathf.Abs(pitch); } }

@@ -1,0 +1,231 @@
+// Stand-in for the Unity engine's 3D physics (UnityEngine.Physics, Collider, BoxCollider, CharacterController,
+// Rigidbody, Ray, RaycastHit, Collision): the only geometry is the box colliders and character controllers
+// the game adds. Rays hit those boxes; a character controller's Move moves it without being stopped; a rigidbody
+// moves at its velocity (no gravity, no contacts, so OnCollisionEnter is never sent); once a frame, triggers
+// overlapping another collider (one of the two with a rigidbody or a character controller) get
+// OnTriggerEnter/OnTriggerExit, on both sides, as the engine does.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    [Flags]
+    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+
+    public struct Ray
+    {
+        Vector3 m_Origin;
+        Vector3 m_Direction;
+
+        public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
+
+        public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
+        public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
+    }
+
+    public struct RaycastHit
+    {
+        internal Collider m_Collider;
+        internal Vector3 m_Point;
+        public Vector3 point { get { return m_Point; } }
+        public Collider collider { get { return m_Collider; } }
+    }
+
+    public struct ContactPoint
+    {
+        internal Vector3 m_Point;
+        public Vector3 point { get { return m_Point; } }
+    }
+
+    public class Collision
+    {
+        internal Collider m_Collider;
+        internal ContactPoint[] m_Contacts = new ContactPoint[0];
+        public Collider collider { get { return m_Collider; } }
+        public ContactPoint[] contacts { get { return m_Contacts; } }
+    }
+
+    public class ControllerColliderHit
+    {
+        internal Vector3 m_Point;
+        public Vector3 point { get { return m_Point; } }
+    }
+
+    public partial class Collider
+    {
+        [SerializeField] bool m_Enabled = true;
+        public bool isTrigger;
+
+        public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+
+        /// <summary>The collider's volume as a box in its own space: its centre and size before the transform.</summary>
+        internal virtual Bounds LocalBox { get { return new Bounds(Vector3.zero, Vector3.zero); } }
+
+        internal bool Live { get { return !m_destroyed && m_Enabled && gameObject.activeInHierarchy; } }
+        internal bool MovesByItself { get { return this is CharacterController || GetComponent<Rigidbody>() != null; } }
+
+        /// <summary>World axis-aligned box around the local box seen through the transform.</summary>
+        internal Bounds WorldBox()
+        {
+            Bounds local = LocalBox;
+            var b = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
+            for (int i = 0; i < 8; ++i)
+            {
+                Vector3 corner = local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
+                b.Encapsulate(transform.TransformPoint(corner));
+            }
+            return b;
+        }
+
+        internal override void OnBecameActive() { base.OnBecameActive(); Physics.Register(this); }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center;
+        public Vector3 size = Vector3.one;
+
+        internal override Bounds LocalBox { get { return new Bounds(center, size); } }
+        public override Bounds bounds { get { return WorldBox(); } }
+    }
+
+    public class CharacterController : Collider
+    {
+        public float radius = 0.5f;
+        public float height = 2f;
+        public Vector3 center;
+        public bool detectCollisions = true;
+
+        internal override Bounds LocalBox { get { return new Bounds(center, new Vector3(2f * radius, Mathf.Max(height, 2f * radius), 2f * radius)); } }
+        public override Bounds bounds { get { return WorldBox(); } }
+
+        /// <summary>Moves by motion; with no ground or walls to meet, it touches nothing.</summary>
+        public CollisionFlags Move(Vector3 motion)
+        {
+            if (!enabled) return CollisionFlags.None;
+            transform.position += motion;
+            return CollisionFlags.None;
+        }
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity;
+        public float mass = 1f;
+        public bool isKinematic;
+
+        /// <summary>A force pushing for one physics step.</summary>
+        public void AddForce(Vector3 force) { velocity += force * Time.fixedDeltaTime / mass; }
+
+        internal override void OnBecameActive() { base.OnBecameActive(); Physics.Register(this); }
+    }
+
+    public static class Physics
+    {
+        static readonly List<Collider> s_colliders = new List<Collider>();
+        static readonly List<Rigidbody> s_bodies = new List<Rigidbody>();
+        static readonly HashSet<Tuple<Collider, Collider>> s_touching = new HashSet<Tuple<Collider, Collider>>();
+        static readonly bool[,] s_ignored = new bool[32, 32];
+        static bool s_hooked;
+
+        internal static void Register(Collider c) { Hook(); if (!s_colliders.Contains(c)) s_colliders.Add(c); }
+        internal static void Register(Rigidbody r) { Hook(); if (!s_bodies.Contains(r)) s_bodies.Add(r); }
+
+        static void Hook()
+        {
+            if (s_hooked) return;
+            s_hooked = true;
+            PlayerLoop.BeforeFrame += () => Step(PlayerLoop.FrameStep * Time.timeScale);
+        }
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore) { s_ignored[layer1, layer2] = s_ignored[layer2, layer1] = ignore; }
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, -1); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return Raycast(origin, direction, out _, maxDistance, layerMask); }
+
+        /// <summary>The nearest collider (triggers too, as the engine's default) on the layers of layerMask that
+        /// the ray meets within maxDistance.</summary>
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = default(RaycastHit);
+            Vector3 dir = direction.normalized;
+            if (dir == Vector3.zero) return false;
+            float best = maxDistance;
+            foreach (Collider c in s_colliders.ToArray())
+            {
+                if (!c.Live || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                if (Enter(c, origin, dir, out float t) && t <= best)
+                {
+                    best = t;
+                    hitInfo = new RaycastHit { m_Collider = c, m_Point = origin + dir * t };
+                }
+            }
+            return hitInfo.collider != null;
+        }
+
+        /// <summary>Where (distance along dir) the ray from origin enters the collider's box, worked out in the
+        /// collider's own space, where the box is axis-aligned.</summary>
+        static bool Enter(Collider c, Vector3 origin, Vector3 dir, out float distance)
+        {
+            distance = 0f;
+            Bounds box = c.LocalBox;
+            Vector3 o = c.transform.InverseTransformPoint(origin);
+            Vector3 d = c.transform.InverseTransformPoint(origin + dir) - o;
+            float near = 0f, far = float.PositiveInfinity;
+            for (int axis = 0; axis < 3; ++axis)
+            {
+                float min = box.min[axis], max = box.max[axis], oa = o[axis], da = d[axis];
+                if (Mathf.Abs(da) < 1e-9f)
+                {
+                    if (oa < min || oa > max) return false;
+                    continue;
+                }
+                float t1 = (min - oa) / da, t2 = (max - oa) / da;
+                near = Mathf.Max(near, Mathf.Min(t1, t2));
+                far = Mathf.Min(far, Mathf.Max(t1, t2));
+                if (near > far) return false;
+            }
+            distance = near;
+            return true;
+        }
+
+        static bool Overlap(Bounds a, Bounds b)
+        {
+            for (int axis = 0; axis < 3; ++axis)
+                if (a.min[axis] > b.max[axis] || b.min[axis] > a.max[axis]) return false;
+            return true;
+        }
+
+        static void Step(float dt)
+        {
+            s_bodies.RemoveAll(r => r.m_destroyed);
+            foreach (Rigidbody r in s_bodies.ToArray())
+                if (!r.isKinematic && r.gameObject.activeInHierarchy) r.transform.position += r.velocity * dt;
+
+            s_colliders.RemoveAll(c => c.m_destroyed);
+            var now = new HashSet<Tuple<Collider, Collider>>();
+            Collider[] live = s_colliders.Where(c => c.Live).ToArray();
+            for (int i = 0; i < live.Length; ++i)
+                for (int j = i + 1; j < live.Length; ++j)
+                {
+                    Collider a = live[i], b = live[j];
+                    if (!a.isTrigger && !b.isTrigger || a.gameObject == b.gameObject) continue;
+                    if (!a.MovesByItself && !b.MovesByItself || s_ignored[a.gameObject.layer, b.gameObject.layer]) continue;
+                    if (Overlap(a.WorldBox(), b.WorldBox())) now.Add(Tuple.Create(a, b));
+                }
+            foreach (var pair in now.Where(p => !s_touching.Contains(p)).ToArray()) Tell(pair, "OnTriggerEnter");
+            foreach (var pair in s_touching.Where(p => !now.Contains(p)).ToArray())
+                if (pair.Item1.Live && pair.Item2.Live) Tell(pair, "OnTriggerExit");
+            s_touching.Clear();
+            s_touching.UnionWith(now);
+        }
+
+        static void Tell(Tuple<Collider, Collider> pair, string message)
+        {
+            if (pair.Item1.Live && pair.Item2.Live) pair.Item1.gameObject.SendMessage(message, pair.Item2, SendMessageOptions.DontRequireReceiver);
+            if (pair.Item1.Live && pair.Item2.Live) pair.Item2.gameObject.SendMessage(message, pair.Item1, SendMessageOptions.DontRequireReceiver);
+        }
+    }
+}
