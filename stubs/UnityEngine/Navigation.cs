@@ -48,7 +48,7 @@ namespace UnityEngine.AI
         /// <summary>Every point of the open plane is on the mesh: the nearest mesh point is the point itself.</summary>
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, hit = true, distance = 0f };
+            hit = new NavMeshHit { position = sourcePosition, hit = true };
             return true;
         }
 
