@@ -10,17 +10,14 @@ namespace UnityEngine
     public partial class AudioClip
     {
         [SerializeField] int m_samples;
-        [SerializeField] int m_channels = 1;
         [SerializeField] int m_frequency = 44100;
 
-        public int samples { get { return m_samples; } }
-        public int channels { get { return m_channels; } }
         public int frequency { get { return m_frequency; } }
         public float length { get { return m_frequency > 0 ? (float)m_samples / m_frequency : 0f; } }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, m_samples = lengthSamples, m_channels = channels, m_frequency = frequency };
+            return new AudioClip { name = name, m_samples = lengthSamples, m_frequency = frequency };
         }
     }
 
@@ -74,21 +71,8 @@ namespace UnityEngine
             }
         }
 
-        public float time
-        {
-            get { return isPlaying || m_paused ? Position : 0f; }
-            set
-            {
-                if (m_paused) m_pausedAt = value;
-                else m_startTime = Time.time - value / Mathf.Max(Rate, 1e-6f);
-            }
-        }
-
-        public int timeSamples
-        {
-            get { return clip == null ? 0 : (int)(time * clip.frequency); }
-            set { if (clip != null) time = (float)value / clip.frequency; }
-        }
+        /// <summary>The position in the clip, in samples; 0 once stopped.</summary>
+        public int timeSamples { get { return clip == null || !isPlaying && !m_paused ? 0 : (int)(Position * clip.frequency); } }
 
         public void Play() { PlayDelayed(0f); }
         public void PlayDelayed(float delay)
