@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's 3D physics (UnityEngine.Physics, Collider, BoxCollider, CharacterController,
 // Rigidbody, Ray, RaycastHit, Collision): the only geometry is the box colliders and character controllers
-// the game adds. Rays hit those boxes; a character controller's Move moves it without being stopped; a rigidbody
+// the game adds. Rays hit those boxes; a character controller's Move is stopped by solid ones; a rigidbody
 // moves at its velocity (no gravity, no contacts, so OnCollisionEnter is never sent); once a frame, triggers
 // overlapping another collider (one of the two with a rigidbody or a character controller) get
 // OnTriggerEnter/OnTriggerExit, on both sides, as the engine does.
@@ -63,7 +63,8 @@ namespace UnityEngine
         /// <summary>The collider's volume as a box in its own space: its centre and size before the transform.</summary>
         internal virtual Bounds LocalBox { get { return new Bounds(Vector3.zero, Vector3.zero); } }
 
-        internal bool Live { get { return !m_destroyed && m_Enabled && gameObject.activeInHierarchy; } }
+        /// <summary>Enabled, active, and with a shape known here (a bare Collider has none).</summary>
+        internal bool Live { get { return !m_destroyed && m_Enabled && gameObject.activeInHierarchy && LocalBox.size != Vector3.zero; } }
         internal bool MovesByItself { get { return this is CharacterController || GetComponent<Rigidbody>() != null; } }
 
         /// <summary>World axis-aligned box around the local box seen through the transform.</summary>
@@ -101,12 +102,33 @@ namespace UnityEngine
         internal override Bounds LocalBox { get { return new Bounds(center, new Vector3(2f * radius, Mathf.Max(height, 2f * radius), 2f * radius)); } }
         public override Bounds bounds { get { return WorldBox(); } }
 
-        /// <summary>Moves by motion; with no ground or walls to meet, it touches nothing.</summary>
+        /// <summary>Moves by motion, axis by axis (up/down first); a step that would run into a solid collider it
+        /// was not already touching is not taken, and the controller's scripts are told OnControllerColliderHit.</summary>
         public CollisionFlags Move(Vector3 motion)
         {
             if (!enabled) return CollisionFlags.None;
-            transform.position += motion;
-            return CollisionFlags.None;
+            CollisionFlags flags = CollisionFlags.None;
+            var hits = new List<Collider>();
+            foreach (int axis in new[] { 1, 0, 2 })
+            {
+                if (motion[axis] == 0f) continue;
+                Vector3 step = Vector3.zero;
+                step[axis] = motion[axis];
+                Collider blocker = Physics.Blocker(this, axis, motion[axis], out float allowed);
+                step[axis] = allowed;
+                transform.position += step;
+                if (blocker == null) continue;
+                flags |= axis != 1 ? CollisionFlags.Sides : motion.y < 0f ? CollisionFlags.Below : CollisionFlags.Above;
+                if (!hits.Contains(blocker)) hits.Add(blocker);
+            }
+            foreach (Collider c in hits)
+            {
+                Bounds box = c.WorldBox();
+                Vector3 centre = bounds.center, point = centre;
+                for (int axis = 0; axis < 3; ++axis) point[axis] = Mathf.Clamp(centre[axis], box.min[axis], box.max[axis]);
+                gameObject.SendMessage("OnControllerColliderHit", new ControllerColliderHit { m_Point = point }, SendMessageOptions.DontRequireReceiver);
+            }
+            return flags;
         }
     }
 
@@ -189,6 +211,31 @@ namespace UnityEngine
             }
             distance = near;
             return true;
+        }
+
+        /// <summary>The first solid collider, not already touched, that the controller's box sweeps into when moved
+        /// by amount along axis, and how far it may go: up to just short of that collider, else the whole amount.</summary>
+        internal static Collider Blocker(CharacterController mover, int axis, float amount, out float allowed)
+        {
+            const float skin = 1e-4f;
+            Bounds from = mover.WorldBox();
+            Bounds swept = from;
+            Vector3 step = Vector3.zero;
+            step[axis] = amount;
+            swept.Encapsulate(new Bounds(from.center + step, from.size));
+            Collider blocker = null;
+            allowed = amount;
+            foreach (Collider c in s_colliders.ToArray())
+            {
+                if (c == mover || !c.Live || c.isTrigger || c.gameObject == mover.gameObject) continue;
+                if (c is CharacterController other && !other.detectCollisions) continue;
+                if (s_ignored[mover.gameObject.layer, c.gameObject.layer]) continue;
+                Bounds box = c.WorldBox();
+                if (!Overlap(swept, box) || Overlap(from, box)) continue;
+                float gap = Mathf.Max(0f, (amount > 0f ? box.min[axis] - from.max[axis] : from.min[axis] - box.max[axis]) - skin);
+                if (gap < Mathf.Abs(allowed)) { allowed = Mathf.Sign(amount) * gap; blocker = c; }
+            }
+            return blocker;
         }
 
         static bool Overlap(Bounds a, Bounds b)
