@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Animator (UnityEngine.Animator, RuntimeAnimatorController, AnimatorStateInfo,
 // AnimatorClipInfo, StateMachineBehaviour): nothing is sampled or drawn, but the state machine runs. A controller
-// holds states (each with a clip and behaviours) and transitions taken on a trigger, a bool or an exit time;
+// holds states (each with a clip and behaviours, maybe inside a sub-state machine with behaviours of its own)
+// and transitions taken on a trigger, a bool or an exit time;
 // the animator keeps its parameters, advances its states each frame (or on Update(dt)) and tells each state's
 // own copies of the behaviours when it enters, updates and leaves the state.
 using System;
@@ -14,12 +15,14 @@ namespace UnityEngine
 
     public partial class RuntimeAnimatorController
     {
-        /// <summary>A state of the controller asset. The first state of a layer is its default state.</summary>
+        /// <summary>A state of the controller asset, in a sub-state machine when machine names one. The first state
+        /// of a layer is its default state.</summary>
         [Serializable]
         public sealed class State
         {
             public string name;
             public int layer;
+            public string machine;
             public AnimationClip motion;
             public float speed = 1f;
             public List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
@@ -39,8 +42,17 @@ namespace UnityEngine
             public float exitTime = -1f;
         }
 
+        /// <summary>A sub-state machine: its behaviours hear about every state in it, before the state's own.</summary>
+        [Serializable]
+        public sealed class StateMachine
+        {
+            public string name;
+            public List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+        }
+
         // The content of the controller asset, which the engine's editor makes; here a test or the start builds it.
         public List<State> states = new List<State>();
+        public List<StateMachine> stateMachines = new List<StateMachine>();
         public List<Transition> transitions = new List<Transition>();
 
         public AnimationClip[] animationClips { get { return states.Where(s => s.motion != null).Select(s => s.motion).Distinct().ToArray(); } }
@@ -67,6 +79,7 @@ namespace UnityEngine
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
     }
 
     public sealed class Animator : Behaviour
@@ -94,7 +107,7 @@ namespace UnityEngine
 
         [SerializeField] RuntimeAnimatorController m_Controller;
         [NonSerialized] List<Layer> m_layers;
-        [NonSerialized] Dictionary<RuntimeAnimatorController.State, StateMachineBehaviour[]> m_behaviours;
+        [NonSerialized] Dictionary<object, StateMachineBehaviour[]> m_behaviours;
         [NonSerialized] readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
         [NonSerialized] readonly Dictionary<int, bool> m_bools = new Dictionary<int, bool>();
 
@@ -138,11 +151,13 @@ namespace UnityEngine
             {
                 if (m_layers != null) return m_layers;
                 m_layers = new List<Layer>();
-                m_behaviours = new Dictionary<RuntimeAnimatorController.State, StateMachineBehaviour[]>();
+                m_behaviours = new Dictionary<object, StateMachineBehaviour[]>();
                 if (m_Controller == null) return m_layers;
+                // Each animator works with its own copies of the controller's behaviours.
+                foreach (RuntimeAnimatorController.StateMachine m in m_Controller.stateMachines)
+                    m_behaviours[m] = m.behaviours.Where(b => b != null).Select(b => Instantiate(b)).ToArray();
                 foreach (RuntimeAnimatorController.State s in m_Controller.states)
                 {
-                    // Each animator works with its own copies of the controller's behaviours.
                     m_behaviours[s] = s.behaviours.Where(b => b != null).Select(b => Instantiate(b)).ToArray();
                     if (m_layers.All(l => l.index != s.layer)) m_layers.Add(new Layer { index = s.layer, state = s });
                 }
@@ -184,17 +199,31 @@ namespace UnityEngine
         public T[] GetBehaviours<T>() where T : StateMachineBehaviour
         {
             _ = Layers;
-            return m_Controller == null ? new T[0] : m_Controller.states.SelectMany(s => m_behaviours[s]).OfType<T>().ToArray();
+            return m_behaviours.Values.SelectMany(bs => bs).OfType<T>().ToArray();
         }
+
+        StateMachineBehaviour[] MachineBehaviours(string machine)
+        {
+            RuntimeAnimatorController.StateMachine m = machine == null ? null : m_Controller.stateMachines.FirstOrDefault(sm => sm.name == machine);
+            return m == null ? new StateMachineBehaviour[0] : m_behaviours[m];
+        }
+
+        /// <summary>The behaviours that hear about a state: its sub-state machine's, then its own.</summary>
+        IEnumerable<StateMachineBehaviour> Behaviours(RuntimeAnimatorController.State s) { return MachineBehaviours(s.machine).Concat(m_behaviours[s]); }
 
         void Enter(Layer layer, RuntimeAnimatorController.State next, float time)
         {
+            RuntimeAnimatorController.State previous = layer.state;
             if (layer.entered)
-                foreach (StateMachineBehaviour b in m_behaviours[layer.state]) b.OnStateExit(this, Info(layer), layer.index);
+            {
+                foreach (StateMachineBehaviour b in Behaviours(previous).ToArray()) b.OnStateExit(this, Info(layer), layer.index);
+                if (previous.machine != null && previous.machine != next.machine)
+                    foreach (StateMachineBehaviour b in MachineBehaviours(previous.machine)) b.OnStateMachineExit(this, StringToHash(LayerName(layer.index) + "." + previous.machine));
+            }
             layer.state = next;
             layer.time = time;
             layer.entered = true;
-            foreach (StateMachineBehaviour b in m_behaviours[next]) b.OnStateEnter(this, Info(layer), layer.index);
+            foreach (StateMachineBehaviour b in Behaviours(next).ToArray()) b.OnStateEnter(this, Info(layer), layer.index);
         }
 
         /// <summary>Goes to the state (searched in every layer when layer is -1), at normalizedTime, or from the
@@ -231,7 +260,7 @@ namespace UnityEngine
                     if (t.trigger != null) ResetTrigger(t.trigger);
                     Enter(layer, m_Controller.states.First(s => s.layer == layer.index && s.name == t.to), 0f);
                 }
-                foreach (StateMachineBehaviour b in m_behaviours[layer.state]) b.OnStateUpdate(this, Info(layer), layer.index);
+                foreach (StateMachineBehaviour b in Behaviours(layer.state).ToArray()) b.OnStateUpdate(this, Info(layer), layer.index);
             }
         }
 
