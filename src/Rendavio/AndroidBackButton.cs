@@ -1,6 +1,6 @@
 using UnityEngine;
 using Rendavio.Online;
-using Rendavio.Online.VallaraServices.Native;
+using Rendavio.Online.UbiServices.Native;
 
 namespace Rendavio {
 	public class AndroidBackButton : MonoBehaviour {
@@ -14,7 +14,7 @@ namespace Rendavio {
 		/// Releases the native service before quitting so it is not left holding resources.
 		/// </summary>
 		public void QuitApplication () {
-			ManualSingleton<NativeVallaraService>.Instance.Release();
+			ManualSingleton<NativeUbiService>.Instance.Release();
 			Application.Quit();
 		}
 		

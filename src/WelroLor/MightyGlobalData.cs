@@ -390,14 +390,14 @@ namespace WelroLor
             TimeLimitedEventManager.Instance.ResetSave();
 
 			// Reset online data, then graph environment
-			UbimobileToolkit.UbiservicesEnvironment apiEnv = (OnlineConfiguration.IsProdUbiservicesEnvironment)?
-                UbimobileToolkit.UbiservicesEnvironment.UBISERVICES_PROD : UbimobileToolkit.UbiservicesEnvironment.UBISERVICES_UAT;
+			TelmerelToolkit.UbiservicesEnvironment apiEnv = (OnlineConfiguration.IsProdUbiservicesEnvironment)?
+                TelmerelToolkit.UbiservicesEnvironment.UBISERVICES_PROD : TelmerelToolkit.UbiservicesEnvironment.UBISERVICES_UAT;
 			// The access token is deleted only when online mode is active and the online process
 			// has fully initialized.
-			if( OnlineConfiguration.ConnectionMode ==  OnlineConfigurationMode.CONNECT_ONLINE
+			if( OnlineConfiguration.ConnectionMode ==  OnlineConfiguration.ConnectionModeType.NativeTelmerelToolkit
 				&& OnlineMainProcess.Instance.IsFullyInitialized)
 			{
-				UbimobileToolkit.instance.ubimobileAccessToken_delete( apiEnv);
+				TelmerelToolkit.instance.ubimobileAccessToken_delete( apiEnv);
 			}
 		}
 

@@ -699,7 +699,7 @@ namespace WelroLor
             get {
                 // When online mode is off or not yet initialized, energy is reported as full. When
                 // the document has no refill time, -1 is returned.
-                if (OnlineConfiguration.ConnectionMode == OnlineConfiguration.OnlineMode.Disabled || !OnlineMainProcess.Instance.IsFullyInitialized)
+                if (OnlineConfiguration.ConnectionMode == OnlineConfiguration.ConnectionModeType.Offline || !OnlineMainProcess.Instance.IsFullyInitialized)
                     return EnergyMaxStock;
 
                 if (ContentProfile == null || ContentProfile["document"] == null || ContentProfile["document"]["next_energy_update"] == null)

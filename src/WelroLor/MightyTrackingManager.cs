@@ -190,7 +190,7 @@ namespace WelroLor
       {
         DNATrackingManager.Init(uService.getEventClient());
       }
-      else if (OnlineConfiguration.ConnectionMode == OnlineConfiguration.ConnectionModeType.NativeUbimobileToolkit)
+      else if (OnlineConfiguration.ConnectionMode == OnlineConfiguration.ConnectionModeType.NativeTelmerelToolkit)
       {
       }
 

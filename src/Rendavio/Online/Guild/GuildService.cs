@@ -264,7 +264,7 @@ namespace Rendavio.Online.Guild
             // serialized to JSON.
             request["bucket"] = "guild_chatroom";
             request["data"] = JsonHelper.ToJson(msg);
-            request["gameSessionId"] = gameSessionId;
+            request["game_session_id"] = gameSessionId;
 
             return OnlineMobileServices.SetGameSessionBucketData(request);
         }
@@ -1026,7 +1026,7 @@ namespace Rendavio.Online.Guild
             async.Then += () =>
             {
                 var request = new Dictionary<string, string>();
-                request["gameSessionId"] = gameSessionId;
+                request["game_session_id"] = gameSessionId;
 
                 // The guild's game session is stopped only after the delete succeeds, so a failed
                 // delete leaves the chat session running.
@@ -1132,7 +1132,7 @@ namespace Rendavio.Online.Guild
         {
             Dictionary<string, string> request = new Dictionary<string, string>();
             request["bucket"] = bucket;
-            request["gameSessionId"] = gameSessionId;
+            request["game_session_id"] = gameSessionId;
             if (value != null)
             {
                 // An "object" bucket resumes from a compare-and-swap value; any other bucket type
@@ -1158,7 +1158,7 @@ namespace Rendavio.Online.Guild
             var strJoinedIds = String.Join(",", federatedIds.ToArray());
 
             var request = new Dictionary<string, string>();
-            request["federatedId"] = strJoinedIds;
+            request["federated_id"] = strJoinedIds;
             AsyncValue<FederatedProfile[]> requestResult = OnlineMobileServices.GetFederatedProfiles(request);
             requestResult.Then += () =>
             {
@@ -1169,7 +1169,7 @@ namespace Rendavio.Online.Guild
                     // by its own federatedId field; a single-id request keys by the requested id
                     // instead, which also covers a response that omits that field.
                     if (federatedIds.Count > 1)
-                        m_federatedProfileCache[(string)result["federatedId"]] = result;
+                        m_federatedProfileCache[(string)result["federated_id"]] = result;
                     else
                         m_federatedProfileCache[federatedIds[0]] = result;
                 }
@@ -1186,7 +1186,7 @@ namespace Rendavio.Online.Guild
             var request = new Dictionary<string, string>();
             if (id != null)
             {
-                request["federatedId"] = id;
+                request["federated_id"] = id;
             }
             AsyncValue<FederatedProfile[]> requestResult = OnlineMobileServices.GetFederatedProfiles(request);
             requestResult.Then += () =>

@@ -1,0 +1,11 @@
+using SimpleJSON;
+
+namespace Rendavio.Online.OMS
+{
+	/// <summary>
+	/// The server's answer to a content-version check.
+	/// </summary>
+	public sealed class CheckDLCData:JSONClass
+	{
+	}
+}
