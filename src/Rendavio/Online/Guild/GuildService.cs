@@ -1198,7 +1198,7 @@ namespace Rendavio.Online.Guild
                     foreach (var result in results)
                     {
                         // Only the first returned profile is used. When no id is known the request
-                        // carries no federatedId, and the result is handed back without being
+                        // carries no federated_id, and the result is handed back without being
                         // cached.
                         if (id != null)
                             m_federatedProfileCache[id] = result;
