@@ -3,7 +3,6 @@ using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 
-using P31;
 
 namespace NavTestings
 {

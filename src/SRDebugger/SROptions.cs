@@ -1,5 +1,4 @@
 using SRF;
-using SRF.Service;
 using UnityEngine;
 using SRDebugger.Internal;
 

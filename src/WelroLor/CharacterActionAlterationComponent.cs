@@ -1,9 +1,6 @@
-using P31RestKit.Extensions;
 using Rendavio;
 using UnityEngine;
 using System.Collections.Generic;
-using P31RestKit;
-using Mighty_Pools;
 
 namespace WelroLor
 {

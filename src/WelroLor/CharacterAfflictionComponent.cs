@@ -1,9 +1,7 @@
 using UnityEngine;
-using P31RestKit;
 using System.Collections.Generic;
 
 using Rendavio;
-using MightyAttributes;
 
 
 namespace WelroLor

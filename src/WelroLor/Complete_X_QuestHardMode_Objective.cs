@@ -1,5 +1,4 @@
 using Rendavio;
-using MightyExtension;
 
 namespace WelroLor{
 	public class Complete_X_QuestHardMode_Objective : SimpleTargetValueObjective

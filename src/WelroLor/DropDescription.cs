@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Rendavio;
-using Rendavio.ContentCreator;
 
 namespace WelroLor
 {

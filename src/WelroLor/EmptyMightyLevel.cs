@@ -1,8 +1,6 @@
 using Rendavio;
-using Rendavio.NoSQL;
 using System.Collections.Generic;
 using UnityEngine;
-using Rendavio.IO;
 using UnityEngine.SceneManagement;
 
 namespace WelroLor

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Rendavio;
-using Rendavio.Net;
 using Rendavio.Online;
 using Rendavio.Online.Guild;
 using SimpleJSON;

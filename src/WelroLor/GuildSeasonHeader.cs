@@ -1,4 +1,3 @@
-using Rendavio.Net;
 using Rendavio.Online.Guild;
 using UnityEngine;
 using UnityEngine.UI;

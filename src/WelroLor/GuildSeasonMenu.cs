@@ -1,5 +1,4 @@
 using Rendavio;
-using Rendavio.Net;
 using Rendavio.Online.Guild;
 using UnityEngine;
 

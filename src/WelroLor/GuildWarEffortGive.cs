@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Rendavio;
-using Rendavio.Net;
 using Rendavio.Online.Guild;
 
 namespace WelroLor

@@ -1,6 +1,5 @@
 using System;
 using Rendavio;
-using Rendavio.Net;
 using Rendavio.Online.Guild;
 using UnityEngine;
 using UnityEngine.UI;

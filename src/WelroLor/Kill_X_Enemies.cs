@@ -1,4 +1,3 @@
-using MightyExtension;
 
 namespace WelroLor
 {

@@ -1,9 +1,5 @@
-using ComponentAce.Compression.Libs.zlib;
 using WelroLor;
 using Rendavio;
-using Rendavio.Fabric.Json;
-using Rendavio.Fabric.Util;
-using Ubiservices;
 using UnityEngine;
 using System;
 using System.Runtime.Serialization;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using Rendavio;
 using UnityEngine;
 using UnityEngine.UI;
-using Rendavio.Utils;
-using Rendavio.Fabric.Json;
 
 namespace WelroLor
 {

@@ -1,5 +1,4 @@
 using Rendavio;
-using TMCL;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using P31RestKit;
 using Rendavio;
 using Rendavio.Online;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using P31RestKit;
 using Rendavio;
 using Rendavio.Online;
 using UnityEngine;

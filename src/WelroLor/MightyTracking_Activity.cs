@@ -1,6 +1,5 @@
 using Rendavio;
 using UnityEngine;
-using P31RestKit;
 
 namespace WelroLor
 {

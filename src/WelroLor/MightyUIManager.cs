@@ -1,10 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DeckMechanicData;
 using Rendavio;
 using System.Collections.Generic;
 using System;
-using WelroLor.Recommendation;
 
 namespace WelroLor
 {

@@ -6,7 +6,6 @@ using Rendavio.Online.Guild;
 using Rendavio.Online.OMS;
 using Rendavio.Online.Player;
 using Rendavio.Online.RendezVous;
-using Rendavio.ObjectModel;
 namespace WelroLor
 {
     /// <summary>

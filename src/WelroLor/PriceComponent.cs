@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Rendavio;
-using I2.Loc;
-using Rendavio.I2Tools;
 
 namespace WelroLor
 {

@@ -1,7 +1,4 @@
-using I2.Loc;
-using I2.Loc.C_Sharp;
 using Rendavio;
-using Rendavio.I2Tools;
 using UnityEngine;
 using UnityEngine.UI;
 

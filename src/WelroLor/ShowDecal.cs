@@ -1,11 +1,8 @@
 using UnityEngine;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityGameObject;
 using BehaviorDesigner.Runtime;
 using UnityEngine.AI;
 using Rendavio;
-using Mighty.BehaviorTrees;
-using Mighty.Tools.Extensions;
 
 namespace WelroLor
 {

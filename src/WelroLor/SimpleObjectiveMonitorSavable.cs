@@ -1,6 +1,5 @@
 using System;
 using Rendavio;
-using MightyExtension;
 
 namespace WelroLor
 {

@@ -1,4 +1,3 @@
-using FSMBehavior;
 using Rendavio;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityGameObject;
 
 namespace WelroLor
 {

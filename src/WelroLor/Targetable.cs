@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Rendavio;
 using UnityEngine;
-using Audio;
 
 namespace WelroLor
 {

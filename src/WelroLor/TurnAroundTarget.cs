@@ -7,7 +7,6 @@ using BehaviorDesigner.Runtime;
 using Rendavio;
 
 using System;
-using Mighty.Tools.Extensions;
 
 namespace WelroLor
 {

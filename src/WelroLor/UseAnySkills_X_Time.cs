@@ -1,5 +1,4 @@
 using Rendavio;
-using MightyExtension;
 
 namespace WelroLor
 {

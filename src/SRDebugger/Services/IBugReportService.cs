@@ -1,4 +1,3 @@
-using SRF.Service;
 using UnityEngine;
 
 namespace SRDebugger.Services

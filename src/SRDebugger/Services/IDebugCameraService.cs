@@ -1,5 +1,4 @@
 using UnityEngine;
-using SRF.Service;
 
 namespace SRDebugger.Services
 {

@@ -1,5 +1,4 @@
 using System;
-using SRF.Service;
 using SRF;
 using SRF.UI;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ServerModels;
 
 namespace WelroLor.MessageBox
 {
