@@ -152,8 +152,8 @@ namespace BehaviorDesigner.Runtime
     }
 
     /// <summary>Ticks the enabled trees: every frame from the player loop, or only when Tick is
-    /// called if UpdateInterval is Manual. The last one awoken serves all trees; one is made when a
-    /// tree is enabled and none exists.</summary>
+    /// called if UpdateInterval is Manual. The last one awoken takes over the trees of the one before; one
+    /// is made when a tree is enabled and none exists.</summary>
     public class BehaviorManager : MonoBehaviour
     {
         public static BehaviorManager instance;
@@ -163,7 +163,11 @@ namespace BehaviorDesigner.Runtime
 
         void Awake()
         {
-            if (instance != null && instance != this) m_trees.AddRange(instance.m_trees);
+            if (instance != null && instance != this)
+            {
+                m_trees.AddRange(instance.m_trees);
+                instance.m_trees.Clear();
+            }
             instance = this;
         }
 

@@ -460,7 +460,7 @@ namespace UnityEngine
         {
             if (!s_cache.TryGetValue(type, out var methods)) s_cache[type] = methods = new Dictionary<string, MethodInfo>();
             if (methods.TryGetValue(name, out MethodInfo found)) return found;
-            for (Type t = type; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            for (Type t = type; t != null && !(t.Assembly == typeof(Object).Assembly && (t.Namespace ?? "").StartsWith("UnityEngine")); t = t.BaseType)
             {
                 found = t.GetMethods(Flags).Where(m => m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition)
                     .OrderBy(m => m.GetParameters().Length).FirstOrDefault();
