@@ -43,11 +43,11 @@ namespace BehaviorDesigner.Runtime
         public event System.Action OnBehaviorEnd;
 
         ExternalBehavior m_external;
-        readonly Dictionary<string, SharedVariable> m_variables = new Dictionary<string, SharedVariable>();
-        Task m_root;
-        bool m_awoken;
-        bool m_executing;
-        bool m_unityStarted;
+        [NonSerialized] Dictionary<string, SharedVariable> m_variables;
+        [NonSerialized] Task m_root;
+        [NonSerialized] bool m_awoken;
+        [NonSerialized] bool m_executing;
+        [NonSerialized] bool m_unityStarted;
 
         public ExternalBehavior ExternalBehavior
         {
@@ -56,18 +56,30 @@ namespace BehaviorDesigner.Runtime
             {
                 if (m_executing && m_root != null) m_root.Stop();
                 m_external = value;
-                m_variables.Clear();
-                if (value != null)
-                    foreach (SharedVariable v in value.m_variables) m_variables[v.Name] = v.Copy();
+                m_variables = null;
                 m_root = null;
                 m_awoken = false;
+            }
+        }
+
+        /// <summary>This tree's own copies of the asset's variables, made on first use (a copied
+        /// object's tree makes its own too).</summary>
+        Dictionary<string, SharedVariable> Variables
+        {
+            get
+            {
+                if (m_variables != null) return m_variables;
+                m_variables = new Dictionary<string, SharedVariable>();
+                if (m_external != null)
+                    foreach (SharedVariable v in m_external.m_variables) m_variables[v.Name] = v.Copy();
+                return m_variables;
             }
         }
 
         public SharedVariable GetVariable(string name)
         {
             SharedVariable v;
-            return name != null && m_variables.TryGetValue(name, out v) ? v : null;
+            return name != null && Variables.TryGetValue(name, out v) ? v : null;
         }
 
         public void SetVariableValue(string name, object value)
