@@ -43,7 +43,7 @@ namespace WelroLor {
                                          buffEffect.m_buffVfxArray,
                                          sourceId,
                                          buffEffect.m_unstackable,
-                                         buffEffect.DurationRatio == 0.0f ? BuffDurationType.Infinite : BuffDurationType.UntilTargetDies,
+                                         buffEffect.DurationRatio == 0.0f ? BuffDurationType.Infinite : BuffDurationType.Seconds,
                                          buffEffect.m_isSilent,
                                          buffEffect.m_customBuffType));
 			}

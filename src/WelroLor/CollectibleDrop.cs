@@ -55,7 +55,7 @@ namespace WelroLor
 
             // Only currency and material drops spin; any other drop type has the turn animation
             // switched off, so a reused pooled instance never keeps a previous drop's spin.
-            if (dropType == DropType.Currency || dropType == DropType.Material)
+            if (dropType == DropType.Coins || dropType == DropType.Material)
             {
                 m_turnAnimation.enabled = true;
             }

@@ -65,12 +65,12 @@ namespace WelroLor
 				case TargetTypes.Ally:
 					// Monsters count only monsters as allies; every other side counts NPCs as
 					// allies.
-					side = (m_side == TargetableSide.Monster) ? TargetableSide.Monster : TargetableSide.NPC;
+					side = (m_side == TargetableSide.Monster) ? TargetableSide.Monster : TargetableSide.Human;
 					break;
 
 				case TargetTypes.Enemy:
 					// Monsters see NPCs as enemies; every other side sees monsters as enemies.
-					side = (m_side == TargetableSide.Monster) ? TargetableSide.NPC : TargetableSide.Monster;
+					side = (m_side == TargetableSide.Monster) ? TargetableSide.Human : TargetableSide.Monster;
 					break;
 
 				// Any other value searches with side None.

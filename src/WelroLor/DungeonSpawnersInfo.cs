@@ -96,7 +96,7 @@ namespace WelroLor
 			ElementCounts elementCounts = new ElementCounts();
 			// Every type from Enemy up to COUNT is seeded with 0 so callers can index any type
 			// without a missing-key check.
-			for (GameplayElementType type = GameplayElementType.Enemy; type < GameplayElementType.COUNT; ++type) {
+			for (GameplayElementType type = GameplayElementType.Enemy; type < GameplayElementType.Count; ++type) {
 				elementCounts[type] = 0;
 			}
 
@@ -109,7 +109,7 @@ namespace WelroLor
 
 		public IDictionary<GameplayElementType, uint> ComputeGameElementCount(int floorIndex) {
 			ElementCounts elementCounts = new ElementCounts();
-			for (GameplayElementType type = GameplayElementType.Enemy; type < GameplayElementType.COUNT; ++type) {
+			for (GameplayElementType type = GameplayElementType.Enemy; type < GameplayElementType.Count; ++type) {
 				elementCounts[type] = 0;
 			}
 

@@ -436,7 +436,7 @@ namespace WelroLor
         {
             get
             {
-                return m_isBoss ? MightyActionTrackingSourceType.Boss : MightyActionTrackingSourceType.Enemy;
+                return m_isBoss ? MightyActionTrackingSourceType.Boss : MightyActionTrackingSourceType.BaseEnemy;
             }
         }
         #endregion IMightyActionTrackingSource

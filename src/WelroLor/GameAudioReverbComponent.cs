@@ -76,10 +76,10 @@ namespace WelroLor
 			// KeyNotFoundException on lookup.
 			this.m_RoomShapeTypeToRoomAudioInfoIndex = new Dictionary<int, int>((int)RoomAudioInfoIndex.Count);
 
-			this.m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)RoomInfo.RoomShapeType.Small_Patio_Walls, (int)RoomAudioInfoIndex.SmallWithWalls);
-			this.m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)RoomInfo.RoomShapeType.Small_Patio, (int)RoomAudioInfoIndex.SmallWithoutWalls);
-			this.m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)RoomInfo.RoomShapeType.Big_Patio_Walls, (int)RoomAudioInfoIndex.BigWithWalls);
-			this.m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)RoomInfo.RoomShapeType.Big_Patio, (int)RoomAudioInfoIndex.BigWithoutWalls);
+			this.m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)(RoomInfo.RoomShapeType.Small | RoomInfo.RoomShapeType.WithWalls), (int)RoomAudioInfoIndex.SmallWithWalls);
+			this.m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)(RoomInfo.RoomShapeType.Small | RoomInfo.RoomShapeType.WithoutWalls), (int)RoomAudioInfoIndex.SmallWithoutWalls);
+			this.m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)(RoomInfo.RoomShapeType.Big | RoomInfo.RoomShapeType.WithWalls), (int)RoomAudioInfoIndex.BigWithWalls);
+			this.m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)(RoomInfo.RoomShapeType.Big | RoomInfo.RoomShapeType.WithoutWalls), (int)RoomAudioInfoIndex.BigWithoutWalls);
 		}
 
 		/// <summary>
@@ -190,7 +190,7 @@ namespace WelroLor
 
 			RoomInfo roomInfo = room.RoomInfo;
 			RoomInfo.RoomShapeType roomShape = roomInfo.RoomShape;
-			if (roomShape == RoomInfo.RoomShapeType.Undefined)
+			if (roomShape == RoomInfo.RoomShapeType.Null)
 				return;
 
 			roomAudioInfo = this.m_RoomAudioInfo[this.m_RoomShapeTypeToRoomAudioInfoIndex[(int)roomShape]];

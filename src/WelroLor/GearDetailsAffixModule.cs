@@ -79,7 +79,7 @@ namespace WelroLor
 
 			// Push stuff to history for the back button
 			SingletonMonoBehaviour<MightyMenuSystem>.Instance.HistoryPush(
-				MightyMenuSystem.MenuPage.Fusion,
+				MightyMenuSystem.HistoryLevel.FusionMenu,
 				ShowGearDetailsPopup);
 			SingletonMonoBehaviour<MightyMenuSystem>.Instance.FusionMenu.ShowMenu(gear);
 		}

@@ -386,7 +386,7 @@ namespace WelroLor
         void UpdateGearElement()
         {
             var element = m_gear.Element;
-            bool gearHasElement = element != GearElement.None;
+            bool gearHasElement = element != GearElement.Neutral;
             m_gearElementRootUI.SetActive(gearHasElement);
             if(gearHasElement)
                 UpdatePopupGearElement(element);

@@ -54,9 +54,9 @@ namespace WelroLor
             {
                 // Walks every type and element pair in enum order up to the COUNT markers, adding
                 // one entry per non-zero count.
-                for (MaterialType materialType = MaterialType.A_1; materialType < MaterialType.COUNT; ++materialType)
+                for (MaterialType materialType = MaterialType.A_1; materialType < MaterialType.Count; ++materialType)
                 {
-                    for (MaterialElement materialElement = MaterialElement.Universal; materialElement < MaterialElement.COUNT; ++materialElement)
+                    for (MaterialElement materialElement = MaterialElement.Universal; materialElement < MaterialElement.Count; ++materialElement)
                     {
                         uint materialCount = m_results.GetMaterialCount(materialType, materialElement);
                         if (materialCount > 0)

@@ -151,9 +151,9 @@ namespace WelroLor
                 // hidden otherwise.
                 TransformHelper.DestroyChildren(m_recycledMaterialsLayout);
 
-                for (MaterialType materialType = MaterialType.A_1; materialType < MaterialType.COUNT; ++materialType)
+                for (MaterialType materialType = MaterialType.A_1; materialType < MaterialType.Count; ++materialType)
                 {
-                    for (MaterialElement materialElement = MaterialElement.Universal; materialElement < MaterialElement.COUNT; ++materialElement)
+                    for (MaterialElement materialElement = MaterialElement.Universal; materialElement < MaterialElement.Count; ++materialElement)
                     {
                         if (s_recycleResults.GetMaterialCount(materialType, materialElement) > 0)
                         {

@@ -108,7 +108,7 @@ namespace WelroLor
                     GameObject obj = (GameObject) Instantiate(m_guildListItem, Vector3.zero, Quaternion.identity);
                     var guildListItem = obj.GetComponent<GuildListItem>();
 
-                    var guild = new MightyOnlineGuild { ClanInfo = item.FromJsonJsonNodeToJsonClass<Rendavio.Online.RendezVous.ClanInfo>() };
+                    var guild = new MightyOnlineGuild { ClanInfo = JsonHelper.FromJsonJsonNodeToJsonClass<Rendavio.Online.RendezVous.ClanInfo>(item) };
                     guildListItem.Guild = guild;
                     guildListItem.RewardEnabled = false;
                     guildListItem.IndexEnabled = false;

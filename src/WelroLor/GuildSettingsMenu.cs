@@ -69,7 +69,7 @@ namespace WelroLor
                 res.Then += (() => { });
                 res.MainThreadThen += (() =>
                 {
-                    mainProcess.ViewProfile();
+                    mainProcess.ViewProfile(null);
                 });
             });
         }

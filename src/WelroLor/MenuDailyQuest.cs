@@ -150,7 +150,7 @@ namespace WelroLor
                 if (currentPlayerLevel > previousLevel)
                 {
                     LevelUpPopup popup = SingletonMonoBehaviour<MightyMenuSystem>.Instance.LevelUpPopup;
-                    popup.ShowPopup(currentPlayerLevel);
+                    popup.ShowPopup(currentPlayerLevel, null);
                     popup.Background.color = new Color(0f, 0f, 0f, 0.75f);
                     SingletonMonoBehaviour<MightyMenuSystem>.Instance.UpdateExperienceUI();
                 }

@@ -305,7 +305,7 @@ namespace WelroLor
 
             HideMenu();
 
-            menuSys.HistoryPush(MightyMenuSystem.HistoryIndex.EquipDatail, FromStashToEquiped);
+            menuSys.HistoryPush(MightyMenuSystem.HistoryLevel.EquipmentList, FromStashToEquiped);
 
             GearSlot slot = (GearSlot)gearSlot;
             menuSys.GoToEquipmentScreen(slot);
@@ -316,7 +316,7 @@ namespace WelroLor
             MightyMenuSystem menuSys = MightyMenuSystem.Instance;
             SwitchToEquipedStuff();
             menuSys.SharedAudio.PlayButtonReleased();
-            menuSys.HistoryPush(MightyMenuSystem.HistoryIndex.Equiped, SwitchToIntroScreen);
+            menuSys.HistoryPush(MightyMenuSystem.HistoryLevel.MenuEquipment, SwitchToIntroScreen);
         }
 
         public void OnNextEquipmentPresetButtonPressed()

@@ -46,8 +46,8 @@ namespace WelroLor
 
 		protected override void StartButtonPressed ()
 		{
-			MenuResult res = SingletonMonoBehaviour<MightyMenuSystem>.Instance.CheckCanStartQuestOrRaiseErrorPopup();
-			if (res != MenuResult.Continue)
+			MightyMenuSystem.CanStartStoryQuestError res = SingletonMonoBehaviour<MightyMenuSystem>.Instance.CheckCanStartQuestOrRaiseErrorPopup();
+			if (res != MightyMenuSystem.CanStartStoryQuestError.None)
 				return;
 
 			// Assumes m_questIndex is a valid quest index for this castle.

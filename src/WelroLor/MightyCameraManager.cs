@@ -62,8 +62,8 @@ namespace WelroLor
             GameCamera gamecam = new GameCamera(this, this.m_linkedEntity);
 
             this.AddCameraMan(gamecam, (int)MightyCameraMen.Game);
-            this.AddCameraMan(new IntroCamera(this, this.m_linkedEntity), (int)MightyCameraMen.IntroGame);
-            this.AddCameraMan(new FloorOutro(this, this.m_linkedEntity, this.m_floorOutroParameters), (int)MightyCameraMen.LevelOutro);
+            this.AddCameraMan(new IntroCamera(this, this.m_linkedEntity), (int)MightyCameraMen.Intro);
+            this.AddCameraMan(new FloorOutro(this, this.m_linkedEntity, this.m_floorOutroParameters), (int)MightyCameraMen.FloorOutro);
             // The floor intro reads its offset from this same GameCamera instance, so the zoom
             // state is shared.
             this.AddCameraMan(new FloorIntroCamera(this, this.m_linkedEntity, gamecam, this.m_floorIntroParameters), (int)MightyCameraMen.FloorIntro);
@@ -72,7 +72,7 @@ namespace WelroLor
             if (this.IsEpicIntro == true)
             {
                 this.m_introEpicCameraState = new BossIntroEpicCamera(this, this.m_linkedEntity);
-                this.AddCameraMan(this.m_introEpicCameraState, (int)MightyCameraMen.BossIntroEpic);
+                this.AddCameraMan(this.m_introEpicCameraState, (int)MightyCameraMen.BossEpicIntro);
             }
             else
             { 
@@ -113,7 +113,7 @@ namespace WelroLor
             }
             else
             {
-                this.SetCamera((int)MightyCameraMen.BossIntroEpic, false);
+                this.SetCamera((int)MightyCameraMen.BossEpicIntro, false);
             }
         }
 
@@ -124,7 +124,7 @@ namespace WelroLor
 
         public void StartFloorOutro()
         {
-            this.SetCamera((int)MightyCameraMen.LevelOutro, false);
+            this.SetCamera((int)MightyCameraMen.FloorOutro, false);
         }
 
         public void StartFloorIntro()
@@ -134,7 +134,7 @@ namespace WelroLor
 
         public void StartFreeCamera()
         {
-            this.SetCamera((int)MightyCameraMen.FreeCam, false);
+            this.SetCamera((int)MightyCameraMen.Free, false);
         }
 
         public GameObject InstanciateFromPrefab(GameObject source)

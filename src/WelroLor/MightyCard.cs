@@ -855,7 +855,7 @@ namespace WelroLor
 			m_cardSelectedOldState.TopLeftCornerColor = m_cardCorners.TopLeft.Corner.color;
 			// With no element the top-left corner takes the selection color; otherwise it keeps
 			// the element tint so the element stays readable while selected.
-			if (element == GearElement.None)
+			if (element == GearElement.Neutral)
 			{
 				m_cardCorners.TopLeft.Corner.color = colors.CornerColor;
 			}

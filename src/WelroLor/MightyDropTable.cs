@@ -213,7 +213,7 @@ namespace WelroLor
 
 				// Only descriptions whose counters survive between draws are saved; AfterDraw
 				// guarantees and CurrentDraw replacements are reset by RefreshRules anyway.
-				save = descr.GuarantedRefreshRule != DropTableRefreshRule.AfterDraw || // Save guaranted because > 0 DrawCountSincePicked is initial state
+				save = descr.GuarantedRefreshRule != DropTableRefreshRule.CurrentDraw || // Save guaranted because > 0 DrawCountSincePicked is initial state
 				   descr.ReplacementRefreshRule != DropTableRefreshRule.CurrentDraw; // Save replacement because PickedCount > 0 is initial state
 
 				if (save)
@@ -298,7 +298,7 @@ namespace WelroLor
                 {
                     if (descr.DrawCountSincePicked > 0)
                     {
-                        if (descr.GuarantedRefreshRule == DropTableRefreshRule.AfterDraw )
+                        if (descr.GuarantedRefreshRule == DropTableRefreshRule.CurrentDraw )
                         {
                             descr.DrawCountSincePicked = 0;
                             mustRefreshWeights = true;

@@ -275,7 +275,7 @@ namespace WelroLor
             // Steps forward and wraps around, skipping undiscovered elements. Neutral is always
             // discovered, so this loop always ends.
             do {
-                EquipmentPreset = (GearElement)(((int)EquipmentPreset + 1) % (int)GearElement.EnumCount);
+                EquipmentPreset = (GearElement)(((int)EquipmentPreset + 1) % (int)GearElement.Count);
             } while (! IsPresetDiscovered);
 
             var changed = Changed;
@@ -288,7 +288,7 @@ namespace WelroLor
             do {
                 // EnumCount is added before the modulo so that stepping back from 0 wraps to
                 // EnumCount - 1 instead of giving a negative index.
-                EquipmentPreset = (GearElement)(((int)GearElement.EnumCount + ((int)EquipmentPreset - 1)) % (int)GearElement.EnumCount);
+                EquipmentPreset = (GearElement)(((int)GearElement.Count + ((int)EquipmentPreset - 1)) % (int)GearElement.Count);
             } while (! IsPresetDiscovered);
 
             var changed = Changed;
@@ -406,7 +406,7 @@ namespace WelroLor
             ExperienceToNextLevel = profileData.m_experience.ExperienceToNextLevel;
 
             // Save Equipped Gears and Equipment Discovery state
-            foreach (var preset in Enumerable.Range(0, (int)GearElement.EnumCount).Select(i => (GearElement)i)) {
+            foreach (var preset in Enumerable.Range(0, (int)GearElement.Count).Select(i => (GearElement)i)) {
                 // Per-preset keys such as Metascore, Skills and _Discovered are built from
                 // EquipmentPreset. It has to be set before those properties are written, and the
                 // loop resets it to Neutral afterwards.

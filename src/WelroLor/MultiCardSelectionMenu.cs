@@ -331,7 +331,7 @@ namespace WelroLor
 				if (i < index)
 				{
 					var gear = m_gearList[i];
-					mightyCard.SetCardData(gear, allowCardFlags ? 0 : MightyCard.AdditionalFlag.ShowEquipReplacement, CardType.Full, DropRarity.Common);
+					mightyCard.SetCardData(gear, allowCardFlags ? 0 : MightyCard.AdditionalFlag.NoFlag, CardType.Full, DropRarity.Common);
 					mightyCard.Button.interactable = true;
 					m_cardsLinkedData[mightyCard] = new MightyCardLinkedData(gear, slotGO, mightyCard);
 					mightyCard.Button.enabled = true;

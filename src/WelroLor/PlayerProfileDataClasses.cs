@@ -320,7 +320,7 @@ namespace WelroLor
 
             profileData.m_experience.Reset();
             profileData.m_resources.Reset();
-            for (int i = (int)GearSlot.BEGINNING, l = (int)GearSlot.COUNT; i < l; i++)
+            for (int i = (int)GearSlot.Helmet, l = (int)GearSlot.GearSlots; i < l; i++)
             {
                 List<Gear> gears = profileData.m_stash.GetStashedGears((GearSlot)i, profileData.m_stash.EquipmentPreset, true);
                 // Loose names: ii is the count and l1 is the index. Only unequipped gear is

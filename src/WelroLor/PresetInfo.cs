@@ -174,7 +174,7 @@ namespace WelroLor
 		{
 			// None keeps the caller's orientation; otherwise the caller's value is discarded and
 			// one allowed cardinal is picked at random.
-			if (element.OrientationConstraint == OrientationConstraint.None)
+			if (element.OrientationConstraint == OrientationConstraint.NoConstraint)
 			{
 				return orientation;
 			}

@@ -47,7 +47,7 @@ namespace WelroLor
 		/// </summary>
 		private static Dictionary<int, string> s_difficultyColor = new Dictionary<int, string>
 		{
-			{ (int)MightyMenuSystem.DungeonMetascoreDifficulty.Challenging,	"#E77100" },
+			{ (int)MightyMenuSystem.DungeonMetascoreDifficulty.Hard,	"#E77100" },
 			{ (int)MightyMenuSystem.DungeonMetascoreDifficulty.Impossible,	"#DF0008" },
 		};
 

@@ -72,7 +72,7 @@ namespace WelroLor
             // Assumes UndistributedDrops has 10 type lists, indices 0 to 9.
             for( int l = 0; l < 10; ++ l )
             {
-                foreach (Rendavio.Drop drop in UndistributedDrops[l])
+                foreach (Drop drop in UndistributedDrops[l])
                 {
                     recycleResults.AddDrop(drop);
                 }

@@ -9,7 +9,7 @@ namespace WelroLor
 		/// <summary>
 		/// Exposes the effect list to the formula system.
 		/// </summary>
-		[FormulaVariable]
+		[FormulaVariable(0)]
 		public List<ShieldEffectData> m_EffectsData;
 
 		public Sprite m_Icon;

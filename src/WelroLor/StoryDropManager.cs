@@ -86,7 +86,7 @@ namespace WelroLor
 
         private uint GetSoftCurrencyDropAmount()
         {
-            var list = UndistributedDrops[(int)DropType.Currency];
+            var list = UndistributedDrops[(int)DropType.Coins];
             uint amount = 0;
             // The foreach cast throws if the currency list holds any drop that is not a
             // CurrencyDrop.
@@ -100,7 +100,7 @@ namespace WelroLor
         private void SplitSoftCurrencyDrops(uint amount)
         {
             // The currency list is replaced in place by packs of the same total amount.
-            var list = (List<Rendavio.Drop>)UndistributedDrops[(int)DropType.Currency];
+            var list = (List<Drop>)UndistributedDrops[(int)DropType.Coins];
             list.Clear();
             DropTools.GenerateDroppedCurrencyList(ref list, amount, 15, 25, 40, m_currencyRareAmountPercentage, m_currencyUncommonAmountPercentage, RNG);
         }
@@ -108,7 +108,7 @@ namespace WelroLor
         private void ResetSessionBonusDrops()
         {
             if( m_bonusCoinsSession == null )
-                m_bonusCoinsSession = new List<Rendavio.Drop>(m_bonusCoins.Count);
+                m_bonusCoinsSession = new List<Drop>(m_bonusCoins.Count);
 
             m_bonusCoinsSession.Clear();
 
@@ -133,7 +133,7 @@ namespace WelroLor
             for (int i = 0; i < amounts.Count; ++i)
             {
                 // AddingDrop
-                m_bonusCoins.Add(new CurrencyDrop(amounts[i], m_currencyType, Rendavio.DropRarity.Common));
+                m_bonusCoins.Add(new CurrencyDrop(amounts[i], m_currencyType, DropRarity.Common));
             }
         }
 
@@ -192,11 +192,11 @@ namespace WelroLor
 
                 // Fill the rarity in percentage
                 rank = 100.0f * rank / bestDropIds.Length;
-                var rarity = Rendavio.DropRarity.Rare;
+                var rarity = DropRarity.Rare;
                 if (rank > m_itemRarePercentage)
-                    rarity = Rendavio.DropRarity.Uncommon;
+                    rarity = DropRarity.Uncommon;
                 if (rank > m_itemUncommonPercentage)
-                    rarity = Rendavio.DropRarity.Common;
+                    rarity = DropRarity.Common;
                 drop.DropRarity = rarity;
             }
         }

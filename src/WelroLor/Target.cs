@@ -44,11 +44,11 @@ namespace WelroLor
                 case TargetTypes.Ally:
                     // Ally keeps the caster's own side; any side other than Monster is treated as
                     // Hero.
-                    targetSide = m_currentSide == TargetableSide.Monster ? TargetableSide.Monster : TargetableSide.Hero;
+                    targetSide = m_currentSide == TargetableSide.Monster ? TargetableSide.Monster : TargetableSide.Human;
                     break;
 
                 case TargetTypes.Enemy:
-                    targetSide = m_currentSide == TargetableSide.Monster ? TargetableSide.Hero : TargetableSide.Monster;
+                    targetSide = m_currentSide == TargetableSide.Monster ? TargetableSide.Human : TargetableSide.Monster;
                     break;
             }
 

@@ -37,11 +37,11 @@ namespace WelroLor
 					return TaskStatus.Failure;
 
 				case TargetTypes.Ally:
-					targetSide = m_currentSide == TargetableSide.Monster ? TargetableSide.Monster : TargetableSide.Hero;
+					targetSide = m_currentSide == TargetableSide.Monster ? TargetableSide.Monster : TargetableSide.Human;
 					break;
 
 				case TargetTypes.Enemy:
-					targetSide = m_currentSide == TargetableSide.Monster ? TargetableSide.Hero : TargetableSide.Monster;
+					targetSide = m_currentSide == TargetableSide.Monster ? TargetableSide.Human : TargetableSide.Monster;
 					break;
 			}
 

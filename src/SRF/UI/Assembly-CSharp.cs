@@ -671,7 +671,9 @@ namespace WelroLor
         PauseGame,
         ResumeGame,
         PrepareGame,
-        PrepareEndGame
+        PrepareEndGame,
+        LoadingComplete,
+        PostLoading
     }
     public enum GameStats
     {
