@@ -4,11 +4,6 @@ using UnityEngine.UI;
 
 namespace WelroLor
 {
-    public interface IBannerSelectionListener
-    {
-        void OnBannerSelected(string bannerName);
-    }
-
     public sealed class GuildBannerListItem : MonoBehaviour
     {
         public IBannerSelectionListener Listener { get; set; }

@@ -1717,7 +1717,7 @@ namespace WelroLor
                 MightyTutorialManager.Instance.ReleaseTutorialElements();
             }
 
-            MainProcess.Instance.LoadScene(ScenesIndex.Loading);
+            MainProcess.Instance.LoadScene(ScenesIndex.Loading, null);
             ControlManager.Instance.RemoveControllable(m_scrollZone);
             ControlManager.Instance.RemoveControllable(m_rotationController);
 

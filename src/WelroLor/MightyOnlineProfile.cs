@@ -10,6 +10,7 @@ using Player = Rendavio.Online.Player;
 using Guild = Rendavio.Online.Guild;
 using OMS = Rendavio.Online.OMS;
 using RendezVous = Rendavio.Online.RendezVous;
+using Rendavio;
 
 namespace WelroLor
 {
@@ -19,9 +20,9 @@ namespace WelroLor
 
         object           m_lock = new object();
         int              m_dataUpdated;
-        IProfileAccessor m_privateFederated;
-        IProfileAccessor m_publicFederated;
-        IProfileAccessor m_publicContent;
+        ProfileAccesssor m_privateFederated;
+        ProfileAccesssor m_publicFederated;
+        ProfileAccesssor m_publicContent;
         bool             m_autoUpdate;
         double           m_requestMinDuration = 1.0;
         DateTime         m_lastRequest;

@@ -31,7 +31,7 @@ public class AI_ProjectileEmitterBehavior_SingleEmission : AI_ProjectileEmitterB
     override public void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
         ProjectileEmitter projectileEmitter = animator.gameObject.GetComponent<ProjectileEmitter>();
-        projectileEmitter.EmitProjectile(m_ProjectilePoolElement, m_ProjectileVelocity, m_ProjectileEmitterAngle, 0.0f);
+        projectileEmitter.EmitProjectile(m_ProjectilePoolElement, velocity: m_ProjectileVelocity, angle: m_ProjectileEmitterAngle);
     }
 }
 
@@ -50,7 +50,7 @@ public class AI_ProjectileEmitterBehavior_ConicalEmission : AI_ProjectileEmitter
         float angleStep         = m_ConeAngle / (float)(m_ProjectileCount - 1);
         ProjectileEmitter projectileEmitter = animator.gameObject.GetComponent<ProjectileEmitter>();
         for (int i=0; i<m_ProjectileCount; ++i)
-            projectileEmitter.EmitProjectile(m_ProjectilePoolElement, m_ProjectileVelocity, initialAngle + (float)i * angleStep, 0.0f);
+            projectileEmitter.EmitProjectile(m_ProjectilePoolElement, velocity: m_ProjectileVelocity, angle: initialAngle + (float)i * angleStep);
     }
 }
 
@@ -74,7 +74,7 @@ public class AI_ProjectileEmitterBehavior_CircularEmission : AI_ProjectileEmitte
 
         ProjectileEmitter projectileEmitter = animator.gameObject.GetComponent<ProjectileEmitter>();
         for (int i = 0; i < m_ProjectileCount; ++i)
-            projectileEmitter.EmitProjectile(m_ProjectilePoolElement, m_ProjectileVelocity, initialAngle + (float)i * angleStep, 0.0f);
+            projectileEmitter.EmitProjectile(m_ProjectilePoolElement, velocity: m_ProjectileVelocity, angle: initialAngle + (float)i * angleStep);
     }
 }
 

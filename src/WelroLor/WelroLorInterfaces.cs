@@ -272,8 +272,6 @@ namespace WelroLor
 
 	public delegate void OnAlterationStopped();
 
-	public delegate void PoolableChainedComposedVfxCompleteFunc(PoolableChainedComposedVfx vfx);
-
 	/// <summary>
 	/// Object a spawner wave follows. Progression feeds wave completion under
 	/// AllTrackedObjectsCompleted.

@@ -250,7 +250,6 @@ public interface IGameEvent
     void StartGameEvent();
     GameObject GetGameObject();
 }
-public delegate void SROptionsPropertyChanged(object sender, string propertyName);
 namespace Mighty.Tools
 {
     public static class MightyPaths
@@ -488,7 +487,6 @@ namespace WelroLor
         public float YPosition;
         public float RevolutionTime;
     }
-    public delegate void ComposedVfxCompleteFunc(ComposedVfx completedVfx);
     public delegate void ComposedVfxTimedFunc(ComposedVfx vfxAtTime);
     public enum ContentType
     {
