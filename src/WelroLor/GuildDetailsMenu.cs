@@ -22,8 +22,6 @@ namespace WelroLor
 
         private MightyOnlineGuild.SearchType m_searchType;
 
-        public MightyOnlineGuild.SearchType SearchType { get { return m_searchType; } }
-
         /// <summary>
         /// The id and list are read before the base builds and requests the guild, and the list's
         /// first page is added to that request.

@@ -110,6 +110,28 @@ namespace WelroLor
 			}
 		}
 
+		/// <summary>
+		/// The castle's on-screen rectangle in viewport units (0 to 1) for the main camera: the
+		/// smallest rectangle holding the eight corners of the mesh bounds, for anchoring UI on it.
+		/// </summary>
+		public void GetTransform2D(out Vector2 cornerMin, out Vector2 cornerMax)
+		{
+			Bounds bounds = m_MeshRenderer.bounds;
+			Camera camera = Camera.main;
+
+			cornerMin = new Vector2(float.MaxValue, float.MaxValue);
+			cornerMax = new Vector2(float.MinValue, float.MinValue);
+			for (int corner = 0; corner < 8; ++corner)
+			{
+				Vector3 point = new Vector3((corner & 1) == 0 ? bounds.min.x : bounds.max.x,
+				                            (corner & 2) == 0 ? bounds.min.y : bounds.max.y,
+				                            (corner & 4) == 0 ? bounds.min.z : bounds.max.z);
+				Vector3 viewportPoint = camera.WorldToViewportPoint(point);
+				cornerMin = new Vector2(Mathf.Min(cornerMin.x, viewportPoint.x), Mathf.Min(cornerMin.y, viewportPoint.y));
+				cornerMax = new Vector2(Mathf.Max(cornerMax.x, viewportPoint.x), Mathf.Max(cornerMax.y, viewportPoint.y));
+			}
+		}
+
 		public void UpdateBillboards(Vector3 targetPosition)
 		{
 		}
