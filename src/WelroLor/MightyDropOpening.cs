@@ -1325,7 +1325,7 @@ namespace WelroLor
                     GameObject go = (GameObject)GameObject.Instantiate(MightyCardPrefab, rt, false);
 
                     RectTransform newrt = go.GetComponent<RectTransform>();
-                    newrt.FitToParentHomothetically(rt);
+                    UITools.FitToParentHomothetically(newrt, rt);
                     mc = go.GetComponent<MightyCard>();
                     // The card's own RectTransform is the eject target, so it is recorded once at
                     // creation and reused for every later opening.

@@ -432,7 +432,7 @@ namespace WelroLor
                     metaScore += itemScore;
                 }
 
-                foreach (var stat in Enumerable.Range(0, (int)GameStats.EnumCount).Select(i => (GameStats)i))
+                foreach (var stat in Enumerable.Range(0, (int)GameStats.COUNT).Select(i => (GameStats)i))
                     Stats[stat] = stats.GetStat(stat);
 
                 Skills = profileData.m_skillSets[(int)preset].ToList();
@@ -444,7 +444,7 @@ namespace WelroLor
             // Save Materials
             {
                 var materials = profileData.m_resources.Materials;
-                foreach (var row in Enumerable.Range(0, (int)MaterialType.EnumCount))
+                foreach (var row in Enumerable.Range(0, (int)MaterialType.Count))
                     Materials[(MaterialType)row] = "[" + string.Join(",", Enumerable.Range(0, 5).Select(col => materials[row, col].ToString()).ToArray()) + "]";
             }
 
@@ -700,7 +700,7 @@ namespace WelroLor
             get {
                 // When online mode is off or not yet initialized, energy is reported as full. When
                 // the document has no refill time, -1 is returned.
-                if (OnlineConfiguration.ConnectionMode == OnlineConfiguration.OnlineMode.Disabled || !OnlineMainProcess.Instance.IsFullyInitialized)
+                if (OnlineConfiguration.ConnectionMode == OnlineConfiguration.ConnectionModeType.Offline || !OnlineMainProcess.Instance.IsFullyInitialized)
                     return EnergyMaxStock;
 
                 if (ContentProfile == null || ContentProfile["document"] == null || ContentProfile["document"]["next_energy_update"] == null)

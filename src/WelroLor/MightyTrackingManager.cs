@@ -190,7 +190,7 @@ namespace WelroLor
       {
         DNATrackingManager.Init(uService.getEventClient());
       }
-      else if (OnlineConfiguration.ConnectionMode == OnlineConfiguration.ConnectionModeType.NativeUbimobileToolkit)
+      else if (OnlineConfiguration.ConnectionMode == OnlineConfiguration.ConnectionModeType.NativeTelmerelToolkit)
       {
       }
 
@@ -2209,7 +2209,7 @@ namespace WelroLor
     private static void Init_AppsFlyer()
     {
       AppsFlyer.setAppsFlyerKey(APPS_FLYER_DEV_KEY);
-      AppsFlyer.setIsDebug(Debug.isDebugBuild);
+      AppsFlyer.setIsDebug(UnityEngine.Debug.isDebugBuild);
       AppsFlyer.init(APPS_FLYER_DEV_KEY);
       AppsFlyer.setAppID("YOUR_APP_ID");
       AppsFlyer.trackAppLaunch();
