@@ -81,7 +81,8 @@ namespace WelroLor
 		}
 
 		/// <summary>
-		/// Starts the quest when the player has at least energyCost energy and spends it;
+		/// Starts the quest when the player has at least energyCost energy, spending it on the
+		/// online profile (offline, the profile reports a full gauge and keeps no count);
 		/// otherwise the energy popup opens in its not-enough state and nothing starts.
 		/// </summary>
 		protected void RequestStartQuestWithEnergy(int energyCost)
@@ -92,7 +93,7 @@ namespace WelroLor
 				return;
 			}
 
-			if (energyCost > 0)
+			if (energyCost > 0 && OnlineMainProcess.Instance.IsOnline)
 			{
 				OnlineMainProcess.Instance.PlayerProfile.ConsumeEnergy(energyCost);
 			}
