@@ -19,9 +19,9 @@ namespace WelroLor
 
         object           m_lock = new object();
         int              m_dataUpdated;
-        IProfileAccessor m_privateFederated;
-        IProfileAccessor m_publicFederated;
-        IProfileAccessor m_publicContent;
+        ProfileAccesssor m_privateFederated;
+        ProfileAccesssor m_publicFederated;
+        ProfileAccesssor m_publicContent;
         bool             m_autoUpdate;
         double           m_requestMinDuration = 1.0;
         DateTime         m_lastRequest;
@@ -275,7 +275,7 @@ namespace WelroLor
             // Steps forward and wraps around, skipping undiscovered elements. Neutral is always
             // discovered, so this loop always ends.
             do {
-                EquipmentPreset = (GearElement)(((int)EquipmentPreset + 1) % (int)GearElement.EnumCount);
+                EquipmentPreset = (GearElement)(((int)EquipmentPreset + 1) % (int)GearElement.Count);
             } while (! IsPresetDiscovered);
 
             var changed = Changed;
@@ -288,7 +288,7 @@ namespace WelroLor
             do {
                 // EnumCount is added before the modulo so that stepping back from 0 wraps to
                 // EnumCount - 1 instead of giving a negative index.
-                EquipmentPreset = (GearElement)(((int)GearElement.EnumCount + ((int)EquipmentPreset - 1)) % (int)GearElement.EnumCount);
+                EquipmentPreset = (GearElement)(((int)GearElement.Count + ((int)EquipmentPreset - 1)) % (int)GearElement.Count);
             } while (! IsPresetDiscovered);
 
             var changed = Changed;
@@ -406,7 +406,7 @@ namespace WelroLor
             ExperienceToNextLevel = profileData.m_experience.ExperienceToNextLevel;
 
             // Save Equipped Gears and Equipment Discovery state
-            foreach (var preset in Enumerable.Range(0, (int)GearElement.EnumCount).Select(i => (GearElement)i)) {
+            foreach (var preset in Enumerable.Range(0, (int)GearElement.Count).Select(i => (GearElement)i)) {
                 // Per-preset keys such as Metascore, Skills and _Discovered are built from
                 // EquipmentPreset. It has to be set before those properties are written, and the
                 // loop resets it to Neutral afterwards.
@@ -431,7 +431,7 @@ namespace WelroLor
                     metaScore += itemScore;
                 }
 
-                foreach (var stat in Enumerable.Range(0, (int)GameStats.EnumCount).Select(i => (GameStats)i))
+                foreach (var stat in Enumerable.Range(0, (int)GameStats.COUNT).Select(i => (GameStats)i))
                     Stats[stat] = stats.GetStat(stat);
 
                 Skills = profileData.m_skillSets[(int)preset].ToList();
@@ -443,7 +443,7 @@ namespace WelroLor
             // Save Materials
             {
                 var materials = profileData.m_resources.Materials;
-                foreach (var row in Enumerable.Range(0, (int)MaterialType.EnumCount))
+                foreach (var row in Enumerable.Range(0, (int)MaterialType.Count))
                     Materials[(MaterialType)row] = "[" + string.Join(",", Enumerable.Range(0, 5).Select(col => materials[row, col].ToString()).ToArray()) + "]";
             }
 

@@ -5,7 +5,6 @@ using WelroLor;
 using Rendavio.Online.RendezVous;
 using Rendavio.Online.Guild;
 using SimpleJSON;
-using Rendavio.ObjectModel;
 using Rendavio.Online;
 namespace WelroLor
 {

@@ -1,0 +1,92 @@
+using Rendavio;
+using UnityEngine;
+
+namespace WelroLor
+{
+	/// <summary>
+	/// The game scene's 3C module (camera, controls, characters): MightyBaseGame drives it through
+	/// ManualUpdate/ManualLateUpdate and calls it at each step of the session; it hands each step
+	/// on to the entities manager (characters and their controls) and the dungeon camera.
+	/// </summary>
+	public class Mighty3CManager : MonoBehaviourExtended
+	{
+		private MightyCameraManager Camera
+		{
+			get { return SingletonMonoBehaviour<CameraManager>.Instance as MightyCameraManager; }
+		}
+
+		private WelroLorEntitiesManager Entities
+		{
+			get { return SingletonMonoBehaviour<WelroLorEntitiesManager>.Instance; }
+		}
+
+		public override void ManualUpdate()
+		{
+			Entities.ManualUpdate();
+		}
+
+		public override void ManualLateUpdate()
+		{
+			MightyCameraManager cameraManager = Camera;
+			if (cameraManager != null)
+				cameraManager.ManualLateUpdate();
+		}
+
+		/// <summary>
+		/// Spawns the player (and summon); after the first floor the camera plays the floor intro,
+		/// on the first one it keeps its initial intro state.
+		/// </summary>
+		public void StartIntro(bool isFirstFloor)
+		{
+			Entities.SpawnPlayer(isFirstFloor);
+			if (!isFirstFloor)
+				Camera.StartFloorIntro();
+		}
+
+		/// <summary>
+		/// Gives the camera back to the game; placeAtOnce snaps it (after a floor load) instead of
+		/// blending from the current state.
+		/// </summary>
+		public void StartGame(bool placeAtOnce)
+		{
+			Camera.SetCamera((int)MightyCameraMen.Game, placeAtOnce);
+		}
+
+		public void StartFloorOutro()
+		{
+			Camera.StartFloorOutro();
+		}
+
+		public void StartBossIntro()
+		{
+			Camera.StartBossIntro();
+		}
+
+		public void StartOutro(bool isVictoryOutro)
+		{
+			Entities.StartOutro(isVictoryOutro);
+			Camera.StartOutro();
+		}
+
+		public void RetryLevel()
+		{
+			Entities.RetryLevel();
+		}
+
+		public void OnBeforeLoadingFloor()
+		{
+			Entities.OnBeforeLoadingFloor();
+		}
+
+		public void OnFloorLoaded()
+		{
+			Entities.OnFloorLoaded();
+		}
+
+		public void RevivePlayer()
+		{
+			Entities.RevivePlayer();
+			Camera.StartGame();
+		}
+	}
+}
