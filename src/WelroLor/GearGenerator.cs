@@ -11,8 +11,8 @@ namespace WelroLor
 	/// MightyGlobalData:
 	///  - GearVariables: "Name,Value" rows; CHC (the player's base critical chance) and CHD.
 	///  - GearStats: "Slot,Stat,Base,PerLevel,Side" rows; a stat of a slot's gear is
-	///    Base + PerLevel * (statsLevel - 1), scaled by 2*alignment on the Offense side,
-	///    2*(1-alignment) on the Defense side, unscaled on None.
+	///    Base + PerLevel * (statsLevel - 1), scaled by 2*alignment when Side is Aligned, by
+	///    2*(1-alignment) when Opposed, unscaled when None.
 	///  - PlayerWeaponsData: "GearType,AttacksPerSecond" rows (gear types not listed attack once
 	///    a second).
 	/// </summary>
@@ -21,8 +21,8 @@ namespace WelroLor
 		private enum AlignmentSide
 		{
 			None,
-			Offense,
-			Defense,
+			Aligned,
+			Opposed,
 		}
 
 		private struct StatRule
@@ -33,8 +33,8 @@ namespace WelroLor
 			public AlignmentSide	Side;
 		}
 
-		private static float s_chc = 0f;
-		private static float s_chd = 0f;
+		private float m_chc = 0f;
+		private float m_chd = 0f;
 
 		private readonly Dictionary<GearSlot, List<StatRule>> m_statRules = new Dictionary<GearSlot, List<StatRule>>();
 		private readonly Dictionary<GearType, float> m_attacksPerSecond = new Dictionary<GearType, float>();
@@ -61,8 +61,8 @@ namespace WelroLor
 					continue;
 				switch (words[0].Trim())
 				{
-				case "CHC": s_chc = ParseFloat(words[1]); break;
-				case "CHD": s_chd = ParseFloat(words[1]); break;
+				case "CHC": m_chc = ParseFloat(words[1]); break;
+				case "CHD": m_chd = ParseFloat(words[1]); break;
 				}
 			}
 		}
@@ -213,9 +213,9 @@ namespace WelroLor
 				foreach (StatRule rule in rules)
 				{
 					float value = rule.Base + rule.PerLevel * (statsLevel - 1);
-					if (rule.Side == AlignmentSide.Offense)
+					if (rule.Side == AlignmentSide.Aligned)
 						value *= 2f * alignment;
-					else if (rule.Side == AlignmentSide.Defense)
+					else if (rule.Side == AlignmentSide.Opposed)
 						value *= 2f * (1f - alignment);
 					stats.SetStatFromType(rule.Stat, stats.GetStat(rule.Stat) + value);
 				}
@@ -228,7 +228,7 @@ namespace WelroLor
 		/// </summary>
 		public static float GetCHC()
 		{
-			return s_chc;
+			return Instance.m_chc;
 		}
 
 		private float GetAttacksPerSecond(GearType gearType)
@@ -243,11 +243,12 @@ namespace WelroLor
 		/// </summary>
 		public static float ComputeDPS(StatsComponent stats, GearType gearType)
 		{
+			GearGenerator generator = Instance;
 			StatsComponent withCritical = new StatsComponent(stats);
-			withCritical.CHC += s_chc;
+			withCritical.CHC += generator.m_chc;
 			if (withCritical.CHD == 0f)
-				withCritical.CHD = s_chd;
-			return withCritical.ComputeDPS() * Instance.GetAttacksPerSecond(gearType);
+				withCritical.CHD = generator.m_chd;
+			return withCritical.ComputeDPS() * generator.GetAttacksPerSecond(gearType);
 		}
 
 		/// <summary>

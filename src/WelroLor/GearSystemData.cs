@@ -319,7 +319,7 @@ namespace WelroLor
                     ushort requirement = ushort.Parse(words[3]);
 
                     // The argument order here differs from the file's column order.
-                    infos.SetFusePoints(fromAffixLevel, quality, element, requirement);
+                    infos.SetFusePoints(fromAffixLevel, quality, (byte)element, requirement);
                 }
 
                 return infos;

@@ -10,7 +10,7 @@ namespace WelroLor
 	/// </summary>
 	public class Mighty3CManager : MonoBehaviourExtended
 	{
-		private MightyCameraManager Camera
+		private MightyCameraManager DungeonCamera
 		{
 			get { return SingletonMonoBehaviour<CameraManager>.Instance as MightyCameraManager; }
 		}
@@ -27,7 +27,7 @@ namespace WelroLor
 
 		public override void ManualLateUpdate()
 		{
-			MightyCameraManager cameraManager = Camera;
+			MightyCameraManager cameraManager = DungeonCamera;
 			if (cameraManager != null)
 				cameraManager.ManualLateUpdate();
 		}
@@ -40,32 +40,32 @@ namespace WelroLor
 		{
 			Entities.SpawnPlayer(isFirstFloor);
 			if (!isFirstFloor)
-				Camera.StartFloorIntro();
+				DungeonCamera.StartFloorIntro();
 		}
 
 		/// <summary>
-		/// Gives the camera back to the game; placeAtOnce snaps it (after a floor load) instead of
-		/// blending from the current state.
+		/// Gives the camera back to the game, after a floor load (isFloorStart) as after the boss
+		/// intro.
 		/// </summary>
-		public void StartGame(bool placeAtOnce)
+		public void StartGame(bool isFloorStart)
 		{
-			Camera.SetCamera((int)MightyCameraMen.Game, placeAtOnce);
+			DungeonCamera.StartGame();
 		}
 
 		public void StartFloorOutro()
 		{
-			Camera.StartFloorOutro();
+			DungeonCamera.StartFloorOutro();
 		}
 
 		public void StartBossIntro()
 		{
-			Camera.StartBossIntro();
+			DungeonCamera.StartBossIntro();
 		}
 
 		public void StartOutro(bool isVictoryOutro)
 		{
 			Entities.StartOutro(isVictoryOutro);
-			Camera.StartOutro();
+			DungeonCamera.StartOutro();
 		}
 
 		public void RetryLevel()
@@ -86,7 +86,7 @@ namespace WelroLor
 		public void RevivePlayer()
 		{
 			Entities.RevivePlayer();
-			Camera.StartGame();
+			DungeonCamera.StartGame();
 		}
 	}
 }
