@@ -178,6 +178,14 @@ namespace UnityEngine
                 p.Readable = p.Writable = true;
                 return p;
             }
+            // Like the engine, a class with no parameterless constructor is created without running one.
+            protected override JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                JsonObjectContract contract = base.CreateObjectContract(objectType);
+                if (!objectType.IsValueType && !objectType.IsAbstract && objectType.GetConstructor(Type.EmptyTypes) == null)
+                    contract.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
+                return contract;
+            }
         }
 
         static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings

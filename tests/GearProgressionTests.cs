@@ -1,0 +1,55 @@
+using WelroLor;
+using Xunit;
+
+[Collection("GameData")]
+public class GearProgressionTests
+{
+    [Fact]
+    public void UpgradingAGearSpendsSoftCurrencyAndRaisesItsStatsThenRecyclingRewardsAndRemovesIt()
+    {
+        MightyPlayerProfile profile = GameDataBoot.GlobalData.PlayerProfile;
+        Gear sword = GearGenerator.GenerateNewGear(0.5f, 3, 1, GearType.OneHandSword, "Stuff_OneHandSword_Fire", GearElement.Fire);
+        profile.Stash.AddStuffToStash(sword);
+        profile.Resources.AddCurrency(MightyCurrencyType.Soft, 100000);
+
+        uint softBefore = profile.Resources.Currencies[(int)MightyCurrencyType.Soft];
+        float strengthBefore = sword.Stats.STR;
+        uint cost = GearSystemData.ComputeUpgradeCost(sword, 1);
+
+        profile.UpgradeGear(sword);
+
+        Assert.Equal(1, sword.UpgradeLevel);
+        Assert.True(sword.Stats.STR > strengthBefore);
+        Assert.True(cost > 0);
+        Assert.Equal(softBefore - cost, profile.Resources.Currencies[(int)MightyCurrencyType.Soft]);
+
+        var results = new GearRecycleResults();
+        results.AddSoftCurrency(250);
+        results.AddMaterial(MaterialType.A_1, MaterialElement.Fire, 3);
+        uint materialBefore = profile.Resources.Materials[(int)MaterialType.A_1, (int)MaterialElement.Fire];
+
+        profile.RecycleGear(sword, results);
+
+        Assert.Equal(softBefore - cost + 250, profile.Resources.Currencies[(int)MightyCurrencyType.Soft]);
+        Assert.Equal(materialBefore + 3, profile.Resources.Materials[(int)MaterialType.A_1, (int)MaterialElement.Fire]);
+        Assert.DoesNotContain(sword, profile.Stash.StashedGear);
+    }
+
+    [Fact]
+    public void RecycleResultsAddUpAndCountMaterialAndCurrencyDrops()
+    {
+        var first = new GearRecycleResults();
+        first.AddDrop(new MaterialDrop(2, MaterialType.B_1, MaterialElement.Ice, DropRarity.Common));
+        first.AddDrop(new CurrencyDrop(40, MightyCurrencyType.Soft, DropRarity.Common));
+        var total = new GearRecycleResults();
+        total.Add(first);
+        total.Add(first);
+
+        Assert.Equal(80u, total.SoftCurrency);
+        Assert.Equal(4u, total.GetMaterialCount(MaterialType.B_1, MaterialElement.Ice));
+        Assert.True(total.ContainsAnyMaterial());
+        total.Clear();
+        Assert.False(total.ContainsAnyMaterial());
+        Assert.Equal(0u, total.SoftCurrency);
+    }
+}
