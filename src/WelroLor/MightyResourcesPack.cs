@@ -29,10 +29,10 @@ namespace WelroLor
 
 		public uint[] Currencies { get { return m_currencies; } }
 
-		public uint SoftCurrency { get { return this.Currencies[(int)MightyCurrencyType.EquipmentCurrency]; } }
-		public uint HardCurrency { get { return this.Currencies[(int)MightyCurrencyType.HardCurrency]; } }
-		public uint ShardCurrency { get { return this.Currencies[(int)MightyCurrencyType.ShardCurrency]; } }
-		public uint ExperienceCurrency { get { return this.Currencies[(int)MightyCurrencyType.ExperienceCurrency]; } }
+		public uint SoftCurrency { get { return this.Currencies[(int)MightyCurrencyType.Soft]; } }
+		public uint HardCurrency { get { return this.Currencies[(int)MightyCurrencyType.Hard]; } }
+		public uint ShardCurrency { get { return this.Currencies[(int)MightyCurrencyType.Shard]; } }
+		public uint ExperienceCurrency { get { return this.Currencies[(int)MightyCurrencyType.Experience]; } }
 
 		public uint[,] Materials { get { return m_materials; } }
 
