@@ -341,7 +341,7 @@ namespace WelroLor
          MightyStoryCastleProgressionData l_storyCastleProgression   = new MightyStoryCastleProgressionData(castleData.Guid);
          m_storyProgression.m_CastleProgressionData.Add(l_castleId, l_storyCastleProgression);
 
-         for( byte i = 0; i < (byte)StoryCastleDifficulty.Count; ++i )
+         for( byte i = 0; i < (byte)StoryCastleDifficulty.COUNT; ++i )
          {
             MightyStoryCastleDifficultyProgressionData l_difficultyProgressionData  = new MightyStoryCastleDifficultyProgressionData();
             l_storyCastleProgression.m_CastleDifficultyProgressionData.Add( i, l_difficultyProgressionData );

@@ -48,7 +48,7 @@ namespace WelroLor
 
          // This range begins where the first one ends, so together they cover Helmet up to
          // TwoHandSwordItemCount with no gaps.
-         for (GearType gear = GearType.OneHandSword; gear < GearType.TwoHandSwordItemCount; ++gear)
+         for (GearType gear = GearType.OneHandSword; gear < GearType.Max; ++gear)
          {
             l_possibleTypes.Add(gear);
          }
@@ -109,7 +109,7 @@ namespace WelroLor
             l_possibleTypes.Add(gear);
          }
 
-         for (GearType gear = GearType.OneHandSword; gear < GearType.TwoHandSwordItemCount; ++gear)
+         for (GearType gear = GearType.OneHandSword; gear < GearType.Max; ++gear)
          {
             l_possibleTypes.Add(gear);
          }

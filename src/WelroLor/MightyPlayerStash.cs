@@ -364,7 +364,7 @@ namespace WelroLor
 		{
 			bool isOptimized = false;
 			var gearList = new List<Gear>();
-			for (GearSlot gs = GearSlot.Helmet; gs < GearSlot.Count; ++gs)
+			for (GearSlot gs = GearSlot.Helmet; gs < GearSlot.GearSlots; ++gs)
 			{
 				Gear equippedGear = GetEquippedGear(gs);
 				Gear bestGearFromStash = GetBestGearFromStash(gs, EquipmentPreset, gearList);

@@ -30,7 +30,7 @@ namespace WelroLor
          MightyStoryCastleProgressionData l_nightmareCastleVolcanoProgressionData = l_playerProfileData.m_storyProgressionData.m_CastleProgressionData["578433300dcc4fc4ea7d13df53399b50"];
 
          // Find if we complete all the quest of the Normal Mode
-         MightyStoryCastleDifficultyProgressionData l_normalDifficulty = l_nightmareCastleVolcanoProgressionData.m_CastleDifficultyProgressionData[(byte)StoryCastleDifficulty.Normal];
+         MightyStoryCastleDifficultyProgressionData l_normalDifficulty = l_nightmareCastleVolcanoProgressionData.m_CastleDifficultyProgressionData[(byte)StoryCastleDifficulty.NORMAL];
          bool l_normaleDifficultyCompleted = true;
          // Only the first 3 quests of Normal are required here.
          for(int i = 0; i < 3;  ++i)
@@ -42,10 +42,10 @@ namespace WelroLor
          {
             MightyStoryCastleProgressionData l_newNightmareCastleVolcanoProgressionData = new MightyStoryCastleProgressionData("843f1d3b56def62448aa12bdd8207d40");
 
-            for( byte i = 0; i < (byte)StoryCastleDifficulty.Count; ++i )
+            for( byte i = 0; i < (byte)StoryCastleDifficulty.COUNT; ++i )
             {
                MightyStoryCastleDifficultyProgressionData l_difficultyProgressionData  = new MightyStoryCastleDifficultyProgressionData();
-               if( i == (byte)StoryCastleDifficulty.Normal )
+               if( i == (byte)StoryCastleDifficulty.NORMAL )
                {
                   // Unlock the first quest of the normal mode
                   l_difficultyProgressionData.SetQuestUnlocked(0);
@@ -57,7 +57,7 @@ namespace WelroLor
          }
 
          // Unlock the first quest of the NightMare mode
-         l_nightmareCastleVolcanoProgressionData.m_CastleDifficultyProgressionData[(byte)StoryCastleDifficulty.Nightmare].SetQuestUnlocked(0);
+         l_nightmareCastleVolcanoProgressionData.m_CastleDifficultyProgressionData[(byte)StoryCastleDifficulty.HARD].SetQuestUnlocked(0);
       }
    }
 
