@@ -9,12 +9,4 @@ namespace WelroLor
 	public class MightyLoadingDownloadPopup : MonoBehaviour
 	{
 	}
-
-	/// <summary>
-	/// The loading screen's popup telling that a dungeon's content could not be loaded; shown and
-	/// hidden through its GameObject by MightyAssetBundleManager.
-	/// </summary>
-	public class MightyLoadingErrorPopup : MonoBehaviour
-	{
-	}
 }
