@@ -25,7 +25,7 @@ namespace WelroLor
 				for (GearElement preset = GearElement.Neutral; preset < GearElement.Count; preset++)
 				{
 					keys.Add(preset + "_Metascore",		new PropertyInfo(ContentType.Float, 0f));
-					keys.Add(preset + "_Skills",		new PropertyInfo(ContentType.String, "[]"));
+					keys.Add(preset + "_Skills",		new PropertyInfo(ContentType.String, string.Empty));
 					keys.Add(preset + "_Discovered",	new PropertyInfo(ContentType.Int, 0));
 					for (GearSlot slot = GearSlot.Helmet; slot <= GearSlot.OffHand; slot++)
 						keys.Add(EquipedGearAccessor.PropertyName(preset, slot), new PropertyInfo(ContentType.String, string.Empty));
