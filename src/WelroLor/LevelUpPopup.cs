@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Rendavio;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 namespace WelroLor

@@ -240,7 +240,7 @@ namespace UnityEngine
         public const int SystemSetting = -2;
     }
 
-    public static class SystemInfo
+    public static partial class SystemInfo
     {
         public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
         public static string deviceModel { get { return "Stand-in device"; } }
