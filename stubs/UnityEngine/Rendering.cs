@@ -59,6 +59,16 @@ namespace UnityEngine
             var local = new Vector3((v.x * 2f - 1f) * HalfWidth * v.z, (v.y * 2f - 1f) * HalfHeight * v.z, v.z);
             return transform.position + transform.rotation * local;
         }
+
+        // The engine's default near clipping plane, where a ray from the screen starts.
+        const float NearClip = 0.3f;
+
+        /// <summary>The ray from the near plane through the screen point (Ray is the physics part's).</summary>
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            Vector3 origin = ScreenToWorldPoint(new Vector3(position.x, position.y, NearClip));
+            return new Ray(origin, ScreenToWorldPoint(new Vector3(position.x, position.y, 1f)) - transform.position);
+        }
     }
 
     public partial class Renderer
