@@ -207,6 +207,8 @@ namespace UnityEngine
         public Color GetColor(string name) { return Get<Color>(name); }
         public void SetFloat(string name, float value) { m_Values[name] = value; }
         public float GetFloat(string name) { return Get<float>(name); }
+        /// <summary>Kept as a float, as the engine does.</summary>
+        public void SetInt(string name, int value) { SetFloat(name, value); }
         public void SetVector(string name, Vector4 value) { m_Values[name] = value; }
         public Vector4 GetVector(string name) { return Get<Vector4>(name); }
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }
