@@ -167,7 +167,9 @@ namespace UnityEngine
             {
                 if (!m_OwnsMesh && m_Mesh != null)
                 {
-                    m_Mesh = Instantiate(m_Mesh);
+                    Mesh shared = m_Mesh;
+                    m_Mesh = Instantiate(shared);
+                    m_Mesh.name = shared.name + " Instance";
                     m_OwnsMesh = true;
                 }
                 return m_Mesh;

@@ -126,10 +126,13 @@ namespace UnityEngine.Networking
             }
         }
 
+        /// <summary>Ends the request; one still under way is aborted and its operation finishes.</summary>
         public void Dispose()
         {
-            s_pending.Remove(this);
-            m_cancel?.Cancel();
+            if (!s_pending.Remove(this)) return;
+            m_cancel.Cancel();
+            error = "Request aborted";
+            m_operation.Complete();
         }
     }
 }
