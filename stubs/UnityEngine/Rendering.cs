@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's rendering (UnityEngine.Camera, Renderer and its kinds, MeshFilter, Mesh,
-// Material, Shader globals, MaterialPropertyBlock, Light, RenderSettings, Gizmos, Graphics): nothing is
-// drawn. These hold the values the game sets and reads; the camera does real perspective projection
-// between world, viewport and screen points.
+// Material, Shader globals, MaterialPropertyBlock, Light, RenderSettings, Gizmos, Graphics,
+// StaticBatchingUtility): nothing is drawn. These hold the values the game sets and reads; the camera
+// does real perspective projection between world, viewport and screen points.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -298,6 +298,12 @@ namespace UnityEngine
         /// <summary>Copies a texture through a material on the graphics card: nothing is drawn here.</summary>
         public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
+    }
+
+    public static class StaticBatchingUtility
+    {
+        /// <summary>Merges the meshes under root for drawing: nothing is drawn here.</summary>
+        public static void Combine(GameObject staticBatchRoot) { }
     }
 
     public static partial class SystemInfo
