@@ -59,7 +59,7 @@ namespace WelroLor
         //-------------------------------------------------------------
         //Equality by id, necessary to do buff stacking as intended
 
-        public override bool Equals( Object obj )
+        public override bool Equals( object obj )
         {
             return Id == ((BuffData)obj).Id;
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Rendavio;
 using Rendavio.Online;
 using UnityEngine;
-using Rendavio.Proxies;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -5,8 +5,6 @@ using System.Reflection;
 using DNA;
 using Rendavio;
 using Rendavio.Online;
-using Rendavio.Utilities;
-using RuntimeUnitTesting;
 using UnityEngine;
 
 namespace WelroLor

@@ -217,6 +217,12 @@ namespace UnityEngine
         }
     }
 
+    public class UnityException : Exception
+    {
+        public UnityException() { }
+        public UnityException(string message) : base(message) { }
+    }
+
     public interface ISerializationCallbackReceiver
     {
         void OnBeforeSerialize();
