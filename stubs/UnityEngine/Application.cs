@@ -58,6 +58,12 @@ namespace UnityEngine
         internal static void Log(string condition, string stackTrace, LogType type) { logMessageReceived?.Invoke(condition, stackTrace, type); }
     }
 
+    public class UnityException : Exception
+    {
+        public UnityException() { }
+        public UnityException(string message) : base(message) { }
+    }
+
     public static class Debug
     {
         public static bool isDebugBuild { get { return true; } }
@@ -256,9 +262,23 @@ namespace UnityEngine
         public Quaternion attitude { get { return Quaternion.identity; } }
     }
 
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
     /// <summary>No device input: a test or the start feeds the keys, mouse and touches.</summary>
     public static class Input
     {
+        static readonly List<Touch> s_touches = new List<Touch>();
+        public static int touchCount { get { return s_touches.Count; } }
+        public static Touch GetTouch(int index) { return s_touches[index]; }
+        /// <summary>Feeds a touch seen during the next frame.</summary>
+        public static void FeedTouch(Touch touch) { s_touches.Add(touch); PlayerLoop.BeforeNextFrameEnds(() => s_touches.Remove(touch)); }
         static readonly HashSet<KeyCode> s_keysUp = new HashSet<KeyCode>();
         static readonly HashSet<int> s_mouseDown = new HashSet<int>();
         public static bool multiTouchEnabled { get; set; } = true;
