@@ -223,12 +223,6 @@ namespace UnityEngine
         }
     }
 
-    public class UnityException : Exception
-    {
-        public UnityException() { }
-        public UnityException(string message) : base(message) { }
-    }
-
     public interface ISerializationCallbackReceiver
     {
         void OnBeforeSerialize();
