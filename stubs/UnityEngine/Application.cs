@@ -250,6 +250,7 @@ namespace UnityEngine
     {
         public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
         public static string deviceModel { get { return "Stand-in device"; } }
+        public static string graphicsDeviceName { get { return "Stand-in GPU"; } }
         public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20); } }
     }

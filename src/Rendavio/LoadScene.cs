@@ -1,0 +1,65 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Rendavio
+{
+    public delegate void OnSceneLoaded();
+
+    /// <summary>
+    /// Loads a scene in the background, showing the progress (in percent) in a text while it loads,
+    /// then tells the watcher.
+    /// </summary>
+    public class LoadScene : MonoBehaviour
+    {
+        private bool m_isLoading;
+
+        public bool IsLoading { get { return m_isLoading; } }
+
+        public void StartLoadScene(int sceneToLoad, int currentScene, Text progressionText, Text progressionLabel, OnSceneLoaded onSceneLoaded)
+        {
+            StartCoroutine(LoadSceneCoroutine(sceneToLoad, currentScene, progressionText, progressionLabel, onSceneLoaded));
+        }
+
+        private IEnumerator LoadSceneCoroutine(int sceneToLoad, int currentScene, Text progressionText, Text progressionLabel, OnSceneLoaded onSceneLoaded)
+        {
+            m_isLoading = true;
+
+            if (progressionLabel != null)
+            {
+                progressionLabel.gameObject.SetActive(true);
+            }
+
+            AsyncOperation operation = SceneManager.LoadSceneAsync(sceneToLoad);
+
+            while (!operation.isDone)
+            {
+                SetProgression(progressionText, operation.progress);
+                yield return null;
+            }
+
+            SetProgression(progressionText, 1.0f);
+
+            if (progressionLabel != null)
+            {
+                progressionLabel.gameObject.SetActive(false);
+            }
+
+            m_isLoading = false;
+
+            if (onSceneLoaded != null)
+            {
+                onSceneLoaded();
+            }
+        }
+
+        private static void SetProgression(Text progressionText, float progress)
+        {
+            if (progressionText != null)
+            {
+                progressionText.text = Mathf.RoundToInt(progress * 100.0f) + "%";
+            }
+        }
+    }
+}
