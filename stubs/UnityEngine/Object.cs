@@ -249,8 +249,9 @@ namespace UnityEngine
             if (m_destroyed) return;
             if (activeInHierarchy) PropagateHierarchyChange(false);
             foreach (Transform child in transform.Children().ToArray()) child.gameObject.DestroyNow();
-            foreach (Component c in m_components.ToArray()) c.DestroyNow();
+            foreach (Component c in m_components.ToArray()) if (c != m_transform) c.DestroyNow();
             transform.DetachFromParent();
+            m_transform.m_destroyed = true;
             base.DestroyNow();
             s_all.Remove(this);
         }
