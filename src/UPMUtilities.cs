@@ -35,7 +35,7 @@ public static class UPMUtilities
         {
             float angle = (startAngle + i * angleStep) * Mathf.Deg2Rad;
             float radius = Random.Range(c_minRadius, c_maxRadius);
-            Vector3 candidate = center + new Vector3(Mathf.Cos(angle), 0.0f, Mathf.Sin(angle)) * radius;
+            Vector3 candidate = center + new Vector3((float)System.Math.Cos(angle), 0.0f, (float)System.Math.Sin(angle)) * radius;
 
             NavMeshHit hit;
             if (NavMesh.SamplePosition(candidate, out hit, c_sampleDistance, NavMesh.AllAreas))

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Rendavio;
 using UnityEngine.UI;
 
 namespace WelroLor

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Rendavio;
 using System.Collections.Generic;
 
 namespace WelroLor
