@@ -54,12 +54,13 @@ public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IS
 
     public void OnAfterDeserialize()
     {
-        Clear();
-
-        if (m_keys == null || m_values == null)
+        // Readers that fill the entries directly (JSON, binary) leave the lists empty: keep the entries.
+        if (m_keys == null || m_values == null || (m_keys.Count == 0 && m_values.Count == 0))
         {
             return;
         }
+
+        Clear();
 
         if (m_keys.Count != m_values.Count)
         {

@@ -48,6 +48,10 @@ namespace Rendavio
 
             public PoolElement Take()
             {
+                // Elements destroyed with their scene are forgotten.
+                Free.RemoveAll(e => e == null);
+                Used.RemoveAll(e => e == null);
+
                 if (Free.Count == 0)
                 {
                     switch (EmptyStrategy)
@@ -180,8 +184,10 @@ namespace Rendavio
             Pool pool;
             if (!m_poolsByPrefab.TryGetValue(prefab, out pool))
             {
-                CreatePoolIfNeeded(prefab, null, PoolEmptyStrategy.Extend_Double, c_defaultPoolSize);
-                pool = m_poolsByName[prefab.name];
+                // Another prefab may already have a pool under this prefab's name.
+                string poolName = m_poolsByName.ContainsKey(prefab.name) ? prefab.name + "#" + prefab.GetHashCode() : prefab.name;
+                CreatePoolIfNeeded(prefab, poolName, PoolEmptyStrategy.Extend_Double, c_defaultPoolSize);
+                pool = m_poolsByPrefab[prefab];
             }
 
             return HandOut(pool, beforeBackFromPool);

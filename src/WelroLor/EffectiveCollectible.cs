@@ -1,4 +1,5 @@
 using UnityEngine;
+using Rendavio;
 
 namespace WelroLor
 {
