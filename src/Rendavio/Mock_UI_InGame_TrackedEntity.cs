@@ -2,9 +2,6 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Profiling;
 using WelroLor;
-using Rendavio.NotAFSM;
-using Com.LuisPedroFonseca.ProCamera2D;
-using CowboyPencil;
 
 
 namespace Rendavio
