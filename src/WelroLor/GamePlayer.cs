@@ -37,7 +37,7 @@ namespace WelroLor
 			// The player targets enemies and destructibles, acquiring within 7 and keeping within
 			// 10 units.
 			m_targetComponent.Targetter.SetRefreshTargetDelegate(RefreshTarget);
-			m_targetComponent.SetSides(TargetableSide.Human, TargetableSide.Ennemy | TargetableSide.Destructible);
+			m_targetComponent.SetSides(TargetableSide.Human, TargetableSide.Monster | TargetableSide.Destructible);
 			m_targetComponent.SetDistances(7f, 10f);
 			m_Bounds.center = new Vector3(0f, 1f, 0f);
 			m_Bounds.extents = new Vector3(0.5f, 1f, 0.5f);

@@ -102,7 +102,7 @@ namespace WelroLor
                 if (statValue > 0f)
                 {
                     string statName = statistic.ToString();
-                    if (statistic == GameStats.DPS)
+                    if (statistic == GameStats.STR)
                     {
                         // this is a special case, the statistic is "DPS" and not "DommagesPerSecondDisplay" as it is loaded from the DB
                         statName = "DPS";

@@ -9,6 +9,11 @@ namespace WelroLor
         {
         }
 
+        public void Add(GearType gearType, string typeName)
+        {
+            Add((int)gearType, typeName);
+        }
+
         /// <summary>
         /// Falls back to the enum name when no display name is registered.
         /// </summary>

@@ -253,7 +253,7 @@ namespace WelroLor
         public void OnPrepareActionStart(IMightyActionSource src, float animDuration)
         {
             if ((m_prepareVfxComponent != null) && 
-                (m_data.m_prepareActionVFX.m_startDuringAnim == PrepareVfxType.WhenAnimationStarts))//VFX
+                (m_data.m_prepareActionVFX.m_startDuringAnim == PrepareVfxType.Start))//VFX
             {
                 m_prepareVfxComponent.ActivateVFX();
             }
@@ -436,13 +436,13 @@ namespace WelroLor
         public bool IsInCooldown()
         {
             // Disabled cooldowns never block, whatever m_Cooldown holds.
-            return ActionCooldownType != CooldownType.DISABLED && m_Cooldown > 0;
+            return ActionCooldownType != CooldownType.None && m_Cooldown > 0;
         }
 
         public float GetCooldownProgress()
         {
             // A zero cooldown would divide by zero, so it counts as fully recharged.
-            if (ActionCooldownType == CooldownType.DISABLED || Math.Abs(m_data.m_cooldownValue) < float.Epsilon)
+            if (ActionCooldownType == CooldownType.None || Math.Abs(m_data.m_cooldownValue) < float.Epsilon)
             {
                 return 1.0f;
             }

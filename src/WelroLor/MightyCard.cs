@@ -15,6 +15,7 @@ namespace WelroLor
 			Good = 2,
 			Bad = 4,
 			AnimateArrow = 8,
+			CanBeSold = 16,
 			NoFlag = 1024
 		}
 

@@ -63,9 +63,11 @@ namespace UnityEngine
         internal int m_fullPath;
         internal int m_shortName;
         internal float m_normalizedTime;
+        internal float m_length;
 
         public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_fullPath || h == m_shortName; }
         public float normalizedTime { get { return m_normalizedTime; } }
+        public float length { get { return m_length; } }
     }
 
     public struct AnimatorClipInfo
@@ -180,6 +182,7 @@ namespace UnityEngine
                 m_fullPath = StringToHash(LayerName(layer.index) + "." + s.name),
                 m_shortName = StringToHash(s.name),
                 m_normalizedTime = layer.time / Length(s),
+                m_length = Length(s),
             };
         }
 

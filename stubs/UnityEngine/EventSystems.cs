@@ -50,6 +50,17 @@ namespace UnityEngine.EventSystems
         // The graphics under the pointer that can take rays (raycastTarget, on a canvas with a
         // GraphicRaycaster, not behind a CanvasGroup that stops rays), front-most first. Overlay
         // canvases are assumed: a rectangle's world corners are its screen corners.
+        /// <summary>Whether the touch with this finger id (or the mouse, for -1) is over a graphic that takes rays.</summary>
+        public bool IsPointerOverGameObject(int pointerId)
+        {
+            Vector2 position = Input.mousePosition;
+            for (int i = 0; i < Input.touchCount; i++)
+                if (Input.GetTouch(i).fingerId == pointerId) position = Input.GetTouch(i).position;
+            var hits = new List<RaycastResult>();
+            RaycastAll(new PointerEventData(this) { position = position }, hits);
+            return hits.Count > 0;
+        }
+
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();

@@ -19,6 +19,7 @@ namespace UnityEngine
         {
             Color m_Color;
             public MinMaxGradient(Color color) { m_Color = color; }
+            public Color color { get { return m_Color; } }
             public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }
 
@@ -49,6 +50,7 @@ namespace UnityEngine
         [NonSerialized] float m_AliveUntil = float.NegativeInfinity;
 
         public MainModule main { get { return new MainModule(this); } }
+        public Color startColor { get { return m_StartColor.color; } set { m_StartColor = value; } }
 
         bool Emitting { get { Settle(); return m_Playing && (m_Loop || Time.time < m_RunStart + m_Duration); } }
 
