@@ -85,6 +85,12 @@ namespace Rendavio.Online
         public static string RdvSandboxName { get; set; } = string.Empty;
 
         /// <summary>
+        /// When set (ending with '/'), the base address of every game server, in place of the hosts
+        /// the services name; GAME_SERVER_URL gives its first value.
+        /// </summary>
+        public static string GameServerUrl { get; set; } = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+
+        /// <summary>
         /// On by default, so every request builds a curl-style description of itself.
         /// </summary>
         public static bool LogRequest { get; set; } = true;

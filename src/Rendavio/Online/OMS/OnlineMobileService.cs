@@ -74,7 +74,7 @@ namespace Rendavio.Online.OMS
         public string ConfigServerUrl
         {
             get {
-		        return "https://gamecfg.example/";
+		        return OnlineConfiguration.GameServerUrl ?? "https://gamecfg.example/";
             }
         }
 
@@ -202,7 +202,7 @@ namespace Rendavio.Online.OMS
             // Every request here asks the server for an uncompressed response.
             parameters["gzip"]  = "off";
 
-            string configServerUrl = "https://gamecfg.example";
+            string configServerUrl = OnlineConfiguration.GameServerUrl ?? "https://gamecfg.example";
 
             AsyncValue<HoustonConfiguration> requestResult = this.SendRequest<HoustonConfiguration>("GET", configServerUrl, parameters);
 
@@ -220,7 +220,7 @@ namespace Rendavio.Online.OMS
 
         public AsyncValue<DateTime> GetServerTime()
         {
-            string url = "https://gamecfg.example/profile/";
+            string url = (OnlineConfiguration.GameServerUrl ?? "https://gamecfg.example/") + "profile/";
 
             // The cast exposes ResponseHeaders, which the AsyncValue base type does not carry.
             var requestResult = this.SendRequest<JSONArray>("GET", url, null) as HttpRequestResult<JSONArray>;

@@ -39,7 +39,9 @@ namespace Rendavio.Online.RendezVous
 
         public void Init()
         {
-            if (OnlineConfiguration.RdvIsLocalhost)
+            if (OnlineConfiguration.GameServerUrl != null)
+                ServerUrl = OnlineConfiguration.GameServerUrl;
+            else if (OnlineConfiguration.RdvIsLocalhost)
                 ServerUrl = "http://localhost:8080/";
             else
                 ServerUrl = "https://rendezvous.example/" + OnlineConfiguration.RdvSandboxName + "/";
