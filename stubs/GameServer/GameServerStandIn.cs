@@ -365,7 +365,9 @@ namespace GameServer
 
         JObject Clan(string key, string player)
         {
-            long id = key == "mine" ? MembershipOf(player) : Convert.ToInt64(key);
+            long id = -1;
+            if (key == "mine") id = MembershipOf(player);
+            else long.TryParse(key, out id);
             JObject clan;
             if (!m_clans.TryGetValue(id, out clan)) throw new Refusal(404, "No clan " + key);
             return clan;
