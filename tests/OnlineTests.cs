@@ -16,23 +16,7 @@ public sealed class OnlineTests : IDisposable
     public OnlineTests()
     {
         TestSetup.FreshPlayer();
-        ReviveAsyncManager();
         OnlineConfiguration.GameServerUrl = m_server.Start();
-    }
-
-    /// <summary>
-    /// A fresh player destroys every object, the online task manager's too, but the manager is made once a
-    /// process (in the engine a process is one play): give it a new object, as its constructor does.
-    /// </summary>
-    static void ReviveAsyncManager()
-    {
-        AsyncManager manager = AsyncManager.Instance;
-        if (manager.GameObject != null)
-            return;
-        var holder = new UnityEngine.GameObject { name = "AsyncManager" };
-        UnityEngine.Object.DontDestroyOnLoad(holder);
-        typeof(AsyncManager).GetProperty("GameObject").SetValue(manager, holder);
-        typeof(AsyncManager).GetProperty("Script").SetValue(manager, manager.RegisterUpdateable(manager));
     }
 
     public void Dispose()

@@ -13,6 +13,22 @@ static class TestSetup
         UnityEngine.PlayerLoop.Reset();
         string data = Path.Combine(Path.GetTempPath(), "welrolor-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
+        ReviveAsyncManager();
         return data;
+    }
+
+    /// <summary>
+    /// A fresh player destroys every object, the online task manager's too, but the manager is made once a
+    /// process (in the engine a process is one play): give it a new object, as its constructor does.
+    /// </summary>
+    static void ReviveAsyncManager()
+    {
+        Rendavio.Online.AsyncManager manager = Rendavio.Online.AsyncManager.Instance;
+        if (manager.GameObject != null)
+            return;
+        var holder = new UnityEngine.GameObject { name = "AsyncManager" };
+        UnityEngine.Object.DontDestroyOnLoad(holder);
+        typeof(Rendavio.Online.AsyncManager).GetProperty("GameObject").SetValue(manager, holder);
+        typeof(Rendavio.Online.AsyncManager).GetProperty("Script").SetValue(manager, manager.RegisterUpdateable(manager));
     }
 }
