@@ -14,6 +14,7 @@ namespace Example
         public static int Main(string[] args)
         {
             int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
+            BootScene.Build();
             int ran = PlayerLoop.Run(frames);
             Console.WriteLine("Ran " + ran + " frames, " + Time.time.ToString("0.00") + " s of game time.");
             return 0;

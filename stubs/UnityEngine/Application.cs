@@ -199,6 +199,7 @@ namespace UnityEngine
             ContractResolver = new FieldsOnly(),
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
+            Converters = { new PrefabConverter() },
         };
 
         public static string ToJson(object obj) { return ToJson(obj, false); }

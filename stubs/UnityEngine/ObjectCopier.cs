@@ -93,6 +93,7 @@ namespace UnityEngine
             if (value == null || value is string || value.GetType().IsPrimitive || value.GetType().IsEnum) return value;
             if (value is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
             if (depth > 7) return null;
+            if (value is Array grid && grid.Rank > 1) return grid.Clone();
             if (value is Array a)
             {
                 Array copy = Array.CreateInstance(a.GetType().GetElementType(), a.Length);

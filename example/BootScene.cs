@@ -1,0 +1,130 @@
+using System.Reflection;
+using Rendavio;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using WelroLor;
+
+namespace Example
+{
+    /// <summary>
+    /// The engine's part of loading build scene 0: its root objects with the project's components,
+    /// and the serialized references the scene file would set (private fields set by reflection, as the
+    /// engine's deserialisation does). Prefabs the scene points at are blank placeholders kept inactive.
+    /// </summary>
+    public static class BootScene
+    {
+        /// <summary>Builds scene 0; the components wake as their objects are activated.</summary>
+        public static void Build()
+        {
+            var assets = new GameObject("(assets)");
+            assets.SetActive(false);
+
+            // Global data: tables, fades, event system and the default profile prefab.
+            var globalData = Inactive("MightyGlobalData");
+            var data = globalData.AddComponent<MightyGlobalData>();
+            Set(data, "m_DontDestroyOnLoad", true);
+            var fadeCanvas = Child(globalData, "FadeCanvas");
+            Set(data, "m_fadeCanvas", fadeCanvas.AddComponent<Canvas>());
+            var fadeOverlay = fadeCanvas.AddComponent<FadeOverlay>();
+            Set(fadeOverlay, "m_canvasGroup", fadeCanvas.AddComponent<CanvasGroup>());
+            Set(data, "m_fadeOverlay", fadeOverlay);
+            Set(data, "m_fancyFade", FancyFade(globalData));
+            Set(data, "m_eventSystem", Child(globalData, "EventSystem").AddComponent<EventSystem>());
+            var profile = Child(assets, "DefaultPlayerProfile");
+            Set(profile.AddComponent<DefaultPlayerProfileHolder>(), "DefaultPlayerProfile", new MightyPlayerProfile());
+            Set(data, "m_defaultProfileData", profile);
+            Set(data, "m_DailyQuestList", Resources.Load<DailyQuestsHolder>("Data/DailyQuestsHolder"));
+            Set(data, "m_experiencePerLevelCsv", Csv("ExperiencePerLevel"));
+            Set(data, "m_gearVariables", Csv("GearVariables"));
+            Set(data, "m_playerWeaponsData", Csv("PlayerWeaponsData"));
+            Set(data, "m_gearStats", Csv("GearStats"));
+            Set(data, "m_enemyStats", Csv("EnemyStats"));
+            Set(data, "m_gearUpgrades", Csv("GearUpgrades"));
+            Set(data, "m_gearUpgradeCostsSC", Csv("GearUpgradeCostsSC"));
+            Set(data, "m_gearRankUpRecipes", Csv("GearRankUpRecipes"));
+            Set(data, "m_gearConversionToFuse", Csv("GearFusePointsConversion"));
+            Set(data, "m_gearFuseCosts", Csv("GearFuseCosts"));
+            Set(data, "m_gearFuseRequirements", Csv("GearFuseRequirements"));
+
+            // Saves.
+            var saves = Inactive("SaveManager");
+            Set(saves.AddComponent<SaveManager>(), "m_DontDestroyOnLoad", true);
+
+            // Tutorials.
+            var tutorials = Inactive("MightyTutorialManager");
+            Set(tutorials.AddComponent<MightyTutorialManager>(), "m_DontDestroyOnLoad", true);
+
+            // The main process with its camera and the shared audio.
+            var main = Inactive("MainProcess");
+            var process = main.AddComponent<MainProcess>();
+            Set(process, "m_DontDestroyOnLoad", true);
+            Set(process, "m_mainProcessCamera", Child(main, "MainProcessCamera").AddComponent<Camera>());
+            var audioObject = Child(main, "SharedAudio");
+            var audio = audioObject.AddComponent<SharedAudio>();
+            Set(audio, "m_soundPlayerSingle", Prefab(assets, "SoundPlayerSingle", typeof(AudioSource), typeof(SoundPlayerSingle)));
+            Set(audio, "m_soundPlayerRandom", Prefab(assets, "SoundPlayerRandom", typeof(AudioSource), typeof(SoundPlayerRandom)));
+            Set(audio, "m_audioMixer", new UnityEngine.Audio.AudioMixer { name = "Master" });
+            Set(process, "m_sharedAudio", audio);
+
+            // The scene is loaded: its objects wake in order.
+            globalData.SetActive(true);
+            saves.SetActive(true);
+            tutorials.SetActive(true);
+            main.SetActive(true);
+        }
+
+        static MightyFancyFadeOverlay FancyFade(GameObject parent)
+        {
+            var root = Child(parent, "FancyFade");
+            var fade = root.AddComponent<MightyFancyFadeOverlay>();
+            Set(fade, "m_worldFade", Child(root, "WorldFade"));
+            Set(fade, "m_circle", Child(root, "Circle"));
+            foreach (string text in new[] { "m_title", "m_subtitle", "m_tips", "m_downloadingLabel", "m_downloadingValue", "m_loadingLabel", "m_loadingValue" })
+                Set(fade, text, Child(root, text.Substring(2)).AddComponent<Text>());
+            Set(fade, "m_decal", Child(root, "Decal"));
+            var background = Child(root, "DecalBackground");
+            background.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = "DecalBackground" };
+            Set(fade, "m_decalBackground", background);
+            foreach (string curve in new[] { "m_circleAnimationCurve", "m_FadeInCurve", "m_fadeOutAlphaCurve", "m_fadeOutScaleCurve" })
+                Set(fade, curve, AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            return fade;
+        }
+
+        static GameObject Inactive(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            return go;
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        static GameObject Prefab(GameObject assets, string name, params System.Type[] components)
+        {
+            var go = Child(assets, name);
+            foreach (System.Type type in components) go.AddComponent(type);
+            return go;
+        }
+
+        static TextAsset Csv(string name)
+        {
+            return Resources.Load<TextAsset>("Data/CSV/" + name);
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (info != null) { info.SetValue(target, value); return; }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}

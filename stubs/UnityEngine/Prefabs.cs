@@ -1,0 +1,51 @@
+// Stand-in for the Unity engine's prefab assets: an asset read through JsonUtility (Resources.Load of a
+// .json ScriptableObject) may name a prefab where a GameObject field is, as
+// {"name": "...", "components": ["Namespace.Type", ...], "children": [ ...the same... ]}. The prefab is
+// built under an inactive holder kept across scene loads, so it never wakes or updates itself; an
+// Instantiate of it gives a live copy, as from a prefab asset.
+using System;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+    sealed class PrefabConverter : JsonConverter
+    {
+        static GameObject s_holder;
+
+        public override bool CanConvert(Type objectType) { return objectType == typeof(GameObject); }
+        public override bool CanWrite { get { return false; } }
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            if (reader.TokenType == JsonToken.Null) return null;
+            if (s_holder == null)
+            {
+                s_holder = new GameObject("(prefabs)");
+                s_holder.SetActive(false);
+                Object.DontDestroyOnLoad(s_holder);
+            }
+            return Build(JObject.Load(reader), s_holder.transform);
+        }
+
+        static GameObject Build(JObject description, Transform parent)
+        {
+            var go = new GameObject((string)description["name"] ?? "Prefab");
+            go.transform.SetParent(parent, false);
+            foreach (JToken component in description["components"] ?? new JArray())
+                go.AddComponent(TypeNamed((string)component));
+            foreach (JToken child in description["children"] ?? new JArray())
+                Build((JObject)child, go.transform);
+            return go;
+        }
+
+        static Type TypeNamed(string name)
+        {
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+            if (type == null) throw new ArgumentException("No component type named " + name);
+            return type;
+        }
+    }
+}
