@@ -1,0 +1,48 @@
+using System.IO;
+using Example;
+using Rendavio;
+using UnityEngine;
+using WelroLor;
+using Xunit;
+
+/// <summary>
+/// The start through MainProcess: boot scene 0 as the example builds it, run frames, and find the
+/// player's saves; a second boot on the same data folder reads them back.
+/// </summary>
+public class BootTests
+{
+    static void Boot(int frames)
+    {
+        BootScene.Build();
+        PlayerLoop.Run(frames);
+    }
+
+    static MightyPlayerProfile Profile { get { return SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile; } }
+
+    [Fact]
+    public void FirstBootWritesTheProfileSave()
+    {
+        string data = TestSetup.FreshPlayer();
+
+        Boot(5);
+
+        Assert.True(File.Exists(Path.Combine(data, "persistent", "PlayerProfile.sav")));
+        Assert.True(SingletonMonoBehaviour<SaveManager>.Instance.IsSaveExisting<MightyPlayerProfile>());
+        Assert.NotNull(SingletonMonoBehaviour<MightyGlobalData>.Instance.SettingsManager);
+    }
+
+    [Fact]
+    public void SecondBootReadsTheSavedProfile()
+    {
+        TestSetup.FreshPlayer();
+        Boot(5);
+        uint soft = Profile.Resources.SoftCurrency + 1234;
+        Profile.Resources.AddCurrency(MightyCurrencyType.Soft, 1234);
+        OnlineMainProcess.Instance.SaveProfile();
+
+        PlayerLoop.Reset();
+        Boot(5);
+
+        Assert.Equal(soft, Profile.Resources.SoftCurrency);
+    }
+}
