@@ -2,6 +2,7 @@ using System.Reflection;
 using Rendavio;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using WelroLor;
 
@@ -17,13 +18,19 @@ namespace Example
         /// <summary>Builds scene 0; the components wake as their objects are activated.</summary>
         public static void Build()
         {
+            // The build's scenes, in the order the game's scene index names them.
+            SceneManager.BuildScenes.Clear();
+            foreach (ScenesIndex scene in System.Enum.GetValues(typeof(ScenesIndex)))
+                if (scene != ScenesIndex.None) SceneManager.BuildScenes.Add(scene.ToString());
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            SceneManager.sceneLoaded += OnSceneLoaded;
+
             var assets = new GameObject("(assets)");
             assets.SetActive(false);
 
             // Global data: tables, fades, event system and the default profile prefab.
             var globalData = Inactive("MightyGlobalData");
             var data = globalData.AddComponent<MightyGlobalData>();
-            Set(data, "m_DontDestroyOnLoad", true);
             var fadeCanvas = Child(globalData, "FadeCanvas");
             Set(data, "m_fadeCanvas", fadeCanvas.AddComponent<Canvas>());
             var fadeOverlay = fadeCanvas.AddComponent<FadeOverlay>();
@@ -49,16 +56,15 @@ namespace Example
 
             // Saves.
             var saves = Inactive("SaveManager");
-            Set(saves.AddComponent<SaveManager>(), "m_DontDestroyOnLoad", true);
+            saves.AddComponent<SaveManager>();
 
             // Tutorials.
             var tutorials = Inactive("MightyTutorialManager");
-            Set(tutorials.AddComponent<MightyTutorialManager>(), "m_DontDestroyOnLoad", true);
+            tutorials.AddComponent<MightyTutorialManager>();
 
             // The main process with its camera and the shared audio.
             var main = Inactive("MainProcess");
             var process = main.AddComponent<MainProcess>();
-            Set(process, "m_DontDestroyOnLoad", true);
             Set(process, "m_mainProcessCamera", Child(main, "MainProcessCamera").AddComponent<Camera>());
             var audioObject = Child(main, "SharedAudio");
             var audio = audioObject.AddComponent<SharedAudio>();
@@ -72,6 +78,21 @@ namespace Example
             saves.SetActive(true);
             tutorials.SetActive(true);
             main.SetActive(true);
+        }
+
+        /// <summary>
+        /// Another scene is loaded: the Login scene's root object holds the login process; the other
+        /// scenes are not built here.
+        /// </summary>
+        static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            Debug.Log("Scene loaded: " + scene.name);
+            if (scene.buildIndex == (int)ScenesIndex.Login)
+            {
+                var login = new GameObject("Login");
+                SceneManager.MoveGameObjectToScene(login, scene);
+                login.AddComponent<MightyLogin>();
+            }
         }
 
         static MightyFancyFadeOverlay FancyFade(GameObject parent)

@@ -8,7 +8,8 @@ namespace Rendavio
     public delegate void OnSceneLoaded();
 
     /// <summary>
-    /// Loads a scene in the background, showing the progress (in percent) in a text while it loads,
+    /// Loads a scene in the background beside the loader's own scene, showing the progress (in
+    /// percent) in a text while it loads, makes it the active scene in place of the current one,
     /// then tells the watcher.
     /// </summary>
     public class LoadScene : MonoBehaviour
@@ -31,7 +32,7 @@ namespace Rendavio
                 progressionLabel.gameObject.SetActive(true);
             }
 
-            AsyncOperation operation = SceneManager.LoadSceneAsync(sceneToLoad);
+            AsyncOperation operation = SceneManager.LoadSceneAsync(sceneToLoad, LoadSceneMode.Additive);
 
             while (!operation.isDone)
             {
@@ -40,6 +41,14 @@ namespace Rendavio
             }
 
             SetProgression(progressionText, 1.0f);
+
+            // The loaded scene becomes the active one and the scene it replaces is unloaded, but
+            // this loader's own scene stays loaded under every other.
+            SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(sceneToLoad));
+            if (currentScene != gameObject.scene.buildIndex)
+            {
+                yield return SceneManager.UnloadSceneAsync(currentScene);
+            }
 
             if (progressionLabel != null)
             {

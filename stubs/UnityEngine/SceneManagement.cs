@@ -55,6 +55,7 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneByBuildIndex(int index) { return new Scene(index); }
         public static Scene GetSceneByName(string name) { return new Scene(s_names.IndexOf(name)); }
         public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; s_activeIndex = scene.buildIndex; return true; }
+        public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.transform.root.gameObject.m_scene = scene.buildIndex; }
 
         public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName) { LoadScene(IndexOf(sceneName), LoadSceneMode.Single); }

@@ -1,0 +1,71 @@
+namespace WelroLor
+{
+	using Rendavio;
+	using Rendavio.Online;
+	using Rendavio.Online.Guild;
+	using UnityEngine;
+
+	/// <summary>
+	/// Login scene state: the silent login MainProcess loads after boot. It reads the login options
+	/// ("Login.conf", defaults when there is none) into the online configuration, starts the online
+	/// services and analytics, connects in the options' mode, then hands on to
+	/// MainProcess.LoadStartingScene whether the connection succeeded or not (offline play).
+	/// </summary>
+	public sealed class MightyLogin : MonoBehaviourExtended
+	{
+		private ConnectionCb m_connection;
+
+		private void Start()
+		{
+			LoginOption loginOption = new LoginOption();
+			SingletonMonoBehaviour<SaveManager>.Instance.loadSavable(loginOption);
+			ApplyOnlineOption(loginOption.OnlineOption);
+
+			// The services start on first access; analytics takes its event client from them.
+			GuildService guildService = OnlineMainProcess.GuildService;
+			MightyTrackingManager.Init();
+
+			m_connection = new ConnectionCb();
+			m_connection.InitializeShop = SingletonMonoBehaviour<MightyGlobalData>.Instance.ShopManager.RequestIAPInitialization;
+			m_connection.Then += OnConnected;
+			m_connection.Except += OnConnectionFailed;
+			guildService.Connect(m_connection, OnlineConfiguration.ConnectionMode);
+		}
+
+		private static void ApplyOnlineOption(OnlineOption option)
+		{
+			OnlineConfiguration.IsOffline = !option.Online;
+			OnlineConfiguration.ConnectionMode = (OnlineConfiguration.ConnectionModeType)option.ConnectionMode;
+			OnlineConfiguration.LogRequest = option.LogRequest;
+			OnlineConfiguration.UbiserviceDebugProfileIndex = option.UbiserviceDebugProfileIndex;
+			OnlineConfiguration.IsUsingProxy = option.IsUsingProxy;
+			OnlineConfiguration.ProxyName = option.ProxyName;
+			OnlineConfiguration.IsUsingHouston = option.IsUsingHouston;
+			OnlineConfiguration.IsUsingUbiServices = option.IsUsingUbiservices;
+			OnlineConfiguration.IsUsingRendezVous = option.IsUsingRendezVous;
+
+			OnlineMainProcess online = OnlineMainProcess.Instance;
+			online.IsUsingHouston = option.IsUsingHouston;
+			online.IsUsingUbiServices = option.IsUsingUbiservices;
+			online.IsUsingRendezVous = option.IsUsingRendezVous;
+		}
+
+		private void OnConnected()
+		{
+			OnlineMainProcess.Instance.IsOnline = true;
+			OnlineMainProcess.Instance.IsFullyInitialized = true;
+
+			MainProcess mainProcess = SingletonMonoBehaviour<MainProcess>.Instance;
+			mainProcess.NoticeOnlineInitializationComplete();
+			mainProcess.LoadStartingScene();
+		}
+
+		private void OnConnectionFailed()
+		{
+			OnlineMainProcess.Instance.IsOnline = false;
+			Debug.Log("Login: playing offline (" + m_connection.FailedValue + ").");
+
+			SingletonMonoBehaviour<MainProcess>.Instance.LoadStartingScene();
+		}
+	}
+}
