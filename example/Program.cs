@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Example
 {
@@ -14,9 +17,12 @@ namespace Example
         public static int Main(string[] args)
         {
             int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
+            string data = Application.persistentDataPath;
+            Console.WriteLine("Game data in " + data + " (" + Directory.GetFiles(data).Length + " files before the start)");
             BootScene.Build();
             int ran = PlayerLoop.Run(frames);
-            Console.WriteLine("Ran " + ran + " frames, " + Time.time.ToString("0.00") + " s of game time.");
+            Console.WriteLine("Ran " + ran + " frames, " + Time.time.ToString("0.00") + " s of game time; active scene: " + SceneManager.GetActiveScene().name);
+            Console.WriteLine("Game data: " + string.Join(", ", Directory.GetFiles(data).Select(Path.GetFileName).OrderBy(f => f)));
             return 0;
         }
     }
