@@ -2,6 +2,7 @@ using System.IO;
 using Example;
 using Rendavio;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using WelroLor;
 using Xunit;
 
@@ -44,5 +45,19 @@ public class BootTests
         Boot(5);
 
         Assert.Equal(soft, Profile.Resources.SoftCurrency);
+    }
+
+    [Fact]
+    public void NewPlayerGoesThroughTheSilentLoginToTheFirstTutorialDungeon()
+    {
+        TestSetup.FreshPlayer();
+
+        Boot(90);
+
+        Assert.Equal((int)ScenesIndex.Loading, SceneManager.GetActiveScene().buildIndex);
+        Assert.Equal(ScenesIndex.Loading, SingletonMonoBehaviour<MainProcess>.Instance.CurrentSceneIndex);
+        Assert.Equal(GameModes.Tutorial, SingletonMonoBehaviour<MightyGlobalData>.Instance.CurrentLevelDesc.GameMode);
+        Assert.False(OnlineMainProcess.Instance.IsOnline);
+        Assert.True(MightyTrackingManager.Initialized);
     }
 }

@@ -55,7 +55,17 @@ namespace UnityEngine
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod) { return false; }
 
-        internal static void Log(string condition, string stackTrace, LogType type) { logMessageReceived?.Invoke(condition, stackTrace, type); }
+        static bool s_logging;
+
+        /// <summary>Tells the log listeners; like the engine, one that throws is reported on the console and does not stop the caller.</summary>
+        internal static void Log(string condition, string stackTrace, LogType type)
+        {
+            if (s_logging || logMessageReceived == null) return;
+            s_logging = true;
+            try { logMessageReceived(condition, stackTrace, type); }
+            catch (Exception e) { Console.Error.WriteLine("Exception in a log listener: " + e); }
+            finally { s_logging = false; }
+        }
     }
 
     public class UnityException : Exception

@@ -263,7 +263,7 @@ namespace UnityEngine
         /// <summary>Destroys every object and sets the clocks back, as a fresh start of the player.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in GameObject.s_all.ToArray()) if (go.transform.parent == null) go.DestroyNow();
+            foreach (GameObject go in GameObject.s_all.ToArray().Reverse()) if (go.transform.parent == null && !go.m_destroyed) go.DestroyNow();
             foreach (ScriptableObject so in ScriptableObject.s_live.ToArray()) so.DestroyNow();
             s_coroutines.Clear();
             s_invokes.Clear();
