@@ -11,7 +11,9 @@ namespace Example
     /// <summary>
     /// The engine's part of loading build scene 0: its root objects with the project's components,
     /// and the serialized references the scene file would set (private fields set by reflection, as the
-    /// engine's deserialisation does). Prefabs the scene points at are blank placeholders kept inactive.
+    /// engine's deserialisation does). Prefabs the scene points at are placeholders kept inactive, and
+    /// assets come from src/Resources. Scene 0 stays loaded under the scenes the game loads beside it;
+    /// of those, only the Login scene's root is built here.
     /// </summary>
     public static class BootScene
     {
