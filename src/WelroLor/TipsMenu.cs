@@ -23,6 +23,10 @@ namespace WelroLor
 
         public void OnNextButtonClicked()
         {
+            if (m_tips.Length == 0)
+            {
+                return;
+            }
             m_tipIndex = (m_tipIndex + 1) % m_tips.Length;
             RefreshTip();
         }

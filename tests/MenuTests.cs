@@ -1,0 +1,237 @@
+using System.Linq;
+using System.Reflection;
+using Rendavio;
+using UnityEngine;
+using UnityEngine.UI;
+using WelroLor;
+using Xunit;
+
+[Collection("Engine")]
+public class MenuTests
+{
+    // A field the scene sets on the component (the engine's part).
+    static void Set(object target, string field, object value)
+    {
+        FieldInfo info = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+        Assert.NotNull(info);
+        info.SetValue(target, value);
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    // The menu system of the menu scene, without the scene parts its Awake goes on to wire (player,
+    // animators, fades): as in the engine, Awake stops, logged, at the first missing part, after the
+    // instance has registered itself. No frame is run with it.
+    static MightyMenuSystem MenuSystemWithoutSceneParts()
+    {
+        return new GameObject("MenuSystem").AddComponent<MightyMenuSystem>();
+    }
+
+    [Fact]
+    public void GuildMenuRegistersStartsHiddenShowsOnePageAndFindsAPageByType()
+    {
+        TestSetup.FreshPlayer();
+        MightyMenuSystem menuSystem = MenuSystemWithoutSceneParts();
+        var guild = new GameObject("Guild");
+        GameObject landing = Child(guild, "Landing");
+        landing.AddComponent<GuildDefaultPage>();
+        GameObject details = Child(guild, "Details");
+        details.AddComponent<GuildBaseMenu>();
+        GameObject popup = Child(guild, "Popup");
+        popup.AddComponent<GuildMessagePopup>();
+
+        GuildMenu menu = guild.AddComponent<GuildMenu>();
+
+        Assert.Same(menu, menuSystem.GuildMenu);
+        Assert.False(landing.activeSelf || details.activeSelf || popup.activeSelf);
+
+        menu.ShowMenu(typeof(GuildBaseMenu));
+        Assert.True(details.activeSelf);
+        Assert.False(landing.activeSelf || popup.activeSelf);
+
+        Assert.Same(popup, menu.GetPage<GuildMessagePopup>());
+        Assert.Null(menu.GetPage<TipsMenu>());
+    }
+
+    [Fact]
+    public void GuildMenuShowsItsLandingPageForNoTypeAndNoPageForATypeNoPageCarries()
+    {
+        TestSetup.FreshPlayer();
+        MenuSystemWithoutSceneParts();
+        var guild = new GameObject("Guild");
+        GameObject landing = Child(guild, "Landing");
+        landing.AddComponent<GuildDefaultPage>();
+        GameObject details = Child(guild, "Details");
+        details.AddComponent<GuildBaseMenu>();
+        GuildMenu menu = guild.AddComponent<GuildMenu>();
+
+        menu.ShowMenu(typeof(GuildBaseMenu));
+        menu.ShowMenu(null);
+        Assert.True(landing.activeSelf);
+        Assert.False(details.activeSelf);
+
+        menu.ShowMenu(typeof(TipsMenu));
+        Assert.False(landing.activeSelf || details.activeSelf);
+    }
+
+    static GuildMessagePopup MessagePopupUnder(GameObject canvas, out Text title, out Text message, out GameObject cancelButton)
+    {
+        GameObject popupObject = Child(canvas, "MessagePopup");
+        popupObject.SetActive(false);
+        var popup = popupObject.AddComponent<GuildMessagePopup>();
+        title = Child(popupObject, "Title").AddComponent<Text>();
+        message = Child(popupObject, "Message").AddComponent<Text>();
+        cancelButton = Child(popupObject, "Cancel");
+        Set(popup, "m_titleText", title);
+        Set(popup, "m_messageText", message);
+        Set(popup, "m_cancelButton", cancelButton);
+        return popup;
+    }
+
+    [Fact]
+    public void GuildMessagePopupShowsTheMessageAndItsOkCallsBackOnceHidden()
+    {
+        TestSetup.FreshPlayer();
+        var canvas = new GameObject("MenuUI");
+        GuildMessagePopup popup = MessagePopupUnder(canvas, out Text title, out Text message, out GameObject cancelButton);
+
+        bool? hiddenWhenCalledBack = null;
+        GuildMessagePopup.Show(canvas, "Disband", "Are you sure?", GuildMessagePopup.EButtons.OkCancel,
+            () => hiddenWhenCalledBack = !popup.gameObject.activeSelf);
+
+        Assert.True(popup.gameObject.activeSelf);
+        Assert.Equal("Disband", title.text);
+        Assert.Equal("Are you sure?", message.text);
+        Assert.True(cancelButton.activeSelf);
+
+        popup.OnOkClicked();
+        Assert.True(hiddenWhenCalledBack);
+        Assert.False(popup.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void GuildMessagePopupCancelClosesWithoutCallingBackAndAnOkOnlyPopupHasNoCancel()
+    {
+        TestSetup.FreshPlayer();
+        var canvas = new GameObject("MenuUI");
+        GuildMessagePopup popup = MessagePopupUnder(canvas, out _, out _, out GameObject cancelButton);
+
+        int calls = 0;
+        GuildMessagePopup.Show(canvas, "Disband", "Are you sure?", GuildMessagePopup.EButtons.OkCancel, () => calls++);
+        popup.OnCancelClicked();
+        Assert.False(popup.gameObject.activeSelf);
+
+        // The callback of a cancelled popup does not outlive it.
+        GuildMessagePopup.Show(canvas, "Create", "A guild needs a name.", GuildMessagePopup.EButtons.Ok, null);
+        Assert.False(cancelButton.activeSelf);
+        popup.OnOkClicked();
+        Assert.Equal(0, calls);
+    }
+
+    static TipsMenu TipsPage(out Text tipText, params string[] tips)
+    {
+        var page = new GameObject("Tips");
+        page.SetActive(false);
+        TipsMenu menu = page.AddComponent<TipsMenu>();
+        tipText = Child(page, "Tip").AddComponent<Text>();
+        Set(menu, "m_tipText", tipText);
+        Set(menu, "m_tips", tips);
+        return menu;
+    }
+
+    [Fact]
+    public void TipsMenuShowsFromTheFirstTipAndNextWrapsAfterTheLast()
+    {
+        TestSetup.FreshPlayer();
+        TipsMenu menu = TipsPage(out Text tipText, "Dodge", "Block", "Parry");
+
+        menu.ShowTips();
+        Assert.True(menu.gameObject.activeSelf);
+        Assert.Equal("Dodge", tipText.text);
+
+        menu.OnNextButtonClicked();
+        menu.OnNextButtonClicked();
+        Assert.Equal("Parry", tipText.text);
+        menu.OnNextButtonClicked();
+        Assert.Equal("Dodge", tipText.text);
+
+        menu.OnNextButtonClicked();
+        menu.OnCloseButtonClicked();
+        Assert.False(menu.gameObject.activeSelf);
+        menu.ShowTips();
+        Assert.Equal("Dodge", tipText.text);
+    }
+
+    [Fact]
+    public void TipsMenuWithoutTipsShowsNothingAndNextStaysOnNothing()
+    {
+        TestSetup.FreshPlayer();
+        TipsMenu menu = TipsPage(out Text tipText);
+
+        menu.ShowTips();
+        menu.OnNextButtonClicked();
+        Assert.Equal(string.Empty, tipText.text);
+    }
+
+    [Fact]
+    public void StateExitNotifierCallsItsOwnerEachTimeTheAnimatorLeavesItsState()
+    {
+        TestSetup.FreshPlayer();
+        var leavingEvent = ScriptableObject.CreateInstance<StateExitNotifier>();
+        Set(leavingEvent, "m_stateName", "Event");
+        var controller = new RuntimeAnimatorController();
+        controller.states.Add(new RuntimeAnimatorController.State { name = "Event", behaviours = { leavingEvent } });
+        controller.states.Add(new RuntimeAnimatorController.State { name = "Home" });
+        controller.transitions.Add(new RuntimeAnimatorController.Transition { from = "Event", to = "Home", trigger = "Home" });
+        controller.transitions.Add(new RuntimeAnimatorController.Transition { from = "Home", to = "Event", trigger = "Event" });
+        var animator = new GameObject("MenuAnimator").AddComponent<Animator>();
+        animator.runtimeAnimatorController = controller;
+
+        // As the menu system does: the animator's own notifier, found by the state it names.
+        StateExitNotifier notifier = animator.GetBehaviours<StateExitNotifier>().Single(n => n.StateName == "Event");
+        int exits = 0;
+        notifier.StateFct = () => exits++;
+
+        PlayerLoop.RunFrame();
+        Assert.Equal(0, exits);
+        animator.SetTrigger("Home");
+        PlayerLoop.RunFrame();
+        Assert.Equal(1, exits);
+        animator.SetTrigger("Event");
+        PlayerLoop.RunFrame();
+        animator.SetTrigger("Home");
+        PlayerLoop.RunFrame();
+        Assert.Equal(2, exits);
+    }
+
+    [Fact]
+    public void CastleScreenRectangleHoldsTheNearFaceOfItsMeshAsTheMainCameraSeesIt()
+    {
+        TestSetup.FreshPlayer();
+        var cameraObject = new GameObject("Main Camera");
+        cameraObject.tag = "MainCamera";
+        Camera camera = cameraObject.AddComponent<Camera>();
+
+        // A 2x2x2 castle 10 units in front of the camera; Awake wants its canvas anchors as children 0 and 1.
+        var castleObject = new GameObject("Castle");
+        castleObject.transform.position = new Vector3(0f, 0f, 10f);
+        Child(castleObject, "CastleCanvas");
+        Child(castleObject, "QuestSelectionCanvas");
+        castleObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(2f, 2f, 2f)) };
+        MenuCastle castle = castleObject.AddComponent<MenuCastleStory>();
+
+        castle.GetTransform2D(out Vector2 cornerMin, out Vector2 cornerMax);
+
+        // The face nearest the camera (z = 9) is the widest on screen and bounds the rectangle on every side.
+        Vector3 nearCorner = camera.WorldToViewportPoint(new Vector3(1f, 1f, 9f));
+        Assert.Equal(nearCorner.x, cornerMax.x, 4);
+        Assert.Equal(nearCorner.y, cornerMax.y, 4);
+        Assert.Equal(1f - nearCorner.x, cornerMin.x, 4);
+        Assert.Equal(1f - nearCorner.y, cornerMin.y, 4);
+    }
+}
