@@ -234,4 +234,85 @@ public class MenuTests
         Assert.Equal(1f - nearCorner.x, cornerMin.x, 4);
         Assert.Equal(1f - nearCorner.y, cornerMin.y, 4);
     }
+
+    // The energy popup of the menu scene, hidden, with the parts its set-up fills in.
+    static EnergyPopup EnergyPopupOf(MightyMenuSystem menuSystem, out Text title)
+    {
+        GameObject popupObject = Child(menuSystem.gameObject, "EnergyPopup");
+        popupObject.SetActive(false);
+        EnergyPopup popup = popupObject.AddComponent<EnergyPopup>();
+        title = Child(popupObject, "Title").AddComponent<Text>();
+        Set(popup, "m_title", title);
+        Set(popup, "m_bodyText", Child(popupObject, "Body").AddComponent<Text>());
+        GameObject purchase = Child(popupObject, "Purchase");
+        Set(popup, "m_purchaseButton", purchase.AddComponent<Button>());
+        Set(popup, "m_purchaseButtonText", Child(purchase, "Cost").AddComponent<Text>());
+        GameObject rewards = Child(popupObject, "Rewards");
+        Set(popup, "m_rewardContainer", rewards);
+        Set(popup, "m_reward1", new EnergyPopup.RewardDisplay { Value = Child(rewards, "Energy").AddComponent<Text>() });
+        Set(popup, "m_reward2", new EnergyPopup.RewardDisplay { Value = Child(rewards, "RaidTickets").AddComponent<Text>() });
+        Set(menuSystem, "m_energyPopup", popup);
+        return popup;
+    }
+
+    // The briefing of the menu scene: its visual's texts, buttons and objective stars.
+    static MenuStoryQuestBriefing StoryQuestBriefing()
+    {
+        var briefingObject = new GameObject("QuestBriefing");
+        MenuStoryQuestBriefing briefing = briefingObject.AddComponent<MenuStoryQuestBriefing>();
+        MenuQuestBriefingVisual visual = briefingObject.GetComponent<MenuQuestBriefingVisual>();
+        Set(visual, "m_playButton", Child(briefingObject, "Play").AddComponent<Button>());
+        Set(visual, "m_prevDungeonButton", Child(briefingObject, "Previous").AddComponent<Button>());
+        Set(visual, "m_nextDungeonButton", Child(briefingObject, "Next").AddComponent<Button>());
+        Set(visual, "m_questName", Child(briefingObject, "Name").AddComponent<Text>());
+        Set(visual, "m_questDescription", Child(briefingObject, "Description").AddComponent<Text>());
+        Set(visual, "m_energyCost", Child(briefingObject, "EnergyCost").AddComponent<Text>());
+        GameObject objectives = Child(briefingObject, "Objectives");
+        objectives.AddComponent<CanvasGroup>();
+        for (int star = 0; star < 3; ++star)
+        {
+            GameObject button = Child(objectives, "Objective" + star);
+            button.AddComponent<Image>();
+            button.AddComponent<Button>();
+        }
+        Set(visual, "m_objectives", objectives.AddComponent<MenuStoryQuestObjectives>());
+        briefing.Initialize();
+        return briefing;
+    }
+
+    [Fact]
+    public void QuestBriefingStartWithTooLittleEnergyOpensTheEnergyPopupInsteadOfStarting()
+    {
+        TestSetup.FreshPlayer();
+        MightyPlayerProfile profile = GameDataBoot.GlobalData.PlayerProfile;
+        Gear sword = GearGenerator.GenerateNewGear(0.5f, 3, 1, GearType.OneHandSword, "Stuff_OneHandSword_Fire", GearElement.Fire);
+        profile.Stash.AddStuffToStash(sword);
+        profile.Stash.EquipStuff(sword);
+        MightyMenuSystem menuSystem = MenuSystemWithoutSceneParts();
+        EnergyPopup energyPopup = EnergyPopupOf(menuSystem, out Text energyTitle);
+        var quest = ScriptableObject.CreateInstance<QuestData>();
+        for (int difficulty = 0; difficulty < quest.DifficultiesData.Length; ++difficulty)
+            quest.DifficultiesData[difficulty] = new QuestDifficultyData { EnergyCost = 6 };
+        var castle = ScriptableObject.CreateInstance<CastleData>();
+        castle.Guid = "castle.forest";
+        castle.Quests.Add(quest);
+        // The player's story progression, as the profile's save data holds it, has reached the castle.
+        var saved = (PlayerProfileData)profile.GetSavableObject();
+        var reached = new MightyStoryCastleProgressionData(castle.Guid);
+        for (byte difficulty = 0; difficulty < (byte)StoryCastleDifficulty.COUNT; ++difficulty)
+            reached.m_CastleDifficultyProgressionData.Add(difficulty, new MightyStoryCastleDifficultyProgressionData());
+        saved.m_storyProgressionData.m_CastleProgressionData.Add(castle.Guid, reached);
+        MenuStoryQuestBriefing briefing = StoryQuestBriefing();
+        briefing.Refresh(castle, 0, StoryCastleDifficulty.NORMAL);
+
+        EnergyManager energy = profile.Energy;
+        energy.RequestConsumeEnergy(energy.CurrentEnergy - 5, null, e => Assert.Fail(e.ToString()));
+        Assert.Equal(5, energy.CurrentEnergy);
+
+        briefing.PlayButton.onClick.Invoke();
+
+        Assert.True(energyPopup.gameObject.activeSelf);
+        Assert.Equal("Out of energy!", energyTitle.text);
+        Assert.Equal(5, energy.CurrentEnergy);
+    }
 }
