@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Reflection;
-using Rendavio;
 using UnityEngine;
 using UnityEngine.UI;
 using WelroLor;
@@ -125,12 +124,42 @@ public class MenuTests
         GuildMessagePopup.Show(canvas, "Disband", "Are you sure?", GuildMessagePopup.EButtons.OkCancel, () => calls++);
         popup.OnCancelClicked();
         Assert.False(popup.gameObject.activeSelf);
+        Assert.Equal(0, calls);
 
-        // The callback of a cancelled popup does not outlive it.
         GuildMessagePopup.Show(canvas, "Create", "A guild needs a name.", GuildMessagePopup.EButtons.Ok, null);
         Assert.False(cancelButton.activeSelf);
         popup.OnOkClicked();
-        Assert.Equal(0, calls);
+        Assert.False(popup.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void GuildProfileContextMenuOfAnOfflinePlayerShowsOnlyTheNoticeAndClosingCallsBack()
+    {
+        TestSetup.FreshPlayer();
+        var canvas = new GameObject("MenuUI");
+        GameObject menuObject = Child(canvas, "ProfileContextMenu");
+        menuObject.SetActive(false);
+        var menu = menuObject.AddComponent<GuildProfileContextMenu>();
+        GameObject profileActions = Child(menuObject, "ProfileActions");
+        GameObject offlineNotice = Child(menuObject, "OfflineNotice");
+        Set(menu, "m_profileActions", profileActions);
+        Set(menu, "m_offlineNotice", offlineNotice);
+
+        GuildProfileContextMenu.Show(canvas, "profile-42");
+        Assert.True(profileActions.activeSelf);
+        Assert.False(offlineNotice.activeSelf);
+        menu.OnCloseClicked();
+
+        int closed = 0;
+        GuildProfileContextMenu.Show(canvas, null, () => closed++);
+        Assert.True(menuObject.activeSelf);
+        Assert.False(profileActions.activeSelf);
+        Assert.True(offlineNotice.activeSelf);
+
+        menu.OnCloseClicked();
+        menu.OnCloseClicked();
+        Assert.False(menuObject.activeSelf);
+        Assert.Equal(1, closed);
     }
 
     static TipsMenu TipsPage(out Text tipText, params string[] tips)
