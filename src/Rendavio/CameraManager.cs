@@ -114,6 +114,8 @@ namespace Rendavio
             }
 
             m_cameraMen[m_currentCameraMan].ManualUpdate(m_linkedEntity, ref m_position, ref m_target);
+            // The running effects set this frame's offset; with none left the camera is back in place.
+            m_transformationOffset = Vector3.zero;
             m_cameraEffects.UpdateCameraEffects();
 
             ApplyTransform();

@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using Rendavio.Online;
+using UnityEngine;
+using Xunit;
+
+public class AsyncTests
+{
+    /// <summary>
+    /// The manager lives for the whole process and builds its DontDestroyOnLoad object once; the fresh
+    /// player of an earlier test destroyed that object, so it is set up again as at start.
+    /// </summary>
+    static void FreshPlayerWithAsyncManager()
+    {
+        TestSetup.FreshPlayer();
+        AsyncManager manager = AsyncManager.Instance;
+        if (manager.GameObject == null)
+        {
+            typeof(AsyncManager).GetProperty("GameObject").SetValue(manager, new GameObject("AsyncManager"));
+            typeof(AsyncManager).GetProperty("Script").SetValue(manager, manager.RegisterUpdateable(manager));
+        }
+    }
+
+    static void RunFrames(int count)
+    {
+        for (int i = 0; i < count; ++i)
+            PlayerLoop.RunFrame();
+    }
+
+    [Fact]
+    public void AValueRunsThenAtOnceAndItsMainThreadCallbacksOnALaterFrame()
+    {
+        FreshPlayerWithAsyncManager();
+        var calls = new List<string>();
+        var value = new AsyncValue<int>();
+        value.Then += () => calls.Add("then " + value.Value);
+        value.MainThreadThen += () => calls.Add("main");
+        value.Finally += () => calls.Add("finally");
+        value.Except += () => calls.Add("except");
+
+        value.Value = 3;
+        Assert.Equal(new[] { "then 3" }, calls);
+        Assert.Contains(value.LogPrefix, AsyncManager.Instance.TasksInProgress);
+
+        value.FailedValue = "too late";
+        RunFrames(3);
+
+        Assert.Equal(new[] { "then 3", "main", "finally" }, calls);
+        Assert.DoesNotContain(value.LogPrefix, AsyncManager.Instance.TasksInProgress);
+    }
+
+    [Fact]
+    public void AFailureRunsExceptAtOnceAndMainThreadExceptOnALaterFrame()
+    {
+        FreshPlayerWithAsyncManager();
+        var calls = new List<string>();
+        var task = new Async();
+        task.Except += () => calls.Add("except " + task.FailedValue);
+        task.MainThreadExcept += () => calls.Add("main except");
+        task.MainThreadThen += () => calls.Add("main then");
+
+        task.FailedValue = "404";
+        Assert.Equal(new[] { "except 404" }, calls);
+        RunFrames(3);
+
+        Assert.Equal(new[] { "except 404", "main except" }, calls);
+        Assert.True(task.IsFailed);
+    }
+
+    [Fact]
+    public void WaitAllCompletesOnceEveryPendingFutureHasSucceeded()
+    {
+        FreshPlayerWithAsyncManager();
+        var first = new AsyncValue<string>();
+        var second = new AsyncValue<string>();
+        var done = new AsyncValue<string> { Value = "already" };
+        var counter = new AsyncCounter().WaitAll(first, second, done, null);
+        bool completed = false;
+        counter.Then += () => completed = true;
+
+        first.Value = "a";
+        RunFrames(3);
+        Assert.False(completed);
+        Assert.Equal(1, counter.Counter);
+
+        second.Value = "b";
+        RunFrames(3);
+        Assert.True(completed);
+        Assert.Equal(2, counter.EmitValue);
+    }
+
+    [Fact]
+    public void WaitAllFailsWithTheFirstFailure()
+    {
+        FreshPlayerWithAsyncManager();
+        var ok = new AsyncValue<int>();
+        var failing = new AsyncValue<int>();
+        var counter = new AsyncCounter().WaitAll(ok, failing);
+        object failure = null;
+        counter.Except += () => failure = counter.FailedValue;
+
+        failing.FailedValue = "timeout";
+        ok.Value = 1;
+        RunFrames(3);
+
+        Assert.Equal("timeout", failure);
+        Assert.True(counter.IsFailed);
+    }
+
+    [Fact]
+    public void WaitAllOfFinishedFuturesCompletesAtOnce()
+    {
+        FreshPlayerWithAsyncManager();
+        var done = new AsyncValue<int> { Value = 1 };
+
+        AsyncCounter counter = new AsyncCounter().WaitAll(done);
+
+        Assert.True(counter.Triggered);
+        Assert.False(counter.IsFailed);
+    }
+}
