@@ -80,4 +80,32 @@ public class UIWidgetTests
 
         Assert.Contains("no IAnimationEventListener found on Deaf", Assert.Single(errors));
     }
+
+    [Fact]
+    public void ACardIsScaledEvenlyToItsSlotsHeight()
+    {
+        TestSetup.FreshPlayer();
+        var slot = new GameObject("Slot").AddComponent<RectTransform>();
+        slot.sizeDelta = new Vector2(100f, 600f);
+        var card = new GameObject("Card").AddComponent<RectTransform>();
+        card.sizeDelta = new Vector2(150f, 200f);
+
+        UITools.FitToParentHomothetically(card.gameObject, slot.gameObject);
+
+        Assert.Equal(new Vector3(3f, 3f, 3f), card.localScale);
+    }
+
+    [Fact]
+    public void ADeepChildIsFoundByNameAtAnyDepth()
+    {
+        TestSetup.FreshPlayer();
+        var body = new GameObject("Body").transform;
+        var spine = new GameObject("Spine").transform;
+        var hand = new GameObject("Hand").transform;
+        spine.SetParent(body);
+        hand.SetParent(spine);
+
+        Assert.Same(hand, body.FindDeepChild("Hand"));
+        Assert.Null(body.FindDeepChild("Tail"));
+    }
 }
