@@ -141,4 +141,18 @@ public class RoomGenerationTests
 
         Assert.Equal(Enumerable.Range(0, 8).Select(i => (Orientation)i), seen.OrderBy(o => o));
     }
+
+    [Fact]
+    public void AnEditorCellIsSelectedOnceWhicheverIndexNamesIt()
+    {
+        TestSetup.FreshPlayer();
+        var selection = new CellSelectionModel();
+
+        Assert.True(selection.Select(new IntVector2(2, 3)));
+        Assert.False(selection.Select(new IntVector2(2, 3)));
+        selection.Switch(new IntVector2(2, 3));
+        Assert.False(selection.HasSelection());
+        selection.Switch(new IntVector2(1, 1));
+        Assert.True(selection.IsSelected(IntVector2.One));
+    }
 }
