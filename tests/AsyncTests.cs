@@ -5,21 +5,6 @@ using Xunit;
 
 public class AsyncTests
 {
-    /// <summary>
-    /// The manager lives for the whole process and builds its DontDestroyOnLoad object once; the fresh
-    /// player of an earlier test destroyed that object, so it is set up again as at start.
-    /// </summary>
-    static void FreshPlayerWithAsyncManager()
-    {
-        TestSetup.FreshPlayer();
-        AsyncManager manager = AsyncManager.Instance;
-        if (manager.GameObject == null)
-        {
-            typeof(AsyncManager).GetProperty("GameObject").SetValue(manager, new GameObject("AsyncManager"));
-            typeof(AsyncManager).GetProperty("Script").SetValue(manager, manager.RegisterUpdateable(manager));
-        }
-    }
-
     static void RunFrames(int count)
     {
         for (int i = 0; i < count; ++i)
@@ -29,7 +14,7 @@ public class AsyncTests
     [Fact]
     public void AValueRunsThenAtOnceAndItsMainThreadCallbacksOnALaterFrame()
     {
-        FreshPlayerWithAsyncManager();
+        TestSetup.FreshPlayer();
         var calls = new List<string>();
         var value = new AsyncValue<int>();
         value.Then += () => calls.Add("then " + value.Value);
@@ -51,7 +36,7 @@ public class AsyncTests
     [Fact]
     public void AFailureRunsExceptAtOnceAndMainThreadExceptOnALaterFrame()
     {
-        FreshPlayerWithAsyncManager();
+        TestSetup.FreshPlayer();
         var calls = new List<string>();
         var task = new Async();
         task.Except += () => calls.Add("except " + task.FailedValue);
@@ -69,7 +54,7 @@ public class AsyncTests
     [Fact]
     public void WaitAllCompletesOnceEveryPendingFutureHasSucceeded()
     {
-        FreshPlayerWithAsyncManager();
+        TestSetup.FreshPlayer();
         var first = new AsyncValue<string>();
         var second = new AsyncValue<string>();
         var done = new AsyncValue<string> { Value = "already" };
@@ -91,7 +76,7 @@ public class AsyncTests
     [Fact]
     public void WaitAllFailsWithTheFirstFailure()
     {
-        FreshPlayerWithAsyncManager();
+        TestSetup.FreshPlayer();
         var ok = new AsyncValue<int>();
         var failing = new AsyncValue<int>();
         var counter = new AsyncCounter().WaitAll(ok, failing);
@@ -109,7 +94,7 @@ public class AsyncTests
     [Fact]
     public void WaitAllOfFinishedFuturesCompletesAtOnce()
     {
-        FreshPlayerWithAsyncManager();
+        TestSetup.FreshPlayer();
         var done = new AsyncValue<int> { Value = 1 };
 
         AsyncCounter counter = new AsyncCounter().WaitAll(done);
