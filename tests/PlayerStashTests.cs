@@ -45,6 +45,7 @@ public class PlayerStashTests
     {
         TestSetup.FreshPlayer();
         MightyPlayerProfile profile = GameDataBoot.GlobalData.PlayerProfile;
+        profile.SetupDefaultStash();
         MightyPlayerStash stash = profile.Stash;
         Gear fireSword = GearGenerator.GenerateNewGear(0.5f, 3, 0, GearType.OneHandSword, "Stuff_OneHandSword_Fire", GearElement.Fire);
         Gear chest = Chest(0);
@@ -67,6 +68,7 @@ public class PlayerStashTests
         // A preset of an undiscovered element is refused.
         Assert.False(profile.HasDiscoveredElement(GearElement.Fire));
         Assert.False(stash.SetEquipmentPreset(GearElement.Fire));
+        Assert.True(stash.SetEquipmentPreset(GearElement.Neutral));
         Assert.Equal(GearElement.Neutral, stash.EquipmentPreset);
 
         // A pet is equipped in the active preset only.
