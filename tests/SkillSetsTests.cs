@@ -1,0 +1,50 @@
+using System;
+using UnityEngine;
+using WelroLor;
+using Xunit;
+
+[Collection("GameData")]
+public class SkillSetsTests
+{
+    [Fact]
+    public void TheActivePresetsSkillsAreEquippedAndSavedAsTheirIds()
+    {
+        TestSetup.FreshPlayer();
+        MightyPlayerProfile profile = GameDataBoot.GlobalData.PlayerProfile;
+        var fireball = ScriptableObject.CreateInstance<SkillData>();
+        fireball.Guid = "skill-fireball";
+
+        Assert.False(profile.HasAllSkillsEquipped());
+        profile.EquippedSkills[0] = fireball;
+        Assert.True(profile.HasAllSkillsEquipped());
+
+        var saved = (PlayerProfileData)profile.GetSavableObject();
+        Assert.Equal("skill-fireball", saved.m_skillSets[(int)GearElement.Neutral][0]);
+        Assert.Null(saved.m_skillSets[(int)GearElement.Neutral][1]);
+        Assert.Null(saved.m_skillSets[(int)GearElement.Fire][0]);
+        Assert.Equal(MightySkillSets.SetCount, saved.m_skillSets[(int)GearElement.Ice].Length);
+    }
+
+    [Fact]
+    public void SkillWatchersAreCalledOnceEachUntilUnregisteredAndSetsExistOnlyForTheFourElements()
+    {
+        TestSetup.FreshPlayer();
+        MightyPlayerProfile profile = GameDataBoot.GlobalData.PlayerProfile;
+        int calls = 0;
+        Action watcher = () => calls++;
+        profile.RegisterSkillChangedWatcher(watcher);
+        profile.RegisterSkillChangedWatcher(watcher);
+        profile.NotifySkillChanged();
+        Assert.Equal(1, calls);
+        profile.UnregisterSkillChangedWatcher(watcher);
+        profile.NotifySkillChanged();
+        Assert.Equal(1, calls);
+
+        var sets = new MightySkillSets();
+        var fire = new SkillData[3];
+        sets.ReplaceSet(GearElement.Fire, fire);
+        Assert.Same(fire, sets.GetSet(GearElement.Fire));
+        Assert.NotSame(fire, sets.GetSet(GearElement.Nature));
+        Assert.Throws<ArgumentOutOfRangeException>(() => sets.GetSet(GearElement.Count));
+    }
+}
