@@ -97,6 +97,8 @@ public class StoryProgressionTests
         Field(typeof(DefaultPlayerProfileHolder), "DefaultPlayerProfile").SetValue(holder, defaults);
         Field(typeof(MightyGlobalData), "m_defaultProfileData").SetValue(GameDataBoot.GlobalData, holder.gameObject);
         Assert.False(profile.Stash.SetEquipmentPreset(GearElement.Fire));
+        var neutralPet = new Pet();
+        profile.Stash.EquipPet(neutralPet);
 
         profile.UnlockStoryCastle(Castle("fire-castle", GearElement.Fire));
 
@@ -105,5 +107,12 @@ public class StoryProgressionTests
         Assert.True(profile.Stash.SetEquipmentPreset(GearElement.Fire));
         Assert.Same(fireHelmet, profile.Stash.GetEquippedGear(GearSlot.Helmet));
         Assert.Null(profile.Stash.GetEquippedGearByPreset(GearSlot.Helmet, GearElement.Neutral));
+
+        // The new preset starts with the neutral pet; a pet equipped there stays in that preset.
+        Assert.Same(neutralPet, profile.Stash.EquippedPet);
+        var firePet = new Pet();
+        profile.Stash.EquipPet(firePet);
+        Assert.Same(firePet, profile.Stash.EquippedPet);
+        Assert.Same(neutralPet, profile.Stash.GetEquippedPetByPreset(GearElement.Neutral));
     }
 }
