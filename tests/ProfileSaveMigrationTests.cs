@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using Rendavio;
+using UnityEngine;
+using WelroLor;
+using Xunit;
+
+[Collection("GameData")]
+public class ProfileSaveMigrationTests
+{
+    [Fact]
+    public void AnOlderProfileSaveIsBroughtUpToDateWhenLoaded()
+    {
+        TestSetup.FreshPlayer();
+        MightyGlobalData data = GameDataBoot.GlobalData;
+        new GameObject("SaveManager").AddComponent<SaveManager>();
+        var defaults = new MightyPlayerProfile();
+        var defaultPet = new Pet();
+        defaults.Stash.EquipPet(defaultPet);
+        var holder = new GameObject("DefaultProfile").AddComponent<DefaultPlayerProfileHolder>();
+        typeof(DefaultPlayerProfileHolder).GetField("DefaultPlayerProfile", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(holder, defaults);
+        typeof(MightyGlobalData).GetField("m_defaultProfileData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(data, holder.gameObject);
+
+        // A profile as saved by the version that brought the gear affix fix.
+        MightyPlayerProfile old = data.PlayerProfile;
+        old.SetupDefaultStash();
+        Gear sword = GearGenerator.GenerateNewGear(0.5f, 3, 2, GearType.OneHandSword, "Stuff_OneHandSword_Fire", GearElement.Fire);
+        sword.AffixLevel = 1;
+        old.Stash.AddStuffToStash(sword);
+#pragma warning disable 618
+        var descriptor = (LevelDescriptor)Activator.CreateInstance(typeof(LevelDescriptor), true);
+#pragma warning restore 618
+        descriptor.GameMode = GameModes.Story;
+        descriptor.CastleId = "castle-1";
+        descriptor.QuestIndex = 2;
+        descriptor.CastleDifficulty = StoryCastleDifficulty.HARD;
+        old.LevelDescriptor = descriptor;
+        // Tutorial layout before skill equip moved after dungeon selection: SkillEquip done, DungeonSelection not.
+        old.TutorialProgression.m_primaryTutorialCompletions = new[] { true, true, true, true, false, false, false, false, false };
+        var saved = (PlayerProfileData)old.GetSavableObject();
+        saved.m_saveVersion = (int)SaveManager.SaveVersionIndex.SV_0_4_1_RC7_FixGearAffixLevels;
+        string path = typeof(MightyPlayerProfile).GetCustomAttribute<SavableFileNameAttribute>().m_filePath;
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        using (FileStream file = File.Create(path))
+            new BinaryFormatter().Serialize(file, saved);
+
+        var loaded = new MightyPlayerProfile();
+        Assert.True(SaveManager.Instance.loadSavable(loaded));
+
+        Gear loadedSword = Assert.Single(loaded.Stash.StashedGear);
+        Assert.Equal(0, loadedSword.AffixLevel);
+        Assert.Equal(0, loadedSword.AffixLevelMax);
+        Assert.Same(defaultPet, loaded.Stash.GetEquippedPetByPreset(GearElement.Neutral));
+        Assert.Null(loaded.LevelDescriptor);
+        Assert.Equal(StoryCastleDifficulty.HARD, loaded.LevelDescriptionData.CastleDifficulty);
+        Assert.True(loaded.TutorialProgression.IsTutorialCompleted(TutorialPrimary.SkillEquip));
+        Assert.False(loaded.TutorialProgression.IsTutorialCompleted(TutorialPrimary.DungeonSelection));
+        Assert.Equal(TutorialPrimary.DungeonSelection, loaded.TutorialProgression.GetNextPrimaryTutorial());
+    }
+}
