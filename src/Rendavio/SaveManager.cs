@@ -34,7 +34,7 @@ namespace Rendavio
         
 		public delegate void ConvertSaveDelegate(SavableData source);
 
-		private BinaryFormatter m_formater = new BinaryFormatter();
+		private BinaryFormatter m_formater = new BinaryFormatter() { SurrogateSelector = SerializedTypeSurrogate.CreateSelector() };
 
 		private List<List<ConvertSaveDelegate>> m_saveConverters;
 		// Only 1 SAVABLE PER TYPE
