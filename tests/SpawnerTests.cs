@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using UnityEngine;
+using WelroLor;
+using Xunit;
+
+[Collection("Engine")]
+public class SpawnerTests
+{
+    static GameObject Prefab(string name, GameplayElementType type)
+    {
+        var prefab = new GameObject(name);
+        prefab.AddComponent<GameplayElement>().ElementType = type;
+        prefab.AddComponent<MightySpawner>();
+        return prefab;
+    }
+
+    [Fact]
+    public void ASpawnerCountsItsElementsAndDropSourcesAndSpawnsThemFromThePool()
+    {
+        TestSetup.FreshPlayer();
+        EntitiesBoot.Start();
+        GameObject chest = Prefab("Chest", GameplayElementType.Chest);
+        GameObject enemy = Prefab("Goblin", GameplayElementType.Enemy);
+        var spawner = ScriptableObject.CreateInstance<SpawnerInfo>();
+
+        spawner.AddWave(chest, 2);
+        int second = spawner.AddWave(EnvironmentAliases.Destructible, 1);
+        spawner.GetWave(second).AddFactory(enemy, 3);
+
+        Assert.Equal("Chest", spawner.FindSpawnerLabel());
+        Assert.Equal(GameplayElementType.Chest, spawner.FindSpawnerType());
+        var counts = new Dictionary<GameplayElementType, uint>
+        {
+            { GameplayElementType.Enemy, 0 }, { GameplayElementType.Destructible, 0 }, { GameplayElementType.Chest, 0 }, { GameplayElementType.Mimic, 0 },
+        };
+        spawner.ComputeGameElementCount(counts);
+        Assert.Equal(1u, counts[GameplayElementType.Chest]);
+        Assert.Equal(1u, counts[GameplayElementType.Destructible]);
+        Assert.Equal(1u, counts[GameplayElementType.Enemy]);
+
+        var sources = new DropSourceCount();
+        sources.Initialize();
+        spawner.IncreaseDropSourceCount(ref sources, 1, null);
+        Assert.Equal(2, sources.GetSourceCount(GameplayElementType.Chest, 1));
+        Assert.Equal(3, sources.GetSourceCount(GameplayElementType.Enemy));
+        Assert.Equal(0, sources.GetSourceCount(GameplayElementType.Destructible));
+
+        SpawnerWaveInfo wave = spawner.GetWave(second);
+        wave.PreparePools(null);
+        ITrackedObject spawned = wave.SpawnObject(null, null, 1);
+        Assert.NotNull(spawned);
+        Assert.Equal(GameplayElementType.Enemy, spawned.GetLinkedTransform().GetComponent<GameplayElement>().ElementType);
+        Assert.NotSame(enemy, spawned.GetLinkedTransform().gameObject);
+        Assert.Null(wave.GetPrefab(0, null));
+    }
+
+    [Fact]
+    public void WavesAndFactoriesAreEditedInPlaceAndLabelsFollowTheFirstFactory()
+    {
+        TestSetup.FreshPlayer();
+        var spawner = ScriptableObject.CreateInstance<SpawnerInfo>();
+        Assert.Equal("Empty spawner", spawner.FindSpawnerLabel());
+        Assert.Equal(GameplayElementType.Count, spawner.FindSpawnerType());
+
+        int first = spawner.AddWave(EnvironmentAliases.Destructible, 2);
+        Assert.Equal(0, first);
+        Assert.True(spawner.GetWaveOpen(first));
+        Assert.Equal("Large destructible", spawner.FindSpawnerLabel());
+        Assert.Equal(GameplayElementType.Destructible, spawner.FindSpawnerType());
+        spawner.SetWaveFactoryElement(0, 0, EnvironmentAliases.Destructible, 7);
+        Assert.Equal("Destructible", spawner.FindSpawnerLabel());
+
+        spawner.AddWaveFactory(0, -1);
+        int original = spawner.DuplicateWave(0);
+        Assert.Equal(1, original);
+        Assert.Equal(2, spawner.GetWaveCount());
+        Assert.False(spawner.GetWaveOpen(0));
+        Assert.True(spawner.GetWaveOpen(1));
+        Assert.Equal(2, spawner.GetWaveFactoryCount(0));
+
+        spawner.RemoveWaveFactory(0, 0);
+        Assert.Equal(1, spawner.GetWaveFactoryCount(0));
+        Assert.Equal(2, spawner.GetWaveFactoryCount(1));
+        spawner.RemoveWave(0);
+        Assert.Equal(1, spawner.GetWaveCount());
+        Assert.Equal(7, spawner.GetWaveFactoryElement(0, 0).PresetElementIndex);
+    }
+}
