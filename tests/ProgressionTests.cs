@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Rendavio;
+using UnityEngine;
+using WelroLor;
+using Xunit;
+
+[Collection("GameData")]
+public class ProgressionTests
+{
+    static DailyQuestDescriptor Quest(string guid, ImplementedWatcher type, QuestUnlockMethod unlock, int unlockLevel = 0)
+    {
+        var quest = ScriptableObject.CreateInstance<DailyQuestDescriptor>();
+        quest.Guid = guid;
+        quest.m_questType = type;
+        quest.m_unlockMethod = unlock;
+        quest.m_unlockIntParameter = unlockLevel;
+        quest.m_objectivesList = new List<DailyQuestObjective>
+        {
+            new DailyQuestObjective { PlayerLevel = 1, NumberedTarget = 2 },
+            new DailyQuestObjective { PlayerLevel = 90, NumberedTarget = 50 },
+        };
+        return quest;
+    }
+
+    static T Find<T>(List<ProgressionObjective> quests) where T : ProgressionObjective
+    {
+        return (T)quests.Find(q => q is T);
+    }
+
+    [Fact]
+    public void DailyQuestsFillFromUnlockedDescriptorsCountTheirEventsAndComeBackFromTheSave()
+    {
+        TestSetup.FreshPlayer();
+        Assert.NotNull(GameDataBoot.GlobalData);
+        SaveManager saves = new GameObject("Save").AddComponent<SaveManager>();
+        var descriptors = new List<DailyQuestDescriptor>
+        {
+            Quest("skills", ImplementedWatcher.UseAnySkills_X_Times, QuestUnlockMethod.Always),
+            Quest("kills", ImplementedWatcher.Kill_X_Enemies, QuestUnlockMethod.PlayerLevel, 1),
+            Quest("late", ImplementedWatcher.Kill_X_Enemies, QuestUnlockMethod.PlayerLevel, 99),
+        };
+        var monitor = new ProgressionMonitor { DailyQuestList = descriptors };
+        // The global data's save start owns the monitor that objectives look their descriptors up in.
+        typeof(MightyGlobalData).GetField("m_progressionMonitor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameDataBoot.GlobalData, monitor);
+        var counter = new QuestCompleteCounter();
+        monitor.AddWatcher(counter);
+
+        monitor.CheckDailyQuests();
+        Assert.Equal(2, monitor.CurrentDailyQuests.Count);
+        var skills = Find<UseAnySkills_X_Time>(monitor.CurrentDailyQuests);
+        var kills = Find<Kill_X_Enemies>(monitor.CurrentDailyQuests);
+        Assert.Equal(2, skills.TargetValue);
+        Assert.Equal("kills", kills.QuestGUID);
+
+        monitor.NotifyProgression(TrackedProgressionValue.SkillUsed);
+        monitor.NotifyProgression(TrackedProgressionValue.SkillUsed);
+        monitor.NotifyProgression(TrackedProgressionValue.MonsterKilled);
+        monitor.NotifyProgression(TrackedProgressionValue.QuestFinished, null, false);
+        Assert.True(skills.IsClaimable());
+        Assert.Equal("1/2", kills.GetObjectiveProgressionLabel());
+        Assert.Equal(0.5f, kills.GetObjectiveProgression());
+        Assert.Equal(1, counter.NbQuestComplete);
+        Assert.Equal(1, monitor.GetNumberOfClaimableDaily());
+        monitor.CurrentDailyQuests.Sort(monitor.ObjectiveComparer);
+        Assert.Same(skills, monitor.CurrentDailyQuests[0]);
+        monitor.CheckDailyQuests();
+        Assert.Same(kills, Find<Kill_X_Enemies>(monitor.CurrentDailyQuests));
+
+        saves.Save(monitor, true);
+        var loaded = new ProgressionMonitor { DailyQuestList = descriptors };
+        Assert.True(saves.loadSavable(loaded));
+        Assert.Equal(3, loaded.ActiveWatcher.Count);
+        Assert.Equal(1, ((QuestCompleteCounter)loaded.ActiveWatcher.Find(w => w is QuestCompleteCounter)).NbQuestComplete);
+        Assert.Equal(2, loaded.CurrentDailyQuests.Count);
+        Assert.True(Find<UseAnySkills_X_Time>(loaded.CurrentDailyQuests).IsClaimable());
+        Assert.Equal(1, Find<Kill_X_Enemies>(loaded.CurrentDailyQuests).CurrentValue);
+        Assert.Same(descriptors[1], Find<Kill_X_Enemies>(loaded.CurrentDailyQuests).Descriptor);
+        loaded.NotifyProgression(TrackedProgressionValue.MonsterKilled);
+        Assert.True(Find<Kill_X_Enemies>(loaded.CurrentDailyQuests).IsComplete());
+    }
+
+    [Fact]
+    public void ADayLaterTheRefillDropsUnfinishedQuestsAndKeepsTheUnclaimedRewards()
+    {
+        TestSetup.FreshPlayer();
+        Assert.NotNull(GameDataBoot.GlobalData);
+        new GameObject("Save").AddComponent<SaveManager>();
+        var monitor = new ProgressionMonitor
+        {
+            DailyQuestList = new List<DailyQuestDescriptor>
+            {
+                Quest("skills", ImplementedWatcher.UseAnySkills_X_Times, QuestUnlockMethod.Always),
+                Quest("kills", ImplementedWatcher.Kill_X_Enemies, QuestUnlockMethod.Always),
+            },
+        };
+        monitor.CheckDailyQuests();
+        var skills = Find<UseAnySkills_X_Time>(monitor.CurrentDailyQuests);
+        var kills = Find<Kill_X_Enemies>(monitor.CurrentDailyQuests);
+        monitor.NotifyProgression(TrackedProgressionValue.SkillUsed);
+        monitor.NotifyProgression(TrackedProgressionValue.SkillUsed);
+        monitor.NotifyProgression(TrackedProgressionValue.MonsterKilled);
+
+        double yesterday = Extension.DateTimeExtension.GetUnixEpoch(DateTime.Now.AddHours(-25));
+        typeof(ProgressionMonitor).GetField("m_lastDailyQuestReset", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(monitor, yesterday);
+        Assert.True(monitor.GetTimeSpan() <= TimeSpan.Zero);
+        monitor.CheckDailyQuests();
+
+        Assert.Equal(2, monitor.CurrentDailyQuests.Count);
+        Assert.Contains(skills, monitor.CurrentDailyQuests);
+        Assert.DoesNotContain(kills, monitor.ActiveWatcher);
+        Kill_X_Enemies fresh = Find<Kill_X_Enemies>(monitor.CurrentDailyQuests);
+        Assert.Equal(0, fresh.CurrentValue);
+        monitor.NotifyProgression(TrackedProgressionValue.MonsterKilled);
+        Assert.Equal(1, fresh.CurrentValue);
+        Assert.Equal(1, kills.CurrentValue);
+        Assert.True(monitor.GetTimeSpan() > TimeSpan.FromHours(23));
+    }
+}
