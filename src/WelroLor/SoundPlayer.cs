@@ -54,8 +54,8 @@ namespace WelroLor
 		//
 		public void Play()
 		{
-			// The check is strict, so with a max of 2 a third copy still starts; refused plays
-			// complete at once.
+			// Each play takes a slot that Reset releases; refused plays complete at once.
+			m_SoundData.m_SoundInstanceCountCurrent++;
 			if (m_SoundData.m_SoundInstanceCountCurrent > m_SoundData.m_SoundInstanceCountMax)
 			{
 				OnCompleted();
@@ -63,8 +63,6 @@ namespace WelroLor
 			}
 
 			Play_Core();
-			// Counted after Play_Core, so the slot is only taken once playback has started.
-			m_SoundData.m_SoundInstanceCountCurrent++;
 		}
 
 		protected virtual void Play_Core()
@@ -244,8 +242,7 @@ namespace WelroLor
 			m_SoundIsPlaying = false;
 			m_SoundIsPaused = false;
 			m_SoundStopOnFinish = true;
-			// Every Reset releases one slot, including the one reached through a refused Play, so
-			// the counter depends on Reset matching each Play.
+			// Every Reset releases the slot its Play took, refused or not.
 			m_SoundData.m_SoundInstanceCountCurrent--;
 			
 			if (IsPoolable())
