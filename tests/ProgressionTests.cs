@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Reflection;
 using Rendavio;
 using UnityEngine;
@@ -116,5 +118,37 @@ public class ProgressionTests
         Assert.Equal(1, fresh.CurrentValue);
         Assert.Equal(1, kills.CurrentValue);
         Assert.True(monitor.GetTimeSpan() > TimeSpan.FromHours(23));
+    }
+
+    [Fact]
+    public void AnOlderSaveLosesDailyQuestsWhoseDescriptorIsGoneAndAsksForARefill()
+    {
+        TestSetup.FreshPlayer();
+        Assert.NotNull(GameDataBoot.GlobalData);
+        SaveManager saves = new GameObject("Save").AddComponent<SaveManager>();
+        var old = new MonitorSavable { m_saveVersion = (int)SaveManager.SaveVersionIndex.SV_0_4_1_RC7, m_lastDailyQuestsReset = 12345 };
+        old.m_watchersList.Add(new SimpleObjectiveMonitorSavable(typeof(Kill_X_Enemies), 0, "retired", false, 5, 4));
+        old.m_watchersList.Add(new SimpleObjectiveMonitorSavable(typeof(UseAnySkills_X_Time), 0, "skills", true, 2, 2));
+        old.m_watchersList.Add(new SimpleObjectiveMonitorSavable(typeof(Kill_X_Enemies), 0, "kills", false, 5, 3));
+        old.m_currentDailyQuestIndexes.AddRange(new[] { 0, 2, 1 });
+        using (FileStream file = File.Create(Path.Combine(Application.persistentDataPath, "Progression.sav")))
+            new BinaryFormatter().Serialize(file, old);
+
+        var monitor = new ProgressionMonitor
+        {
+            DailyQuestList = new List<DailyQuestDescriptor>
+            {
+                Quest("skills", ImplementedWatcher.UseAnySkills_X_Times, QuestUnlockMethod.Always),
+                Quest("kills", ImplementedWatcher.Kill_X_Enemies, QuestUnlockMethod.Always),
+            },
+        };
+        Assert.True(saves.loadSavable(monitor));
+
+        Assert.Equal(new[] { "kills", "skills" }, monitor.CurrentDailyQuests.ConvertAll(q => q.QuestGUID));
+        Assert.Equal(3, ((Kill_X_Enemies)monitor.CurrentDailyQuests[0]).CurrentValue);
+        Assert.True(monitor.CurrentDailyQuests[1].HasBeenClaimed);
+        Assert.Equal(2, monitor.ActiveWatcher.Count);
+        Assert.Equal(-1, monitor.LastDailyQuestReset);
+        Assert.True(monitor.GetTimeSpan() <= TimeSpan.Zero);
     }
 }
