@@ -151,4 +151,24 @@ public class ProgressionTests
         Assert.Equal(-1, monitor.LastDailyQuestReset);
         Assert.True(monitor.GetTimeSpan() <= TimeSpan.Zero);
     }
+
+    [Fact]
+    public void ReachingACastleCompletesOnlyTheObjectiveThatAwaitsThatCastle()
+    {
+        TestSetup.FreshPlayer();
+        new GameObject("Save").AddComponent<SaveManager>();
+        var monitor = new ProgressionMonitor { DailyQuestList = new List<DailyQuestDescriptor>() };
+        var fireCastle = new Reache_Castle_Objective("castle-fire");
+        var iceCastle = new Reache_Castle_Objective("castle-ice");
+        monitor.AddWatcher(fireCastle);
+        monitor.AddWatcher(iceCastle);
+
+        // What the profile tells the monitor when a story castle is unlocked.
+        monitor.NotifyProgression(TrackedProgressionValue.CastleReached, "castle-fire");
+
+        Assert.True(fireCastle.IsClaimable());
+        Assert.Equal("Reached", fireCastle.GetObjectiveProgressionLabel());
+        Assert.False(iceCastle.IsComplete());
+        Assert.Equal("Not Reached", iceCastle.GetObjectiveProgressionLabel());
+    }
 }
