@@ -3,51 +3,66 @@ using UnityEngine;
 using WelroLor;
 using Xunit;
 
+[Collection("Engine")]
 public class TargetingTests
 {
-    static Targetable Target(TargetableSide side, float x, float priority = 1f)
+    static Targetable Entity(string name, TargetableSide side, Vector3 position, float priority = 1f, bool alive = true)
     {
-        var target = new GameObject("Target").AddComponent<Targetable>();
-        target.transform.position = new Vector3(x, 0, 0);
-        target.Initialize(side, priority);
-        target.IsTargetable = () => true;
-        target.RegisterTargetable();
-        return target;
+        var go = new GameObject(name);
+        go.transform.position = position;
+        var targetable = go.AddComponent<Targetable>();
+        targetable.Initialize(side, priority);
+        targetable.IsTargetable = () => alive;
+        targetable.RegisterTargetable();
+        return targetable;
     }
 
     static float Distance(Transform origin, Targetable target)
     {
-        return Vector3.Distance(origin.position, target.transform.position);
+        return target.transform == origin ? -1f : (origin.position - target.transform.position).sqrMagnitude;
     }
 
     [Fact]
-    public void TheBestTargetIsTheLowestScoredOfTheAskedSidesThatCanBeTargeted()
+    public void TheClosestLiveTargetOnTheAskedSidesIsChosenWeightedByPriority()
     {
         TestSetup.FreshPlayer();
-        new GameObject("Entities").AddComponent<WelroLorEntitiesManager>();
-        Transform hero = new GameObject("Hero").transform;
-        Targetable far = Target(TargetableSide.Monster, 10f);
-        Targetable near = Target(TargetableSide.Monster, 3f);
-        Targetable barrel = Target(TargetableSide.Destructible, 1f);
-        Target(TargetableSide.Human, 0.5f);
+        EntitiesBoot.Start();
+        Targetable hero = Entity("Hero", TargetableSide.Human, Vector3.zero);
+        Targetable near = Entity("Near", TargetableSide.Monster, new Vector3(3f, 0f, 0f));
+        Entity("Far", TargetableSide.Monster, new Vector3(0f, 0f, 5f));
+        Entity("Dead", TargetableSide.Monster, new Vector3(1f, 0f, 0f), 1f, false);
+        Targetable barrel = Entity("Barrel", TargetableSide.Destructible, new Vector3(6f, 0f, 0f), 0.1f);
 
-        Assert.Same(near, MightyTargetManager.GetTarget(hero, TargetableSide.Monster, Distance));
-        Assert.Same(barrel, MightyTargetManager.GetTarget(hero, TargetableSide.Monster | TargetableSide.Destructible, Distance));
+        Assert.Same(near, MightyTargetManager.GetTarget(hero.transform, TargetableSide.Monster, Distance));
+        Assert.Same(barrel, MightyTargetManager.GetTarget(hero.transform, TargetableSide.Monster | TargetableSide.Destructible, Distance));
+        Assert.Null(MightyTargetManager.GetTarget(hero.transform, TargetableSide.Human, Distance));
+        var all = new List<Targetable>();
+        MightyTargetManager.AppendTargetableEntities(TargetableSide.All, all);
+        Assert.Equal(5, all.Count);
 
-        // A target that cannot be targeted, or has left, is skipped; the priority factor scales the score.
-        near.IsTargetable = () => false;
-        Assert.Same(far, MightyTargetManager.GetTarget(hero, TargetableSide.Monster, Distance));
-        near.IsTargetable = () => true;
+        var lost = new List<Targetable>();
+        near.UnregisterTargetableWatcher.Add(t => lost.Add(t));
         near.UnregisterTargetable();
+        Assert.Equal(new[] { near }, lost);
+        Assert.Empty(near.UnregisterTargetableWatcher);
         Assert.False(MightyTargetManager.HasTargetable(near, TargetableSide.Monster));
-        Assert.Same(far, MightyTargetManager.GetTarget(hero, TargetableSide.Monster, Distance));
-        Targetable favoured = Target(TargetableSide.Monster, 20f, 0.1f);
-        Assert.Same(favoured, MightyTargetManager.GetTarget(hero, TargetableSide.Monster, Distance));
+        Assert.Equal("Far", MightyTargetManager.GetTarget(hero.transform, TargetableSide.Monster, Distance).name);
+    }
 
-        var monsters = new List<Targetable>();
-        MightyTargetManager.AppendTargetableEntities(TargetableSide.Monster, monsters);
-        Assert.Equal(new[] { far, favoured }, monsters);
-        MightyTargetManager.ClearTargettableEntities();
-        Assert.Null(MightyTargetManager.GetTarget(hero, TargetableSide.All, Distance));
+    [Fact]
+    public void SidesDecideWhoCanHitOrHealAndEffectsReachTheOwnerThroughItsDelegates()
+    {
+        TestSetup.FreshPlayer();
+        Assert.True(Targetable.CanHit(TargetableSide.Human, TargetableSide.Human | TargetableSide.Monster));
+        Assert.False(Targetable.CanHit(TargetableSide.Human, TargetableSide.Monster));
+        Assert.True(Targetable.CanAfflict(TargetableSide.All, TargetableSide.Destructible));
+        Assert.False(Targetable.CanHeal(TargetableSide.None, TargetableSide.Human));
+
+        var targetable = new GameObject("Monster").AddComponent<Targetable>();
+        targetable.Heal(5f);
+        float healed = 0f;
+        targetable.OnHealDelegate = h => healed += h;
+        targetable.Heal(5f);
+        Assert.Equal(5f, healed);
     }
 }
