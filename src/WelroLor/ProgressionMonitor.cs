@@ -603,17 +603,17 @@ namespace WelroLor
 	public abstract class WatcherData : SavableData
 	{
 		// We need to store the type of object we want to create.
-		string objectType;
+		Type objectType;
 		
 		public WatcherData(Type savedObjectType)
 		{
-			objectType = savedObjectType.AssemblyQualifiedName;
+			objectType = savedObjectType;	
 		}
 		
 		public static ProgressionWatcher GetWatcherFromData(WatcherData data)
 		{
 			// The type needs a parameterless constructor.
-			ProgressionWatcher watcher = (ProgressionWatcher) Activator.CreateInstance(Type.GetType(data.objectType));
+			ProgressionWatcher watcher = (ProgressionWatcher) Activator.CreateInstance(data.objectType);
 			watcher.SetupFromSavableObject(data);
 			return watcher;
 		}
