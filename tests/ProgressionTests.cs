@@ -132,7 +132,7 @@ public class ProgressionTests
         old.m_watchersList.Add(new SimpleObjectiveMonitorSavable(typeof(Kill_X_Enemies), 0, "kills", false, 5, 3));
         old.m_currentDailyQuestIndexes.AddRange(new[] { 0, 2, 1 });
         using (FileStream file = File.Create(Path.Combine(Application.persistentDataPath, "Progression.sav")))
-            new BinaryFormatter().Serialize(file, old);
+            new BinaryFormatter { SurrogateSelector = SerializedTypeSurrogate.CreateSelector() }.Serialize(file, old);
 
         var monitor = new ProgressionMonitor
         {
