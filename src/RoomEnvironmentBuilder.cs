@@ -227,10 +227,9 @@ public sealed class RoomEnvironmentBuilder
                     break;
             }
 
-            // The checks below read x+1 and y+1 with no bounds check, so a pillar on the last
-            // column or row throws IndexOutOfRange.
-            if (CommonGeneration.IsWallElement(grid[position.x, position.y]) && CommonGeneration.IsWallElement(grid[position.x, position.y + 1])
-                 && CommonGeneration.IsWallElement(grid[position.x + 1, position.y]) && !CommonGeneration.IsWalkableElement(grid[position.x + 1, position.y + 1]))
+            // Cells past the last column or row read as Null.
+            if (CommonGeneration.IsWallElement(grid[position.x, position.y]) && CommonGeneration.IsWallElement(CommonGeneration.GetElementAt(grid, position.x, position.y + 1))
+                 && CommonGeneration.IsWallElement(CommonGeneration.GetElementAt(grid, position.x + 1, position.y)) && !CommonGeneration.IsWalkableElement(CommonGeneration.GetElementAt(grid, position.x + 1, position.y + 1)))
             {
                 objectInfo.Alias = WelroLor.EnvironmentAliases.PillarDeep;
             }
@@ -238,11 +237,11 @@ public sealed class RoomEnvironmentBuilder
             {
                 objectInfo.Alias = WelroLor.EnvironmentAliases.PillarDeep;
             }
-            else if (CommonGeneration.IsDeep(grid[position.x + 1, position.y]))
+            else if (CommonGeneration.IsDeep(CommonGeneration.GetElementAt(grid, position.x + 1, position.y)))
             {
                 objectInfo.Alias = WelroLor.EnvironmentAliases.PillarDeep;
             }
-            else if (CommonGeneration.IsDeep(grid[position.x, position.y + 1]))
+            else if (CommonGeneration.IsDeep(CommonGeneration.GetElementAt(grid, position.x, position.y + 1)))
             {
                 objectInfo.Alias = WelroLor.EnvironmentAliases.PillarDeep;
             }
@@ -251,7 +250,7 @@ public sealed class RoomEnvironmentBuilder
             {
                 objectInfo.Alias = WelroLor.EnvironmentAliases.PillarDeep;
             }
-            else if (CommonGeneration.IsDeep(grid[position.x + 1, position.y + 1]))
+            else if (CommonGeneration.IsDeep(CommonGeneration.GetElementAt(grid, position.x + 1, position.y + 1)))
             {
                 objectInfo.Alias = WelroLor.EnvironmentAliases.PillarDeep;
             }

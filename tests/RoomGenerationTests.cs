@@ -86,6 +86,19 @@ public class RoomGenerationTests
     }
 
     [Fact]
+    public void EmptyCellsOnTheLastColumnAndRowGetTheirPillars()
+    {
+        TestSetup.FreshPlayer();
+        var room = ScriptableObject.CreateInstance<RoomInfo>();
+
+        RoomEnvironmentBuilder.BuildRoom(room, Grid("WWWW.",
+                                                    "EFFFX",
+                                                    "WWWW."));
+
+        Assert.NotEmpty(At(room, 4, 2, EnvironmentAliases.Pillar).Concat(At(room, 4, 2, EnvironmentAliases.PillarDeep)));
+    }
+
+    [Fact]
     public void CollisionBoxesRunAlongTheWalkableAndTheWallEdges()
     {
         TestSetup.FreshPlayer();
