@@ -15,8 +15,9 @@ namespace UnityEngine.UI
         [SerializeField] bool m_RaycastTarget = true;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-        // Null stands for the graphic's default material.
-        public virtual Material material { get { return m_Material; } set { m_Material = value; } }
+        static Material s_DefaultMaterial;
+        // Without a material of its own a graphic uses the shared default UI material.
+        public virtual Material material { get { return m_Material ?? (s_DefaultMaterial ?? (s_DefaultMaterial = new Material((Shader)null) { name = "Default UI Material" })); } set { m_Material = value; } }
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
 

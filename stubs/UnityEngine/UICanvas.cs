@@ -117,7 +117,7 @@ namespace UnityEngine
         // Without a camera (overlay canvases) world space is screen space.
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
         {
-            return new Vector2(worldPoint.x, worldPoint.y);
+            return cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
         }
     }
 
