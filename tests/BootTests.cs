@@ -1,6 +1,7 @@
 using System.IO;
 using Example;
 using Rendavio;
+using Rendavio.Online;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WelroLor;
@@ -8,7 +9,8 @@ using Xunit;
 
 /// <summary>
 /// The start through MainProcess: boot scene 0 as the example builds it, run frames, and find the
-/// player's saves; a second boot on the same data folder reads them back.
+/// player's saves; a second boot on the same data folder reads them back; with the stand-in game server
+/// running and the login options saying online, the boot goes online.
 /// </summary>
 public class BootTests
 {
@@ -59,5 +61,36 @@ public class BootTests
         Assert.Equal(GameModes.Tutorial, SingletonMonoBehaviour<MightyGlobalData>.Instance.CurrentLevelDesc.GameMode);
         Assert.False(OnlineMainProcess.Instance.IsOnline);
         Assert.True(MightyTrackingManager.Initialized);
+    }
+
+    [Fact]
+    public void NewPlayerBootsOnlineAgainstTheGameServer()
+    {
+        TestSetup.FreshPlayer();
+        var server = new GameServer.GameServerStandIn();
+        OnlineConfiguration.GameServerUrl = server.Start();
+        try
+        {
+            BootScene.Build();
+            var loginOption = new LoginOption();
+            loginOption.OnlineOption.Online = true;
+            SingletonMonoBehaviour<SaveManager>.Instance.Save(loginOption, true);
+            for (int i = 0; i < 300 && SceneManager.GetActiveScene().buildIndex != (int)ScenesIndex.Loading; i++)
+            {
+                PlayerLoop.RunFrame();
+                System.Threading.Thread.Sleep(5);
+            }
+
+            Assert.True(OnlineMainProcess.Instance.IsOnline);
+            Assert.Equal((int)ScenesIndex.Loading, SceneManager.GetActiveScene().buildIndex);
+            string federatedId = OnlineMainProcess.GuildService.GetPlayerFederatedId();
+            Assert.Equal(federatedId, OnlineMainProcess.GuildService.GetPlayerFederatedProfile()["federated_id"].Value);
+            Assert.NotEqual(System.DateTime.MaxValue, SingletonMonoBehaviour<MainProcess>.Instance.ServerTimeProvider.ServerTimeEstimation);
+        }
+        finally
+        {
+            server.Stop();
+            OnlineConfiguration.GameServerUrl = null;
+        }
     }
 }

@@ -7,10 +7,16 @@ using Xunit;
 
 static class TestSetup
 {
-    /// <summary>A fresh player: no objects, clocks at zero, and an empty data folder for saves and prefs.</summary>
+    /// <summary>
+    /// A fresh player: no objects, clocks at zero, not online nor set offline (a login sets the process-wide
+    /// setting from its options), and an empty data folder for saves and prefs.
+    /// </summary>
     public static string FreshPlayer()
     {
         UnityEngine.PlayerLoop.Reset();
+        Rendavio.Online.OnlineConfiguration.IsOffline = false;
+        WelroLor.OnlineMainProcess.Instance.IsOnline = false;
+        WelroLor.OnlineMainProcess.Instance.IsFullyInitialized = false;
         string data = Path.Combine(Path.GetTempPath(), "welrolor-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
         ReviveAsyncManager();

@@ -3,6 +3,8 @@ namespace WelroLor
 	using Rendavio;
 	using Rendavio.Online;
 	using Rendavio.Online.Guild;
+	using Rendavio.Online.OMS;
+	using SimpleJSON;
 	using UnityEngine;
 
 	/// <summary>
@@ -26,6 +28,9 @@ namespace WelroLor
 			MightyTrackingManager.Init();
 
 			m_connection = new ConnectionCb();
+			// A first login's profile: the public and private parts the online profile reads, under the
+			// name the login gives; the player's profile fills them in when it is saved online.
+			m_connection.CreateNewFederatedProfile = name => new FederatedProfile { { "public", new JSONClass { { "Name", name } } }, { "private", new JSONClass() } };
 			m_connection.InitializeShop = SingletonMonoBehaviour<MightyGlobalData>.Instance.ShopManager.RequestIAPInitialization;
 			m_connection.Then += OnConnected;
 			m_connection.Except += OnConnectionFailed;
@@ -52,6 +57,7 @@ namespace WelroLor
 
 		private void OnConnected()
 		{
+			Debug.Log("Login: online (federated id " + OnlineMainProcess.GuildService.GetPlayerFederatedId() + ").");
 			OnlineMainProcess.Instance.IsOnline = true;
 			OnlineMainProcess.Instance.IsFullyInitialized = true;
 
