@@ -256,7 +256,22 @@ namespace GameServer
             JObject profile;
             if (!m_profiles.TryGetValue(federatedId, out profile))
                 m_profiles[federatedId] = profile = new JObject { { "federated_id", federatedId } };
-            profile[request.Arg("public") == "1" ? "public" : "private"] = data;
+            if (request.Arg("type") == "full")
+            {
+                // The whole profile is rewritten: its public and private parts are the ones given.
+                profile.Remove("public");
+                profile.Remove("private");
+                foreach (JProperty part in ((JObject)data).Properties().Where(p => p.Name == "public" || p.Name == "private"))
+                    profile[part.Name] = part.Value;
+            }
+            else
+            {
+                // A fragment: its keys are set in the public or private part, the others are kept.
+                string scope = request.Arg("public") == "1" ? "public" : "private";
+                JObject part = profile[scope] as JObject;
+                if (part == null) profile[scope] = part = new JObject();
+                part.Merge(data);
+            }
             return new JObject { { "federated_id", federatedId } };
         }
 
