@@ -16,7 +16,6 @@ public sealed class OnlineTests : IDisposable
     public OnlineTests()
     {
         TestSetup.FreshPlayer();
-        OnlineConfiguration.IsOffline = false;
         OnlineConfiguration.GameServerUrl = m_server.Start();
     }
 
