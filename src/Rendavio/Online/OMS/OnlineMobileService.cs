@@ -220,7 +220,7 @@ namespace Rendavio.Online.OMS
 
         public AsyncValue<DateTime> GetServerTime()
         {
-            string url = (OnlineConfiguration.GameServerUrl ?? "https://gamecfg.example/") + "profile/";
+            string url = ConfigServerUrl + "profile/";
 
             // The cast exposes ResponseHeaders, which the AsyncValue base type does not carry.
             var requestResult = this.SendRequest<JSONArray>("GET", url, null) as HttpRequestResult<JSONArray>;

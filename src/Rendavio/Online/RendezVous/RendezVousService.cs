@@ -35,16 +35,11 @@ namespace Rendavio.Online.RendezVous
         /// <summary>
         /// Base address of the server, ending with '/'. Init sets it from OnlineConfiguration.
         /// </summary>
-        public string ServerUrl { get; set; }
+        string ServerUrl { get; set; }
 
         public void Init()
         {
-            if (OnlineConfiguration.GameServerUrl != null)
-                ServerUrl = OnlineConfiguration.GameServerUrl;
-            else if (OnlineConfiguration.RdvIsLocalhost)
-                ServerUrl = "http://localhost:8080/";
-            else
-                ServerUrl = "https://rendezvous.example/" + OnlineConfiguration.RdvSandboxName + "/";
+            ServerUrl = OnlineConfiguration.GameServerUrl ?? "https://rendezvous.example/" + OnlineConfiguration.RdvSandboxName + "/";
         }
 
         public void Release()
