@@ -18,7 +18,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-    public sealed class GameServerStandIn : IDisposable
+    public sealed class GameServerStandIn
     {
         sealed class Refusal : Exception
         {
@@ -100,8 +100,6 @@ namespace GameServer
             m_listener = null;
             lock (m_lock) Monitor.PulseAll(m_lock);
         }
-
-        public void Dispose() { Stop(); }
 
         async Task Listen()
         {
@@ -307,9 +305,6 @@ namespace GameServer
                 m_sessionOwners[id] = federatedId;
                 return new JObject { { "game_session_id", id }, { "allowed", request.Arg("allowed") ?? "all" } };
             }
-            if (action == "matchmaking")
-                return new JObject { { "game_sessions", new JArray(m_sessions.Keys.Select(k => new JObject { { "game_session_id", k } })) } };
-
             string sessionId = request.Need("game_session_id");
             Dictionary<string, List<JObject>> buckets;
             if (!m_sessions.TryGetValue(sessionId, out buckets)) throw new Refusal(404, "No game session " + sessionId);
@@ -331,9 +326,6 @@ namespace GameServer
             if (!buckets.TryGetValue(bucketName, out bucket)) throw new Refusal(404, "No bucket " + bucketName);
             switch (action)
             {
-                case "reset":
-                    bucket.Clear();
-                    return Append(bucket, request, federatedId);
                 case "set":
                     return Append(bucket, request, federatedId);
                 case "get":
