@@ -20,7 +20,7 @@ namespace SimpleJSON
         public abstract JSONBinaryTag Tag { get; }
 
         public virtual JSONNode this[string aKey] { get { return JSONMissing.Instance; } set { } }
-        public virtual JSONNode this[int aIndex] { get { return JSONMissing.Instance; } set { } }
+        public virtual JSONNode this[int aIndex] { get { return JSONMissing.Instance; } }
 
         public virtual string Value { get { return string.Empty; } set { } }
         public virtual int Count { get { return 0; } }
@@ -106,7 +106,6 @@ namespace SimpleJSON
         public override JSONNode this[int aIndex]
         {
             get { return aIndex >= 0 && aIndex < List.Count ? List[aIndex] : JSONMissing.Instance; }
-            set { if (aIndex >= 0 && aIndex < List.Count) List[aIndex] = value; else List.Add(value); }
         }
 
         public override void Add(string aKey, JSONNode aItem) { List.Add(aItem); }
@@ -147,7 +146,6 @@ namespace SimpleJSON
         public override JSONNode this[int aIndex]
         {
             get { return aIndex >= 0 && aIndex < Dict.Count ? Dict.Values.ElementAt(aIndex) : JSONMissing.Instance; }
-            set { if (aIndex >= 0 && aIndex < Dict.Count) Dict[Dict.Keys.ElementAt(aIndex)] = value; }
         }
 
         public override void Add(string aKey, JSONNode aItem) { Dict[aKey ?? Guid.NewGuid().ToString()] = aItem; }

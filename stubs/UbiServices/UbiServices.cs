@@ -20,11 +20,6 @@ namespace UbiServices
         {
             Value = null;
         }
-
-        public override string ToString()
-        {
-            return Value;
-        }
     }
 
     public sealed class Json : IDisposable
@@ -39,11 +34,6 @@ namespace UbiServices
         public void Dispose()
         {
             Text = null;
-        }
-
-        public override string ToString()
-        {
-            return Text;
         }
     }
 
@@ -110,16 +100,10 @@ namespace UbiServices
     {
         public EventInfoGameLocalization(LanguageId.Enum audioLanguage, LanguageId.Enum textLanguage, LanguageId.Enum displayLanguage, SubtitlesActivation.Enum subtitles)
         {
-            AudioLanguage = audioLanguage;
             TextLanguage = textLanguage;
-            DisplayLanguage = displayLanguage;
-            Subtitles = subtitles;
         }
 
-        public LanguageId.Enum AudioLanguage { get; private set; }
         public LanguageId.Enum TextLanguage { get; private set; }
-        public LanguageId.Enum DisplayLanguage { get; private set; }
-        public SubtitlesActivation.Enum Subtitles { get; private set; }
     }
 
     public sealed class EventClient
