@@ -5,9 +5,7 @@ namespace Rendavio.Online.Guild
 	/// </summary>
 	public sealed class CreateResult
 	{
-		public bool Success;
 		public long GuildId = -1;
-		public int ErrorCode;
 		public string ErrorMessage;
 	}
 }

@@ -39,7 +39,7 @@ namespace Rendavio.Online.Guild
 		{
 			if (!m_service.CanCreate())
 			{
-				Fail(0, "Not enough soft currency to create a guild");
+				Fail("Not enough soft currency to create a guild");
 				return;
 			}
 
@@ -89,28 +89,23 @@ namespace Rendavio.Online.Guild
 			counter.WaitAll(
 				m_service.RequestClanProfile(m_service.GetPlayerProfileId()),
 				m_service.RequestClanInfo(guildId));
-			counter.Then += () => Value = new CreateResult { Success = true, GuildId = guildId };
+			counter.Then += () => Value = new CreateResult { GuildId = guildId };
 			counter.Except += () => Fail(counter);
 		}
 
 		void Fail(Async failed)
 		{
 			HttpError error = failed.FailedValue as HttpError;
-			if (error == null)
-			{
-				Fail(0, failed.FailedValue != null ? failed.FailedValue.ToString() : "Request failed");
-				return;
-			}
-			int code = (int)error.HttpCodeInt;
-			if (error.AsJSon != null && error.AsJSon["error_code"] != null)
-				code = error.AsJSon["error_code"].AsInt;
-			Fail(code, error.Message);
+			if (error != null)
+				Fail(error.Message);
+			else
+				Fail(failed.FailedValue != null ? failed.FailedValue.ToString() : "Request failed");
 		}
 
-		void Fail(int errorCode, string message)
+		void Fail(string message)
 		{
 			this.LogWarning(message);
-			FailedValue = new CreateResult { Success = false, ErrorCode = errorCode, ErrorMessage = message };
+			FailedValue = new CreateResult { ErrorMessage = message };
 		}
 	}
 }
