@@ -12,15 +12,13 @@ namespace BehaviorDesigner.Runtime.Tasks
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class TaskCategoryAttribute : Attribute
     {
-        public readonly string Category;
-        public TaskCategoryAttribute(string category) { Category = category; }
+        public TaskCategoryAttribute(string category) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class TaskDescriptionAttribute : Attribute
     {
-        public readonly string Description;
-        public TaskDescriptionAttribute(string description) { Description = description; }
+        public TaskDescriptionAttribute(string description) { }
     }
 
     /// <summary>A node of a behaviour tree. The tree that runs it sets its owner, object and transform
@@ -90,8 +88,6 @@ namespace BehaviorDesigner.Runtime.Tasks
     public abstract class ParentTask : Task
     {
         public List<Task> Children = new List<Task>();
-
-        public void AddChild(Task child) { Children.Add(child); }
 
         internal override IEnumerable<Task> SelfAndDescendants()
         {
