@@ -60,8 +60,6 @@ public class CustomCulledObject : MonoBehaviour
 
     public CustomCullingGroup CullingGroup { get; set; }
 
-    public bool IsVisible { get { return m_visible; } }
-
     public void Register()
     {
         if (CullingGroup != null)

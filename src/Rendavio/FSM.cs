@@ -40,8 +40,6 @@ namespace Rendavio
 
         protected TState m_CurrentStateIndex;
 
-        public TState CurrentStateIndex { get { return m_CurrentStateIndex; } }
-
         public void Start(TState state)
         {
             ChangeState(state);

@@ -80,16 +80,7 @@ namespace Rendavio
 
         private float m_timer;
 
-        private float m_darkness;
-
         private bool m_skipFreeze;
-
-        public bool IsFading { get { return m_step != FadeStep.Stopped; } }
-
-        /// <summary>
-        /// 0 clear, 1 fully dark.
-        /// </summary>
-        public float Darkness { get { return m_darkness; } }
 
         public void StartFade(FadeData fadeData)
         {
@@ -188,10 +179,11 @@ namespace Rendavio
             }
         }
 
+        /// <summary>
+        /// 0 clear, 1 fully dark.
+        /// </summary>
         private void SetDarkness(float darkness)
         {
-            m_darkness = darkness;
-
             if (m_canvasGroup != null)
             {
                 m_canvasGroup.alpha = darkness;

@@ -14,10 +14,6 @@ namespace Rendavio
     /// </summary>
     public class LoadScene : MonoBehaviour
     {
-        private bool m_isLoading;
-
-        public bool IsLoading { get { return m_isLoading; } }
-
         public void StartLoadScene(int sceneToLoad, int currentScene, Text progressionText, Text progressionLabel, OnSceneLoaded onSceneLoaded)
         {
             StartCoroutine(LoadSceneCoroutine(sceneToLoad, currentScene, progressionText, progressionLabel, onSceneLoaded));
@@ -25,8 +21,6 @@ namespace Rendavio
 
         private IEnumerator LoadSceneCoroutine(int sceneToLoad, int currentScene, Text progressionText, Text progressionLabel, OnSceneLoaded onSceneLoaded)
         {
-            m_isLoading = true;
-
             if (progressionLabel != null)
             {
                 progressionLabel.gameObject.SetActive(true);
@@ -54,8 +48,6 @@ namespace Rendavio
             {
                 progressionLabel.gameObject.SetActive(false);
             }
-
-            m_isLoading = false;
 
             if (onSceneLoaded != null)
             {
