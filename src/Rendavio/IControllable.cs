@@ -22,14 +22,13 @@ namespace Rendavio
     }
 
     /// <summary>
-    /// A sample of one touch: where and when it started, and where and when it was seen.
+    /// A sample of one touch: where and when it started, and when it was seen.
     /// </summary>
     public struct TapInput
     {
         public int Id;
         public Vector2 InitialPosition;
         public float InitialTimestamp;
-        public Vector2 Position;
         public float Timestamp;
 
         public TapInput(int id, Vector2 position, float timeStamp)
@@ -37,7 +36,6 @@ namespace Rendavio
             Id = id;
             InitialPosition = position;
             InitialTimestamp = timeStamp;
-            Position = position;
             Timestamp = timeStamp;
         }
     }
@@ -63,12 +61,10 @@ namespace Rendavio
 
         public virtual void NotifyInputHeld(int inputId, Vector2 position, float timeStamp)
         {
-            Track(inputId, position, timeStamp);
         }
 
         public virtual void NotifyInputMoved(int inputId, Vector2 position, float timeStamp)
         {
-            Track(inputId, position, timeStamp);
         }
 
         public virtual void NotifyInputReleased(int inputId, Vector2 position, float timeStamp)
@@ -111,21 +107,6 @@ namespace Rendavio
             }
 
             return right * move.x + forward * move.y;
-        }
-
-        private void Track(int inputId, Vector2 position, float timeStamp)
-        {
-            TapInput input;
-            if (m_recordedInputs.TryGetValue(inputId, out input))
-            {
-                input.Position = position;
-                input.Timestamp = timeStamp;
-                m_recordedInputs[inputId] = input;
-            }
-            else
-            {
-                m_recordedInputs[inputId] = new TapInput(inputId, position, timeStamp);
-            }
         }
     }
 }
