@@ -18,7 +18,6 @@ public static class CSVParser
         List<string[]> rows = new List<string[]>();
 
         CsvReader reader = new CsvReader(c_separator);
-        reader.skipEmptyLine = true;
         reader.ReadTextAsset(csvFile, line =>
         {
             string[] fields = new string[line.Count];

@@ -25,7 +25,7 @@ public static class ObjectHelpers
     }
 
     /// <summary>
-    /// Destroys every object of the list and empties it.
+    /// Destroys every object of the list.
     /// </summary>
     public static void DestroyObjects(List<GameObject> gameObjects)
     {
@@ -38,8 +38,6 @@ public static class ObjectHelpers
         {
             DestroyObject(gameObject);
         }
-
-        gameObjects.Clear();
     }
 
     public static void DestroyChildren(GameObject parent)
