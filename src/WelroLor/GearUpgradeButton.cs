@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rendavio;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using Rendavio;

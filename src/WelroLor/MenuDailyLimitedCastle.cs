@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rendavio;
 using System.Collections.Generic;
 using Rendavio;
 
