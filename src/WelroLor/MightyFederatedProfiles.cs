@@ -49,8 +49,6 @@ namespace WelroLor
 	/// </summary>
 	public sealed class MightyPrivateFederatedProfile : FederatedProfileAccessor
 	{
-		public const int c_stashSize = 150;
-
 		private static Dictionary<string, PropertyInfo> s_default = null;
 
 		protected override Dictionary<string, PropertyInfo> GetDefault()
@@ -65,7 +63,7 @@ namespace WelroLor
 				keys.Add("ExperienceToNextLevel",	new PropertyInfo(ContentType.Int, 0));
 				for (MaterialType material = MaterialType.A_1; material < MaterialType.Count; material++)
 					keys.Add(MaterialsAccessor.PropertyName(material), new PropertyInfo(ContentType.String, "[0,0,0,0,0]"));
-				for (int i = 0; i < c_stashSize; i++)
+				for (int i = 0; i < MightyPlayerStash.MightyStashMaxSize; i++)
 					keys.Add(StashedGearAccessor.PropertyName(i), new PropertyInfo(ContentType.String, string.Empty));
 				s_default = keys;
 			}
