@@ -22,14 +22,12 @@ namespace WelroLor.Cheats
 		public sealed class CheatCodeBundle
 		{
 			public readonly MightyCheatCode				Code;
-			public readonly MightyCheatCodeBehaviorType	BehaviorType;
 			private readonly Func<bool>					m_isValid;
 			private readonly Action						m_activate;
 
-			public CheatCodeBundle(MightyCheatCode code, MightyCheatCodeBehaviorType behaviorType, Func<bool> isValid, Action activate)
+			public CheatCodeBundle(MightyCheatCode code, Func<bool> isValid, Action activate)
 			{
 				Code			= code;
-				BehaviorType	= behaviorType;
 				m_isValid		= isValid;
 				m_activate		= activate;
 			}
@@ -62,33 +60,33 @@ namespace WelroLor.Cheats
 		private static List<CheatCodeBundle> CreateBundles()
 		{
 			var actions = new Dictionary<MightyCheatCode, CheatCodeBundle>();
-			Action<MightyCheatCode, Func<bool>, Action> button = (code, isValid, activate) =>
-				actions[code] = new CheatCodeBundle(code, MightyCheatCodeBehaviorType.Button, isValid, activate);
+			Action<MightyCheatCode, Func<bool>, Action> add = (code, isValid, activate) =>
+				actions[code] = new CheatCodeBundle(code, isValid, activate);
 
-			button(MightyCheatCode.UnlockAllCastleAllQuestAllDifficulty, HasProfile, UnlockAllCastleAllQuestAllDifficulty);
-			button(MightyCheatCode.AddAllStuffVisualsToStash, HasProfile, MightyPlayerProfileTools.GenerateAllStuffVisuals);
-			button(MightyCheatCode.AddAffixesStuffToStash, HasProfile, AddAffixesStuffToStash);
-			button(MightyCheatCode.AddLargeQuantityOfSoftCurrency, HasProfile, () => Profile.Resources.AddCurrency(MightyCurrencyType.Soft, c_largeSoftCurrency));
-			button(MightyCheatCode.AddLargeQuantityOfHardCurrency, HasProfile, () => Profile.Resources.AddCurrency(MightyCurrencyType.Hard, c_largeHardCurrency));
-			button(MightyCheatCode.AddLargeRangeOfMaterials, HasProfile, AddLargeRangeOfMaterials);
-			button(MightyCheatCode.ResetFreeChest, HasProfile, () => Profile.GachaProgression.ResetSavedData(GachaType.Free));
-			actions[MightyCheatCode.EnergyCheckDisable] = new CheatCodeBundle(MightyCheatCode.EnergyCheckDisable, MightyCheatCodeBehaviorType.Toggle, () => true, SR_ToggleEnergyCheck);
+			add(MightyCheatCode.UnlockAllCastleAllQuestAllDifficulty, HasProfile, UnlockAllCastleAllQuestAllDifficulty);
+			add(MightyCheatCode.AddAllStuffVisualsToStash, HasProfile, MightyPlayerProfileTools.GenerateAllStuffVisuals);
+			add(MightyCheatCode.AddAffixesStuffToStash, HasProfile, AddAffixesStuffToStash);
+			add(MightyCheatCode.AddLargeQuantityOfSoftCurrency, HasProfile, () => Profile.Resources.AddCurrency(MightyCurrencyType.Soft, c_largeSoftCurrency));
+			add(MightyCheatCode.AddLargeQuantityOfHardCurrency, HasProfile, () => Profile.Resources.AddCurrency(MightyCurrencyType.Hard, c_largeHardCurrency));
+			add(MightyCheatCode.AddLargeRangeOfMaterials, HasProfile, AddLargeRangeOfMaterials);
+			add(MightyCheatCode.ResetFreeChest, HasProfile, () => Profile.GachaProgression.ResetSavedData(GachaType.Free));
+			add(MightyCheatCode.EnergyCheckDisable, () => true, SR_ToggleEnergyCheck);
 
-			button(MightyCheatCode.CompleteFloor, IsInGame, () => SingletonMonoBehaviour<MightyBaseGame>.Instance.GoToNextFloor());
-			button(MightyCheatCode.CompleteStage, IsInGame, () => SingletonMonoBehaviour<MightyBaseGame>.Instance.LevelComplete(null));
-			button(MightyCheatCode.KillFloorEnemies, IsInGame, KillFloorEnemies);
-			button(MightyCheatCode.PlayerInvincible, () => IsInGame() && CheatsData != null, () => BuffPlayer(CheatsData.InvincibilityBuffData));
-			button(MightyCheatCode.PlayerOneShotAttack, () => IsInGame() && CheatsData != null, () => BuffPlayer(CheatsData.OneShotAttackBuffData));
-			button(MightyCheatCode.PlayerMaxCHC, () => IsInGame() && CheatsData != null, () => BuffPlayer(CheatsData.MaxCHCBuffData));
-			button(MightyCheatCode.PlayerMaxCHD, () => IsInGame() && CheatsData != null, () => BuffPlayer(CheatsData.MaxCHDBuffData));
-			button(MightyCheatCode.EnemiesInvincible, () => IsInGame() && CheatsData != null, () => BuffEnemies(CheatsData.InvincibilityBuffData));
+			add(MightyCheatCode.CompleteFloor, IsInGame, () => SingletonMonoBehaviour<MightyBaseGame>.Instance.GoToNextFloor());
+			add(MightyCheatCode.CompleteStage, IsInGame, () => SingletonMonoBehaviour<MightyBaseGame>.Instance.LevelComplete(null));
+			add(MightyCheatCode.KillFloorEnemies, IsInGame, KillFloorEnemies);
+			add(MightyCheatCode.PlayerInvincible, () => IsInGame() && CheatsData != null, () => BuffPlayer(CheatsData.InvincibilityBuffData));
+			add(MightyCheatCode.PlayerOneShotAttack, () => IsInGame() && CheatsData != null, () => BuffPlayer(CheatsData.OneShotAttackBuffData));
+			add(MightyCheatCode.PlayerMaxCHC, () => IsInGame() && CheatsData != null, () => BuffPlayer(CheatsData.MaxCHCBuffData));
+			add(MightyCheatCode.PlayerMaxCHD, () => IsInGame() && CheatsData != null, () => BuffPlayer(CheatsData.MaxCHDBuffData));
+			add(MightyCheatCode.EnemiesInvincible, () => IsInGame() && CheatsData != null, () => BuffEnemies(CheatsData.InvincibilityBuffData));
 
 			var list = new List<CheatCodeBundle>();
 			foreach (MightyCheatCode code in Enum.GetValues(typeof(MightyCheatCode)))
 			{
 				CheatCodeBundle bundle;
 				if (!actions.TryGetValue(code, out bundle))
-					bundle = new CheatCodeBundle(code, MightyCheatCodeBehaviorType.Button, () => false, null);
+					bundle = new CheatCodeBundle(code, () => false, null);
 				list.Add(bundle);
 			}
 			return list;
