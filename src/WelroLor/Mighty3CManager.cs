@@ -5,8 +5,8 @@ namespace WelroLor
 {
 	/// <summary>
 	/// The game scene's 3C module (camera, controls, characters): MightyBaseGame drives it through
-	/// ManualUpdate/ManualLateUpdate and calls it at each step of the session; it hands each step
-	/// on to the entities manager (characters and their controls) and the dungeon camera.
+	/// ManualUpdate and calls it at each step of the session; it hands each step on to the entities
+	/// manager (characters and their controls) and the dungeon camera, which moves in its own LateUpdate.
 	/// </summary>
 	public class Mighty3CManager : MonoBehaviourExtended
 	{
@@ -23,13 +23,6 @@ namespace WelroLor
 		public override void ManualUpdate()
 		{
 			Entities.ManualUpdate();
-		}
-
-		public override void ManualLateUpdate()
-		{
-			MightyCameraManager cameraManager = DungeonCamera;
-			if (cameraManager != null)
-				cameraManager.ManualLateUpdate();
 		}
 
 		/// <summary>
