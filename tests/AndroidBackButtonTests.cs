@@ -10,7 +10,7 @@ public class AndroidBackButtonTests
         popup = new GameObject("QuitPopup");
         popup.SetActive(false);
         var button = new GameObject("BackButton").AddComponent<AndroidBackButton>();
-        typeof(AndroidBackButton).GetField("m_quitPopup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(button, popup);
+        TestSetup.Set(button, "m_quitPopup", popup);
         return button;
     }
 

@@ -5,12 +5,6 @@ using Xunit;
 
 public class AsyncTests
 {
-    static void RunFrames(int count)
-    {
-        for (int i = 0; i < count; ++i)
-            PlayerLoop.RunFrame();
-    }
-
     [Fact]
     public void AValueRunsThenAtOnceAndItsMainThreadCallbacksOnALaterFrame()
     {
@@ -27,7 +21,7 @@ public class AsyncTests
         Assert.Contains(value.LogPrefix, AsyncManager.Instance.TasksInProgress);
 
         value.FailedValue = "too late";
-        RunFrames(3);
+        PlayerLoop.Run(3);
 
         Assert.Equal(new[] { "then 3", "main", "finally" }, calls);
         Assert.DoesNotContain(value.LogPrefix, AsyncManager.Instance.TasksInProgress);
@@ -45,7 +39,7 @@ public class AsyncTests
 
         task.FailedValue = "404";
         Assert.Equal(new[] { "except 404" }, calls);
-        RunFrames(3);
+        PlayerLoop.Run(3);
 
         Assert.Equal(new[] { "except 404", "main except" }, calls);
         Assert.True(task.IsFailed);
@@ -63,12 +57,12 @@ public class AsyncTests
         counter.Then += () => completed = true;
 
         first.Value = "a";
-        RunFrames(3);
+        PlayerLoop.Run(3);
         Assert.False(completed);
         Assert.Equal(1, counter.Counter);
 
         second.Value = "b";
-        RunFrames(3);
+        PlayerLoop.Run(3);
         Assert.True(completed);
         Assert.Equal(2, counter.EmitValue);
     }
@@ -85,7 +79,7 @@ public class AsyncTests
 
         failing.FailedValue = "timeout";
         ok.Value = 1;
-        RunFrames(3);
+        PlayerLoop.Run(3);
 
         Assert.Equal("timeout", failure);
         Assert.True(counter.IsFailed);

@@ -16,7 +16,7 @@ public class CameraEffectsTests
     static CameraManager NewCamera()
     {
         var manager = new GameObject("Camera").AddComponent<CameraManager>();
-        typeof(CameraManager).GetField("m_nbCameraMen", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(manager, 1);
+        TestSetup.Set(manager, "m_nbCameraMen", 1);
         manager.Initialize(null);
         manager.AddCameraMan(new StillCameraMan(manager), 0);
         manager.SetCamera(0, true);

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using WelroLor;
 using WelroLor.Cheats;
@@ -17,10 +16,8 @@ public class CheatsTests
     public void TheUnlockCheatOpensEveryQuestOfEveryDifficultyOfEveryCastle()
     {
         TestSetup.FreshPlayer();
+        MightyPlayerProfile profile = GameDataBoot.ProfileWithSaves();
         MightyGlobalData data = GameDataBoot.GlobalData;
-        new GameObject("SaveManager").AddComponent<Rendavio.SaveManager>();
-        typeof(MightyGlobalData).GetField("m_progressionMonitor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(data, new ProgressionMonitor());
-        data.PlayerProfile.SetupDefaultStash();
         var castle = ScriptableObject.CreateInstance<CastleData>();
         castle.Guid = "castle-1";
         castle.Quests.Add(ScriptableObject.CreateInstance<QuestData>());
@@ -35,8 +32,8 @@ public class CheatsTests
 
         for (StoryCastleDifficulty d = StoryCastleDifficulty.NORMAL; d < StoryCastleDifficulty.COUNT; d++)
         {
-            Assert.True(data.PlayerProfile.IsStoryQuestUnlocked("castle-1", d, 1));
-            Assert.False(data.PlayerProfile.IsStoryQuestUnlocked("castle-1", d, 2));
+            Assert.True(profile.IsStoryQuestUnlocked("castle-1", d, 1));
+            Assert.False(profile.IsStoryQuestUnlocked("castle-1", d, 2));
         }
     }
 

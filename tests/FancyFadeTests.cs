@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using WelroLor;
@@ -11,24 +10,19 @@ public class FancyFadeTests
     static MightyFancyFadeOverlay Overlay()
     {
         var overlay = new GameObject("FancyFade").AddComponent<MightyFancyFadeOverlay>();
-        Set(overlay, "m_worldFade", new GameObject("WorldFade"));
-        Set(overlay, "m_circle", new GameObject("Circle"));
-        Set(overlay, "m_decal", new GameObject("Decal"));
+        TestSetup.Set(overlay, "m_worldFade", new GameObject("WorldFade"));
+        TestSetup.Set(overlay, "m_circle", new GameObject("Circle"));
+        TestSetup.Set(overlay, "m_decal", new GameObject("Decal"));
         var background = new GameObject("DecalBackground");
         background.AddComponent<MeshRenderer>().material = new Material((Shader)null);
-        Set(overlay, "m_decalBackground", background);
+        TestSetup.Set(overlay, "m_decalBackground", background);
         foreach (string text in new[] { "m_title", "m_subtitle", "m_tips", "m_downloadingLabel", "m_downloadingValue", "m_loadingLabel", "m_loadingValue" })
-            Set(overlay, text, new GameObject(text).AddComponent<Text>());
+            TestSetup.Set(overlay, text, new GameObject(text).AddComponent<Text>());
         foreach (string curve in new[] { "m_circleAnimationCurve", "m_FadeInCurve", "m_fadeOutScaleCurve" })
-            Set(overlay, curve, AnimationCurve.Linear(0, 0, 1, 1));
-        Set(overlay, "m_fadeOutAlphaCurve", AnimationCurve.Linear(0, 1, 1, 0));
+            TestSetup.Set(overlay, curve, AnimationCurve.Linear(0, 0, 1, 1));
+        TestSetup.Set(overlay, "m_fadeOutAlphaCurve", AnimationCurve.Linear(0, 1, 1, 0));
         overlay.Initialize();
         return overlay;
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 
     static void Frames(float seconds)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using WelroLor;
 using Xunit;
@@ -26,7 +25,7 @@ public class LevelUpRewardsTests
         form.LevelUps.Add(level3);
 
         var asset = ScriptableObject.CreateInstance<MightyLevelUpsData>();
-        typeof(MightyLevelUpsData).GetField("m_serializable", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(asset, form);
+        TestSetup.Set(asset, "m_serializable", form);
         asset.OnAfterDeserialize();
         return asset;
     }

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using WelroLor;
@@ -8,14 +7,6 @@ using Xunit;
 [Collection("Engine")]
 public class MenuTests
 {
-    // A field the scene sets on the component (the engine's part).
-    static void Set(object target, string field, object value)
-    {
-        FieldInfo info = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-        Assert.NotNull(info);
-        info.SetValue(target, value);
-    }
-
     static GameObject Child(GameObject parent, string name)
     {
         var child = new GameObject(name);
@@ -86,9 +77,9 @@ public class MenuTests
         title = Child(popupObject, "Title").AddComponent<Text>();
         message = Child(popupObject, "Message").AddComponent<Text>();
         cancelButton = Child(popupObject, "Cancel");
-        Set(popup, "m_titleText", title);
-        Set(popup, "m_messageText", message);
-        Set(popup, "m_cancelButton", cancelButton);
+        TestSetup.Set(popup, "m_titleText", title);
+        TestSetup.Set(popup, "m_messageText", message);
+        TestSetup.Set(popup, "m_cancelButton", cancelButton);
         return popup;
     }
 
@@ -142,8 +133,8 @@ public class MenuTests
         var menu = menuObject.AddComponent<GuildProfileContextMenu>();
         GameObject profileActions = Child(menuObject, "ProfileActions");
         GameObject offlineNotice = Child(menuObject, "OfflineNotice");
-        Set(menu, "m_profileActions", profileActions);
-        Set(menu, "m_offlineNotice", offlineNotice);
+        TestSetup.Set(menu, "m_profileActions", profileActions);
+        TestSetup.Set(menu, "m_offlineNotice", offlineNotice);
 
         GuildProfileContextMenu.Show(canvas, "profile-42");
         Assert.True(profileActions.activeSelf);
@@ -168,8 +159,8 @@ public class MenuTests
         page.SetActive(false);
         TipsMenu menu = page.AddComponent<TipsMenu>();
         tipText = Child(page, "Tip").AddComponent<Text>();
-        Set(menu, "m_tipText", tipText);
-        Set(menu, "m_tips", tips);
+        TestSetup.Set(menu, "m_tipText", tipText);
+        TestSetup.Set(menu, "m_tips", tips);
         return menu;
     }
 
@@ -212,7 +203,7 @@ public class MenuTests
     {
         TestSetup.FreshPlayer();
         var leavingEvent = ScriptableObject.CreateInstance<StateExitNotifier>();
-        Set(leavingEvent, "m_stateName", "Event");
+        TestSetup.Set(leavingEvent, "m_stateName", "Event");
         var controller = new RuntimeAnimatorController();
         controller.states.Add(new RuntimeAnimatorController.State { name = "Event", behaviours = { leavingEvent } });
         controller.states.Add(new RuntimeAnimatorController.State { name = "Home" });
@@ -271,16 +262,16 @@ public class MenuTests
         popupObject.SetActive(false);
         EnergyPopup popup = popupObject.AddComponent<EnergyPopup>();
         title = Child(popupObject, "Title").AddComponent<Text>();
-        Set(popup, "m_title", title);
-        Set(popup, "m_bodyText", Child(popupObject, "Body").AddComponent<Text>());
+        TestSetup.Set(popup, "m_title", title);
+        TestSetup.Set(popup, "m_bodyText", Child(popupObject, "Body").AddComponent<Text>());
         GameObject purchase = Child(popupObject, "Purchase");
-        Set(popup, "m_purchaseButton", purchase.AddComponent<Button>());
-        Set(popup, "m_purchaseButtonText", Child(purchase, "Cost").AddComponent<Text>());
+        TestSetup.Set(popup, "m_purchaseButton", purchase.AddComponent<Button>());
+        TestSetup.Set(popup, "m_purchaseButtonText", Child(purchase, "Cost").AddComponent<Text>());
         GameObject rewards = Child(popupObject, "Rewards");
-        Set(popup, "m_rewardContainer", rewards);
-        Set(popup, "m_reward1", new EnergyPopup.RewardDisplay { Value = Child(rewards, "Energy").AddComponent<Text>() });
-        Set(popup, "m_reward2", new EnergyPopup.RewardDisplay { Value = Child(rewards, "RaidTickets").AddComponent<Text>() });
-        Set(menuSystem, "m_energyPopup", popup);
+        TestSetup.Set(popup, "m_rewardContainer", rewards);
+        TestSetup.Set(popup, "m_reward1", new EnergyPopup.RewardDisplay { Value = Child(rewards, "Energy").AddComponent<Text>() });
+        TestSetup.Set(popup, "m_reward2", new EnergyPopup.RewardDisplay { Value = Child(rewards, "RaidTickets").AddComponent<Text>() });
+        TestSetup.Set(menuSystem, "m_energyPopup", popup);
         return popup;
     }
 
@@ -290,12 +281,12 @@ public class MenuTests
         var briefingObject = new GameObject("QuestBriefing");
         MenuStoryQuestBriefing briefing = briefingObject.AddComponent<MenuStoryQuestBriefing>();
         MenuQuestBriefingVisual visual = briefingObject.GetComponent<MenuQuestBriefingVisual>();
-        Set(visual, "m_playButton", Child(briefingObject, "Play").AddComponent<Button>());
-        Set(visual, "m_prevDungeonButton", Child(briefingObject, "Previous").AddComponent<Button>());
-        Set(visual, "m_nextDungeonButton", Child(briefingObject, "Next").AddComponent<Button>());
-        Set(visual, "m_questName", Child(briefingObject, "Name").AddComponent<Text>());
-        Set(visual, "m_questDescription", Child(briefingObject, "Description").AddComponent<Text>());
-        Set(visual, "m_energyCost", Child(briefingObject, "EnergyCost").AddComponent<Text>());
+        TestSetup.Set(visual, "m_playButton", Child(briefingObject, "Play").AddComponent<Button>());
+        TestSetup.Set(visual, "m_prevDungeonButton", Child(briefingObject, "Previous").AddComponent<Button>());
+        TestSetup.Set(visual, "m_nextDungeonButton", Child(briefingObject, "Next").AddComponent<Button>());
+        TestSetup.Set(visual, "m_questName", Child(briefingObject, "Name").AddComponent<Text>());
+        TestSetup.Set(visual, "m_questDescription", Child(briefingObject, "Description").AddComponent<Text>());
+        TestSetup.Set(visual, "m_energyCost", Child(briefingObject, "EnergyCost").AddComponent<Text>());
         GameObject objectives = Child(briefingObject, "Objectives");
         objectives.AddComponent<CanvasGroup>();
         for (int star = 0; star < 3; ++star)
@@ -304,7 +295,7 @@ public class MenuTests
             button.AddComponent<Image>();
             button.AddComponent<Button>();
         }
-        Set(visual, "m_objectives", objectives.AddComponent<MenuStoryQuestObjectives>());
+        TestSetup.Set(visual, "m_objectives", objectives.AddComponent<MenuStoryQuestObjectives>());
         briefing.Initialize();
         return briefing;
     }

@@ -19,9 +19,7 @@ public class ProfileSaveMigrationTests
         var defaults = new MightyPlayerProfile();
         var defaultPet = new Pet();
         defaults.Stash.EquipPet(defaultPet);
-        var holder = new GameObject("DefaultProfile").AddComponent<DefaultPlayerProfileHolder>();
-        typeof(DefaultPlayerProfileHolder).GetField("DefaultPlayerProfile", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(holder, defaults);
-        typeof(MightyGlobalData).GetField("m_defaultProfileData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(data, holder.gameObject);
+        GameDataBoot.SetDefaultProfile(defaults);
 
         // A profile as saved by the version that brought the gear affix fix.
         MightyPlayerProfile old = data.PlayerProfile;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.Reflection;
 using Rendavio;
 using UnityEngine;
 using WelroLor;
@@ -45,7 +44,7 @@ public class ProgressionTests
         };
         var monitor = new ProgressionMonitor { DailyQuestList = descriptors };
         // The global data's save start owns the monitor that objectives look their descriptors up in.
-        typeof(MightyGlobalData).GetField("m_progressionMonitor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameDataBoot.GlobalData, monitor);
+        TestSetup.Set(GameDataBoot.GlobalData, "m_progressionMonitor", monitor);
         var counter = new QuestCompleteCounter();
         monitor.AddWatcher(counter);
 
@@ -105,7 +104,7 @@ public class ProgressionTests
         monitor.NotifyProgression(TrackedProgressionValue.MonsterKilled);
 
         double yesterday = Extension.DateTimeExtension.GetUnixEpoch(DateTime.Now.AddHours(-25));
-        typeof(ProgressionMonitor).GetField("m_lastDailyQuestReset", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(monitor, yesterday);
+        TestSetup.Set(monitor, "m_lastDailyQuestReset", yesterday);
         Assert.True(monitor.GetTimeSpan() <= TimeSpan.Zero);
         monitor.CheckDailyQuests();
 

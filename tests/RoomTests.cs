@@ -5,12 +5,6 @@ using Xunit;
 [Collection("Engine")]
 public class RoomTests
 {
-    static void Frames(int count)
-    {
-        for (int i = 0; i < count; i++)
-            UnityEngine.PlayerLoop.RunFrame();
-    }
-
     [Fact]
     public void ADoorRisesWhenTheRoomClosesAndSinksAwayWhenItOpens()
     {
@@ -22,21 +16,21 @@ public class RoomTests
         door.CloseDoor();
         Assert.True(door.IsClosed());
         Assert.False(door.IsFullyClosed());
-        Frames(4);
+        PlayerLoop.Run(4);
         Assert.InRange(door.transform.position.y, -3.4f, -0.1f);
-        Frames(10);
+        PlayerLoop.Run(10);
         Assert.True(door.IsFullyClosed());
         Assert.Equal(0f, door.transform.position.y);
 
         Time.timeScale = 0f;
         door.OpenDoor();
-        Frames(10);
+        PlayerLoop.Run(10);
         Assert.True(door.IsClosed());
         Time.timeScale = 1f;
-        Frames(4);
+        PlayerLoop.Run(4);
         Assert.True(door.IsClosed());
         Assert.InRange(door.transform.position.y, -3.4f, -0.1f);
-        Frames(10);
+        PlayerLoop.Run(10);
         Assert.False(door.IsClosed());
         Assert.Equal(-3.5f, door.transform.position.y);
     }

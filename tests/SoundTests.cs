@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using WelroLor;
 using Xunit;
@@ -15,7 +14,7 @@ public class SoundTests
             var go = new GameObject("SoundPlayer");
             var source = go.AddComponent<AudioSource>();
             var player = go.AddComponent<SoundPlayerSingle>();
-            typeof(SoundPlayer).GetField("m_AudioSource", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(player, source);
+            TestSetup.Set(player, "m_AudioSource", source);
             return player;
         }
 

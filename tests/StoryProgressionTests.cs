@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using WelroLor;
 using Xunit;
@@ -6,20 +5,6 @@ using Xunit;
 [Collection("GameData")]
 public class StoryProgressionTests
 {
-    static MightyPlayerProfile Profile()
-    {
-        MightyGlobalData data = GameDataBoot.GlobalData;
-        new GameObject("SaveManager").AddComponent<Rendavio.SaveManager>();
-        Field(typeof(MightyGlobalData), "m_progressionMonitor").SetValue(data, new ProgressionMonitor());
-        data.PlayerProfile.SetupDefaultStash();
-        return data.PlayerProfile;
-    }
-
-    static FieldInfo Field(System.Type type, string name)
-    {
-        return type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-    }
-
     static CastleData Castle(string guid, GearElement element)
     {
         var castle = ScriptableObject.CreateInstance<CastleData>();
@@ -32,7 +17,7 @@ public class StoryProgressionTests
     public void UnlockingACastleThenPlayingItsQuestsFillsItsProgression()
     {
         TestSetup.FreshPlayer();
-        MightyPlayerProfile profile = Profile();
+        MightyPlayerProfile profile = GameDataBoot.ProfileWithSaves();
         Assert.False(profile.IsStoryCastleUnlocked("castle-1"));
 
         Assert.Equal("castle-1", profile.UnlockStoryCastle(Castle("castle-1", GearElement.Neutral)));
@@ -61,7 +46,7 @@ public class StoryProgressionTests
     public void QuestBitsStayApartAndOnlyUnlockedQuestsCountTowardProgression()
     {
         TestSetup.FreshPlayer();
-        MightyPlayerProfile profile = Profile();
+        MightyPlayerProfile profile = GameDataBoot.ProfileWithSaves();
         profile.UnlockStoryCastle(Castle("castle-2", GearElement.Neutral));
 
         // The last quest's last objective is the top bit; it marks nothing else.
@@ -88,14 +73,12 @@ public class StoryProgressionTests
     public void TheFirstCastleOfANewElementUnlocksItsEquipmentPresetFromTheDefaultProfile()
     {
         TestSetup.FreshPlayer();
-        MightyPlayerProfile profile = Profile();
+        MightyPlayerProfile profile = GameDataBoot.ProfileWithSaves();
         var defaults = new MightyPlayerProfile();
         Gear fireHelmet = GearGenerator.GenerateNewGear(0.5f, 3, 0, GearType.Helmet, "Stuff_Helmet_Fire", GearElement.Fire);
-        var defaultSets = (MightyStuffSets)Field(typeof(MightyPlayerStash), "m_stuffSets").GetValue(defaults.Stash);
+        var defaultSets = TestSetup.Get<MightyStuffSets>(defaults.Stash, "m_stuffSets");
         defaultSets.Fire[(int)GearSlot.Helmet - 1] = fireHelmet;
-        var holder = new GameObject("DefaultProfile").AddComponent<DefaultPlayerProfileHolder>();
-        Field(typeof(DefaultPlayerProfileHolder), "DefaultPlayerProfile").SetValue(holder, defaults);
-        Field(typeof(MightyGlobalData), "m_defaultProfileData").SetValue(GameDataBoot.GlobalData, holder.gameObject);
+        GameDataBoot.SetDefaultProfile(defaults);
         Assert.False(profile.Stash.SetEquipmentPreset(GearElement.Fire));
         var neutralPet = new Pet();
         profile.Stash.EquipPet(neutralPet);

@@ -1,5 +1,10 @@
 using System;
 using System.IO;
+using System.Reflection;
+using BehaviorDesigner.Runtime;
+using Rendavio;
+using UnityEngine;
+using WelroLor;
 using Xunit;
 
 // The engine stand-in keeps its objects and clocks in static state, as the engine does: tests run one at a time.
@@ -36,5 +41,120 @@ static class TestSetup
         UnityEngine.Object.DontDestroyOnLoad(holder);
         typeof(Rendavio.Online.AsyncManager).GetProperty("GameObject").SetValue(manager, holder);
         typeof(Rendavio.Online.AsyncManager).GetProperty("Script").SetValue(manager, manager.RegisterUpdateable(manager));
+    }
+
+    /// <summary>A field the scene or the asset sets on the object (the engine's part), declared on its type or a base.</summary>
+    public static void Set(object target, string field, object value)
+    {
+        Field(target, field).SetValue(target, value);
+    }
+
+    public static T Get<T>(object target, string field)
+    {
+        return (T)Field(target, field).GetValue(target);
+    }
+
+    static FieldInfo Field(object target, string field)
+    {
+        for (Type type = target.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (info != null)
+                return info;
+        }
+        Assert.Fail(target.GetType().Name + " has no field " + field);
+        return null;
+    }
+}
+
+/// <summary>
+/// Builds the boot scene's global data once, as the engine would: MightyGlobalData on an inactive
+/// object, its serialized fields (fade canvas and overlay, the CSV tables shipped in Resources)
+/// set, then the object activated so Awake runs.
+/// </summary>
+public static class GameDataBoot
+{
+    static MightyGlobalData s_globalData;
+
+    public static MightyGlobalData GlobalData
+    {
+        get
+        {
+            if (s_globalData == null)
+                s_globalData = Boot();
+            return s_globalData;
+        }
+    }
+
+    static MightyGlobalData Boot()
+    {
+        var root = new GameObject("MightyGlobalData");
+        root.SetActive(false);
+        var canvas = root.AddComponent<Canvas>();
+        var fadeOverlay = root.AddComponent<FadeOverlay>();
+        var data = root.AddComponent<MightyGlobalData>();
+
+        TestSetup.Set(data, "m_fadeCanvas", canvas);
+        TestSetup.Set(data, "m_fadeOverlay", fadeOverlay);
+        TestSetup.Set(data, "m_experiencePerLevelCsv", Csv("ExperiencePerLevel"));
+        TestSetup.Set(data, "m_gearVariables", Csv("GearVariables"));
+        TestSetup.Set(data, "m_playerWeaponsData", Csv("PlayerWeaponsData"));
+        TestSetup.Set(data, "m_gearStats", Csv("GearStats"));
+        TestSetup.Set(data, "m_enemyStats", Csv("EnemyStats"));
+        TestSetup.Set(data, "m_gearUpgrades", Csv("GearUpgrades"));
+        TestSetup.Set(data, "m_gearUpgradeCostsSC", Csv("GearUpgradeCostsSC"));
+        TestSetup.Set(data, "m_gearRankUpRecipes", Csv("GearRankUpRecipes"));
+        TestSetup.Set(data, "m_gearConversionToFuse", Csv("GearFusePointsConversion"));
+        TestSetup.Set(data, "m_gearFuseCosts", Csv("GearFuseCosts"));
+        TestSetup.Set(data, "m_gearFuseRequirements", Csv("GearFuseRequirements"));
+
+        root.SetActive(true);
+        return SingletonMonoBehaviour<MightyGlobalData>.Instance;
+    }
+
+    static TextAsset Csv(string name)
+    {
+        var asset = Resources.Load<TextAsset>("Data/CSV/" + name);
+        Assert.NotNull(asset);
+        return asset;
+    }
+
+    /// <summary>The profile with its saves and the progression monitor the global data's save start owns, and the default stash.</summary>
+    public static MightyPlayerProfile ProfileWithSaves()
+    {
+        MightyGlobalData data = GlobalData;
+        new GameObject("SaveManager").AddComponent<SaveManager>();
+        TestSetup.Set(data, "m_progressionMonitor", new ProgressionMonitor());
+        data.PlayerProfile.SetupDefaultStash();
+        return data.PlayerProfile;
+    }
+
+    /// <summary>The default profile of the boot scene, on its holder object.</summary>
+    public static void SetDefaultProfile(MightyPlayerProfile defaults)
+    {
+        var holder = new GameObject("DefaultProfile").AddComponent<DefaultPlayerProfileHolder>();
+        TestSetup.Set(holder, "DefaultPlayerProfile", defaults);
+        TestSetup.Set(GlobalData, "m_defaultProfileData", holder.gameObject);
+    }
+}
+
+[CollectionDefinition("GameData", DisableParallelization = true)]
+public class GameDataCollection { }
+
+/// <summary>
+/// The dungeon scene's entity root as the engine builds it: WelroLorEntitiesManager beside its
+/// BehaviorManager, with its serialized pool manager set before Awake runs.
+/// </summary>
+static class EntitiesBoot
+{
+    public static WelroLorEntitiesManager Start()
+    {
+        var root = new GameObject("Entities");
+        root.SetActive(false);
+        root.AddComponent<BehaviorManager>();
+        var entities = root.AddComponent<WelroLorEntitiesManager>();
+        TestSetup.Set(entities, "m_poolManager", new WelroLorPoolManager());
+        root.SetActive(true);
+        return entities;
     }
 }

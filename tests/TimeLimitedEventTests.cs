@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Rendavio;
 using UnityEngine;
 using WelroLor;
@@ -10,17 +9,15 @@ using Xunit;
 [Collection("Engine")]
 public class TimeLimitedEventTests
 {
-    const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-
     static DailyLimitedCastle FirstCastle(TimeLimitedEventManager manager, int questCount)
     {
-        var events = (List<TimeLimitedEvent>)typeof(TimeLimitedEventManager).GetField("m_timeLimitedEvents", Private).GetValue(manager);
+        var events = TestSetup.Get<List<TimeLimitedEvent>>(manager, "m_timeLimitedEvents");
         var castle = Assert.IsType<DailyLimitedCastle>(Assert.Single(events));
         // The castle asset comes from the asset database; here it is built with its quests.
         var data = ScriptableObject.CreateInstance<CastleData>();
         for (int i = 0; i < questCount; i++)
             data.Quests.Add(ScriptableObject.CreateInstance<QuestData>());
-        typeof(DailyLimitedCastle).GetField("m_castleData", Private).SetValue(castle, data);
+        TestSetup.Set(castle, "m_castleData", data);
         return castle;
     }
 

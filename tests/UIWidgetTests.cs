@@ -6,11 +6,6 @@ using Xunit;
 
 public class UIWidgetTests
 {
-    static void SetField(object target, string name, object value)
-    {
-        target.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, value);
-    }
-
     [Fact]
     public void AToggleShowsItsOnOrOffStateFromTheSlider()
     {
@@ -21,10 +16,10 @@ public class UIWidgetTests
         toggle.OffElement = new GameObject("Off");
         var thumb = new GameObject("Thumb").AddComponent<Image>();
         Sprite onSprite = new Sprite(), offSprite = new Sprite();
-        SetField(toggle, "m_thumbImage", thumb);
-        SetField(toggle, "m_onTexture", onSprite);
-        SetField(toggle, "m_offTexture", offSprite);
-        SetField(toggle, "m_onColor", Color.green);
+        TestSetup.Set(toggle, "m_thumbImage", thumb);
+        TestSetup.Set(toggle, "m_onTexture", onSprite);
+        TestSetup.Set(toggle, "m_offTexture", offSprite);
+        TestSetup.Set(toggle, "m_onColor", Color.green);
         toggle.m_optionalText = new GameObject("Label").AddComponent<Text>();
         var slider = go.GetComponent<Slider>();
         slider.value = 1f;
