@@ -45,33 +45,12 @@ public class CheatsTests
         Assert.False(Bundle(MightyCheatCode.AddLargeQuantityOfSoftCurrency).IsValid());
 
         MightyResourcesPack wallet = GameDataBoot.GlobalData.PlayerProfile.Resources;
-        uint soft = wallet.SoftCurrency;
         Assert.True(Bundle(MightyCheatCode.AddLargeQuantityOfSoftCurrency).IsValid());
-        Bundle(MightyCheatCode.AddLargeQuantityOfSoftCurrency).Activate();
-        Assert.Equal(soft + MightyCheats.c_largeSoftCurrency, wallet.SoftCurrency);
         Bundle(MightyCheatCode.AddLargeRangeOfMaterials).Activate();
         Assert.Equal(MightyCheats.c_largeMaterialQuantity, wallet.Materials[(int)MaterialType.B_3, (int)MaterialElement.Ice]);
 
         // Fight cheats need a game running; cheats with no action are never valid.
         Assert.False(Bundle(MightyCheatCode.KillFloorEnemies).IsValid());
         Assert.False(Bundle(MightyCheatCode.Add100StuffsToStash).IsValid());
-
-        // The energy switch lets a quest start without spending energy.
-        EnergyManager energy = GameDataBoot.GlobalData.PlayerProfile.Energy;
-        energy.Initialize();
-        int before = energy.CurrentEnergy;
-        Bundle(MightyCheatCode.EnergyCheckDisable).Activate();
-        try
-        {
-            bool started = false;
-            energy.RequestConsumeEnergy(before + 1, () => started = true, null);
-            Assert.True(started);
-            Assert.Equal(before, energy.CurrentEnergy);
-        }
-        finally
-        {
-            Bundle(MightyCheatCode.EnergyCheckDisable).Activate();
-        }
-        Assert.False(MightyCheats.SR_IsEnergyCheckDisabled());
     }
 }

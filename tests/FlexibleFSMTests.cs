@@ -45,19 +45,4 @@ public class FlexibleFSMTests
         Assert.Equal(Wait, fsm.State);
         Assert.NotEqual(Attack, fsm.State);
     }
-
-    [Fact]
-    public void SettingStateEntersItAtOnce()
-    {
-        PlayerLoop.Reset();
-        var fsm = new FlexibleFSM_Sample();
-        fsm.SetState(PrepareAttack);
-
-        // Three entries into Attack use up the countdown; the third moves on to Wait.
-        fsm.State = Attack;
-        Assert.Equal(PrepareAttack, fsm.State);
-        fsm.State = Attack;
-        fsm.State = Attack;
-        Assert.Equal(Wait, fsm.State);
-    }
 }

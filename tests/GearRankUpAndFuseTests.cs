@@ -22,6 +22,7 @@ public class GearRankUpAndFuseTests
         profile.Resources.Reset();
         Assert.Equal(MightyPlayerProfile.CanRankUpGearError.NotEnoughResources, profile.CanRankUpGear(axe, ref debts));
         Assert.Equal(cost.SoftCurrency, debts.SoftCurrency);
+        Assert.True(debts.Contains(cost) && cost.Contains(debts));
 
         profile.Resources.AddResources(cost);
         profile.Resources.AddCurrency(MightyCurrencyType.Soft, 7);
@@ -34,6 +35,9 @@ public class GearRankUpAndFuseTests
         Assert.True(axe.Stats.STR > strength);
         Assert.Equal(7u, profile.Resources.SoftCurrency);
         Assert.False(profile.Resources.Contains(cost));
+        var leftOver = new MightyResourcesPack();
+        leftOver.AddCurrency(MightyCurrencyType.Soft, 7);
+        Assert.True(leftOver.Contains(profile.Resources));
         Assert.Equal(MightyPlayerProfile.CanRankUpGearError.CannotRankUp, profile.CanRankUpGear(axe, ref debts));
     }
 

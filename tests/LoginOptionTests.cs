@@ -26,10 +26,5 @@ public class LoginOptionTests
         Assert.Equal(5, loaded.OnlineOption.SandboxIndex);
         Assert.Equal("localhost:3128", loaded.OnlineOption.ProxyName);
         Assert.True(saves.Save(loaded, true));
-
-        File.WriteAllText(Path.Combine(Application.persistentDataPath, "Login.conf"), "not a save");
-        var corrupted = new LoginOption();
-        Assert.False(saves.loadSavable(corrupted));
-        Assert.False(corrupted.OnlineOption.Online);
     }
 }

@@ -13,35 +13,6 @@ public class PlayerProfileTests
     }
 
     [Fact]
-    public void RankingUpAFullyUpgradedGearPaysItsRecipeAndStartsTheNextRankAtLevelZero()
-    {
-        TestSetup.FreshPlayer();
-        MightyPlayerProfile profile = GameDataBoot.GlobalData.PlayerProfile;
-        profile.Resources.Reset();
-        Gear sword = Sword();
-        while (sword.CanUpgrade())
-            sword.Upgrade();
-
-        var cost = new MightyResourcesPack();
-        GearSystemData.GetRankUpCost(sword, ref cost);
-        var debts = new MightyResourcesPack();
-        Assert.Equal(MightyPlayerProfile.CanRankUpGearError.NotEnoughResources, profile.CanRankUpGear(sword, ref debts));
-        Assert.True(debts.Contains(cost) && cost.Contains(debts));
-
-        profile.Resources.AddResources(cost);
-        profile.Resources.AddCurrency(MightyCurrencyType.Soft, 7);
-        Assert.Equal(MightyPlayerProfile.CanRankUpGearError.None, profile.CanRankUpGear(sword, ref debts));
-        profile.RankUpGear(sword);
-
-        Assert.Equal(2, sword.RankLevel);
-        Assert.Equal(0, sword.UpgradeLevel);
-        Assert.Equal(7u, profile.Resources.SoftCurrency);
-        var empty = new MightyResourcesPack();
-        empty.AddCurrency(MightyCurrencyType.Soft, 7);
-        Assert.True(empty.Contains(profile.Resources));
-    }
-
-    [Fact]
     public void UpgradeLimitsByCurrencyAndByRank()
     {
         TestSetup.FreshPlayer();
