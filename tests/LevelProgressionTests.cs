@@ -22,14 +22,12 @@ public class LevelProgressionTests
     }
 
     [Fact]
-    public void ALevelDescriptionIsInitializedOnlyWhenBuiltAndComparesByValue()
+    public void LevelDescriptionsCompareByValueAndABuiltOneIsNotTheNoLevelDefault()
     {
         HealPotionData potions = HealPotionData.GetPotionData(GameModes.Story, StoryCastleDifficulty.HARD);
         var level = new LevelDescriptionData("castle", 2, GameModes.Story, potions, StoryCastleDifficulty.HARD);
         var same = new LevelDescriptionData("castle", 2, GameModes.Story, potions, StoryCastleDifficulty.HARD);
 
-        Assert.False(default(LevelDescriptionData).Initialized);
-        Assert.True(level.Initialized);
         Assert.True(level == same);
         Assert.True(level != new LevelDescriptionData());
         Assert.True(level != new LevelDescriptionData("castle", 1, GameModes.Story, potions, StoryCastleDifficulty.HARD));

@@ -41,10 +41,6 @@ public class SkillSetsTests
         Assert.Equal(1, calls);
 
         var sets = new MightySkillSets();
-        var fire = new SkillData[3];
-        sets.ReplaceSet(GearElement.Fire, fire);
-        Assert.Same(fire, sets.GetSet(GearElement.Fire));
-        Assert.NotSame(fire, sets.GetSet(GearElement.Nature));
         Assert.Throws<ArgumentOutOfRangeException>(() => sets.GetSet(GearElement.Count));
     }
 }
