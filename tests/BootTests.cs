@@ -23,22 +23,14 @@ public class BootTests
     static MightyPlayerProfile Profile { get { return SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile; } }
 
     [Fact]
-    public void FirstBootWritesTheProfileSave()
+    public void FirstBootWritesTheProfileSaveAndASecondBootReadsItBack()
     {
         string data = TestSetup.FreshPlayer();
-
         Boot(5);
-
         Assert.True(File.Exists(Path.Combine(data, "persistent", "PlayerProfile.sav")));
         Assert.True(SingletonMonoBehaviour<SaveManager>.Instance.IsSaveExisting<MightyPlayerProfile>());
         Assert.NotNull(SingletonMonoBehaviour<MightyGlobalData>.Instance.SettingsManager);
-    }
 
-    [Fact]
-    public void SecondBootReadsTheSavedProfile()
-    {
-        TestSetup.FreshPlayer();
-        Boot(5);
         uint soft = Profile.Resources.SoftCurrency + 1234;
         Profile.Resources.AddCurrency(MightyCurrencyType.Soft, 1234);
         OnlineMainProcess.Instance.SaveProfile();
