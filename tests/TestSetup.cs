@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using BehaviorDesigner.Runtime;
@@ -30,11 +31,14 @@ static class TestSetup
 
     /// <summary>
     /// A fresh player destroys every object, the online task manager's too, but the manager is made once a
-    /// process (in the engine a process is one play): give it a new object, as its constructor does.
+    /// process (in the engine a process is one play): drop the tasks an earlier play left pending (their
+    /// updates would reach objects that are gone) and give it a new object, as its constructor does.
     /// </summary>
     static void ReviveAsyncManager()
     {
         Rendavio.Online.AsyncManager manager = Rendavio.Online.AsyncManager.Instance;
+        foreach (int task in new List<int>(Get<Dictionary<int, Rendavio.Online.Async>>(manager, "m_tasks").Keys))
+            manager.Unregister(task);
         if (manager.GameObject != null)
             return;
         var holder = new UnityEngine.GameObject { name = "AsyncManager" };
