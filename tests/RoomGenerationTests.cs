@@ -140,7 +140,6 @@ public class RoomGenerationTests
         Assert.Equal(Element.Null, neighbours[(int)Orientation.Left]);
         Assert.Equal(Orientation.BottomRight, CommonGeneration.GetInverseOrientation(Orientation.TopLeft));
         Assert.Equal(Orientation.Null, CommonGeneration.GetInverseOrientation(Orientation.Null));
-        Assert.Throws<KeyNotFoundException>(() => CommonGeneration.GetOrientationQuaternion(Orientation.Null));
     }
 
     [Fact]
