@@ -81,23 +81,20 @@ namespace WelroLor
 		}
 
 		/// <summary>
-		/// Starts the quest when the player has at least energyCost energy, spending it on the
-		/// online profile (offline, the profile reports a full gauge and keeps no count);
-		/// otherwise the energy popup opens in its not-enough state and nothing starts.
+		/// Starts the quest when the player's energy covers energyCost, spending it (and on the
+		/// online profile too when online); otherwise the energy popup opens in its not-enough
+		/// state and nothing starts.
 		/// </summary>
 		protected void RequestStartQuestWithEnergy(int energyCost)
 		{
-			if (EnergyManager.Instance.CurrentEnergy < energyCost)
+			EnergyManager.Instance.RequestConsumeEnergy(energyCost, () =>
 			{
-				SingletonMonoBehaviour<MightyMenuSystem>.Instance.EnergyPopup.OpenPopup(true);
-				return;
-			}
-
-			if (energyCost > 0 && OnlineMainProcess.Instance.IsOnline)
-			{
-				OnlineMainProcess.Instance.PlayerProfile.ConsumeEnergy(energyCost);
-			}
-			StartQuest();
+				if (energyCost > 0 && OnlineMainProcess.Instance.IsOnline)
+				{
+					OnlineMainProcess.Instance.PlayerProfile.ConsumeEnergy(energyCost);
+				}
+				StartQuest();
+			}, error => SingletonMonoBehaviour<MightyMenuSystem>.Instance.EnergyPopup.OpenPopup(true));
 		}
 
 		#endregion // protected methods
