@@ -44,17 +44,7 @@ namespace Example
             Set(profile.AddComponent<DefaultPlayerProfileHolder>(), "DefaultPlayerProfile", new MightyPlayerProfile());
             Set(data, "m_defaultProfileData", profile);
             Set(data, "m_DailyQuestList", Resources.Load<DailyQuestsHolder>("Data/DailyQuestsHolder"));
-            Set(data, "m_experiencePerLevelCsv", Csv("ExperiencePerLevel"));
-            Set(data, "m_gearVariables", Csv("GearVariables"));
-            Set(data, "m_playerWeaponsData", Csv("PlayerWeaponsData"));
-            Set(data, "m_gearStats", Csv("GearStats"));
-            Set(data, "m_enemyStats", Csv("EnemyStats"));
-            Set(data, "m_gearUpgrades", Csv("GearUpgrades"));
-            Set(data, "m_gearUpgradeCostsSC", Csv("GearUpgradeCostsSC"));
-            Set(data, "m_gearRankUpRecipes", Csv("GearRankUpRecipes"));
-            Set(data, "m_gearConversionToFuse", Csv("GearFusePointsConversion"));
-            Set(data, "m_gearFuseCosts", Csv("GearFuseCosts"));
-            Set(data, "m_gearFuseRequirements", Csv("GearFuseRequirements"));
+            SetTables(data);
 
             // Saves.
             var saves = Inactive("SaveManager");
@@ -135,12 +125,29 @@ namespace Example
             return go;
         }
 
+        /// <summary>The CSV tables the scene's global data points at (shipped in Resources).</summary>
+        public static void SetTables(MightyGlobalData data)
+        {
+            Set(data, "m_experiencePerLevelCsv", Csv("ExperiencePerLevel"));
+            Set(data, "m_gearVariables", Csv("GearVariables"));
+            Set(data, "m_playerWeaponsData", Csv("PlayerWeaponsData"));
+            Set(data, "m_gearStats", Csv("GearStats"));
+            Set(data, "m_enemyStats", Csv("EnemyStats"));
+            Set(data, "m_gearUpgrades", Csv("GearUpgrades"));
+            Set(data, "m_gearUpgradeCostsSC", Csv("GearUpgradeCostsSC"));
+            Set(data, "m_gearRankUpRecipes", Csv("GearRankUpRecipes"));
+            Set(data, "m_gearConversionToFuse", Csv("GearFusePointsConversion"));
+            Set(data, "m_gearFuseCosts", Csv("GearFuseCosts"));
+            Set(data, "m_gearFuseRequirements", Csv("GearFuseRequirements"));
+        }
+
         static TextAsset Csv(string name)
         {
             return Resources.Load<TextAsset>("Data/CSV/" + name);
         }
 
-        static void Set(object target, string field, object value)
+        /// <summary>A serialized field the scene sets on the object, declared on its type or a base (the engine's part).</summary>
+        public static void Set(object target, string field, object value)
         {
             for (System.Type type = target.GetType(); type != null; type = type.BaseType)
             {

@@ -50,7 +50,7 @@ static class TestSetup
     /// <summary>A field the scene or the asset sets on the object (the engine's part), declared on its type or a base.</summary>
     public static void Set(object target, string field, object value)
     {
-        Field(target, field).SetValue(target, value);
+        Example.BootScene.Set(target, field, value);
     }
 
     public static T Get<T>(object target, string field)
@@ -100,27 +100,10 @@ public static class GameDataBoot
 
         TestSetup.Set(data, "m_fadeCanvas", canvas);
         TestSetup.Set(data, "m_fadeOverlay", fadeOverlay);
-        TestSetup.Set(data, "m_experiencePerLevelCsv", Csv("ExperiencePerLevel"));
-        TestSetup.Set(data, "m_gearVariables", Csv("GearVariables"));
-        TestSetup.Set(data, "m_playerWeaponsData", Csv("PlayerWeaponsData"));
-        TestSetup.Set(data, "m_gearStats", Csv("GearStats"));
-        TestSetup.Set(data, "m_enemyStats", Csv("EnemyStats"));
-        TestSetup.Set(data, "m_gearUpgrades", Csv("GearUpgrades"));
-        TestSetup.Set(data, "m_gearUpgradeCostsSC", Csv("GearUpgradeCostsSC"));
-        TestSetup.Set(data, "m_gearRankUpRecipes", Csv("GearRankUpRecipes"));
-        TestSetup.Set(data, "m_gearConversionToFuse", Csv("GearFusePointsConversion"));
-        TestSetup.Set(data, "m_gearFuseCosts", Csv("GearFuseCosts"));
-        TestSetup.Set(data, "m_gearFuseRequirements", Csv("GearFuseRequirements"));
+        Example.BootScene.SetTables(data);
 
         root.SetActive(true);
         return SingletonMonoBehaviour<MightyGlobalData>.Instance;
-    }
-
-    static TextAsset Csv(string name)
-    {
-        var asset = Resources.Load<TextAsset>("Data/CSV/" + name);
-        Assert.NotNull(asset);
-        return asset;
     }
 
     /// <summary>The profile with its saves and the progression monitor the global data's save start owns, and the default stash.</summary>
