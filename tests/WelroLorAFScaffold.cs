@@ -1,0 +1,48 @@
+using System.Reflection;
+using UnityEngine;
+using WelroLor;
+
+/// <summary>Shared set-up for the WelroLor A-F tests: a hero to hang character components on, and assets built as the editor would.</summary>
+static class WelroLorAFScaffold
+{
+    /// <summary>
+    /// A hero on an inactive object, as in a pooled prefab, with the plain character components its Awake
+    /// builds (buffs, shields, action alterations); its visuals need scene assets and are left out, so buffs
+    /// and shields used on it are silent and without VFX.
+    /// </summary>
+    public static GamePlayer Hero(float strength = 100f, float hp = 500f)
+    {
+        var go = new GameObject("Hero");
+        go.SetActive(false);
+        GamePlayer hero = go.AddComponent<GamePlayer>();
+        Set(hero, "m_buffComponent", new CharacterBuffComponent(hero));
+        Set(hero, "m_shieldComponent", new CharacterShieldComponent(hero));
+        Set(hero, "m_actionAlterationComponent", new CharacterActionAlterationComponent(hero));
+        hero.BaseStats.STR = hero.CurrentStats.STR = strength;
+        hero.BaseStats.HP = hero.CurrentStats.HP = hp;
+        return hero;
+    }
+
+    /// <summary>Sets a serialized field, public or private, as the engine does when it loads an asset.</summary>
+    public static T Set<T>(T target, string field, object value)
+    {
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (info != null) { info.SetValue(target, value); return target; }
+        }
+        throw new System.MissingFieldException(target.GetType().Name, field);
+    }
+
+    /// <summary>Runs frames until the game clock has advanced by the given seconds, and returns the seconds it advanced.</summary>
+    public static float RunFor(float seconds, System.Action eachFrame)
+    {
+        float start = Time.time;
+        while (Time.time - start < seconds)
+        {
+            PlayerLoop.RunFrame();
+            eachFrame();
+        }
+        return Time.time - start;
+    }
+}
