@@ -7,7 +7,7 @@ static class WelroLorAFScaffold
 {
     /// <summary>
     /// A hero on an inactive object, as in a pooled prefab, with the plain character components its Awake
-    /// builds (buffs, shields, action alterations); its visuals need scene assets and are left out, so buffs
+    /// builds (buffs, shields, action alterations, afflictions, movement, and the targetable that effects reach it through); its visuals need scene assets and are left out, so buffs
     /// and shields used on it are silent and without VFX.
     /// </summary>
     public static GamePlayer Hero(float strength = 100f, float hp = 500f)
@@ -18,6 +18,9 @@ static class WelroLorAFScaffold
         Set(hero, "m_buffComponent", new CharacterBuffComponent(hero));
         Set(hero, "m_shieldComponent", new CharacterShieldComponent(hero));
         Set(hero, "m_actionAlterationComponent", new CharacterActionAlterationComponent(hero));
+        Set(hero, "m_afflictionComponent", new CharacterAfflictionComponent(hero));
+        Set(hero, "m_movementComponent", new CharacterMovementComponent(hero));
+        Set(hero, "m_targetComponent", new CharacterTargetComponent(hero));
         hero.BaseStats.STR = hero.CurrentStats.STR = strength;
         hero.BaseStats.HP = hero.CurrentStats.HP = hp;
         return hero;
