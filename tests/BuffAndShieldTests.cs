@@ -134,6 +134,41 @@ public class BuffAndShieldTests
         Assert.Equal(1f, alterations.GetActionTimeFactor());
     }
 
+    [Fact]
+    public void MoveSpeedAlterationRules()
+    {
+        TestSetup.FreshPlayer();
+        GamePlayer hero = Hero();
+        CharacterMovementComponent movement = hero.MovementComponent;
+        var notices = new List<(BuffType, float)>();
+        ((IBuffComponent)movement).RegisterBuffWatchers((t, d) => notices.Add((t, d)), (t, d) => notices.Add((t, -d)));
+
+        // Relative slows scale the base speed and add up with flat ones: 10 - 5 + 2 = 7.
+        var mire = new MovementEffectData(true, 0.5f, 1f, null);
+        var haste = new MovementEffectData(false, 2f, 3f, null);
+        hero.StartSpeedAlteration(mire, 1);
+        hero.StartSpeedAlteration(haste, 1);
+        Assert.Equal(7f, movement.ApplySpeedAlteration(10f), 4);
+        Assert.Equal(new[] { (BuffType.MSPD, 1f), (BuffType.MSPD, 3f) }, notices);
+
+        // The same effect again restarts its timer instead of stacking.
+        RunFor(0.8f, movement.ManualUpdate);
+        hero.StartSpeedAlteration(mire, 2);
+        RunFor(0.5f, movement.ManualUpdate);
+        Assert.Equal(7f, movement.ApplySpeedAlteration(10f), 4);
+        RunFor(0.6f, movement.ManualUpdate);
+        Assert.Equal(12f, movement.ApplySpeedAlteration(10f), 4);
+        Assert.Equal((BuffType.MSPD, -1f), notices[2]);
+
+        // Slows never push a character backwards; a stopped effect no longer counts.
+        var root = new MovementEffectData(false, -50f, 1f, null) { Infinite = true, IsSilentBuff = true };
+        hero.StartSpeedAlteration(root, 1);
+        Assert.Equal(0f, movement.ApplySpeedAlteration(10f));
+        hero.StopSpeedAlteration(root, 1);
+        Assert.Equal(12f, movement.ApplySpeedAlteration(10f), 4);
+        Assert.Equal(3, notices.Count);
+    }
+
     static ShieldData Shield(params ShieldEffectData[] effects)
     {
         var data = ScriptableObject.CreateInstance<ShieldData>();
