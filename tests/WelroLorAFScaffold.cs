@@ -6,9 +6,10 @@ using WelroLor;
 static class WelroLorAFScaffold
 {
     /// <summary>
-    /// A hero on an inactive object, as in a pooled prefab, with the plain character components its Awake
-    /// builds (buffs, shields, action alterations, afflictions, movement, and the targetable that effects reach it through); its visuals need scene assets and are left out, so buffs
-    /// and shields used on it are silent and without VFX.
+    /// A hero on an inactive object, as in a pooled prefab, with the plain character components its Awake builds
+    /// (buffs, shields, action alterations, afflictions, movement, and the targetable that effects reach it
+    /// through) and the neutral affliction modifiers its Initialize sets. Its visuals need scene assets and are
+    /// left out, so buffs and shields used on it are silent and without VFX.
     /// </summary>
     public static GamePlayer Hero(float strength = 100f, float hp = 500f)
     {
@@ -21,6 +22,7 @@ static class WelroLorAFScaffold
         Set(hero, "m_afflictionComponent", new CharacterAfflictionComponent(hero));
         Set(hero, "m_movementComponent", new CharacterMovementComponent(hero));
         Set(hero, "m_targetComponent", new CharacterTargetComponent(hero));
+        typeof(GameCharacter).GetMethod("ResetAfflictionDataModifiers", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(hero, null);
         hero.BaseStats.STR = hero.CurrentStats.STR = strength;
         hero.BaseStats.HP = hero.CurrentStats.HP = hp;
         return hero;
