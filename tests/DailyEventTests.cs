@@ -21,13 +21,9 @@ public class DailyEventTests
     /// </summary>
     static (TimeLimitedEventManager, DailyLimitedCastle) StartEvents(string resources, byte days, ServerClock clock)
     {
-        string dir = Path.Combine(resources, "Data", "TimeLimitedEvent");
-        Directory.CreateDirectory(dir);
-        File.WriteAllText(Path.Combine(dir, "TimeLimitedEventConfiguration.json"),
+        ShipAsset(resources, "Data/TimeLimitedEvent/TimeLimitedEventConfiguration",
             "{\"m_serializable\":{\"DailyLimitedCastlesData\":[{\"CastleGUID\":\"castle.frost\",\"DayBitfield\":" + days + "}]}}");
-        string shipped = Resources.Root;
-        Resources.Root = resources;
-        try
+        return LoadingFrom(resources, () =>
         {
             var manager = new TimeLimitedEventManager();
             Set(manager, "m_serverTimeProvider", clock);
@@ -39,8 +35,7 @@ public class DailyEventTests
                 castleData.Quests.Add(ScriptableObject.CreateInstance<QuestData>());
             Set(castle, "m_castleData", castleData);
             return (manager, castle);
-        }
-        finally { Resources.Root = shipped; }
+        });
     }
 
     static byte Days(params DayOfWeek[] days)

@@ -175,3 +175,74 @@ public class DropTests
         Assert.InRange(picks.Count(p => p == "often") / 4000f, 0.7f, 0.8f);
     }
 }
+
+[Collection("GameData")]
+public class LootTableTests
+{
+    const int Level = 2;   // DropTableConditionalRule.PlayerLevel: bounds 0 mean "any level"
+
+    static string Entry(string id, uint amount, int weight, int diffWeight = 0, int rollsToGuarantee = 0, int minLevel = 0) =>
+        "{\"ID\":\"" + id + "\",\"Amount\":" + amount + ",\"Weight\":" + weight + ",\"ReplacementDiffWeight\":" + diffWeight +
+        ",\"RollsNeededToGuarantee\":" + rollsToGuarantee + ",\"ConditionalRule\":" + Level + ",\"ConditionalParameter1\":" + minLevel + "}";
+
+    static GachaDropManager LoadTables(string resources, uint draws, string table, params string[] entries)
+    {
+        ShipAsset(resources, "Data/DropTables/" + table, "{\"m_ID\":\"" + table + "\",\"m_lootDescriptions\":[" + string.Join(",", entries) + "]}");
+        var manager = new GachaDropManager();
+        manager.Initialize();
+        LoadingFrom(resources, () => { manager.LoadDropTables(new[] { new MightyDropDefinition { DropTableName = table, DrawAmount = draws } }); return 0; });
+        return manager;
+    }
+
+    [Fact]
+    public void ALootTableDrawsWeightedDropsIncludingFromChildTables()
+    {
+        string data = TestSetup.FreshPlayer();
+        Assert.NotNull(GameDataBoot.GlobalData);
+        string resources = System.IO.Path.Combine(data, "Resources");
+        ShipAsset(resources, "Data/DropTables/Gems", "{\"m_ID\":\"Gems\",\"m_lootDescriptions\":[" + Entry("HC", 5, 1) + "]}");
+        GachaDropManager manager = LoadTables(resources, 400, "Chest",
+            Entry("SC", 50, 6), Entry("Materials_A_1_Fire", 2, 2), Entry("Gems", 1, 1), Entry("Null", 1, 1));
+
+        manager.GenerateDrops();
+
+        var drops = manager.UndistributedDrops;
+        var coins = drops[(int)DropType.Coins].Cast<CurrencyDrop>().ToList();
+        var gems = drops[(int)DropType.Hard].Cast<CurrencyDrop>().ToList();
+        var material = Assert.IsType<MaterialDrop>(Assert.Single(drops[(int)DropType.Material]));
+        Assert.All(coins, c => Assert.Equal(50u, c.Quantity));
+        Assert.All(gems, g => Assert.Equal(5u, g.Quantity));
+        Assert.Equal((MaterialType.A_1, MaterialElement.Fire), (material.MaterialType, material.MaterialElement));
+        int materialDraws = (int)material.Quantity / 2;
+        Assert.InRange(400 - coins.Count - gems.Count - materialDraws, 15, 65);   // the "Null" share: about 40
+        Assert.InRange(coins.Count, 200, 280);
+        Assert.InRange(materialDraws, 50, 110);
+        Assert.InRange(gems.Count, 15, 65);
+    }
+
+    [Fact]
+    public void LootTableRules()
+    {
+        string data = TestSetup.FreshPlayer();
+        Assert.NotNull(GameDataBoot.GlobalData);
+        string resources = System.IO.Path.Combine(data, "Resources");
+
+        // A guaranteed entry comes out at least once every (rolls + 1) draws, however small its weight.
+        GachaDropManager manager = LoadTables(resources, 40, "Pity", Entry("SC", 1, 1000), Entry("HC", 1, 1, rollsToGuarantee: 3));
+        manager.GenerateDrops();
+        Assert.InRange(manager.UndistributedDrops[(int)DropType.Hard].Count, 10, 20);
+
+        // An entry that loses its whole weight when picked comes out once a generation, then is back.
+        manager = LoadTables(resources, 10, "Unique", Entry("SC", 1, 1), Entry("HC", 1, 1000, diffWeight: 1000));
+        manager.GenerateDrops();
+        Assert.Single(manager.UndistributedDrops[(int)DropType.Hard]);
+        manager.GenerateDrops();
+        Assert.Equal(2, manager.UndistributedDrops[(int)DropType.Hard].Count);
+
+        // An entry whose level condition is not met never comes out.
+        manager = LoadTables(resources, 50, "Veteran", Entry("SC", 1, 1), Entry("HC", 1, 1000, minLevel: 40));
+        manager.GenerateDrops();
+        Assert.Empty(manager.UndistributedDrops[(int)DropType.Hard]);
+        Assert.Equal(50, manager.UndistributedDrops[(int)DropType.Coins].Count);
+    }
+}

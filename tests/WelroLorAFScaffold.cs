@@ -50,4 +50,21 @@ static class WelroLorAFScaffold
         }
         return Time.time - start;
     }
+
+    /// <summary>Ships an asset (its serialized fields as JSON) under a Resources folder, as the editor would.</summary>
+    public static void ShipAsset(string resources, string path, string json)
+    {
+        string file = System.IO.Path.Combine(resources, path + ".json");
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+        System.IO.File.WriteAllText(file, json);
+    }
+
+    /// <summary>Runs the load with Resources read from the given folder, then puts the shipped folder back.</summary>
+    public static T LoadingFrom<T>(string resources, System.Func<T> load)
+    {
+        string shipped = Resources.Root;
+        Resources.Root = resources;
+        try { return load(); }
+        finally { Resources.Root = shipped; }
+    }
 }
