@@ -1,0 +1,52 @@
+using UnityEngine;
+using UnityEngine.UI;
+using WelroLor;
+using Xunit;
+using static WelroLorAFScaffold;
+
+public class HudCounterTests
+{
+    [Fact]
+    public void TheCoinCounterCountsUpToWhatWasGatheredInHalfASecond()
+    {
+        TestSetup.FreshPlayer();
+        var go = new GameObject("Coins");
+        var counter = go.AddComponent<CurrencyCounter>();
+        counter.m_Label = go.AddComponent<Text>();
+        PlayerLoop.RunFrame();
+
+        counter.OnCurrencyGathered(300);
+        RunFor(0.25f, counter.ManualUpdate);
+        int shown = int.Parse(counter.m_Label.text);
+        Assert.InRange(shown, 100, 200);
+        RunFor(0.3f, counter.ManualUpdate);
+        Assert.Equal("300", counter.m_Label.text);
+
+        // More coins count up from where it stands.
+        counter.OnCurrencyGathered(400);
+        PlayerLoop.RunFrame();
+        counter.ManualUpdate();
+        Assert.InRange(int.Parse(counter.m_Label.text), 301, 320);
+    }
+
+    [Fact]
+    public void TheDpsCounterAveragesDamageOverTheLastTwentySeconds()
+    {
+        TestSetup.FreshPlayer();
+        var go = new GameObject("Dps");
+        var counter = go.AddComponent<DpsCounter>();
+        counter.m_Label = go.AddComponent<Text>();
+        PlayerLoop.RunFrame();
+
+        counter.OnPlayerAttack(120f);
+        float elapsed = RunFor(2f, () => { });
+        counter.OnPlayerAttack(60f);
+        counter.ManualUpdate();
+        Assert.Equal(Mathf.Round(180f / elapsed).ToString(), counter.m_Label.text);
+
+        // The first hit leaves the window after 20 s: the second alone over the time since it landed.
+        float later = RunFor(18.5f, () => { });
+        counter.ManualUpdate();
+        Assert.Equal(Mathf.Round(60f / later).ToString(), counter.m_Label.text);
+    }
+}
