@@ -181,9 +181,10 @@ public class LootTableTests
 {
     const int Level = 2;   // DropTableConditionalRule.PlayerLevel: bounds 0 mean "any level"
 
-    static string Entry(string id, uint amount, int weight, int diffWeight = 0, int rollsToGuarantee = 0, int minLevel = 0) =>
+    static string Entry(string id, uint amount, int weight, int diffWeight = 0, int rollsToGuarantee = 0, int minLevel = 0, bool daily = false) =>
         "{\"ID\":\"" + id + "\",\"Amount\":" + amount + ",\"Weight\":" + weight + ",\"ReplacementDiffWeight\":" + diffWeight +
-        ",\"RollsNeededToGuarantee\":" + rollsToGuarantee + ",\"ConditionalRule\":" + Level + ",\"ConditionalParameter1\":" + minLevel + "}";
+        ",\"RollsNeededToGuarantee\":" + rollsToGuarantee + ",\"GuarantedRefreshRule\":" + (daily ? 1 : 0) +
+        ",\"ConditionalRule\":" + Level + ",\"ConditionalParameter1\":" + minLevel + "}";
 
     static GachaDropManager LoadTables(string resources, uint draws, string table, params string[] entries)
     {
@@ -231,6 +232,15 @@ public class LootTableTests
         GachaDropManager manager = LoadTables(resources, 40, "Pity", Entry("SC", 1, 1000), Entry("HC", 1, 1, rollsToGuarantee: 3));
         manager.GenerateDrops();
         Assert.InRange(manager.UndistributedDrops[(int)DropType.Hard].Count, 10, 20);
+
+        // A daily guarantee's progress is saved with the profile and carries over to the next run.
+        manager = LoadTables(resources, 3, "DailyPity", Entry("SC", 1, 100000), Entry("HC", 1, 1, rollsToGuarantee: 3, daily: true));
+        manager.GenerateDrops();
+        Assert.Empty(manager.UndistributedDrops[(int)DropType.Hard]);
+        manager.SaveDropTables();
+        manager = LoadTables(resources, 1, "DailyPity", Entry("SC", 1, 100000), Entry("HC", 1, 1, rollsToGuarantee: 3, daily: true));
+        manager.GenerateDrops();
+        Assert.Single(manager.UndistributedDrops[(int)DropType.Hard]);
 
         // An entry that loses its whole weight when picked comes out once a generation, then is back.
         manager = LoadTables(resources, 10, "Unique", Entry("SC", 1, 1), Entry("HC", 1, 1000, diffWeight: 1000));
