@@ -49,4 +49,31 @@ public class HudCounterTests
         counter.ManualUpdate();
         Assert.Equal(Mathf.Round(60f / later).ToString(), counter.m_Label.text);
     }
+
+    [Fact]
+    public void TheDungeonIntroShowsTheNameAndMarksTheCurrentFloor()
+    {
+        TestSetup.FreshPlayer();
+        var intro = new GameObject("DungeonIntro");
+        intro.SetActive(false);
+        var markers = new (GameObject on, GameObject off)[3];
+        for (int i = 0; i < 3; i++)
+        {
+            var floor = new GameObject("Floor" + i);
+            floor.transform.SetParent(intro.transform, false);
+            markers[i] = (new GameObject("Active"), new GameObject("Inactive"));
+            Set(floor.AddComponent<FloorComponent>(), "m_active", markers[i].on);
+            Set(floor.GetComponent<FloorComponent>(), "m_inactive", markers[i].off);
+        }
+        var gui = intro.AddComponent<DungeonIntroGUI>();
+        Set(gui, "m_dungeonName", intro.AddComponent<Text>());
+        intro.SetActive(true);
+
+        gui.SetDungeonName("Frost Keep");
+        gui.SetDungeonFloor(1);
+
+        Assert.Equal("Frost Keep", intro.GetComponent<Text>().text);
+        Assert.Equal(new[] { false, true, false }, System.Array.ConvertAll(markers, m => m.on.activeSelf));
+        Assert.Equal(new[] { true, false, true }, System.Array.ConvertAll(markers, m => m.off.activeSelf));
+    }
 }
