@@ -59,18 +59,23 @@ public class BuffAndShieldTests
         hero.StartBuff(once);
         Assert.Equal(3f, hero.CurrentStats.DEF, 3);
 
-        // AbortBuff stops by effects and source, newest first.
+        // AbortBuff stops by effects and source.
         var effects = new BuffEffectsData(6);
         effects.BuffStatEffects[(int)GameStats.CHC].Value = 0.3f;
-        var sourced = new BuffData("crit", effects, 5f, null, 7, false, BuffDurationType.Seconds, false);
-        buffs.StartBuff(sourced);
+        hero.StartBuff(new BuffData("crit", effects, 5f, null, 7, false, BuffDurationType.Seconds, true));
         float chc = 0f;
         Assert.True(buffs.IsBuffed(GameStats.CHC, ref chc));
         Assert.Equal(0.3f, chc);
+        Assert.Equal(0.3f, hero.CurrentStats.CHC, 4);
         buffs.AbortBuff(effects, 8);
         Assert.True(buffs.IsBuffed(GameStats.CHC, ref chc));
+        buffs.AbortBuff(effects, 7);
+        Assert.False(buffs.IsBuffed(GameStats.CHC, ref chc));
+        Assert.Equal(0f, hero.CurrentStats.CHC, 4);
 
-        // Watchers hear one call per stat set, silent buffs are not announced.
+        // Watchers hear one call per stat set (or one for a custom type); silent buffs are not announced.
+        Assert.Empty(started);
+        buffs.StartBuff(new BuffData("loud", effects, 5f, null, 7, false, BuffDurationType.Seconds, false));
         Assert.Equal(new[] { BuffType.CHC }, started);
         var custom = new BuffData("shout", GameStats.STR, 1f, false, 5f, null, false, BuffDurationType.Seconds, false, BuffType.ASPD);
         buffs.StartBuff(custom);
