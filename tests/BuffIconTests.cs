@@ -26,7 +26,7 @@ public class BuffIconTests
         layout = layoutObject.transform;
         Set(strip, "m_buffIconsLayout", layoutObject.rectTransform);
         Set(strip, "m_buffIconPrefab", prefab);
-        object sprites = typeof(BuffIconsManager).GetField("m_buffIconSprites", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(strip);
+        object sprites = TestSetup.Get<object>(strip, "m_buffIconSprites");
         aspd = (Sprite)Activator.CreateInstance(typeof(Sprite), true);
         Set(sprites, "ASPD", aspd);
         Set(strip, "m_buffIconSprites", sprites);

@@ -27,9 +27,7 @@ public class DailyEventTests
         {
             var manager = new TimeLimitedEventManager();
             Set(manager, "m_serverTimeProvider", clock);
-            var castle = (DailyLimitedCastle)((List<TimeLimitedEvent>)typeof(TimeLimitedEventManager)
-                .GetField("m_timeLimitedEvents", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .GetValue(manager))[0];
+            var castle = (DailyLimitedCastle)TestSetup.Get<List<TimeLimitedEvent>>(manager, "m_timeLimitedEvents")[0];
             var castleData = ScriptableObject.CreateInstance<CastleData>();
             for (int i = 0; i < 2; i++)
                 castleData.Quests.Add(ScriptableObject.CreateInstance<QuestData>());

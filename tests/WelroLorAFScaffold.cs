@@ -31,12 +31,8 @@ static class WelroLorAFScaffold
     /// <summary>Sets a serialized field, public or private, as the engine does when it loads an asset.</summary>
     public static T Set<T>(T target, string field, object value)
     {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (info != null) { info.SetValue(target, value); return target; }
-        }
-        throw new System.MissingFieldException(target.GetType().Name, field);
+        TestSetup.Set(target, field, value);
+        return target;
     }
 
     /// <summary>Runs frames until the game clock has advanced by the given seconds, and returns the seconds it advanced.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the Behavior Designer plug-in's trees (BehaviorDesigner.Runtime): the tree asset
 // (ExternalBehavior / ExternalBehaviorTree: the root task and variables an asset holds; no assets are
-// written here, so nothing fills them), the BehaviorTree component that runs its own copy of the asset's tasks on
+// written here, so a test fills them in code), the BehaviorTree component that runs its own copy of the asset's tasks on
 // its object, and the BehaviorManager that ticks the enabled trees each frame or when told to.
 using System;
 using System.Collections.Generic;
@@ -18,6 +18,13 @@ namespace BehaviorDesigner.Runtime
         internal readonly List<SharedVariable> m_variables = new List<SharedVariable>();
 
         public SharedVariable GetVariable(string name) { return m_variables.FirstOrDefault(v => v.Name == name); }
+
+        public void SetVariable(string name, SharedVariable item)
+        {
+            item.Name = name;
+            m_variables.RemoveAll(v => v.Name == name);
+            m_variables.Add(item);
+        }
     }
 
     public class ExternalBehaviorTree : ExternalBehavior { }
