@@ -94,16 +94,13 @@ namespace UnityEngine
             public bool entered;
         }
 
-        static readonly List<Animator> s_live = new List<Animator>();
-
         static Animator()
         {
             // Animators advance once a frame, by the step the coming frame lasts.
             PlayerLoop.BeforeFrame += () =>
             {
                 float dt = PlayerLoop.FrameStep * Time.timeScale;
-                foreach (Animator a in s_live.ToArray())
-                    if (!a.m_destroyed && a.isActiveAndEnabled) a.Update(dt);
+                foreach (Animator a in FindObjectsOfType<Animator>()) a.Update(dt);
             };
         }
 
@@ -299,7 +296,6 @@ namespace UnityEngine
             m_behaviours = null;
         }
 
-        internal override void OnBecameActive() { base.OnBecameActive(); if (!s_live.Contains(this)) s_live.Add(this); }
-        internal override void OnDestroyed() { base.OnDestroyed(); s_live.Remove(this); Forget(); }
+        internal override void OnDestroyed() { base.OnDestroyed(); Forget(); }
     }
 }

@@ -2,7 +2,6 @@
 // the navigation mesh is an open plane with nothing on it, so every point is on it and every path is the straight
 // line to its end. An agent walks that line toward its destination at its speed once a frame, stopping at its
 // stopping distance, and turns to face where it walks.
-using System.Collections.Generic;
 
 namespace UnityEngine.AI
 {
@@ -22,8 +21,6 @@ namespace UnityEngine.AI
     {
         internal Vector3[] m_corners = new Vector3[0];
         internal NavMeshPathStatus m_status = NavMeshPathStatus.PathInvalid;
-
-        public NavMeshPathStatus status { get { return m_status; } }
 
         public int GetCornersNonAlloc(Vector3[] results)
         {
@@ -61,17 +58,13 @@ namespace UnityEngine.AI
 
     public sealed class NavMeshAgent : Behaviour
     {
-        static readonly List<NavMeshAgent> s_live = new List<NavMeshAgent>();
-
         static NavMeshAgent()
         {
             // Agents walk once a frame, by the step the coming frame lasts.
             PlayerLoop.BeforeFrame += () =>
             {
-                s_live.RemoveAll(a => a.m_destroyed);
                 float dt = PlayerLoop.FrameStep * Time.timeScale;
-                foreach (NavMeshAgent a in s_live.ToArray())
-                    if (a.isActiveAndEnabled) a.Walk(dt);
+                foreach (NavMeshAgent a in FindObjectsOfType<NavMeshAgent>()) a.Walk(dt);
             };
         }
 
@@ -138,7 +131,6 @@ namespace UnityEngine.AI
             if (updateRotation && flat.sqrMagnitude > 1e-8f) transform.rotation = Quaternion.LookRotation(flat);
         }
 
-        internal override void OnBecameActive() { base.OnBecameActive(); if (!s_live.Contains(this)) s_live.Add(this); }
         internal override void OnBecameInactive() { base.OnBecameInactive(); m_velocity = Vector3.zero; }
     }
 

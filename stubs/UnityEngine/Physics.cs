@@ -80,7 +80,7 @@ namespace UnityEngine
             return b;
         }
 
-        internal override void OnBecameActive() { base.OnBecameActive(); Physics.Register(this); }
+        internal override void OnBecameActive() { base.OnBecameActive(); Physics.Hook(); }
     }
 
     public class BoxCollider : Collider
@@ -141,21 +141,16 @@ namespace UnityEngine
         /// <summary>A force pushing for one physics step.</summary>
         public void AddForce(Vector3 force) { velocity += force * Time.fixedDeltaTime / mass; }
 
-        internal override void OnBecameActive() { base.OnBecameActive(); Physics.Register(this); }
+        internal override void OnBecameActive() { base.OnBecameActive(); Physics.Hook(); }
     }
 
     public static class Physics
     {
-        static readonly List<Collider> s_colliders = new List<Collider>();
-        static readonly List<Rigidbody> s_bodies = new List<Rigidbody>();
         static readonly HashSet<Tuple<Collider, Collider>> s_touching = new HashSet<Tuple<Collider, Collider>>();
         static readonly bool[,] s_ignored = new bool[32, 32];
         static bool s_hooked;
 
-        internal static void Register(Collider c) { Hook(); if (!s_colliders.Contains(c)) s_colliders.Add(c); }
-        internal static void Register(Rigidbody r) { Hook(); if (!s_bodies.Contains(r)) s_bodies.Add(r); }
-
-        static void Hook()
+        internal static void Hook()
         {
             if (s_hooked) return;
             s_hooked = true;
@@ -175,7 +170,7 @@ namespace UnityEngine
             Vector3 dir = direction.normalized;
             if (dir == Vector3.zero) return false;
             float best = maxDistance;
-            foreach (Collider c in s_colliders.ToArray())
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
                 if (!c.Live || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 if (Enter(c, origin, dir, out float t) && t <= best)
@@ -225,7 +220,7 @@ namespace UnityEngine
             swept.Encapsulate(new Bounds(from.center + step, from.size));
             Collider blocker = null;
             allowed = amount;
-            foreach (Collider c in s_colliders.ToArray())
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
                 if (c == mover || !c.Live || c.isTrigger || c.gameObject == mover.gameObject) continue;
                 if (c is CharacterController other && !other.detectCollisions) continue;
@@ -247,13 +242,11 @@ namespace UnityEngine
 
         static void Step(float dt)
         {
-            s_bodies.RemoveAll(r => r.m_destroyed);
-            foreach (Rigidbody r in s_bodies.ToArray())
-                if (!r.isKinematic && r.gameObject.activeInHierarchy) r.transform.position += r.velocity * dt;
+            foreach (Rigidbody r in Object.FindObjectsOfType<Rigidbody>())
+                if (!r.isKinematic) r.transform.position += r.velocity * dt;
 
-            s_colliders.RemoveAll(c => c.m_destroyed);
             var now = new HashSet<Tuple<Collider, Collider>>();
-            Collider[] live = s_colliders.Where(c => c.Live).ToArray();
+            Collider[] live = Object.FindObjectsOfType<Collider>().Where(c => c.Live).ToArray();
             for (int i = 0; i < live.Length; ++i)
                 for (int j = i + 1; j < live.Length; ++j)
                 {
