@@ -27,7 +27,6 @@ namespace UnityEngine
             set { m_events = new List<AnimationEvent>(value ?? new AnimationEvent[0]); }
         }
 
-        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { m_curves.Add(curve); }
     }
 
     public sealed class AnimationState
@@ -87,8 +86,6 @@ namespace UnityEngine
         [NonSerialized] List<AnimationState> m_states;
 
         public bool playAutomatically = true;
-
-        public AnimationClip clip { get { return m_Animation; } set { m_Animation = value; } }
 
         public WrapMode wrapMode
         {

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's player services: Application, Debug (to the console), PlayerPrefs and
-// persistent data (a real folder, moved by the GAME_DATA_PATH environment variable), Resources (files
+// Stand-in for the Unity engine's player services: Application, Debug (to the console), persistent
+// data (a real folder, moved by the GAME_DATA_PATH environment variable), Resources (files
 // shipped in a Resources folder beside the game's assembly), TextAsset, JsonUtility (handed on to
 // Newtonsoft.Json), Screen, SystemInfo, Input and QualitySettings.
 using System;
@@ -13,7 +13,6 @@ using Newtonsoft.Json.Serialization;
 namespace UnityEngine
 {
     public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
@@ -34,17 +33,12 @@ namespace UnityEngine
         }
         public static string persistentDataPath { get { return Ensure(Path.Combine(DataRoot, "persistent")); } }
         public static string temporaryCachePath { get { return Ensure(Path.Combine(DataRoot, "cache")); } }
-        public static string dataPath { get { return AppContext.BaseDirectory; } }
         static string Ensure(string path) { Directory.CreateDirectory(path); return path; }
 
         public static string version { get; set; } = "1.0.0";
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static void Quit()
         {
@@ -70,7 +64,6 @@ namespace UnityEngine
 
     public class UnityException : Exception
     {
-        public UnityException() { }
         public UnityException(string message) : base(message) { }
     }
 
@@ -85,62 +78,18 @@ namespace UnityEngine
             Application.Log(text, Environment.StackTrace, type);
         }
         public static void Log(object message) { Write(LogType.Log, message); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, message); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
-        public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-    }
-
-    public static class PlayerPrefs
-    {
-        static Dictionary<string, object> s_values;
-        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
-
-        static Dictionary<string, object> Values
-        {
-            get
-            {
-                if (s_values == null)
-                    s_values = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath)) : new Dictionary<string, object>();
-                return s_values;
-            }
-        }
-        static void Set(string key, object value) { Values[key] = value; Save(); }
-        public static void Save() { File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values)); }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
-        public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
-        public static void SetString(string key, string value) { Set(key, value); }
-        public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out object v) && !(v is string) ? Convert.ToInt32(v) : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out object v) && !(v is string) ? Convert.ToSingle(v) : defaultValue; }
-        public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-        internal static void Forget() { s_values = null; }
     }
 
     public class TextAsset : Object
     {
         readonly byte[] m_bytes;
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { m_bytes = System.Text.Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { m_bytes = bytes; }
         public string text { get { return System.Text.Encoding.UTF8.GetString(m_bytes); } }
-        public byte[] bytes { get { return m_bytes; } }
         public override string ToString() { return text; }
     }
 
@@ -169,9 +118,7 @@ namespace UnityEngine
             asset.name = Path.GetFileName(path);
             return asset;
         }
-        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
         public static Object[] FindObjectsOfTypeAll(Type type) { return Object.FindObjectsOfType(type); }
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Object.FindObjectsOfType<T>(); }
         public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
     }
@@ -262,7 +209,6 @@ namespace UnityEngine
     public static class SleepTimeout
     {
         public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     public static partial class SystemInfo
@@ -271,7 +217,6 @@ namespace UnityEngine
         public static string deviceModel { get { return "Stand-in device"; } }
         public static string graphicsDeviceName { get { return "Stand-in GPU"; } }
         public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
-        public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20); } }
     }
 
     public enum KeyCode { None = 0, Escape = 27, Space = 32, Mouse0 = 323 }
@@ -279,7 +224,6 @@ namespace UnityEngine
     public class Gyroscope
     {
         public bool enabled { get; set; }
-        public Quaternion attitude { get { return Quaternion.identity; } }
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -291,26 +235,21 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>No device input: a test or the start feeds the keys, mouse and touches.</summary>
+    /// <summary>No device input (no touches, no mouse buttons): a test feeds the keys released.</summary>
     public static class Input
     {
-        static readonly List<Touch> s_touches = new List<Touch>();
-        public static int touchCount { get { return s_touches.Count; } }
-        public static Touch GetTouch(int index) { return s_touches[index]; }
-        /// <summary>Feeds a touch seen during the next frame.</summary>
-        public static void FeedTouch(Touch touch) { s_touches.Add(touch); PlayerLoop.BeforeNextFrameEnds(() => s_touches.Remove(touch)); }
-        static readonly HashSet<KeyCode> s_keysUp = new HashSet<KeyCode>();
-        static readonly HashSet<int> s_mouseDown = new HashSet<int>();
+        public static int touchCount { get { return 0; } }
+        public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException(nameof(index)); }
+        /// <summary>The frame in which each key fed is released.</summary>
+        static readonly Dictionary<KeyCode, int> s_keysUp = new Dictionary<KeyCode, int>();
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition { get; set; }
         public static Gyroscope gyro { get; } = new Gyroscope();
-        public static bool GetKeyUp(KeyCode key) { return s_keysUp.Contains(key); }
-        public static bool GetMouseButtonDown(int button) { return s_mouseDown.Contains(button); }
+        public static bool GetKeyUp(KeyCode key) { return s_keysUp.TryGetValue(key, out int frame) && frame == Time.frameCount; }
+        public static bool GetMouseButtonDown(int button) { return false; }
 
         /// <summary>Feeds a key released during the next frame.</summary>
-        public static void FeedKeyUp(KeyCode key) { s_keysUp.Add(key); PlayerLoop.BeforeNextFrameEnds(() => s_keysUp.Remove(key)); }
-        /// <summary>Feeds a mouse button pressed during the next frame.</summary>
-        public static void FeedMouseButtonDown(int button) { s_mouseDown.Add(button); PlayerLoop.BeforeNextFrameEnds(() => s_mouseDown.Remove(button)); }
+        public static void FeedKeyUp(KeyCode key) { s_keysUp[key] = Time.frameCount + 1; }
     }
 
     public static class QualitySettings

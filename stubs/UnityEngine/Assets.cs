@@ -9,7 +9,6 @@ namespace UnityEngine
     public partial class Material : Object { }
     public partial class Shader : Object { }
     public partial class Mesh : Object { }
-    public partial class Font : Object { }
     public partial class AudioClip : Object { }
     public partial class AnimationClip : Object { }
     public partial class RuntimeAnimatorController : Object { }

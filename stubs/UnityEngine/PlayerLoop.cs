@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's player loop, Time, coroutines and yield instructions: the start
 // (or a test) runs frames with PlayerLoop.RunFrame(); each frame advances Time by a fixed step and
-// sends FixedUpdate, Start, Update, invokes, coroutines, LateUpdate and end-of-frame work, then
+// sends FixedUpdate, Start, Update, coroutines, LateUpdate and end-of-frame work, then
 // destroys what was destroyed during the frame.
 using System;
 using System.Collections;
@@ -32,43 +32,11 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public virtual void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_until;
-        public WaitForSecondsRealtime(float time) { m_until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_until; } }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting { get { return !m_predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting { get { return m_predicate(); } }
-    }
 
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
         public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }
@@ -76,8 +44,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_owner;
-        internal readonly IEnumerator m_root;
-        internal string m_method;
         readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal bool m_done;
         object m_wait;
@@ -87,7 +53,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_owner = owner;
-            m_root = routine;
             m_stack.Push(routine);
         }
 
@@ -130,10 +95,7 @@ namespace UnityEngine
 
     public static class PlayerLoop
     {
-        sealed class Invocation { public MonoBehaviour target; public string method; public float at; public float repeat; }
-
         static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-        static readonly List<Invocation> s_invokes = new List<Invocation>();
         static readonly List<KeyValuePair<Object, float>> s_toDestroy = new List<KeyValuePair<Object, float>>();
         internal static float s_levelLoadTime;
 
@@ -150,17 +112,10 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void Stop(Predicate<Coroutine> match)
+        internal static void StopAll(MonoBehaviour owner)
         {
-            foreach (Coroutine c in s_coroutines.Where(c => match(c)).ToArray()) { c.m_done = true; s_coroutines.Remove(c); }
+            foreach (Coroutine c in s_coroutines.Where(c => c.m_owner == owner).ToArray()) { c.m_done = true; s_coroutines.Remove(c); }
         }
-
-        internal static void AddInvoke(MonoBehaviour target, string method, float delay, float repeat)
-        {
-            s_invokes.Add(new Invocation { target = target, method = method, at = Time.time + delay, repeat = repeat });
-        }
-        internal static void CancelInvoke(MonoBehaviour target, string method) { s_invokes.RemoveAll(i => i.target == target && (method == null || i.method == method)); }
-        internal static bool IsInvoking(MonoBehaviour target, string method) { return s_invokes.Any(i => i.target == target && (method == null || i.method == method)); }
 
         internal static void ScheduleDestroy(Object obj, float delay) { s_toDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + delay)); }
         internal static void LevelLoaded() { s_levelLoadTime = Time.time; }
@@ -180,9 +135,6 @@ namespace UnityEngine
                     method.Invoke(null, null);
             }
         }
-
-        static readonly List<Action> s_atFrameEnd = new List<Action>();
-        internal static void BeforeNextFrameEnds(Action action) { s_atFrameEnd.Add(action); }
 
         static IEnumerable<MonoBehaviour> Behaviours()
         {
@@ -232,13 +184,6 @@ namespace UnityEngine
             }
             Send("Update", true);
 
-            foreach (Invocation i in s_invokes.ToArray())
-            {
-                if (i.at > Time.time || !s_invokes.Contains(i)) continue;
-                if (i.repeat > 0f) i.at += i.repeat; else s_invokes.Remove(i);
-                if (i.target == null) { s_invokes.Remove(i); continue; }
-                if (i.target.gameObject.activeInHierarchy) i.target.CallMessage(i.method, null);
-            }
             RunCoroutines(false);
             Send("LateUpdate", true);
             RunCoroutines(true);
@@ -248,8 +193,6 @@ namespace UnityEngine
                 s_toDestroy.Remove(pending);
                 if (pending.Key) pending.Key.DestroyNow();
             }
-            foreach (Action action in s_atFrameEnd.ToArray()) action();
-            s_atFrameEnd.Clear();
         }
 
         /// <summary>Runs frames until the game quits or maxFrames have run; returns the frames run.</summary>
@@ -266,10 +209,7 @@ namespace UnityEngine
             foreach (GameObject go in GameObject.s_all.ToArray().Reverse()) if (go.transform.parent == null && !go.m_destroyed) go.DestroyNow();
             foreach (ScriptableObject so in ScriptableObject.s_live.ToArray()) so.DestroyNow();
             s_coroutines.Clear();
-            s_invokes.Clear();
             s_toDestroy.Clear();
-            s_atFrameEnd.Clear();
-            PlayerPrefs.Forget();
             QuitRequested = false;
             s_initialised = false;
             Time.frameCount = 0;

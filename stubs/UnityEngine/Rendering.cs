@@ -208,13 +208,10 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { m_Values[name] = value; }
         public Color GetColor(string name) { return Get<Color>(name); }
         public void SetFloat(string name, float value) { m_Values[name] = value; }
-        public float GetFloat(string name) { return Get<float>(name); }
         /// <summary>Kept as a float, as the engine does.</summary>
         public void SetInt(string name, int value) { SetFloat(name, value); }
         public void SetVector(string name, Vector4 value) { m_Values[name] = value; }
-        public Vector4 GetVector(string name) { return Get<Vector4>(name); }
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }
-        public Texture GetTexture(string name) { return Get<Texture>(name); }
 
         public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
@@ -230,7 +227,6 @@ namespace UnityEngine
         public static void SetGlobalColor(string name, Color value) { s_globals[name] = value; }
         public static Color GetGlobalColor(string name) { return Get<Color>(name); }
         public static void SetGlobalFloat(string name, float value) { s_globals[name] = value; }
-        public static float GetGlobalFloat(string name) { return Get<float>(name); }
     }
 
     /// <summary>Shader values that one renderer draws with over those of its material.</summary>
@@ -238,12 +234,8 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
 
-        T Get<T>(string name) { return m_Values.TryGetValue(name, out object v) && v is T t ? t : default(T); }
-
         public void SetColor(string name, Color value) { m_Values[name] = value; }
-        public Color GetColor(string name) { return Get<Color>(name); }
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }
-        public Texture GetTexture(string name) { return Get<Texture>(name); }
         public void Clear() { m_Values.Clear(); }
 
         internal void CopyFrom(MaterialPropertyBlock other) { foreach (var pair in other.m_Values) m_Values[pair.Key] = pair.Value; }

@@ -18,7 +18,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get { return m_index; } }
         public string name { get { return SceneManager.NameOf(m_index); } }
         public bool isLoaded { get { return m_index == DontDestroyOnLoadIndex || SceneManager.s_loaded.Contains(m_index); } }
-        public bool IsValid() { return isLoaded; }
         public GameObject[] GetRootGameObjects()
         {
             int index = m_index;
@@ -39,32 +38,18 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
 
-        /// <summary>The scenes of the build, by index; a name loaded that is not there is added.</summary>
+        /// <summary>The scenes of the build, by index.</summary>
         public static IList<string> BuildScenes { get { return s_names; } }
-        public static int sceneCountInBuildSettings { get { return s_names.Count; } }
 
         internal static string NameOf(int index) { return index >= 0 && index < s_names.Count ? s_names[index] : index == Scene.DontDestroyOnLoadIndex ? "DontDestroyOnLoad" : "Scene" + index; }
-        static int IndexOf(string name)
-        {
-            int index = s_names.IndexOf(name);
-            if (index < 0) { s_names.Add(name); index = s_names.Count - 1; }
-            return index;
-        }
 
         public static Scene GetActiveScene() { return new Scene(s_activeIndex); }
         public static Scene GetSceneByBuildIndex(int index) { return new Scene(index); }
-        public static Scene GetSceneByName(string name) { return new Scene(s_names.IndexOf(name)); }
         public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; s_activeIndex = scene.buildIndex; return true; }
         public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.transform.root.gameObject.m_scene = scene.buildIndex; }
 
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-        public static void LoadScene(string sceneName) { LoadScene(IndexOf(sceneName), LoadSceneMode.Single); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadScene(IndexOf(sceneName), mode); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Load(sceneBuildIndex, mode); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Load(sceneBuildIndex, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return Load(IndexOf(sceneName), LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return Load(sceneBuildIndex, mode); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Load(IndexOf(sceneName), mode); }
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
         {
             var op = new AsyncOperation();
@@ -72,7 +57,6 @@ namespace UnityEngine.SceneManagement
             op.Complete();
             return op;
         }
-        public static AsyncOperation UnloadSceneAsync(Scene scene) { return UnloadSceneAsync(scene.buildIndex); }
 
         static void Unload(int index)
         {

@@ -68,8 +68,6 @@ namespace UnityEngine.UI
         public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
     }
 
-    public class Outline : Shadow { }
-
     [Serializable]
     public struct ColorBlock
     {
@@ -104,11 +102,6 @@ namespace UnityEngine.UI
                     if (group.ignoreParentGroups) return true;
                 }
             return true;
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
         }
     }
 

@@ -37,7 +37,6 @@ namespace UnityEngine
         Keyframe[] m_keys;
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-        public AnimationCurve() : this(new Keyframe[0]) { }
 
         public Keyframe[] keys
         {
