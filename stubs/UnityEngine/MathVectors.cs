@@ -117,21 +117,13 @@ namespace UnityEngine
         // Critically damped spring towards target; velocity is carried by the caller between frames.
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
         {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, float.PositiveInfinity, Time.deltaTime);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
+            float deltaTime = Time.deltaTime;
             smoothTime = Math.Max(0.0001f, smoothTime);
             float omega = 2f / smoothTime;
             float k = omega * deltaTime;
             float decay = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
 
             Vector3 change = current - target;
-            float maxChange = maxSpeed * smoothTime;
-            float sqrLen = change.sqrMagnitude;
-            if (sqrLen > maxChange * maxChange)
-                change = change / (float)Math.Sqrt(sqrLen) * maxChange;
             Vector3 goal = current - change;
 
             Vector3 temp = (currentVelocity + omega * change) * deltaTime;
@@ -142,7 +134,7 @@ namespace UnityEngine
             if (Dot(target - current, output - target) > 0f)
             {
                 output = target;
-                currentVelocity = deltaTime > 0f ? (output - target) / deltaTime : zero;
+                currentVelocity = zero;
             }
             return output;
         }

@@ -38,15 +38,13 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
-        public static void Destroy(Object obj) { Destroy(obj, 0f); }
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
             if (IsNull(obj)) return;
-            PlayerLoop.ScheduleDestroy(obj, t);
+            PlayerLoop.ScheduleDestroy(obj);
         }
         public static void DestroyObject(Object obj) { Destroy(obj); }
-        public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+        public static void DestroyImmediate(Object obj)
         {
             if (!IsNull(obj)) obj.DestroyNow();
         }

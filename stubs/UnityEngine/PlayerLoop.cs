@@ -96,7 +96,7 @@ namespace UnityEngine
     public static class PlayerLoop
     {
         static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-        static readonly List<KeyValuePair<Object, float>> s_toDestroy = new List<KeyValuePair<Object, float>>();
+        static readonly List<Object> s_toDestroy = new List<Object>();
         internal static float s_levelLoadTime;
 
         /// <summary>Seconds of game time that one frame lasts.</summary>
@@ -117,7 +117,7 @@ namespace UnityEngine
             foreach (Coroutine c in s_coroutines.Where(c => c.m_owner == owner).ToArray()) { c.m_done = true; s_coroutines.Remove(c); }
         }
 
-        internal static void ScheduleDestroy(Object obj, float delay) { s_toDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + delay)); }
+        internal static void ScheduleDestroy(Object obj) { s_toDestroy.Add(obj); }
         internal static void LevelLoaded() { s_levelLoadTime = Time.time; }
 
         static bool s_initialised;
@@ -188,10 +188,10 @@ namespace UnityEngine
             Send("LateUpdate", true);
             RunCoroutines(true);
 
-            foreach (var pending in s_toDestroy.Where(p => p.Value <= Time.time).ToArray())
+            foreach (Object pending in s_toDestroy.ToArray())
             {
                 s_toDestroy.Remove(pending);
-                if (pending.Key) pending.Key.DestroyNow();
+                if (pending) pending.DestroyNow();
             }
         }
 
