@@ -67,18 +67,7 @@ namespace UnityEngine
         internal bool Live { get { return !m_destroyed && m_Enabled && gameObject.activeInHierarchy && LocalBox.size != Vector3.zero; } }
         internal bool MovesByItself { get { return this is CharacterController || GetComponent<Rigidbody>() != null; } }
 
-        /// <summary>World axis-aligned box around the local box seen through the transform.</summary>
-        internal Bounds WorldBox()
-        {
-            Bounds local = LocalBox;
-            var b = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
-            for (int i = 0; i < 8; ++i)
-            {
-                Vector3 corner = local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
-                b.Encapsulate(transform.TransformPoint(corner));
-            }
-            return b;
-        }
+        internal Bounds WorldBox() { return transform.TransformBounds(LocalBox); }
 
         internal override void OnBecameActive() { base.OnBecameActive(); Physics.Hook(); }
     }

@@ -104,15 +104,7 @@ namespace UnityEngine
             {
                 Mesh mesh = this is SkinnedMeshRenderer skinned ? skinned.sharedMesh : GetComponent<MeshFilter>()?.sharedMesh;
                 if (mesh == null) return new Bounds(transform.position, Vector3.zero);
-                Matrix4x4 toWorld = transform.localToWorldMatrix;
-                Bounds local = mesh.bounds;
-                var world = new Bounds(toWorld.MultiplyPoint(local.center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 e = local.extents;
-                    world.Encapsulate(toWorld.MultiplyPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-                }
-                return world;
+                return transform.TransformBounds(mesh.bounds);
             }
         }
 

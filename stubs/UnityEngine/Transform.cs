@@ -128,6 +128,15 @@ namespace UnityEngine
             Vector3 v = Quaternion.Inverse(m_localRotation) * (inParent - m_localPosition);
             return new Vector3(Div(v.x, m_localScale.x), Div(v.y, m_localScale.y), Div(v.z, m_localScale.z));
         }
+        /// <summary>The world axis-aligned box around a box given in this transform's own space.</summary>
+        internal Bounds TransformBounds(Bounds local)
+        {
+            var world = new Bounds(TransformPoint(local.center), Vector3.zero);
+            Vector3 e = local.extents;
+            for (int i = 0; i < 8; ++i)
+                world.Encapsulate(TransformPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+            return world;
+        }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
         public void Translate(Vector3 translation, Space relativeTo)
