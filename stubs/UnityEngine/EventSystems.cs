@@ -50,14 +50,12 @@ namespace UnityEngine.EventSystems
         // The graphics under the pointer that can take rays (raycastTarget, on a canvas with a
         // GraphicRaycaster, not behind a CanvasGroup that stops rays), front-most first. Overlay
         // canvases are assumed: a rectangle's world corners are its screen corners.
-        /// <summary>Whether the touch with this finger id (or the mouse, for -1) is over a graphic that takes rays.</summary>
+        /// <summary>Whether the pointer is over a graphic that takes rays: there are no touches here, so whatever the
+        /// pointer id, the mouse's.</summary>
         public bool IsPointerOverGameObject(int pointerId)
         {
-            Vector2 position = Input.mousePosition;
-            for (int i = 0; i < Input.touchCount; i++)
-                if (Input.GetTouch(i).fingerId == pointerId) position = Input.GetTouch(i).position;
             var hits = new List<RaycastResult>();
-            RaycastAll(new PointerEventData(this) { position = position }, hits);
+            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, hits);
             return hits.Count > 0;
         }
 
@@ -69,7 +67,7 @@ namespace UnityEngine.EventSystems
             foreach (GraphicRaycaster raycaster in FindObjectsOfType<GraphicRaycaster>())
                 foreach (Graphic g in raycaster.GetComponentsInChildren<Graphic>())
                 {
-                    if (!g.enabled || !g.raycastTarget || hits.Contains(g) || !TakesRays(g.transform)) continue;
+                    if (!g.enabled || !g.raycastTarget || hits.Contains(g) || !CanvasGroup.AllowFrom(g.transform, group => group.blocksRaycasts)) continue;
                     g.rectTransform.GetWorldCorners(corners);
                     Vector2 p = eventData.position;
                     if (p.x >= corners[0].x && p.x <= corners[2].x && p.y >= corners[0].y && p.y <= corners[2].y) hits.Add(g);
@@ -77,20 +75,6 @@ namespace UnityEngine.EventSystems
             // Later in the hierarchy is drawn over earlier.
             foreach (Graphic g in hits.AsEnumerable().Reverse())
                 raycastResults.Add(new RaycastResult { gameObject = g.gameObject });
-        }
-
-        static bool TakesRays(Transform t)
-        {
-            for (; t != null; t = t.parent)
-            {
-                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
-                {
-                    if (!group.enabled) continue;
-                    if (!group.blocksRaycasts) return false;
-                    if (group.ignoreParentGroups) return true;
-                }
-            }
-            return true;
         }
     }
 }

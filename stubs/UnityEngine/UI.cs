@@ -91,18 +91,7 @@ namespace UnityEngine.UI
         public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 
         // Interactable itself and not turned off by a CanvasGroup above it (up to one that ignores its parents).
-        public virtual bool IsInteractable()
-        {
-            if (!m_Interactable) return false;
-            for (Transform t = transform; t != null; t = t.parent)
-                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
-                {
-                    if (!group.enabled) continue;
-                    if (!group.interactable) return false;
-                    if (group.ignoreParentGroups) return true;
-                }
-            return true;
-        }
+        public virtual bool IsInteractable() { return m_Interactable && CanvasGroup.AllowFrom(transform, g => g.interactable); }
     }
 
     public class Button : Selectable

@@ -26,6 +26,19 @@ namespace UnityEngine
         public bool ignoreParentGroups;
 
         public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
+
+        /// <summary>Whether the enabled groups on t and above it, up to one that ignores its parents, all allow it.</summary>
+        internal static bool AllowFrom(Transform t, Func<CanvasGroup, bool> allows)
+        {
+            for (; t != null; t = t.parent)
+                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
+                {
+                    if (!group.enabled) continue;
+                    if (!allows(group)) return false;
+                    if (group.ignoreParentGroups) return true;
+                }
+            return true;
+        }
     }
 
     public sealed class CanvasRenderer : Component
