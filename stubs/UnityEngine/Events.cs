@@ -24,7 +24,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<UnityAction<T0>> m_listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { m_listeners.Add(call); }
-        public void RemoveAllListeners() { m_listeners.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in m_listeners.ToArray()) a(arg0); }
     }
 }

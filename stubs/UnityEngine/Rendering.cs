@@ -192,7 +192,6 @@ namespace UnityEngine
             m_Keywords.UnionWith(source.m_Keywords);
         }
 
-        public Shader shader { get { return m_Shader; } }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
         T Get<T>(string name) { return m_Values.TryGetValue(name, out object v) && v is T t ? t : default(T); }
@@ -207,7 +206,6 @@ namespace UnityEngine
 
         public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
     }
 
     public partial class Shader
