@@ -120,16 +120,7 @@ namespace UnityEngine
         }
 
         /// <summary>The engine's hash of a name: its CRC-32.</summary>
-        public static int StringToHash(string name)
-        {
-            uint crc = 0xFFFFFFFFu;
-            foreach (byte b in Encoding.UTF8.GetBytes(name ?? ""))
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; ++k) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-            }
-            return unchecked((int)~crc);
-        }
+        public static int StringToHash(string name) { return unchecked((int)Crc32.Of(Encoding.UTF8.GetBytes(name ?? ""))); }
 
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetFloat(int id, float value) { m_floats[id] = value; }

@@ -1,11 +1,27 @@
 // Stand-in for small Unity engine helpers: UnityEngine.ColorUtility (HTML colour strings, really parsed and
-// printed) and UnityEngine.Profiling.Profiler (an object's memory as a plain estimate from its size).
+// printed), UnityEngine.Profiling.Profiler (an object's memory as a plain estimate from its size), and the
+// CRC-32 that the animator's name hashes and the PNG encoder use.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine
 {
+    static class Crc32
+    {
+        /// <summary>The CRC-32 of the bytes, as zip and PNG reckon it.</summary>
+        internal static uint Of(byte[] bytes)
+        {
+            uint crc = 0xFFFFFFFFu;
+            foreach (byte b in bytes)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; ++k) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
+            }
+            return ~crc;
+        }
+    }
+
     public static class ColorUtility
     {
         static readonly Dictionary<string, string> s_named = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)

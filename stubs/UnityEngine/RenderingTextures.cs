@@ -82,19 +82,15 @@ namespace UnityEngine
 
         static void WriteChunk(Stream png, string type, byte[] data)
         {
-            var lengthAndType = new byte[8];
-            WriteBigEndian(lengthAndType, 0, (uint)data.Length);
-            Encoding.ASCII.GetBytes(type, 0, 4, lengthAndType, 4);
-            png.Write(lengthAndType, 0, 8);
-            png.Write(data, 0, data.Length);
-            uint crc = 0xFFFFFFFFu;
-            for (int i = 4; i < 8 + data.Length; i++)
-            {
-                crc ^= i < 8 ? lengthAndType[i] : data[i - 8];
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
-            }
+            var length = new byte[4];
+            WriteBigEndian(length, 0, (uint)data.Length);
+            png.Write(length, 0, 4);
+            var typeAndData = new byte[4 + data.Length];
+            Encoding.ASCII.GetBytes(type, 0, 4, typeAndData, 0);
+            data.CopyTo(typeAndData, 4);
+            png.Write(typeAndData, 0, typeAndData.Length);
             var tail = new byte[4];
-            WriteBigEndian(tail, 0, ~crc);
+            WriteBigEndian(tail, 0, Crc32.Of(typeAndData));
             png.Write(tail, 0, 4);
         }
     }
