@@ -26,7 +26,6 @@ namespace UnityEngine
             get { return m_events.ToArray(); }
             set { m_events = new List<AnimationEvent>(value ?? new AnimationEvent[0]); }
         }
-
     }
 
     public sealed class AnimationState
