@@ -94,16 +94,13 @@ namespace UnityEngine
             public bool entered;
         }
 
-        static readonly List<Animator> s_live = new List<Animator>();
-
         static Animator()
         {
             // Animators advance once a frame, by the step the coming frame lasts.
             PlayerLoop.BeforeFrame += () =>
             {
                 float dt = PlayerLoop.FrameStep * Time.timeScale;
-                foreach (Animator a in s_live.ToArray())
-                    if (!a.m_destroyed && a.isActiveAndEnabled) a.Update(dt);
+                foreach (Animator a in FindObjectsOfType<Animator>()) a.Update(dt);
             };
         }
 
@@ -123,16 +120,7 @@ namespace UnityEngine
         }
 
         /// <summary>The engine's hash of a name: its CRC-32.</summary>
-        public static int StringToHash(string name)
-        {
-            uint crc = 0xFFFFFFFFu;
-            foreach (byte b in Encoding.UTF8.GetBytes(name ?? ""))
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; ++k) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-            }
-            return unchecked((int)~crc);
-        }
+        public static int StringToHash(string name) { return unchecked((int)Crc32.Of(Encoding.UTF8.GetBytes(name ?? ""))); }
 
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetFloat(int id, float value) { m_floats[id] = value; }
@@ -299,7 +287,6 @@ namespace UnityEngine
             m_behaviours = null;
         }
 
-        internal override void OnBecameActive() { base.OnBecameActive(); if (!s_live.Contains(this)) s_live.Add(this); }
-        internal override void OnDestroyed() { base.OnDestroyed(); s_live.Remove(this); Forget(); }
+        internal override void OnDestroyed() { base.OnDestroyed(); Forget(); }
     }
 }

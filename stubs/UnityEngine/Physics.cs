@@ -67,20 +67,9 @@ namespace UnityEngine
         internal bool Live { get { return !m_destroyed && m_Enabled && gameObject.activeInHierarchy && LocalBox.size != Vector3.zero; } }
         internal bool MovesByItself { get { return this is CharacterController || GetComponent<Rigidbody>() != null; } }
 
-        /// <summary>World axis-aligned box around the local box seen through the transform.</summary>
-        internal Bounds WorldBox()
-        {
-            Bounds local = LocalBox;
-            var b = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
-            for (int i = 0; i < 8; ++i)
-            {
-                Vector3 corner = local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
-                b.Encapsulate(transform.TransformPoint(corner));
-            }
-            return b;
-        }
+        internal Bounds WorldBox() { return transform.TransformBounds(LocalBox); }
 
-        internal override void OnBecameActive() { base.OnBecameActive(); Physics.Register(this); }
+        internal override void OnBecameActive() { base.OnBecameActive(); Physics.Hook(); }
     }
 
     public class BoxCollider : Collider
@@ -141,21 +130,16 @@ namespace UnityEngine
         /// <summary>A force pushing for one physics step.</summary>
         public void AddForce(Vector3 force) { velocity += force * Time.fixedDeltaTime / mass; }
 
-        internal override void OnBecameActive() { base.OnBecameActive(); Physics.Register(this); }
+        internal override void OnBecameActive() { base.OnBecameActive(); Physics.Hook(); }
     }
 
     public static class Physics
     {
-        static readonly List<Collider> s_colliders = new List<Collider>();
-        static readonly List<Rigidbody> s_bodies = new List<Rigidbody>();
         static readonly HashSet<Tuple<Collider, Collider>> s_touching = new HashSet<Tuple<Collider, Collider>>();
         static readonly bool[,] s_ignored = new bool[32, 32];
         static bool s_hooked;
 
-        internal static void Register(Collider c) { Hook(); if (!s_colliders.Contains(c)) s_colliders.Add(c); }
-        internal static void Register(Rigidbody r) { Hook(); if (!s_bodies.Contains(r)) s_bodies.Add(r); }
-
-        static void Hook()
+        internal static void Hook()
         {
             if (s_hooked) return;
             s_hooked = true;
@@ -175,7 +159,7 @@ namespace UnityEngine
             Vector3 dir = direction.normalized;
             if (dir == Vector3.zero) return false;
             float best = maxDistance;
-            foreach (Collider c in s_colliders.ToArray())
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
                 if (!c.Live || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 if (Enter(c, origin, dir, out float t) && t <= best)
@@ -225,7 +209,7 @@ namespace UnityEngine
             swept.Encapsulate(new Bounds(from.center + step, from.size));
             Collider blocker = null;
             allowed = amount;
-            foreach (Collider c in s_colliders.ToArray())
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
                 if (c == mover || !c.Live || c.isTrigger || c.gameObject == mover.gameObject) continue;
                 if (c is CharacterController other && !other.detectCollisions) continue;
@@ -247,13 +231,11 @@ namespace UnityEngine
 
         static void Step(float dt)
         {
-            s_bodies.RemoveAll(r => r.m_destroyed);
-            foreach (Rigidbody r in s_bodies.ToArray())
-                if (!r.isKinematic && r.gameObject.activeInHierarchy) r.transform.position += r.velocity * dt;
+            foreach (Rigidbody r in Object.FindObjectsOfType<Rigidbody>())
+                if (!r.isKinematic) r.transform.position += r.velocity * dt;
 
-            s_colliders.RemoveAll(c => c.m_destroyed);
             var now = new HashSet<Tuple<Collider, Collider>>();
-            Collider[] live = s_colliders.Where(c => c.Live).ToArray();
+            Collider[] live = Object.FindObjectsOfType<Collider>().Where(c => c.Live).ToArray();
             for (int i = 0; i < live.Length; ++i)
                 for (int j = i + 1; j < live.Length; ++j)
                 {

@@ -104,15 +104,7 @@ namespace UnityEngine
             {
                 Mesh mesh = this is SkinnedMeshRenderer skinned ? skinned.sharedMesh : GetComponent<MeshFilter>()?.sharedMesh;
                 if (mesh == null) return new Bounds(transform.position, Vector3.zero);
-                Matrix4x4 toWorld = transform.localToWorldMatrix;
-                Bounds local = mesh.bounds;
-                var world = new Bounds(toWorld.MultiplyPoint(local.center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 e = local.extents;
-                    world.Encapsulate(toWorld.MultiplyPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-                }
-                return world;
+                return transform.TransformBounds(mesh.bounds);
             }
         }
 
@@ -200,7 +192,6 @@ namespace UnityEngine
             m_Keywords.UnionWith(source.m_Keywords);
         }
 
-        public Shader shader { get { return m_Shader; } }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
         T Get<T>(string name) { return m_Values.TryGetValue(name, out object v) && v is T t ? t : default(T); }
@@ -208,17 +199,13 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { m_Values[name] = value; }
         public Color GetColor(string name) { return Get<Color>(name); }
         public void SetFloat(string name, float value) { m_Values[name] = value; }
-        public float GetFloat(string name) { return Get<float>(name); }
         /// <summary>Kept as a float, as the engine does.</summary>
         public void SetInt(string name, int value) { SetFloat(name, value); }
         public void SetVector(string name, Vector4 value) { m_Values[name] = value; }
-        public Vector4 GetVector(string name) { return Get<Vector4>(name); }
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }
-        public Texture GetTexture(string name) { return Get<Texture>(name); }
 
         public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
     }
 
     public partial class Shader
@@ -230,7 +217,6 @@ namespace UnityEngine
         public static void SetGlobalColor(string name, Color value) { s_globals[name] = value; }
         public static Color GetGlobalColor(string name) { return Get<Color>(name); }
         public static void SetGlobalFloat(string name, float value) { s_globals[name] = value; }
-        public static float GetGlobalFloat(string name) { return Get<float>(name); }
     }
 
     /// <summary>Shader values that one renderer draws with over those of its material.</summary>
@@ -238,12 +224,8 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
 
-        T Get<T>(string name) { return m_Values.TryGetValue(name, out object v) && v is T t ? t : default(T); }
-
         public void SetColor(string name, Color value) { m_Values[name] = value; }
-        public Color GetColor(string name) { return Get<Color>(name); }
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }
-        public Texture GetTexture(string name) { return Get<Texture>(name); }
         public void Clear() { m_Values.Clear(); }
 
         internal void CopyFrom(MaterialPropertyBlock other) { foreach (var pair in other.m_Values) m_Values[pair.Key] = pair.Value; }

@@ -68,8 +68,6 @@ namespace UnityEngine.UI
         public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
     }
 
-    public class Outline : Shadow { }
-
     [Serializable]
     public struct ColorBlock
     {
@@ -93,23 +91,7 @@ namespace UnityEngine.UI
         public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 
         // Interactable itself and not turned off by a CanvasGroup above it (up to one that ignores its parents).
-        public virtual bool IsInteractable()
-        {
-            if (!m_Interactable) return false;
-            for (Transform t = transform; t != null; t = t.parent)
-                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
-                {
-                    if (!group.enabled) continue;
-                    if (!group.interactable) return false;
-                    if (group.ignoreParentGroups) return true;
-                }
-            return true;
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
-        }
+        public virtual bool IsInteractable() { return m_Interactable && CanvasGroup.AllowFrom(transform, g => g.interactable); }
     }
 
     public class Button : Selectable
