@@ -107,10 +107,13 @@ namespace UnityEngine
             string file = Directory.GetFiles(dir, Path.GetFileName(path) + ".*").OrderBy(f => f).FirstOrDefault();
             if (file == null) return null;
             Object asset;
-            if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) && file.EndsWith(".json"))
+            string json = file.EndsWith(".json") ? File.ReadAllText(file) : null;
+            // A JSON asset that names its own class loads as that class, typed or not, as an asset does.
+            Type own = json == null ? null : AssetConverter.OwnClass(Newtonsoft.Json.Linq.JObject.Parse(json));
+            if (own != null && systemTypeInstance.IsAssignableFrom(own) || own == null && json != null && typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
             {
-                var so = ScriptableObject.CreateInstance(systemTypeInstance);
-                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
+                var so = ScriptableObject.CreateInstance(own ?? systemTypeInstance);
+                JsonUtility.FromJsonOverwrite(json, so);
                 asset = so;
             }
             else if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(File.ReadAllBytes(file));
@@ -156,7 +159,7 @@ namespace UnityEngine
             ContractResolver = new FieldsOnly(),
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
-            Converters = { new PrefabConverter() },
+            Converters = { new PrefabConverter(), new AssetConverter() },
         };
 
         public static string ToJson(object obj) { return ToJson(obj, false); }

@@ -3,6 +3,8 @@
 // {"name": "...", "components": ["Namespace.Type", ...], "children": [ ...the same... ]}. The prefab is
 // built under an inactive holder kept across scene loads, so it never wakes or updates itself; an
 // Instantiate of it gives a live copy, as from a prefab asset.
+// A field that holds another asset (a ScriptableObject) names it by its Resources path, or holds it
+// inline as an object; either may name its own class as "$class", for a field of an abstract type.
 using System;
 using System.Linq;
 using Newtonsoft.Json;
@@ -41,11 +43,37 @@ namespace UnityEngine
             return go;
         }
 
-        static Type TypeNamed(string name)
+        internal static Type TypeNamed(string name)
         {
             Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
             if (type == null) throw new ArgumentException("No component type named " + name);
             return type;
+        }
+    }
+
+    sealed class AssetConverter : JsonConverter
+    {
+        public override bool CanConvert(Type objectType) { return typeof(ScriptableObject).IsAssignableFrom(objectType); }
+        public override bool CanWrite { get { return false; } }
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            if (reader.TokenType == JsonToken.Null) return null;
+            if (reader.TokenType == JsonToken.String) return Resources.Load((string)reader.Value, objectType);
+            JObject description = JObject.Load(reader);
+            Type type = OwnClass(description) ?? objectType;
+            var asset = ScriptableObject.CreateInstance(type);
+            serializer.Populate(description.CreateReader(), asset);
+            (asset as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+            return asset;
+        }
+
+        /// <summary>The class an asset's JSON names as "$class", or null when it names none.</summary>
+        internal static Type OwnClass(JObject description)
+        {
+            string name = (string)description["$class"];
+            return name == null ? null : PrefabConverter.TypeNamed(name);
         }
     }
 }
