@@ -34,9 +34,9 @@ public class SpawnerTests
             { GameplayElementType.Enemy, 0 }, { GameplayElementType.Destructible, 0 }, { GameplayElementType.Chest, 0 }, { GameplayElementType.Mimic, 0 },
         };
         spawner.ComputeGameElementCount(counts);
-        Assert.Equal(1u, counts[GameplayElementType.Chest]);
+        Assert.Equal(2u, counts[GameplayElementType.Chest]);
         Assert.Equal(1u, counts[GameplayElementType.Destructible]);
-        Assert.Equal(1u, counts[GameplayElementType.Enemy]);
+        Assert.Equal(3u, counts[GameplayElementType.Enemy]);
 
         var sources = new DropSourceCount();
         sources.Initialize();
@@ -52,6 +52,49 @@ public class SpawnerTests
         Assert.Equal(GameplayElementType.Enemy, spawned.GetLinkedTransform().GetComponent<GameplayElement>().ElementType);
         Assert.NotSame(enemy, spawned.GetLinkedTransform().gameObject);
         Assert.Null(wave.GetPrefab(0, null));
+    }
+
+    [Fact]
+    public void KillingEveryEnemyAFactorySpawnsMeetsTheKillEveryEnemyObjective()
+    {
+        TestSetup.FreshPlayer();
+        MightyGlobalData globalData = GameDataBoot.GlobalData;
+        TestSetup.Set(globalData, "m_progressionMonitor", new ProgressionMonitor());
+        EntitiesBoot.Start();
+        var spawner = ScriptableObject.CreateInstance<SpawnerInfo>();
+        spawner.AddWave(Prefab("Goblin", GameplayElementType.Enemy), 2);
+        var dungeon = ScriptableObject.CreateInstance<DungeonInfo>();
+        dungeon.SpawnersNEW.AddSpawner(0, 0, spawner);
+        var killEveryEnemy = ScriptableObject.CreateInstance<StoryObjective>();
+        killEveryEnemy.m_conditionFactories.Add(new ConditionFactory
+        {
+            m_condition = ConditionFactory.StoryCondition.ValueChecker,
+            m_trackedValueType = StoryTrackedValueType.EnemiesNotKilled,
+            m_comparator = StoryComparator.Equal,
+            m_targetValue = 0,
+        });
+
+        // The dungeon scene: the game with its level and game system as children, set before they wake.
+        var root = new GameObject("Game");
+        root.SetActive(false);
+        var level = new GameObject("Level").AddComponent<EmptyMightyLevel>();
+        level.transform.SetParent(root.transform, false);
+        level.Dungeon = dungeon;
+        TestSetup.Set(level, "m_questId", "Castle_01_Quest_01");
+        TestSetup.Set(level, "m_levelObjectives", new List<StoryObjective> { killEveryEnemy });
+        TestSetup.Set(level, "m_objectiveRewards", new[] { new SerializedDrop { ID = "SC", Amount = 10 } });
+        var system = new GameObject("GameSystem").AddComponent<MightyStoryGameSystem>();
+        system.transform.SetParent(root.transform, false);
+        TestSetup.Set(system, "m_objectivesManager", new StoryObjectiveManager());
+        var game = root.AddComponent<MightyBaseGame>();
+        root.SetActive(true);
+
+        new StoryModeLogic(game);
+        var goblin = ScriptableObject.CreateInstance<EnemyData>();
+        system.GameEvent.OnEnemyDeath(goblin, false);
+        Assert.False(system.ObjectiveManager.IsObjectiveCompleted(0));
+        system.GameEvent.OnEnemyDeath(goblin, false);
+        Assert.True(system.ObjectiveManager.IsObjectiveCompleted(0));
     }
 
     [Fact]

@@ -500,8 +500,7 @@ namespace WelroLor
             }
 
             /// <summary>
-            /// Adds one per factory regardless of its spawn count; each key hit must already exist
-            /// in counts.
+            /// Adds the factory's spawn count; each key hit must already exist in counts.
             /// </summary>
             public void CountElements(IDictionary<GameplayElementType, UInt32> counts)
             {
@@ -511,7 +510,7 @@ namespace WelroLor
                     // aliases are not counted.
                     if(m_presetElementAlias == EnvironmentAliases.Destructible && m_presetElementIndex != -1)
                     {
-                        counts[GameplayElementType.Destructible] += 1;
+                        counts[GameplayElementType.Destructible] += m_count;
                     }
 
                     return;
@@ -520,7 +519,7 @@ namespace WelroLor
                 GameplayElement element = m_simplePrefab.GetComponent<GameplayElement>();
                 if(element != null)
                 {
-                    counts[element.ElementType] += 1;
+                    counts[element.ElementType] += m_count;
                 }
             }
 
