@@ -235,21 +235,38 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>No device input (no touches, no mouse buttons): a test feeds the keys released.</summary>
+    /// <summary>No device: the start or a test feeds the keys released, the touches and the mouse buttons pressed.</summary>
     public static class Input
     {
-        public static int touchCount { get { return 0; } }
-        public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException(nameof(index)); }
+        /// <summary>The touches fed, each with the frame it is read in, in the order fed.</summary>
+        static readonly List<KeyValuePair<int, Touch>> s_touches = new List<KeyValuePair<int, Touch>>();
         /// <summary>The frame in which each key fed is released.</summary>
         static readonly Dictionary<KeyCode, int> s_keysUp = new Dictionary<KeyCode, int>();
+        /// <summary>The frame in which each mouse button fed is pressed.</summary>
+        static readonly Dictionary<int, int> s_mouseButtonsDown = new Dictionary<int, int>();
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition { get; set; }
         public static Gyroscope gyro { get; } = new Gyroscope();
+        public static int touchCount { get { return s_touches.Count(t => t.Key == Time.frameCount); } }
+        public static Touch GetTouch(int index) { return s_touches.Where(t => t.Key == Time.frameCount).Select(t => t.Value).ElementAt(index); }
         public static bool GetKeyUp(KeyCode key) { return s_keysUp.TryGetValue(key, out int frame) && frame == Time.frameCount; }
-        public static bool GetMouseButtonDown(int button) { return false; }
+        public static bool GetMouseButtonDown(int button) { return s_mouseButtonsDown.TryGetValue(button, out int frame) && frame == Time.frameCount; }
 
         /// <summary>Feeds a key released during the next frame.</summary>
         public static void FeedKeyUp(KeyCode key) { s_keysUp[key] = Time.frameCount + 1; }
+
+        /// <summary>Feeds a finger's touch read during the next frame.</summary>
+        public static void FeedTouch(int fingerId, Vector2 position, TouchPhase phase)
+        {
+            s_touches.RemoveAll(t => t.Key <= Time.frameCount || t.Key == Time.frameCount + 1 && t.Value.fingerId == fingerId);
+            s_touches.Add(new KeyValuePair<int, Touch>(Time.frameCount + 1, new Touch { fingerId = fingerId, position = position, phase = phase }));
+        }
+
+        /// <summary>Feeds a mouse button pressed during the next frame, at the mouse position.</summary>
+        public static void FeedMouseButtonDown(int button) { s_mouseButtonsDown[button] = Time.frameCount + 1; }
+
+        /// <summary>Forgets what was fed, as a fresh start of the player.</summary>
+        internal static void Reset() { s_touches.Clear(); s_keysUp.Clear(); s_mouseButtonsDown.Clear(); }
     }
 
     public static class QualitySettings

@@ -50,12 +50,15 @@ namespace UnityEngine.EventSystems
         // The graphics under the pointer that can take rays (raycastTarget, on a canvas with a
         // GraphicRaycaster, not behind a CanvasGroup that stops rays), front-most first. Overlay
         // canvases are assumed: a rectangle's world corners are its screen corners.
-        /// <summary>Whether the pointer is over a graphic that takes rays: there are no touches here, so whatever the
-        /// pointer id, the mouse's.</summary>
+        /// <summary>Whether the pointer is over a graphic that takes rays: the touch of that finger id in this frame,
+        /// else the mouse.</summary>
         public bool IsPointerOverGameObject(int pointerId)
         {
+            Vector2 position = Input.mousePosition;
+            for (int i = 0; i < Input.touchCount; ++i)
+                if (Input.GetTouch(i).fingerId == pointerId) position = Input.GetTouch(i).position;
             var hits = new List<RaycastResult>();
-            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, hits);
+            RaycastAll(new PointerEventData(this) { position = position }, hits);
             return hits.Count > 0;
         }
 

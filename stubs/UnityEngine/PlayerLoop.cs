@@ -215,6 +215,7 @@ namespace UnityEngine
             Time.frameCount = 0;
             Time.time = Time.unscaledTime = Time.fixedTime = Time.realtimeSinceStartup = s_levelLoadTime = 0f;
             Time.timeScale = 1f;
+            Input.Reset();
             SceneManagement.SceneManager.Reset();
         }
     }
