@@ -44,29 +44,79 @@ public class ProjectileTests
         Assert.Equal(Vector3.one, arrow.transform.localScale);
     }
 
-    [Fact]
-    public void AProjectileStrikingAFoeAppliesItsEffectToThatFoeAlone()
+    /// <summary>The arrow set to strike for 30 (fixed damage) on behalf of one side against the other.</summary>
+    static ActionEffectLogic Shot(BaseProjectile arrow, TargetableSide side, TargetableSide attacking)
     {
-        TestSetup.FreshPlayer();
-        new GameObject("Game").AddComponent<MightyBaseGame>();
-        BaseProjectile arrow = Arrow(out PoolManager pools);
         var effect = ScriptableObject.CreateInstance<AttackEffect>();
         effect.m_damageParametersType = DamageParametersType.Fixed;
         effect.m_damageParametersValue = 30f;
         ActionEffectLogic logic = effect.CreateActionEffectLogic();
+        arrow.SetEffect(logic, 0, new StatsComponent(), side, attacking);
+        return logic;
+    }
+
+    /// <summary>A targetable on the given side, with a solid body at x, whose hits add up in taken[0].</summary>
+    static Targetable Body(string name, TargetableSide side, float x, float[] taken)
+    {
+        var body = new GameObject(name);
+        body.transform.position = new Vector3(x, 0f, 0f);
+        body.AddComponent<BoxCollider>();
+        var targetable = body.AddComponent<Targetable>();
+        targetable.Initialize(side);
+        targetable.OnHitDelegate = (ActionEffectTypes t, float d, bool c, ushort s, float k, bool e, ref AttackReport r) => { taken[0] += d; r.Damages = d; };
+        return targetable;
+    }
+
+    [Fact]
+    public void AProjectileStrikesTheFoeItMeetsInFlightAndAppliesItsEffectToThatFoeAlone()
+    {
+        TestSetup.FreshPlayer();
+        new GameObject("Game").AddComponent<MightyBaseGame>();
+        BaseProjectile arrow = Arrow(out PoolManager pools);
+        ActionEffectLogic logic = Shot(arrow, TargetableSide.Human, TargetableSide.Monster);
         var bystander = new GameObject("Bystander").AddComponent<Targetable>();
         logic.AddTarget(bystander);
-        float taken = 0f;
-        var foe = new GameObject("Foe").AddComponent<Targetable>();
-        foe.Initialize(TargetableSide.Monster);
-        foe.OnHitDelegate = (ActionEffectTypes t, float d, bool c, ushort s, float k, bool e, ref AttackReport r) => { taken += d; r.Damages = d; };
         bystander.OnHitDelegate = (ActionEffectTypes t, float d, bool c, ushort s, float k, bool e, ref AttackReport r) => Assert.Fail("hit a bystander");
+        var taken = new float[1];
+        Body("Foe", TargetableSide.Monster, 3f, taken);
 
-        arrow.SetEffect(logic, 0, new StatsComponent(), TargetableSide.Human, TargetableSide.Monster);
-        arrow.Emit(0, Vector3.zero, Quaternion.identity, Vector3.one);
-        arrow.ImpactMonster(foe);
+        arrow.Emit(0, Vector3.zero, Quaternion.LookRotation(Vector3.right), Vector3.one);
+        RunFor(2f, () => { });
 
-        Assert.Equal(30f, taken);
+        Assert.Equal(30f, taken[0]);
         Assert.False(arrow.gameObject.activeSelf);
+        Assert.InRange(arrow.transform.position.x, 1.9f, 2.2f);
+    }
+
+    [Fact]
+    public void WhatAProjectileStrikesFirstStopsIt()
+    {
+        TestSetup.FreshPlayer();
+        new GameObject("Game").AddComponent<MightyBaseGame>();
+        BaseProjectile arrow = Arrow(out PoolManager pools);
+        Shot(arrow, TargetableSide.Human, TargetableSide.Monster);
+        var behind = new float[1];
+        Body("Foe behind", TargetableSide.Monster, 6f, behind);
+
+        // A wall: the arrow ends there, with no effect on the foe behind it.
+        var wall = new GameObject("Wall");
+        wall.transform.position = new Vector3(3f, 0f, 0f);
+        wall.AddComponent<BoxCollider>();
+        arrow.Emit(0, Vector3.zero, Quaternion.LookRotation(Vector3.right), Vector3.one);
+        RunFor(4f, () => { });
+        Assert.False(arrow.gameObject.activeSelf);
+        Assert.Equal(0f, behind[0]);
+        Object.Destroy(wall);
+
+        // The monsters' own destructible crates are in the way of a monster's shot, not struck.
+        var crate = new float[1];
+        Body("Crate", TargetableSide.Destructible, 3f, crate);
+        arrow = pools.GetElement<BaseProjectile>("Arrows", null);
+        Shot(arrow, TargetableSide.Monster, TargetableSide.Human);
+        arrow.Emit(0, Vector3.zero, Quaternion.LookRotation(Vector3.right), Vector3.one);
+        RunFor(4f, () => { });
+        Assert.False(arrow.gameObject.activeSelf);
+        Assert.Equal(0f, crate[0]);
+        Assert.Equal(0f, behind[0]);
     }
 }

@@ -1,9 +1,10 @@
 // Stand-in for the Unity engine's 3D physics (UnityEngine.Physics, Collider, BoxCollider, CharacterController,
 // Rigidbody, Ray, RaycastHit, Collision): the only geometry is the box colliders and character controllers
 // the game adds. Rays hit those boxes; a character controller's Move is stopped by solid ones; a rigidbody
-// moves at its velocity (no gravity, no contacts, so OnCollisionEnter is never sent); once a frame, triggers
-// overlapping another collider (one of the two with a rigidbody or a character controller) get
-// OnTriggerEnter/OnTriggerExit, on both sides, as the engine does.
+// moves at its velocity (no gravity, nothing pushed back); once a frame, triggers overlapping another
+// collider (one of the two with a rigidbody or a character controller) get OnTriggerEnter/OnTriggerExit,
+// and solid colliders that a moving (non-kinematic) rigidbody's collider comes to touch get
+// OnCollisionEnter, on both sides, as the engine does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -66,6 +67,8 @@ namespace UnityEngine
         /// <summary>Enabled, active, and with a shape known here (a bare Collider has none).</summary>
         internal bool Live { get { return !m_destroyed && m_Enabled && gameObject.activeInHierarchy && LocalBox.size != Vector3.zero; } }
         internal bool MovesByItself { get { return this is CharacterController || GetComponent<Rigidbody>() != null; } }
+        internal bool Dynamic { get { Rigidbody r = GetComponent<Rigidbody>(); return r != null && !r.isKinematic; } }
+        internal bool Solid { get { return !isTrigger && !(this is CharacterController c && !c.detectCollisions); } }
 
         internal Bounds WorldBox() { return transform.TransformBounds(LocalBox); }
 
@@ -136,6 +139,7 @@ namespace UnityEngine
     public static class Physics
     {
         static readonly HashSet<Tuple<Collider, Collider>> s_touching = new HashSet<Tuple<Collider, Collider>>();
+        static readonly HashSet<Tuple<Collider, Collider>> s_colliding = new HashSet<Tuple<Collider, Collider>>();
         static readonly bool[,] s_ignored = new bool[32, 32];
         static bool s_hooked;
 
@@ -235,26 +239,41 @@ namespace UnityEngine
                 if (!r.isKinematic) r.transform.position += r.velocity * dt;
 
             var now = new HashSet<Tuple<Collider, Collider>>();
+            var colliding = new HashSet<Tuple<Collider, Collider>>();
             Collider[] live = Object.FindObjectsOfType<Collider>().Where(c => c.Live).ToArray();
             for (int i = 0; i < live.Length; ++i)
                 for (int j = i + 1; j < live.Length; ++j)
                 {
                     Collider a = live[i], b = live[j];
-                    if (!a.isTrigger && !b.isTrigger || a.gameObject == b.gameObject) continue;
-                    if (!a.MovesByItself && !b.MovesByItself || s_ignored[a.gameObject.layer, b.gameObject.layer]) continue;
-                    if (Overlap(a.WorldBox(), b.WorldBox())) now.Add(Tuple.Create(a, b));
+                    if (a.gameObject == b.gameObject || s_ignored[a.gameObject.layer, b.gameObject.layer]) continue;
+                    bool trigger = a.isTrigger || b.isTrigger;
+                    if (trigger ? !a.MovesByItself && !b.MovesByItself : !a.Dynamic && !b.Dynamic || !a.Solid || !b.Solid) continue;
+                    if (Overlap(a.WorldBox(), b.WorldBox())) (trigger ? now : colliding).Add(Tuple.Create(a, b));
                 }
-            foreach (var pair in now.Where(p => !s_touching.Contains(p)).ToArray()) Tell(pair, "OnTriggerEnter");
+            foreach (var pair in now.Where(p => !s_touching.Contains(p)).ToArray()) Tell(pair, "OnTriggerEnter", pair.Item2, pair.Item1);
             foreach (var pair in s_touching.Where(p => !now.Contains(p)).ToArray())
-                if (pair.Item1.Live && pair.Item2.Live) Tell(pair, "OnTriggerExit");
+                if (pair.Item1.Live && pair.Item2.Live) Tell(pair, "OnTriggerExit", pair.Item2, pair.Item1);
             s_touching.Clear();
             s_touching.UnionWith(now);
+
+            foreach (var pair in colliding.Where(p => !s_colliding.Contains(p)).ToArray())
+            {
+                // The contact is the middle of where the two boxes overlap.
+                Bounds a = pair.Item1.WorldBox(), b = pair.Item2.WorldBox();
+                Vector3 point = Vector3.zero;
+                for (int axis = 0; axis < 3; ++axis) point[axis] = (Mathf.Max(a.min[axis], b.min[axis]) + Mathf.Min(a.max[axis], b.max[axis])) * 0.5f;
+                var contact = new[] { new ContactPoint { m_Point = point } };
+                Tell(pair, "OnCollisionEnter", new Collision { m_Collider = pair.Item2, m_Contacts = contact }, new Collision { m_Collider = pair.Item1, m_Contacts = contact });
+            }
+            s_colliding.Clear();
+            s_colliding.UnionWith(colliding);
         }
 
-        static void Tell(Tuple<Collider, Collider> pair, string message)
+        /// <summary>Tells the first collider's object of the second (toFirst), then the second's of the first, while both are live.</summary>
+        static void Tell(Tuple<Collider, Collider> pair, string message, object toFirst, object toSecond)
         {
-            if (pair.Item1.Live && pair.Item2.Live) pair.Item1.gameObject.SendMessage(message, pair.Item2, SendMessageOptions.DontRequireReceiver);
-            if (pair.Item1.Live && pair.Item2.Live) pair.Item2.gameObject.SendMessage(message, pair.Item1, SendMessageOptions.DontRequireReceiver);
+            if (pair.Item1.Live && pair.Item2.Live) pair.Item1.gameObject.SendMessage(message, toFirst, SendMessageOptions.DontRequireReceiver);
+            if (pair.Item1.Live && pair.Item2.Live) pair.Item2.gameObject.SendMessage(message, toSecond, SendMessageOptions.DontRequireReceiver);
         }
     }
 }
