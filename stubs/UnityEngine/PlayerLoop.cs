@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's player loop, Time, coroutines and yield instructions: the start
 // (or a test) runs frames with PlayerLoop.RunFrame(); each frame advances Time by a fixed step and
-// sends FixedUpdate, Start, Update, coroutines, LateUpdate and end-of-frame work, then
-// destroys what was destroyed during the frame.
+// sends FixedUpdate, Start, Update, coroutines, LateUpdate, the cameras' render calls and end-of-frame
+// work, then destroys what was destroyed during the frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -186,6 +186,7 @@ namespace UnityEngine
 
             RunCoroutines(false);
             Send("LateUpdate", true);
+            Camera.RenderAll();
             RunCoroutines(true);
 
             foreach (Object pending in s_toDestroy.ToArray())

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's rendering (UnityEngine.Camera, Renderer and its kinds, MeshFilter, Mesh,
 // Material, Shader globals, MaterialPropertyBlock, Light, RenderSettings, Gizmos, Graphics,
 // StaticBatchingUtility): nothing is drawn. These hold the values the game sets and reads; the camera
-// does real perspective projection between world, viewport and screen points.
+// does real perspective projection between world, viewport and screen points, and once a frame each
+// enabled camera's scripts get its render calls (OnPreRender, OnPostRender).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,6 +26,16 @@ namespace UnityEngine
         /// <summary>The camera rendering right now: nothing renders here, so none.</summary>
         public static Camera current { get { return null; } }
         public static Camera[] allCameras { get { return FindObjectsOfType<Camera>(); } }
+
+        /// <summary>Renders each enabled camera once a frame, after LateUpdate: the camera's enabled scripts are told
+        /// OnPreRender, then OnPostRender; nothing is drawn between.</summary>
+        internal static void RenderAll()
+        {
+            foreach (Camera camera in allCameras)
+                foreach (string message in new[] { "OnPreRender", "OnPostRender" })
+                    foreach (MonoBehaviour b in camera.GetComponents<MonoBehaviour>())
+                        if (camera && b && b.isActiveAndEnabled) b.CallMessage(message, null);
+        }
 
         public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
         public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
@@ -203,6 +214,9 @@ namespace UnityEngine
         public void SetInt(string name, int value) { SetFloat(name, value); }
         public void SetVector(string name, Vector4 value) { m_Values[name] = value; }
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }
+        public float GetFloat(string name) { return Get<float>(name); }
+        public Vector4 GetVector(string name) { return Get<Vector4>(name); }
+        public Texture GetTexture(string name) { return Get<Texture>(name); }
 
         public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
