@@ -60,8 +60,10 @@ namespace Example
             Set(process, "m_mainProcessCamera", Child(main, "MainProcessCamera").AddComponent<Camera>());
             var audioObject = Child(main, "SharedAudio");
             var audio = audioObject.AddComponent<SharedAudio>();
-            Set(audio, "m_soundPlayerSingle", Prefab(assets, "SoundPlayerSingle", typeof(AudioSource), typeof(SoundPlayerSingle)));
-            Set(audio, "m_soundPlayerRandom", Prefab(assets, "SoundPlayerRandom", typeof(AudioSource), typeof(SoundPlayerRandom)));
+            Set(audio, "m_soundPlayerSingle", SoundPlayerPrefab<SoundPlayerSingle>(assets));
+            Set(audio, "m_soundPlayerRandom", SoundPlayerPrefab<SoundPlayerRandom>(assets));
+            Set(audio, "m_buttonReleased", ButtonSound("ButtonReleased"));
+            Set(audio, "m_buttonBackReleased", ButtonSound("ButtonBackReleased"));
             Set(audio, "m_audioMixer", new UnityEngine.Audio.AudioMixer { name = "Master" });
             Set(process, "m_sharedAudio", audio);
 
@@ -123,6 +125,24 @@ namespace Example
             var go = Child(assets, name);
             foreach (System.Type type in components) go.AddComponent(type);
             return go;
+        }
+
+        /// <summary>A sound-player prefab: its AudioSource beside the player that plays through it.</summary>
+        static GameObject SoundPlayerPrefab<T>(GameObject assets) where T : SoundPlayer
+        {
+            var prefab = Prefab(assets, typeof(T).Name, typeof(AudioSource), typeof(T));
+            Set(prefab.GetComponent<T>(), "m_AudioSource", prefab.GetComponent<AudioSource>());
+            return prefab;
+        }
+
+        /// <summary>A button's sound data: one placeholder clip (a tenth of a second of silence) played by a single-clip player.</summary>
+        static SoundData ButtonSound(string name)
+        {
+            var sound = ScriptableObject.CreateInstance<SoundData>();
+            sound.name = name;
+            sound.m_Sounds = new System.Collections.Generic.List<AudioClip> { AudioClip.Create(name, 4410, 1, 44100, false) };
+            sound.m_SoundPlayerData = ScriptableObject.CreateInstance<SoundPlayerSingleData>();
+            return sound;
         }
 
         /// <summary>The CSV tables the scene's global data points at (shipped in Resources).</summary>

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using Rendavio;
 using UnityEngine;
 using WelroLor;
 using Xunit;
@@ -58,5 +60,21 @@ public class SoundTests
         Assert.True(players[2].IsPlaying());
         players[3].Play();
         Assert.False(players[3].IsPlaying());
+    }
+
+    [Fact]
+    public void AMenuButtonsSoundPlaysThroughTheSharedAudioOfTheStartsSceneZero()
+    {
+        TestSetup.FreshPlayer();
+        Example.BootScene.Build();
+        UnityEngine.PlayerLoop.Run(5);
+        SharedAudio audio = SingletonMonoBehaviour<MainProcess>.Instance.SharedAudio;
+
+        audio.PlayButtonReleased();
+        audio.PlayBackButtonReleased();
+
+        SoundPlayerSingle[] playing = audio.GetComponentsInChildren<SoundPlayerSingle>().Where(p => p.IsPlaying()).ToArray();
+        Assert.Equal(new[] { "ButtonBackReleased", "ButtonReleased" }, playing.Select(p => p.AudioSource.clip.name).OrderBy(n => n));
+        Assert.All(playing, p => Assert.Same(p.GetComponent<AudioSource>(), p.AudioSource));
     }
 }
