@@ -70,10 +70,14 @@ public class TrackingTests
     public void WithoutAClientNothingIsSent()
     {
         TestSetup.FreshPlayer();
+        var earlier = new Facade().getEventClient();
+        DNATrackingManager.Init(earlier);
         DNATrackingManager.Init(null);
 
         DNATrackingManager.GenericCustomEventHandler(new FloorEndArgs());
         DNATrackingManager.StartContextEvent("menu", "shop");
         DNATrackingManager.LocalizationEvent();
+
+        Assert.Empty(earlier.Events);
     }
 }
