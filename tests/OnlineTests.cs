@@ -105,7 +105,8 @@ public sealed class OnlineTests : IDisposable
         // The creation cost is taken from the player's soft currency.
         Assert.Equal(100, guilds.GetSoftCurrency());
 
-        var options = new GuildService.SearchOptions { Name = "wolves", Limit = 10 };
+        // The search menu's pattern: the name between wildcards.
+        var options = new GuildService.SearchOptions { Name = "*wolves*", Limit = 10 };
         AsyncValue<JSONNode> found = Run(guilds.SearchGuild("SearchGuild", options));
         JSONArray clans = found.Value["clans"].AsArray;
         Assert.Equal(1, clans.Count);

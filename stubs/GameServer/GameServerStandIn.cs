@@ -1,8 +1,11 @@
 // Stand-in for the game's servers: the configuration/profile/session service (OnlineMobileService) and the
-// guild/content server (RendezVousService). A small HTTP server on 127.0.0.1, on a free port, that answers
-// the requests the client sends from data it keeps in memory: configuration, device registration, the
-// "Server-Time" header on every answer, federated profiles, game sessions and their buckets, clans,
-// contents and resources. Receipt validation always refuses: no purchase is ever paid here.
+// guild/content server (RendezVousService), with the online-services sign-in (RestUbiService) as a plain
+// stand-in. A small HTTP server on 127.0.0.1, on a free port, that answers the requests the client sends
+// from data it keeps in memory: configuration, device registration, the "Server-Time" header on every
+// answer, federated profiles, sessions (a registered player's profile id, with its user profile content),
+// game sessions and their buckets, clans and their seasons, contents, and the energy and raid-ticket
+// resources kept in the player's user profile. Receipt validation always refuses: no purchase is ever
+// paid here.
 // Point the client at it with OnlineConfiguration.GameServerUrl or the GAME_SERVER_URL environment variable.
 using System;
 using System.Collections.Generic;
@@ -12,6 +15,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -51,8 +55,13 @@ namespace GameServer
         }
 
         const int MaxMembers = 50;
-        const int MaxEnergy = 20;
-        const int EnergyRefillCostPerPoint = 2;
+        // Energy: level + 25 at most, a point every 10 minutes, a point of hard currency per missing point;
+        // a full refill gives a bonus raid ticket.
+        const int MaxEnergyBase = 25;
+        const int EnergyRefillDelaySecs = 600;
+        const int EnergyRefillCostPerPoint = 1;
+        const int BonusRaidTickets = 1;
+        const string UserProfileContent = "user_profile";
 
         HttpListener m_listener;
         readonly object m_lock = new object();
@@ -65,10 +74,12 @@ namespace GameServer
         // Game sessions: buckets by session id then bucket name, each a log of entries.
         readonly Dictionary<string, Dictionary<string, List<JObject>>> m_sessions = new Dictionary<string, Dictionary<string, List<JObject>>>();
         readonly Dictionary<string, string> m_sessionOwners = new Dictionary<string, string>();
-        // Guild server: clans by id, contents by type then id, energy by profile id.
+        // Sign-in: profile ids by federated id.
+        readonly Dictionary<string, string> m_profileIdOfFederatedId = new Dictionary<string, string>();
+        // Guild server: clans by id, their season progress by clan and season id, contents by type then id.
         readonly Dictionary<long, JObject> m_clans = new Dictionary<long, JObject>();
+        readonly Dictionary<string, JObject> m_seasonProgress = new Dictionary<string, JObject>();
         readonly Dictionary<string, Dictionary<string, JObject>> m_contents = new Dictionary<string, Dictionary<string, JObject>>();
-        readonly Dictionary<string, int> m_energy = new Dictionary<string, int>();
 
         /// <summary>Base address, ending with '/', once started.</summary>
         public string BaseUrl { get; private set; }
@@ -125,12 +136,12 @@ namespace GameServer
             catch (Refusal refusal)
             {
                 code = refusal.Code;
-                answer = new JObject { { "httpCode", code }, { "message", refusal.Message } };
+                answer = new JObject { { "httpCode", code }, { "error_code", code }, { "message", refusal.Message } };
             }
             catch (Exception e)
             {
                 code = 400;
-                answer = new JObject { { "httpCode", code }, { "message", e.Message } };
+                answer = new JObject { { "httpCode", code }, { "error_code", code }, { "message", e.Message } };
             }
 
             byte[] body = Encoding.UTF8.GetBytes(answer.ToString(Newtonsoft.Json.Formatting.None));
@@ -184,6 +195,7 @@ namespace GameServer
             {
                 case "profile": return Profile(request);
                 case "session": return Session(request);
+                case "sessions": return SignIn(request);
                 case "receipt": throw new Refusal(402, "Receipt refused: no purchase is paid on this machine");
                 case "clans": return Clans(request);
                 case "contents": return Contents(request);
@@ -288,6 +300,29 @@ namespace GameServer
                 found.Add(copy);
             }
             return found;
+        }
+
+        //-----------------------
+        // Sign-in
+        //-----------------------
+
+        /// <summary>
+        /// A session for the registered player the access token names: the same profile id at each sign-in,
+        /// and a user profile content that tells its federated id.
+        /// </summary>
+        JObject SignIn(Request request)
+        {
+            string federatedId = FederatedIdOfToken(request);
+            string profileId;
+            if (!m_profileIdOfFederatedId.TryGetValue(federatedId, out profileId))
+                m_profileIdOfFederatedId[federatedId] = profileId = "profile-" + NewId();
+            UserProfile(profileId)["federated_id"] = federatedId;
+            DateTime now = DateTime.UtcNow;
+            return new JObject
+            {
+                { "profileId", profileId }, { "userId", profileId }, { "sessionId", Guid.NewGuid().ToString("N") },
+                { "ticket", Guid.NewGuid().ToString("N") }, { "serverTime", now.ToString("o") }, { "expiration", now.AddHours(3).ToString("o") },
+            };
         }
 
         //-----------------------
@@ -443,7 +478,10 @@ namespace GameServer
             clan["tag"] = body["tag"];
             clan["countryCode"] = body["location"];
             clan["applicationStatus"] = body["applicationStatus"];
-            clan["metadata"] = body["metadata"] ?? new JObject();
+            // The metadata given is merged: keys an edit does not send (its chat session, its required level) are kept.
+            JObject metadata = clan["metadata"] as JObject;
+            if (metadata == null) clan["metadata"] = metadata = new JObject();
+            if (body["metadata"] is JObject) metadata.Merge(body["metadata"]);
         }
 
         JToken Clans(Request request)
@@ -454,7 +492,7 @@ namespace GameServer
             if (path.Length == 2 && method == "GET" && path[1] == "search") return Search(request, c => Matches(c, request));
             if (path.Length == 2 && method == "GET" && path[1] == "available") return Search(request, c => Available(c, request));
             if (path.Length == 2 && method == "GET" && path[1] == "ranking")
-                return Search(request, c => true, c => -(int)(c["metadata"]["score"] ?? 0));
+                return Search(request, c => true, ByScore);
             if (path.Length == 2 && method == "POST")
             {
                 var clan = new JObject
@@ -482,6 +520,7 @@ namespace GameServer
                 return Page(Clan(path[1], player)[list], path[2], request);
             }
             if (path.Length == 4 && path[2] == "profiles") return ClanProfile(path[1], path[3]);
+            if (path.Length == 4 && path[2] == "seasons" && method == "GET") return Season(Clan(path[1], player), path[3]);
             if (path.Length >= 3) return ClanAction(request, Clan(path[2], player), player);
             throw new Refusal(404, "No such clan call");
         }
@@ -578,11 +617,72 @@ namespace GameServer
             return new JObject { { "profileId", profileId }, { "memberships", memberships }, { "bans", bans }, { "invitations", invitations }, { "applications", applications } };
         }
 
+        /// <summary>
+        /// The current season is this calendar month, in four weekly chapters, its weekend days endless;
+        /// each clan's progress in it starts at zero on its first read and is kept.
+        /// </summary>
+        JObject Season(JObject clan, string name)
+        {
+            if (name != "current") throw new Refusal(404, "No season " + name);
+            DateTime today = DateTime.UtcNow.Date;
+            var start = new DateTime(today.Year, today.Month, 1);
+            string id = start.ToString("yyyyMM", CultureInfo.InvariantCulture);
+            var chapters = new JArray();
+            for (int i = 0; i < 4; i++)
+            {
+                DateTime chapterStart = start.AddDays(7 * i);
+                chapters.Add(new JObject
+                {
+                    { "title", "Chapter " + (i + 1) }, { "description", "Finish dungeons and defeat enemies" },
+                    { "rewards", new JObject { { "gp", 100 * (i + 1) } } },
+                    { "start_date", chapterStart.ToString("yyyyMMdd", CultureInfo.InvariantCulture) }, { "is_available", chapterStart <= today },
+                });
+            }
+            DateTime end = start.AddMonths(1).AddDays(-1);
+            var endlessDays = new JArray();
+            for (DateTime day = start; day <= end; day = day.AddDays(1))
+                if (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday)
+                    endlessDays.Add(day.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
+
+            string key = clan["id"] + "/" + id;
+            JObject progress;
+            if (!m_seasonProgress.TryGetValue(key, out progress))
+            {
+                var chapterProgress = new JArray();
+                for (int i = 0; i < chapters.Count; i++)
+                    chapterProgress.Add(new JObject { { "finish_" + 5 * (i + 1) + "_dungeon", 0 }, { "kill_" + 50 * (i + 1) + "_enemy", 0 } });
+                m_seasonProgress[key] = progress = new JObject
+                {
+                    { "current_chapter", 0 }, { "chapters", chapterProgress },
+                    { "war_effort", new JObject { { "state", "Unavailable" }, { "level", 0 }, { "amount", 0 } } },
+                };
+            }
+            int rank = m_clans.Values.OrderBy(ByScore).ThenBy(c => (long)c["id"]).ToList().IndexOf(clan) + 1;
+            return new JObject
+            {
+                { "guild_rank", new JObject { { "guild_rank", rank } } },
+                { "season_configuration", new JObject
+                    {
+                        { "id", id }, { "title", "Season {SeasonId}" },
+                        { "start_date", start.ToString("yyyyMMdd", CultureInfo.InvariantCulture) }, { "end_date", end.ToString("yyyyMMdd", CultureInfo.InvariantCulture) },
+                        { "chapters", chapters }, { "endless_days", endlessDays }, { "war_effort", new JArray() },
+                    } },
+                { "season_progress", progress.DeepClone() },
+            };
+        }
+
+        static int ByScore(JObject clan)
+        {
+            return -(int)(clan["metadata"]["score"] ?? 0);
+        }
+
+        /// <summary>The name matches the pattern, where '*' stands for any text; letter case is ignored.</summary>
         static bool Matches(JObject clan, Request request)
         {
             string name = request.Arg("name");
             int count = clan["members"].Count();
-            return (name == null || ((string)clan["name"]).IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)
+            string pattern = name == null ? null : "^" + Regex.Escape(name).Replace("\\*", ".*") + "$";
+            return (name == null || Regex.IsMatch((string)clan["name"], pattern, RegexOptions.IgnoreCase))
                 && (request.Arg("tag") == null || (string)clan["tag"] == request.Arg("tag"))
                 && (request.Arg("country") == null || (string)clan["countryCode"] == request.Arg("country"))
                 && (request.Arg("application_status") == null || (string)clan["applicationStatus"] == request.Arg("application_status"))
@@ -646,31 +746,70 @@ namespace GameServer
             return content;
         }
 
+        /// <summary>The document of the player's user profile content, made on first use with full energy.</summary>
+        JObject UserProfile(string profileId)
+        {
+            Dictionary<string, JObject> contents;
+            if (!m_contents.TryGetValue(UserProfileContent, out contents)) m_contents[UserProfileContent] = contents = new Dictionary<string, JObject>();
+            JObject content;
+            if (!contents.TryGetValue(profileId, out content))
+            {
+                var document = new JObject { { "level", 1 }, { "energy", MaxEnergyBase + 1 }, { "next_energy_update", 0 }, { "raid_tickets", 0 } };
+                contents[profileId] = content = new JObject { { "_id", profileId }, { "document", document } };
+            }
+            return (JObject)content["document"];
+        }
+
+        /// <summary>
+        /// Energy and raid tickets, kept in the player's user profile as the client reads them: "energy" with
+        /// "next_energy_update" (Unix seconds of the next point, 0 when full), and "raid_tickets". A full
+        /// energy refill gives a bonus raid ticket.
+        /// </summary>
         JObject Resources(Request request)
         {
             string player = Player(request);
             string[] path = request.Path;
-            if (path.Length != 3 || path[1] != "energy") throw new Refusal(404, "No such resource call");
-            int energy;
-            if (!m_energy.TryGetValue(player, out energy)) energy = MaxEnergy;
+            if (path.Length != 3 || (path[1] != "energy" && path[1] != "raid_tickets")) throw new Refusal(404, "No such resource call");
+            JObject document = UserProfile(player);
+            int max = MaxEnergyBase + (int)(document["level"] ?? 1);
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            long next = (long)(document["next_energy_update"] ?? 0);
+            int energy = (int)(document["energy"] ?? max);
+            if (next > 0 && energy < max)
+            {
+                // The points refilled since the last one, as the client counts them.
+                long refills = Math.Max(0, (now - (next - EnergyRefillDelaySecs)) / EnergyRefillDelaySecs);
+                energy = (int)Math.Min(max, energy + refills);
+                next += refills * EnergyRefillDelaySecs;
+            }
+            int tickets = (int)(document["raid_tickets"] ?? 0);
             JObject body = request.Body ?? new JObject();
+            int amount = (int)(body["amount"] ?? 0);
+            bool isEnergy = path[1] == "energy";
             switch (path[2])
             {
                 case "refill_cost":
                     break;
                 case "consume":
-                    int amount = (int)(body["amount"] ?? 0);
-                    if (amount < 0 || amount > energy) throw new Refusal(409, "Not enough energy");
-                    energy -= amount;
+                    if (amount < 0 || amount > (isEnergy ? energy : tickets)) throw new Refusal(409, "Not enough " + path[1]);
+                    if (isEnergy) energy -= amount; else tickets -= amount;
                     break;
                 case "refill":
-                    energy = body["amount"] != null ? Math.Min(MaxEnergy, energy + (int)body["amount"]) : MaxEnergy;
+                    if (!isEnergy) tickets += amount;
+                    else if (body["amount"] != null) energy = Math.Min(max, energy + amount);
+                    else { energy = max; tickets += BonusRaidTickets; }
                     break;
                 default:
                     throw new Refusal(404, "No such resource call");
             }
-            m_energy[player] = energy;
-            return new JObject { { "current_energy", energy }, { "max_energy", MaxEnergy }, { "hc_refill_cost", (MaxEnergy - energy) * EnergyRefillCostPerPoint } };
+            document["energy"] = energy;
+            document["next_energy_update"] = energy >= max ? 0 : next > 0 ? next : now + EnergyRefillDelaySecs;
+            document["raid_tickets"] = tickets;
+            return new JObject
+            {
+                { "current_energy", energy }, { "max_energy", max }, { "current_raid_tickets", tickets },
+                { "hc_refill_cost", Math.Max(0, max - energy) * EnergyRefillCostPerPoint },
+            };
         }
     }
 }
