@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using GameServer;
 using Rendavio.Online;
 using Rendavio.Online.Guild;
 using Rendavio.Online.OMS;
 using SimpleJSON;
+using Example;
+using Rendavio;
+using Rendavio.Online.RendezVous;
 using WelroLor;
 using Xunit;
 
@@ -17,6 +21,26 @@ public sealed class OnlineTests : IDisposable
     {
         TestSetup.FreshPlayer();
         OnlineConfiguration.GameServerUrl = m_server.Start();
+        // The login options' defaults, as the login applies them: every online service in use.
+        var options = new OnlineOption();
+        OnlineConfiguration.IsUsingHouston = OnlineMainProcess.Instance.IsUsingHouston = options.IsUsingHouston;
+        OnlineConfiguration.IsUsingUbiServices = OnlineMainProcess.Instance.IsUsingUbiServices = options.IsUsingUbiservices;
+        OnlineConfiguration.IsUsingRendezVous = OnlineMainProcess.Instance.IsUsingRendezVous = options.IsUsingRendezVous;
+        NewPlay();
+    }
+
+    /// <summary>
+    /// The online process is made once a process (in the engine a process is one play): drop the player's
+    /// and target's profile and guild objects an earlier play left, with their refreshes that no longer run.
+    /// </summary>
+    static void NewPlay()
+    {
+        OnlineMainProcess process = OnlineMainProcess.Instance;
+        typeof(OnlineMainProcess).GetField("m_playerProfile", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(process, new MightyOnlineProfile());
+        foreach (string field in new[] { "m_playerGuild", "m_targetProfile", "m_targetGuild" })
+            typeof(OnlineMainProcess).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(process, null);
+        process.TargetProfileId = null;
+        process.TargetGuildId = -1;
     }
 
     public void Dispose()
@@ -35,6 +59,17 @@ public sealed class OnlineTests : IDisposable
         }
         Assert.True(async.Triggered, async + " did not answer");
         return async;
+    }
+
+    /// <summary>Runs frames until the condition holds (at most 300 frames of 10 ms).</summary>
+    static void RunUntil(Func<bool> condition)
+    {
+        for (int i = 0; i < 300 && !condition(); i++)
+        {
+            UnityEngine.PlayerLoop.RunFrame();
+            System.Threading.Thread.Sleep(10);
+        }
+        Assert.True(condition(), "the condition was not met");
     }
 
     static OnlineMobileService Oms { get { return OnlineMainProcess.OnlineMobileServices; } }
@@ -58,6 +93,35 @@ public sealed class OnlineTests : IDisposable
         };
         OnlineMainProcess.GuildService.Connect(connection, OnlineConfiguration.ConnectionModeType.RestTelmerelToolkit);
         Assert.False(Run(connection).IsFailed, "login failed: " + connection.FailedValue);
+    }
+
+    /// <summary>
+    /// The start, online, on this device: scene 0 as the start builds it with the login options saying
+    /// online; runs until the Login scene's login has connected.
+    /// </summary>
+    static void BootOnline(string device)
+    {
+        Oms.DeviceUid = device;
+        BootScene.Build();
+        var loginOption = new LoginOption();
+        loginOption.OnlineOption.Online = true;
+        SingletonMonoBehaviour<SaveManager>.Instance.Save(loginOption, true);
+        RunUntil(() => OnlineMainProcess.Instance.IsOnline);
+    }
+
+    /// <summary>
+    /// The booted player earns soft currency and saves (the save goes to the online profile), then
+    /// creates a guild and waits until the player's own guild is that one.
+    /// </summary>
+    static long CreateOwnGuild(string name)
+    {
+        SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile.Resources.AddCurrency(MightyCurrencyType.Soft, 1000);
+        OnlineMainProcess.Instance.SaveProfile();
+        RunUntil(() => OnlineMainProcess.GuildService.CanCreate());
+        AsyncValue<CreateResult> created = Run(OnlineMainProcess.GuildService.CreateGuild(name, "guild_icon1", "We hunt", "AutoAccepted", 2, 0, "FR"));
+        Assert.False(created.IsFailed);
+        RunUntil(() => OnlineMainProcess.Instance.PlayerGuild.GuildId == created.Value.GuildId);
+        return created.Value.GuildId;
     }
 
     [Fact]
@@ -134,5 +198,71 @@ public sealed class OnlineTests : IDisposable
         Assert.False(succeeded);
         Assert.Null(validation.Value);
         Assert.Contains("refused", ((Exception)validation.FailedValue).Message);
+    }
+
+    [Fact]
+    public void ACreatedGuildIsThePlayersGuildWithItsResources()
+    {
+        BootOnline("device-e");
+        long guildId = CreateOwnGuild("Iron Wolves");
+
+        MightyOnlineGuild guild = OnlineMainProcess.Instance.PlayerGuild;
+        RunUntil(() => guild.Name == "Iron Wolves");
+        Assert.Equal(2, guild.RequiredLevel);
+        Assert.Equal("leader", OnlineMainProcess.Instance.PlayerProfile.GuildRole);
+
+        // Energy and raid tickets come from the player's user profile: full energy at level 1, no ticket.
+        MightyOnlineProfile profile = OnlineMainProcess.Instance.PlayerProfile;
+        Assert.Equal(26, profile.Energy);
+        Assert.Equal(0, profile.RaidTickets);
+        Assert.True(Run(profile.ConsumeRaidTickets(1)).IsFailed);
+        Assert.False(Run(profile.ConsumeEnergy(6)).IsFailed);
+        // A full refill tops the energy up and gives a raid ticket, which can then be spent.
+        AsyncValue<JSONClass> refill = Run(profile.RefillEnergy());
+        Assert.Equal(26, (int)profile["energy"]);
+        Assert.Equal(1, (int)profile["raid_tickets"]);
+        Assert.False(Run(profile.ConsumeRaidTickets(1)).IsFailed);
+        Assert.Equal(0, (int)profile["raid_tickets"]);
+    }
+
+    [Fact]
+    public void ViewingAnotherPlayersProfileGivesItsNameAndLevel()
+    {
+        // Another player, on another device, at level 4.
+        Login("device-f", "Dara", 300);
+        GuildService guilds = OnlineMainProcess.GuildService;
+        Assert.False(Run(guilds.SetPlayerContentProfile(new MetaDataCollection { { "level", 4 } })).IsFailed);
+        string daraId = guilds.GetPlayerProfileId();
+
+        // This player's device: a play of its own against the same server.
+        TestSetup.FreshPlayer();
+        NewPlay();
+        BootOnline("device-g");
+        Assert.Equal(OnlineMainProcess.GuildService.GetPlayerProfileId(), OnlineMainProcess.Instance.PlayerProfile.ProfileId);
+        Assert.NotEqual(daraId, OnlineMainProcess.GuildService.GetPlayerProfileId());
+        // What ViewProfile does before the profile menu reads the target.
+        OnlineMainProcess.Instance.TargetProfileId = daraId;
+        MightyOnlineProfile target = OnlineMainProcess.Instance.TargetProfile;
+        RunUntil(() => target.Name == "Dara" && target.Level == 4);
+        Assert.Equal(-1, target.GuildId);
+    }
+
+    [Fact]
+    public void AChatMessageReadsBackAfterAGuildEdit()
+    {
+        BootOnline("device-h");
+        long guildId = CreateOwnGuild("Ash Crows");
+        GuildService guilds = OnlineMainProcess.GuildService;
+
+        MightyOnlineGuild guild = OnlineMainProcess.Instance.PlayerGuild;
+        guild.Description = "We hunt at night";
+        AsyncValue<EditResult> edit = Run(guild.Commit());
+        Assert.False(edit.IsFailed);
+        Assert.Equal("We hunt at night", Run(guilds.RequestClanInfo(guildId)).Value["metadata"]["description"].Value);
+        Assert.Equal(2, guilds.GetClanInfo(guildId)["metadata"]["required_level"].AsInt);
+
+        Assert.False(Run(guilds.SendChatMessage(guilds.NewChatMessage("Chat", null, "hello"), guildId)).IsFailed);
+        AsyncValue<GameSessionBucketData[]> log = Run(guilds.RequestLogBucketDataLongPoll(guilds.GetGameSessionId(guildId), "guild_chatroom", "log", null));
+        Assert.Contains(log.Value, entry => entry.ToString().Contains("hello"));
     }
 }

@@ -60,6 +60,8 @@ namespace WelroLor
 			Debug.Log("Login: online (federated id " + OnlineMainProcess.GuildService.GetPlayerFederatedId() + ").");
 			OnlineMainProcess.Instance.IsOnline = true;
 			OnlineMainProcess.Instance.IsFullyInitialized = true;
+			// The player's online profile is the signed-in player's, whose profiles the connection cached.
+			OnlineMainProcess.Instance.PlayerProfile.ProfileId = OnlineMainProcess.GuildService.GetPlayerProfileId();
 
 			MainProcess mainProcess = SingletonMonoBehaviour<MainProcess>.Instance;
 			mainProcess.NoticeOnlineInitializationComplete();

@@ -174,6 +174,24 @@ namespace WelroLor
                     changed();
             };
 
+            // The clan profile (the profile's guild, role and invitations) is fetched last, and counted
+            // as changed like the federated profile. The counter is released with it in place.
+            Action requestClanProfile = () => {
+                if (OnlineMainProcess.Instance.IsUsingRendezVous) {
+                    var clan = guildService.RequestClanProfile(m_profileId);
+                    clan.Then += () => {
+                        if (!JSONNoGarbage.IsJsonNodeEqual(ClanProfile, clan.Value))
+                            Interlocked.Increment(ref m_dataUpdated);
+                        ClanProfile = clan.Value;
+                        r.EmitThen();
+                    };
+                    clan.Except += () => {
+                        r.FailedValue = clan.FailedValue;
+                    };
+                }
+                else r.EmitThen();
+            };
+
             // The federated profile is only counted as changed when its JSON differs from the
             // previous one. The counter is released even when the Houston service is not in use.
             Action requestFederatedProfile = () => {
@@ -186,10 +204,10 @@ namespace WelroLor
                         var profileJsonUpdated = !JSONNoGarbage.IsJsonNodeEqual(oldProfile, FederatedProfile);
                         if (profileJsonUpdated)
                             Interlocked.Increment(ref m_dataUpdated);
-                        r.EmitThen();
+                        requestClanProfile();
                     };
                 }
-                else r.EmitThen();
+                else requestClanProfile();
             };
 
             var deferedRequestFederatedProfile = false;
@@ -301,11 +319,13 @@ namespace WelroLor
             get {
                 lock (m_lock) return m_contentProfile;
             }
-            // Also caches the timezone and level from the document. A null value here would throw,
-            // because the document is read straight away.
+            // Also caches the timezone and level from the document. A profile not fetched yet is
+            // null, and its refresh sets it.
             private set {
                 lock (m_lock) {
                     m_contentProfile = value;
+                    if (m_contentProfile == null)
+                        return;
                     m_timezone = (float)m_contentProfile["document"]["timezone"].AsFloat;
 
                     m_level = (ushort)m_contentProfile["document"]["level"].AsInt;

@@ -7,9 +7,11 @@ namespace Rendavio.Online.Guild
 {
 	/// <summary>
 	/// The login sequence, reported step by step through ConnectionCb.StepChanged:
-	/// "Configuration" (the server's endpoints), "Registration" (this device), "Profile" (the
-	/// player's federated profile, made when there is none), "Guild" (the player's clan profile and
-	/// guild, when the guild server is in use) and "Shop" (ConnectionCb.InitializeShop). The callback
+	/// "Configuration" (the server's endpoints), "Registration" (this device), "Session" (the
+	/// player's online-services session and profile id, when those services are in use), "Profile"
+	/// (the player's federated profile, made when there is none), "Guild" (the player's clan and
+	/// content profiles and guild, when the guild server is in use) and "Shop"
+	/// (ConnectionCb.InitializeShop). The callback
 	/// emits Then at the end, or fails with the failed request's value at the first error. The
 	/// Offline mode fails at once.
 	/// </summary>
@@ -55,8 +57,22 @@ namespace Rendavio.Online.Guild
 				Oms.DeviceUid = SystemInfo.deviceUniqueIdentifier;
 
 			Async registration = Oms.RegisterDevice();
-			registration.Then += RequestProfile;
+			registration.Then += CreateSession;
 			registration.Except += () => Fail(registration);
+		}
+
+		void CreateSession()
+		{
+			if (!OnlineConfiguration.IsUsingUbiServices)
+			{
+				RequestProfile();
+				return;
+			}
+
+			ConnectionCb.EmitStepChanged("Session");
+			Async session = GuildService.RestUbiServices.CreateSession(Oms.RegisteredDevice.device.ubimobi_access_token);
+			session.Then += RequestProfile;
+			session.Except += () => Fail(session);
 		}
 
 		void RequestProfile()
@@ -117,7 +133,8 @@ namespace Rendavio.Online.Guild
 			}
 
 			ConnectionCb.EmitStepChanged("Guild");
-			var clanProfile = GuildService.RequestClanProfile(GuildService.GetPlayerProfileId());
+			string profileId = GuildService.GetPlayerProfileId();
+			var clanProfile = new AsyncCounter().WaitAll(GuildService.RequestClanProfile(profileId), GuildService.RequestContentProfile(profileId));
 			clanProfile.Then += () =>
 			{
 				long guildId = GuildService.GetPlayerGuildId();
