@@ -265,4 +265,47 @@ public sealed class OnlineTests : IDisposable
         AsyncValue<GameSessionBucketData[]> log = Run(guilds.RequestLogBucketDataLongPoll(guilds.GetGameSessionId(guildId), "guild_chatroom", "log", null));
         Assert.Contains(log.Value, entry => entry.ToString().Contains("hello"));
     }
+
+    [Fact]
+    public void TheSeasonPageShowsTheGuildsCurrentSeason()
+    {
+        BootOnline("device-j");
+        long guildId = CreateOwnGuild("Oak Shields");
+
+        // The season page as the guild menu holds it: inside the default page with its season header.
+        var header = new UnityEngine.GameObject("SeasonHeader");
+        header.SetActive(false);
+        var page = new UnityEngine.GameObject("SeasonPage");
+        page.SetActive(false);
+        TestSetup.Set(page.AddComponent<GuildDefaultPage>(), "m_guildSeasonHeader", header.AddComponent<GuildSeasonHeader>());
+        var content = new UnityEngine.GameObject("Content");
+        var chapter = new UnityEngine.GameObject("Chapter");
+        chapter.SetActive(false);
+        GuildChapterMenu chapterMenu = chapter.AddComponent<GuildChapterMenu>();
+        foreach (string field in new[] { "m_nameText", "m_stateText", "m_titleText", "m_descriptionText", "m_rewardText" })
+            TestSetup.Set(chapterMenu, field, new UnityEngine.GameObject(field).AddComponent<UnityEngine.UI.Text>());
+        var objective = new UnityEngine.GameObject("Objective");
+        objective.SetActive(false);
+        GuildSeasonObjectiveListItem objectiveItem = objective.AddComponent<GuildSeasonObjectiveListItem>();
+        TestSetup.Set(objectiveItem, "m_objectiveText", new UnityEngine.GameObject("Text").AddComponent<UnityEngine.UI.Text>());
+        TestSetup.Set(objectiveItem, "m_objectiveSlider", new UnityEngine.GameObject("Slider").AddComponent<UnityEngine.UI.Slider>());
+        TestSetup.Set(chapterMenu, "m_details", new UnityEngine.GameObject("Details"));
+        TestSetup.Set(chapterMenu, "m_objectivesContent", new UnityEngine.GameObject("Objectives"));
+        TestSetup.Set(chapterMenu, "m_objectiveTemplate", objective);
+        GuildSeasonMenu menu = page.AddComponent<GuildSeasonMenu>();
+        TestSetup.Set(menu, "m_scrollViewContent", content);
+        TestSetup.Set(menu, "m_guildChapterMenuTemplate", chapter);
+
+        // What ViewChapter does before the page shows.
+        OnlineMainProcess.Instance.TargetGuildId = guildId;
+        page.SetActive(true);
+
+        RunUntil(() => content.transform.childCount == 4);
+        SeasonInfo season = OnlineMainProcess.Instance.PlayerGuild.SeasonInfo;
+        Assert.Equal("Season " + DateTime.UtcNow.ToString("yyyyMM"), season.Name);
+        Assert.True(season.HasStarted);
+        Assert.Equal(1, season.GuildRank);
+        Assert.True(season.Chapters[0].IsCurrent);
+        Assert.Equal("Chapter 1", content.transform.GetChild(0).GetComponent<GuildChapterMenu>().ChapterInfo.Name);
+    }
 }

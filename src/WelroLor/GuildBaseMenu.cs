@@ -163,6 +163,10 @@ namespace WelroLor
         }
     }
 
+    /// <summary>
+    /// The season pages (chapters, endless, ranking, war effort): the target guild's next refresh
+    /// brings its current season too.
+    /// </summary>
     public class GuildTargetClanBaseMenu : GuildBaseMenu
     {
         protected MightyOnlineGuild m_guild;
@@ -172,6 +176,7 @@ namespace WelroLor
             base.OnEnable();
             m_guild = OnlineMainProcess.Instance.TargetGuild;
             m_guild.Changed += ContentUpdated;
+            m_guild.AddRequuestSeason();
         }
 
         public override void OnDisable()
