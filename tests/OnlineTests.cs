@@ -267,6 +267,19 @@ public sealed class OnlineTests : IDisposable
     }
 
     [Fact]
+    public void AnEditTheServerRefusesComesBackAsARefusal()
+    {
+        BootOnline("device-i");
+
+        // Without a guild there is nothing to edit.
+        AsyncValue<EditResult> edit = Run(OnlineMainProcess.GuildService.EditGuild("Nowhere", "guild_icon1", "", "AutoAccepted", 1, 0, "FR"));
+        Assert.True(edit.IsFailed);
+        var refusal = (EditResult)edit.FailedValue;
+        Assert.False(refusal.Success);
+        Assert.Equal(404, refusal.ErrorCode);
+    }
+
+    [Fact]
     public void TheSeasonPageShowsTheGuildsCurrentSeason()
     {
         BootOnline("device-j");

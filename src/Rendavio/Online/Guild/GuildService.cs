@@ -911,8 +911,9 @@ namespace Rendavio.Online.Guild
 
             req.Except += () =>
             {
-                // The numeric error code is also used as the message text.
-                future.FailedValue = new EditResult { Success = false, ErrorCode = req.Value["error_code"].AsInt, ErrorMessage = req.Value["error_code"].Value };
+                // The refusal's body; its numeric error code is also used as the message text.
+                JSONNode error = ((HttpError)req.FailedValue).AsJSon;
+                future.FailedValue = new EditResult { Success = false, ErrorCode = error["error_code"].AsInt, ErrorMessage = error["error_code"].Value };
             };
 
             return future;
