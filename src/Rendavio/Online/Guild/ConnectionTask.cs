@@ -133,8 +133,10 @@ namespace Rendavio.Online.Guild
 			}
 
 			ConnectionCb.EmitStepChanged("Guild");
+			// Only a signed-in player has a content profile: a federated id stands in for the others.
 			string profileId = GuildService.GetPlayerProfileId();
-			var clanProfile = new AsyncCounter().WaitAll(GuildService.RequestClanProfile(profileId), GuildService.RequestContentProfile(profileId));
+			Async contentProfile = GuildService.RestUbiServices.Authentification != null ? GuildService.RequestContentProfile(profileId) : null;
+			var clanProfile = new AsyncCounter().WaitAll(GuildService.RequestClanProfile(profileId), contentProfile);
 			clanProfile.Then += () =>
 			{
 				long guildId = GuildService.GetPlayerGuildId();
