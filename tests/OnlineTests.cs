@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using GameServer;
 using Rendavio.Online;
 using Rendavio.Online.Guild;
 using Rendavio.Online.OMS;
 using SimpleJSON;
+using Example;
+using Rendavio;
+using Rendavio.Online.RendezVous;
 using WelroLor;
 using Xunit;
 
@@ -17,6 +21,26 @@ public sealed class OnlineTests : IDisposable
     {
         TestSetup.FreshPlayer();
         OnlineConfiguration.GameServerUrl = m_server.Start();
+        // The login options' defaults, as the login applies them: every online service in use.
+        var options = new OnlineOption();
+        OnlineConfiguration.IsUsingHouston = OnlineMainProcess.Instance.IsUsingHouston = options.IsUsingHouston;
+        OnlineConfiguration.IsUsingUbiServices = OnlineMainProcess.Instance.IsUsingUbiServices = options.IsUsingUbiservices;
+        OnlineConfiguration.IsUsingRendezVous = OnlineMainProcess.Instance.IsUsingRendezVous = options.IsUsingRendezVous;
+        NewPlay();
+    }
+
+    /// <summary>
+    /// The online process is made once a process (in the engine a process is one play): drop the player's
+    /// and target's profile and guild objects an earlier play left, with their refreshes that no longer run.
+    /// </summary>
+    static void NewPlay()
+    {
+        OnlineMainProcess process = OnlineMainProcess.Instance;
+        typeof(OnlineMainProcess).GetField("m_playerProfile", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(process, new MightyOnlineProfile());
+        foreach (string field in new[] { "m_playerGuild", "m_targetProfile", "m_targetGuild" })
+            typeof(OnlineMainProcess).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(process, null);
+        process.TargetProfileId = null;
+        process.TargetGuildId = -1;
     }
 
     public void Dispose()
@@ -35,6 +59,17 @@ public sealed class OnlineTests : IDisposable
         }
         Assert.True(async.Triggered, async + " did not answer");
         return async;
+    }
+
+    /// <summary>Runs frames until the condition holds (at most 300 frames of 10 ms).</summary>
+    static void RunUntil(Func<bool> condition)
+    {
+        for (int i = 0; i < 300 && !condition(); i++)
+        {
+            UnityEngine.PlayerLoop.RunFrame();
+            System.Threading.Thread.Sleep(10);
+        }
+        Assert.True(condition(), "the condition was not met");
     }
 
     static OnlineMobileService Oms { get { return OnlineMainProcess.OnlineMobileServices; } }
@@ -58,6 +93,35 @@ public sealed class OnlineTests : IDisposable
         };
         OnlineMainProcess.GuildService.Connect(connection, OnlineConfiguration.ConnectionModeType.RestTelmerelToolkit);
         Assert.False(Run(connection).IsFailed, "login failed: " + connection.FailedValue);
+    }
+
+    /// <summary>
+    /// The start, online, on this device: scene 0 as the start builds it with the login options saying
+    /// online; runs until the Login scene's login has connected.
+    /// </summary>
+    static void BootOnline(string device)
+    {
+        Oms.DeviceUid = device;
+        BootScene.Build();
+        var loginOption = new LoginOption();
+        loginOption.OnlineOption.Online = true;
+        SingletonMonoBehaviour<SaveManager>.Instance.Save(loginOption, true);
+        RunUntil(() => OnlineMainProcess.Instance.IsOnline);
+    }
+
+    /// <summary>
+    /// The booted player earns soft currency and saves (the save goes to the online profile), then
+    /// creates a guild and waits until the player's own guild is that one.
+    /// </summary>
+    static long CreateOwnGuild(string name)
+    {
+        SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile.Resources.AddCurrency(MightyCurrencyType.Soft, 1000);
+        OnlineMainProcess.Instance.SaveProfile();
+        RunUntil(() => OnlineMainProcess.GuildService.CanCreate());
+        AsyncValue<CreateResult> created = Run(OnlineMainProcess.GuildService.CreateGuild(name, "guild_icon1", "We hunt", "AutoAccepted", 2, 0, "FR"));
+        Assert.False(created.IsFailed);
+        RunUntil(() => OnlineMainProcess.Instance.PlayerGuild.GuildId == created.Value.GuildId);
+        return created.Value.GuildId;
     }
 
     [Fact]
@@ -105,7 +169,8 @@ public sealed class OnlineTests : IDisposable
         // The creation cost is taken from the player's soft currency.
         Assert.Equal(100, guilds.GetSoftCurrency());
 
-        var options = new GuildService.SearchOptions { Name = "wolves", Limit = 10 };
+        // The search menu's pattern: the name between wildcards.
+        var options = new GuildService.SearchOptions { Name = "*wolves*", Limit = 10 };
         AsyncValue<JSONNode> found = Run(guilds.SearchGuild("SearchGuild", options));
         JSONArray clans = found.Value["clans"].AsArray;
         Assert.Equal(1, clans.Count);
@@ -133,5 +198,127 @@ public sealed class OnlineTests : IDisposable
         Assert.False(succeeded);
         Assert.Null(validation.Value);
         Assert.Contains("refused", ((Exception)validation.FailedValue).Message);
+    }
+
+    [Fact]
+    public void ACreatedGuildIsThePlayersGuildWithItsResources()
+    {
+        BootOnline("device-e");
+        long guildId = CreateOwnGuild("Iron Wolves");
+
+        MightyOnlineGuild guild = OnlineMainProcess.Instance.PlayerGuild;
+        RunUntil(() => guild.Name == "Iron Wolves");
+        Assert.Equal(2, guild.RequiredLevel);
+        Assert.Equal("leader", OnlineMainProcess.Instance.PlayerProfile.GuildRole);
+
+        // Energy and raid tickets come from the player's user profile: full energy at level 1, no ticket.
+        MightyOnlineProfile profile = OnlineMainProcess.Instance.PlayerProfile;
+        Assert.Equal(26, profile.Energy);
+        Assert.Equal(0, profile.RaidTickets);
+        Assert.True(Run(profile.ConsumeRaidTickets(1)).IsFailed);
+        Assert.False(Run(profile.ConsumeEnergy(6)).IsFailed);
+        // A full refill tops the energy up and gives a raid ticket, which can then be spent.
+        AsyncValue<JSONClass> refill = Run(profile.RefillEnergy());
+        Assert.Equal(26, (int)profile["energy"]);
+        Assert.Equal(1, (int)profile["raid_tickets"]);
+        Assert.False(Run(profile.ConsumeRaidTickets(1)).IsFailed);
+        Assert.Equal(0, (int)profile["raid_tickets"]);
+    }
+
+    [Fact]
+    public void ViewingAnotherPlayersProfileGivesItsNameAndLevel()
+    {
+        // Another player, on another device, at level 4.
+        Login("device-f", "Dara", 300);
+        GuildService guilds = OnlineMainProcess.GuildService;
+        Assert.False(Run(guilds.SetPlayerContentProfile(new MetaDataCollection { { "level", 4 } })).IsFailed);
+        string daraId = guilds.GetPlayerProfileId();
+
+        // This player's device: a play of its own against the same server.
+        TestSetup.FreshPlayer();
+        NewPlay();
+        BootOnline("device-g");
+        Assert.Equal(OnlineMainProcess.GuildService.GetPlayerProfileId(), OnlineMainProcess.Instance.PlayerProfile.ProfileId);
+        Assert.NotEqual(daraId, OnlineMainProcess.GuildService.GetPlayerProfileId());
+        // What ViewProfile does before the profile menu reads the target.
+        OnlineMainProcess.Instance.TargetProfileId = daraId;
+        MightyOnlineProfile target = OnlineMainProcess.Instance.TargetProfile;
+        RunUntil(() => target.Name == "Dara" && target.Level == 4);
+        Assert.Equal(-1, target.GuildId);
+    }
+
+    [Fact]
+    public void AChatMessageReadsBackAfterAGuildEdit()
+    {
+        BootOnline("device-h");
+        long guildId = CreateOwnGuild("Ash Crows");
+        GuildService guilds = OnlineMainProcess.GuildService;
+
+        MightyOnlineGuild guild = OnlineMainProcess.Instance.PlayerGuild;
+        guild.Description = "We hunt at night";
+        AsyncValue<EditResult> edit = Run(guild.Commit());
+        Assert.False(edit.IsFailed);
+        Assert.Equal("We hunt at night", Run(guilds.RequestClanInfo(guildId)).Value["metadata"]["description"].Value);
+        Assert.Equal(2, guilds.GetClanInfo(guildId)["metadata"]["required_level"].AsInt);
+
+        Assert.False(Run(guilds.SendChatMessage(guilds.NewChatMessage("Chat", null, "hello"), guildId)).IsFailed);
+        AsyncValue<GameSessionBucketData[]> log = Run(guilds.RequestLogBucketDataLongPoll(guilds.GetGameSessionId(guildId), "guild_chatroom", "log", null));
+        Assert.Contains(log.Value, entry => entry.ToString().Contains("hello"));
+    }
+
+    [Fact]
+    public void AnEditTheServerRefusesComesBackAsARefusal()
+    {
+        BootOnline("device-i");
+
+        // Without a guild there is nothing to edit.
+        AsyncValue<EditResult> edit = Run(OnlineMainProcess.GuildService.EditGuild("Nowhere", "guild_icon1", "", "AutoAccepted", 1, 0, "FR"));
+        Assert.True(edit.IsFailed);
+        var refusal = (EditResult)edit.FailedValue;
+        Assert.False(refusal.Success);
+        Assert.Equal(404, refusal.ErrorCode);
+    }
+
+    [Fact]
+    public void TheSeasonPageShowsTheGuildsCurrentSeason()
+    {
+        BootOnline("device-j");
+        long guildId = CreateOwnGuild("Oak Shields");
+
+        // The season page as the guild menu holds it: inside the default page with its season header.
+        var header = new UnityEngine.GameObject("SeasonHeader");
+        header.SetActive(false);
+        var page = new UnityEngine.GameObject("SeasonPage");
+        page.SetActive(false);
+        TestSetup.Set(page.AddComponent<GuildDefaultPage>(), "m_guildSeasonHeader", header.AddComponent<GuildSeasonHeader>());
+        var content = new UnityEngine.GameObject("Content");
+        var chapter = new UnityEngine.GameObject("Chapter");
+        chapter.SetActive(false);
+        GuildChapterMenu chapterMenu = chapter.AddComponent<GuildChapterMenu>();
+        foreach (string field in new[] { "m_nameText", "m_stateText", "m_titleText", "m_descriptionText", "m_rewardText" })
+            TestSetup.Set(chapterMenu, field, new UnityEngine.GameObject(field).AddComponent<UnityEngine.UI.Text>());
+        var objective = new UnityEngine.GameObject("Objective");
+        objective.SetActive(false);
+        GuildSeasonObjectiveListItem objectiveItem = objective.AddComponent<GuildSeasonObjectiveListItem>();
+        TestSetup.Set(objectiveItem, "m_objectiveText", new UnityEngine.GameObject("Text").AddComponent<UnityEngine.UI.Text>());
+        TestSetup.Set(objectiveItem, "m_objectiveSlider", new UnityEngine.GameObject("Slider").AddComponent<UnityEngine.UI.Slider>());
+        TestSetup.Set(chapterMenu, "m_details", new UnityEngine.GameObject("Details"));
+        TestSetup.Set(chapterMenu, "m_objectivesContent", new UnityEngine.GameObject("Objectives"));
+        TestSetup.Set(chapterMenu, "m_objectiveTemplate", objective);
+        GuildSeasonMenu menu = page.AddComponent<GuildSeasonMenu>();
+        TestSetup.Set(menu, "m_scrollViewContent", content);
+        TestSetup.Set(menu, "m_guildChapterMenuTemplate", chapter);
+
+        // What ViewChapter does before the page shows.
+        OnlineMainProcess.Instance.TargetGuildId = guildId;
+        page.SetActive(true);
+
+        RunUntil(() => content.transform.childCount == 4);
+        SeasonInfo season = OnlineMainProcess.Instance.PlayerGuild.SeasonInfo;
+        Assert.Equal("Season " + DateTime.UtcNow.ToString("yyyyMM"), season.Name);
+        Assert.True(season.HasStarted);
+        Assert.Equal(1, season.GuildRank);
+        Assert.True(season.Chapters[0].IsCurrent);
+        Assert.Equal("Chapter 1", content.transform.GetChild(0).GetComponent<GuildChapterMenu>().ChapterInfo.Name);
     }
 }
