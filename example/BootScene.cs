@@ -41,7 +41,8 @@ namespace Example
             Set(data, "m_fancyFade", FancyFade(globalData));
             Set(data, "m_eventSystem", Child(globalData, "EventSystem").AddComponent<EventSystem>());
             var profile = Child(assets, "DefaultPlayerProfile");
-            Set(profile.AddComponent<DefaultPlayerProfileHolder>(), "DefaultPlayerProfile", new MightyPlayerProfile());
+            Set(profile.AddComponent<DefaultPlayerProfileHolder>(), "DefaultPlayerProfile",
+                JsonUtility.FromJson<MightyPlayerProfile>(Resources.Load<TextAsset>("Data/DefaultPlayerProfile").text));
             Set(data, "m_defaultProfileData", profile);
             Set(data, "m_DailyQuestList", Resources.Load<DailyQuestsHolder>("Data/DailyQuestsHolder"));
             SetTables(data);

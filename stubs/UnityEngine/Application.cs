@@ -156,7 +156,8 @@ namespace UnityEngine
 
         static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings
         {
-            ContractResolver = new FieldsOnly(),
+            // As the engine, a class is read by its serialized fields even where it also serializes itself by hand (ISerializable).
+            ContractResolver = new FieldsOnly { IgnoreSerializableInterface = true },
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
             Converters = { new PrefabConverter(), new AssetConverter() },
