@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Example;
 using Rendavio;
 using UnityEngine;
@@ -40,5 +42,50 @@ public class StoryDataTests
         Assert.True(GlobalData.PlayerProfile.IsStoryCastleUnlocked("Castle_01"));
         Assert.Equal(soft, GlobalData.PlayerProfile.Resources.SoftCurrency);
         Assert.Equal((int)ScenesIndex.Menu, SceneManager.GetActiveScene().buildIndex);
+    }
+
+    [Fact]
+    public void ACastleQuestsDropsComeFromItsTablesRankedByItsBestDrops()
+    {
+        TestSetup.FreshPlayer();
+        Boot(5);
+        GlobalData.SetLevelToLoad(new LevelDescriptionData("Castle_01", 0, GameModes.Story,
+            HealPotionData.GetPotionData(GameModes.Story, StoryCastleDifficulty.NORMAL), StoryCastleDifficulty.NORMAL));
+        QuestData quest = GlobalData.CurrentLevelDesc.GetQuestData();
+
+        // As the dungeon's system starts: the quest's tables loaded, the drops generated.
+        var drops = new StoryDropManager();
+        drops.Initialize();
+        drops.LoadDropTables(quest.GetDropDefinitions(StoryCastleDifficulty.NORMAL));
+        drops.GenerateDrops();
+
+        string[] bestGear = quest.GetBestGearDrops(StoryCastleDifficulty.NORMAL);
+        Drop gear = Assert.Single(drops.UndistributedDrops[(int)DropType.Gear]);
+        int rank = System.Array.IndexOf(bestGear, gear.ToString());
+        Assert.True(rank >= 0, gear + " is not among the castle's gear");
+        // The best of three is a third of the way up the list: uncommon; the others common.
+        Assert.Equal(rank == 0 ? DropRarity.Uncommon : DropRarity.Common, gear.DropRarity);
+        Assert.NotEmpty(drops.UndistributedDrops[(int)DropType.Coins]);
+        Assert.All(drops.UndistributedDrops[(int)DropType.Material],
+            m => Assert.Contains(m.ToString(), quest.GetBestMaterialDrops(StoryCastleDifficulty.NORMAL)));
+    }
+
+    [Fact]
+    public void TheBootListsTheShippedDailyQuestsAndTheDailyCastleWithItsFirstQuestOpen()
+    {
+        TestSetup.FreshPlayer();
+        Boot(5);
+
+        List<ProgressionObjective> daily = GlobalData.ProgressionMonitor.CurrentDailyQuests;
+        Assert.Equal(new[] { "Daily_KillEnemies", "Daily_UseSkills" }, daily.Select(q => q.QuestGUID));
+        Assert.Equal(20, Assert.IsType<Kill_X_Enemies>(daily[0]).TargetValue);
+
+        var events = TestSetup.Get<List<TimeLimitedEvent>>(TimeLimitedEventManager.Instance, "m_timeLimitedEvents");
+        var castle = Assert.IsType<DailyLimitedCastle>(Assert.Single(events));
+        castle.LoadCastleData();
+        Assert.Equal("DailyCastle_01", castle.CastleData.CastleId);
+        Assert.Equal(2, castle.CastleData.Quests.Count);
+        Assert.True(castle.IsQuestUnlocked(0));
+        Assert.False(castle.IsQuestUnlocked(1));
     }
 }
