@@ -133,6 +133,8 @@ namespace UnityEngine
         public SceneManagement.Scene scene { get { return new SceneManagement.Scene(transform.root.gameObject.m_scene); } }
         public bool activeSelf { get { return m_activeSelf; } }
         public bool activeInHierarchy { get { return m_activeSelf && !m_destroyed && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy); } }
+        /// <summary>Active as a component search sees it: a prefab asset counts from its own root, not the holder that keeps it asleep.</summary>
+        bool ActiveAsFound { get { return m_activeSelf && !m_destroyed && (m_transform.parent == null || m_transform.parent.gameObject == PrefabConverter.Holder || m_transform.parent.gameObject.ActiveAsFound); } }
         public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
@@ -194,7 +196,7 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             return transform.SelfAndDescendants()
-                .Where(t => includeInactive || t.gameObject.activeInHierarchy)
+                .Where(t => includeInactive || t.gameObject.ActiveAsFound)
                 .SelectMany(t => t.gameObject.GetComponents(type)).ToArray();
         }
 
@@ -204,7 +206,7 @@ namespace UnityEngine
         {
             var found = new List<Component>();
             for (Transform t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) found.AddRange(t.gameObject.GetComponents(type));
+                if (includeInactive || t.gameObject.ActiveAsFound) found.AddRange(t.gameObject.GetComponents(type));
             return found.ToArray();
         }
 

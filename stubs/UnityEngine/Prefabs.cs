@@ -15,6 +15,7 @@ namespace UnityEngine
     sealed class PrefabConverter : JsonConverter
     {
         static GameObject s_holder;
+        internal static GameObject Holder { get { return s_holder; } }
 
         public override bool CanConvert(Type objectType) { return objectType == typeof(GameObject); }
         public override bool CanWrite { get { return false; } }
