@@ -88,4 +88,58 @@ public class StoryDataTests
         Assert.True(castle.IsQuestUnlocked(0));
         Assert.False(castle.IsQuestUnlocked(1));
     }
+
+    /// <summary>A player past the first dungeon boots into the Menu scene, which the engine builds as it loads.</summary>
+    static MightyMenuSystem BootToTheMenu()
+    {
+        TestSetup.FreshPlayer();
+        Boot(5);
+        SingletonMonoBehaviour<MightyTutorialManager>.Instance.CompleteTutorial(TutorialPrimary.FirstDungeon);
+        SingletonMonoBehaviour<SaveManager>.Instance.Save(GlobalData.PlayerProfile, true);
+        PlayerLoop.Reset();
+        MenuScene.BuildWhenLoaded();
+        Boot(90);
+        Assert.Equal((int)ScenesIndex.Menu, SceneManager.GetActiveScene().buildIndex);
+        return MightyMenuSystem.Instance;
+    }
+
+    [Fact]
+    public void TheMenuOpensTheFirstCastleShowsTheDefaultPetAndListsTheDailyCastle()
+    {
+        MightyMenuSystem menu = BootToTheMenu();
+
+        // The first castle and its first quest are opened and saved at once.
+        var saved = new MightyPlayerProfile();
+        Assert.True(SingletonMonoBehaviour<SaveManager>.Instance.loadSavable(saved));
+        Assert.True(saved.IsStoryQuestUnlocked("Castle_01", StoryCastleDifficulty.NORMAL, 0));
+        // The default profile's pet stands on its spot, in its visual.
+        Assert.NotNull(menu.Pet);
+        Assert.Equal("Pet_01_Visual(Clone)", menu.Pet.transform.GetChild(0).name);
+        // The daily castle has its button on the events map.
+        var dailyCastles = TestSetup.Get<List<MenuDailyLimitedCastleButton>>(menu.MenuTimeLimitedEvent.MenuDailyLimitedCastle, "m_menuCastles");
+        Assert.Equal("DailyCastle_01", Assert.Single(dailyCastles).TimeLimitedEvent.CastleData.CastleId);
+    }
+
+    [Fact]
+    public void PlayInTheQuestBriefingSpendsTheQuestsEnergyAndLoadsItsDungeon()
+    {
+        MightyMenuSystem menu = BootToTheMenu();
+        EnergyManager energy = GlobalData.PlayerProfile.Energy;
+        int before = energy.CurrentEnergy;
+        CastleData castle = GlobalData.StoryData.GetCastle(0);
+        // As the quest menu opens the briefing of the castle's first quest.
+        var briefing = TestSetup.Get<GameObject>(menu, "m_menuQuestBriefingInstance").GetComponentInParent<MenuStoryQuestBriefing>();
+        briefing.Initialize();
+        briefing.Refresh(castle, 0, StoryCastleDifficulty.NORMAL);
+
+        briefing.PlayButton.onClick.Invoke();
+        PlayerLoop.Run(90);
+
+        Assert.Equal(before - castle.GetQuest(0).GetEnergyCost(StoryCastleDifficulty.NORMAL), energy.CurrentEnergy);
+        Assert.Equal((int)ScenesIndex.Loading, SceneManager.GetActiveScene().buildIndex);
+        LevelDescriptionData level = GlobalData.CurrentLevelDesc;
+        Assert.Equal("Castle_01", level.CastleID);
+        Assert.Equal(GameModes.Story, level.GameMode);
+        Assert.Equal(0, level.QuestIndex);
+    }
 }

@@ -736,6 +736,7 @@ namespace WelroLor
             {
                 profile.UnlockStoryCastle(firstCastle);
                 profile.UnlockStoryQuest(firstCastle.CastleId, StoryCastleDifficulty.NORMAL, 0);
+                profile.IsDirty = true;
                 SaveManager.Instance.Save(profile);
             }
             
