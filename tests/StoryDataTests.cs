@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Example;
@@ -141,5 +142,10 @@ public class StoryDataTests
         Assert.Equal("Castle_01", level.CastleID);
         Assert.Equal(GameModes.Story, level.GameMode);
         Assert.Equal(0, level.QuestIndex);
+        // The Loading scene then loads the quest's preset variation, as it does before the dungeon.
+        string preset = level.GetQuestData().PresetVariationInfoGUID;
+        IEnumerator load = MightyAssetBundleManager.Instance.LoadPresetVariation(preset, null, null, null, null);
+        while (load.MoveNext()) { }
+        Assert.Equal(preset, MightyAssetBundleManager.Instance.GetPresetVariation(preset).Guid);
     }
 }
