@@ -1,0 +1,151 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Example;
+using Rendavio;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using WelroLor;
+using Xunit;
+
+/// <summary>
+/// The shipped story data through the start: the castles and quests the asset database names, the
+/// default profile of scene 0, the daily quests and the daily castle.
+/// </summary>
+public class StoryDataTests
+{
+    static void Boot(int frames)
+    {
+        BootScene.Build();
+        PlayerLoop.Run(frames);
+    }
+
+    static MightyGlobalData GlobalData { get { return SingletonMonoBehaviour<MightyGlobalData>.Instance; } }
+
+    [Fact]
+    public void APlayerWhoFinishedTheFirstDungeonKeepsItsSavesOnTheNextBootAndGoesToTheMenu()
+    {
+        TestSetup.FreshPlayer();
+        Boot(5);
+        MightyTutorialManager tutorials = SingletonMonoBehaviour<MightyTutorialManager>.Instance;
+        MightyPlayerProfile profile = GlobalData.PlayerProfile;
+        // As the tutorial dungeon does: its castle unlocked, the dungeon done, some gold won.
+        CastleData castle = tutorials.TutorialsData.Primary_FirstDungeon.Castle;
+        profile.UnlockStoryCastle(castle);
+        tutorials.CompleteTutorial(TutorialPrimary.FirstDungeon);
+        profile.Resources.AddCurrency(MightyCurrencyType.Soft, 1234);
+        uint soft = profile.Resources.SoftCurrency;
+        SingletonMonoBehaviour<SaveManager>.Instance.Save(profile, true);
+
+        PlayerLoop.Reset();
+        Boot(90);
+
+        Assert.True(GlobalData.PlayerProfile.IsStoryCastleUnlocked("Castle_01"));
+        Assert.Equal(soft, GlobalData.PlayerProfile.Resources.SoftCurrency);
+        Assert.Equal((int)ScenesIndex.Menu, SceneManager.GetActiveScene().buildIndex);
+    }
+
+    [Fact]
+    public void ACastleQuestsDropsComeFromItsTablesRankedByItsBestDrops()
+    {
+        TestSetup.FreshPlayer();
+        Boot(5);
+        GlobalData.SetLevelToLoad(new LevelDescriptionData("Castle_01", 0, GameModes.Story,
+            HealPotionData.GetPotionData(GameModes.Story, StoryCastleDifficulty.NORMAL), StoryCastleDifficulty.NORMAL));
+        QuestData quest = GlobalData.CurrentLevelDesc.GetQuestData();
+
+        // As the dungeon's system starts: the quest's tables loaded, the drops generated.
+        var drops = new StoryDropManager();
+        drops.Initialize();
+        drops.LoadDropTables(quest.GetDropDefinitions(StoryCastleDifficulty.NORMAL));
+        drops.GenerateDrops();
+
+        string[] bestGear = quest.GetBestGearDrops(StoryCastleDifficulty.NORMAL);
+        Drop gear = Assert.Single(drops.UndistributedDrops[(int)DropType.Gear]);
+        int rank = System.Array.IndexOf(bestGear, gear.ToString());
+        Assert.True(rank >= 0, gear + " is not among the castle's gear");
+        // The best of three is a third of the way up the list: uncommon; the others common.
+        Assert.Equal(rank == 0 ? DropRarity.Uncommon : DropRarity.Common, gear.DropRarity);
+        Assert.NotEmpty(drops.UndistributedDrops[(int)DropType.Coins]);
+        Assert.All(drops.UndistributedDrops[(int)DropType.Material],
+            m => Assert.Contains(m.ToString(), quest.GetBestMaterialDrops(StoryCastleDifficulty.NORMAL)));
+    }
+
+    [Fact]
+    public void TheBootListsTheShippedDailyQuestsAndTheDailyCastleWithItsFirstQuestOpen()
+    {
+        TestSetup.FreshPlayer();
+        Boot(5);
+
+        List<ProgressionObjective> daily = GlobalData.ProgressionMonitor.CurrentDailyQuests;
+        Assert.Equal(new[] { "Daily_KillEnemies", "Daily_UseSkills" }, daily.Select(q => q.QuestGUID));
+        Assert.Equal(20, Assert.IsType<Kill_X_Enemies>(daily[0]).TargetValue);
+
+        var events = TestSetup.Get<List<TimeLimitedEvent>>(TimeLimitedEventManager.Instance, "m_timeLimitedEvents");
+        var castle = Assert.IsType<DailyLimitedCastle>(Assert.Single(events));
+        castle.LoadCastleData();
+        Assert.Equal("DailyCastle_01", castle.CastleData.CastleId);
+        Assert.Equal(2, castle.CastleData.Quests.Count);
+        Assert.True(castle.IsQuestUnlocked(0));
+        Assert.False(castle.IsQuestUnlocked(1));
+    }
+
+    /// <summary>A player past the first dungeon boots into the Menu scene, which the engine builds as it loads.</summary>
+    static MightyMenuSystem BootToTheMenu()
+    {
+        TestSetup.FreshPlayer();
+        Boot(5);
+        SingletonMonoBehaviour<MightyTutorialManager>.Instance.CompleteTutorial(TutorialPrimary.FirstDungeon);
+        SingletonMonoBehaviour<SaveManager>.Instance.Save(GlobalData.PlayerProfile, true);
+        PlayerLoop.Reset();
+        MenuScene.BuildWhenLoaded();
+        Boot(90);
+        Assert.Equal((int)ScenesIndex.Menu, SceneManager.GetActiveScene().buildIndex);
+        return MightyMenuSystem.Instance;
+    }
+
+    [Fact]
+    public void TheMenuOpensTheFirstCastleShowsTheDefaultPetAndListsTheDailyCastle()
+    {
+        MightyMenuSystem menu = BootToTheMenu();
+
+        // The first castle and its first quest are opened and saved at once.
+        var saved = new MightyPlayerProfile();
+        Assert.True(SingletonMonoBehaviour<SaveManager>.Instance.loadSavable(saved));
+        Assert.True(saved.IsStoryQuestUnlocked("Castle_01", StoryCastleDifficulty.NORMAL, 0));
+        // The default profile's pet stands on its spot, in its visual.
+        Assert.NotNull(menu.Pet);
+        Assert.Equal("Pet_01_Visual(Clone)", menu.Pet.transform.GetChild(0).name);
+        // The daily castle has its button on the events map.
+        var dailyCastles = TestSetup.Get<List<MenuDailyLimitedCastleButton>>(menu.MenuTimeLimitedEvent.MenuDailyLimitedCastle, "m_menuCastles");
+        Assert.Equal("DailyCastle_01", Assert.Single(dailyCastles).TimeLimitedEvent.CastleData.CastleId);
+    }
+
+    [Fact]
+    public void PlayInTheQuestBriefingSpendsTheQuestsEnergyAndLoadsItsDungeon()
+    {
+        MightyMenuSystem menu = BootToTheMenu();
+        EnergyManager energy = GlobalData.PlayerProfile.Energy;
+        int before = energy.CurrentEnergy;
+        CastleData castle = GlobalData.StoryData.GetCastle(0);
+        // As the quest menu opens the briefing of the castle's first quest.
+        var briefing = TestSetup.Get<GameObject>(menu, "m_menuQuestBriefingInstance").GetComponentInParent<MenuStoryQuestBriefing>();
+        briefing.Initialize();
+        briefing.Refresh(castle, 0, StoryCastleDifficulty.NORMAL);
+
+        briefing.PlayButton.onClick.Invoke();
+        PlayerLoop.Run(90);
+
+        Assert.Equal(before - castle.GetQuest(0).GetEnergyCost(StoryCastleDifficulty.NORMAL), energy.CurrentEnergy);
+        Assert.Equal((int)ScenesIndex.Loading, SceneManager.GetActiveScene().buildIndex);
+        LevelDescriptionData level = GlobalData.CurrentLevelDesc;
+        Assert.Equal("Castle_01", level.CastleID);
+        Assert.Equal(GameModes.Story, level.GameMode);
+        Assert.Equal(0, level.QuestIndex);
+        // The Loading scene then loads the quest's preset variation, as it does before the dungeon.
+        string preset = level.GetQuestData().PresetVariationInfoGUID;
+        IEnumerator load = MightyAssetBundleManager.Instance.LoadPresetVariation(preset, null, null, null, null);
+        while (load.MoveNext()) { }
+        Assert.Equal(preset, MightyAssetBundleManager.Instance.GetPresetVariation(preset).Guid);
+    }
+}
