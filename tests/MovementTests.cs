@@ -5,13 +5,11 @@ using static WelroLorAFScaffold;
 
 public class MovementTests
 {
-    /// <summary>The game scene's controller, with the roll tuning shipped in Resources (the data's defaults).</summary>
+    /// <summary>The game scene's controller, which loads the roll tuning shipped in Resources.</summary>
     static void StartGame(string data)
     {
-        string resources = System.IO.Path.Combine(data, "Resources");
-        ShipAsset(resources, "Data/GameData/GameData", "{}");
-        LoadingFrom(resources, () => new GameObject("Game").AddComponent<MightyBaseGame>());
-        Assert.NotNull(MightyBaseGame.GameData);
+        new GameObject("Game").AddComponent<MightyBaseGame>();
+        Assert.Equal(4f, MightyBaseGame.GameData.m_rollInitialDistance);
     }
 
     static float Roll(GamePlayer hero, Vector3 direction)
@@ -20,6 +18,20 @@ public class MovementTests
         hero.MovementComponent.Roll(direction);
         RunFor(0.6f, hero.MovementComponent.UpdateRoll);
         return Vector3.Distance(from, hero.transform.position);
+    }
+
+    [Fact]
+    public void AHeroWakesWithTheRollAndReviveActionsShippedInResources()
+    {
+        TestSetup.FreshPlayer();
+        GamePlayer hero = Hero();
+
+        Assert.Equal(ActionAnimationAlias.Roll, hero.RollAction.AnimationName);
+        Assert.Equal(new[] { ActionEffectTypes.Movement }, hero.RollAction.ActionEffectTypes);
+        MightyCharacterAction revive = TestSetup.Get<MightyCharacterAction>(hero, "m_revive");
+        Assert.Equal(ActionAnimationAlias.Revive, revive.AnimationName);
+        Assert.True(revive.TargetingDistance > 0f);
+        Assert.IsType<AttackEffectLogic>(revive.ActionEffectLogic);
     }
 
     [Fact]

@@ -6,22 +6,26 @@ using WelroLor;
 static class WelroLorAFScaffold
 {
     /// <summary>
-    /// A hero on an inactive object, as in a pooled prefab, with the plain character components its Awake builds
-    /// (buffs, shields, action alterations, afflictions, movement, and the targetable that effects reach it
-    /// through) and the neutral affliction modifiers its Initialize sets. Its visuals need scene assets and are
-    /// left out, so buffs and shields used on it are silent and without VFX.
+    /// A hero woken through its own Awake (its character components, and the roll and revive actions shipped
+    /// in Resources) in a dungeon scene with its device parameters and data manager, from a prefab with an
+    /// animated model, and with the neutral affliction modifiers its Initialize sets.
     /// </summary>
     public static GamePlayer Hero(float strength = 100f, float hp = 500f)
     {
+        if (!Rendavio.SingletonMonoBehaviour<MightyDeviceParams>.IsCreated())
+            new GameObject("DeviceParams").AddComponent<MightyDeviceParams>();
+        if (!Rendavio.SingletonMonoBehaviour<MightyDataManager>.IsCreated())
+        {
+            var dataObject = new GameObject("DataManager");
+            dataObject.SetActive(false);
+            Set(dataObject.AddComponent<MightyDataManager>(), "m_characterPlanarShadowMaterial", new Material((Shader)null));
+            dataObject.SetActive(true);
+        }
         var go = new GameObject("Hero");
-        go.SetActive(false);
+        var model = new GameObject("Model");
+        model.transform.SetParent(go.transform, false);
+        model.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
         GamePlayer hero = go.AddComponent<GamePlayer>();
-        Set(hero, "m_buffComponent", new CharacterBuffComponent(hero));
-        Set(hero, "m_shieldComponent", new CharacterShieldComponent(hero));
-        Set(hero, "m_actionAlterationComponent", new CharacterActionAlterationComponent(hero));
-        Set(hero, "m_afflictionComponent", new CharacterAfflictionComponent(hero));
-        Set(hero, "m_movementComponent", new CharacterMovementComponent(hero));
-        Set(hero, "m_targetComponent", new CharacterTargetComponent(hero));
         typeof(GameCharacter).GetMethod("ResetAfflictionDataModifiers", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(hero, null);
         hero.BaseStats.STR = hero.CurrentStats.STR = strength;
         hero.BaseStats.HP = hero.CurrentStats.HP = hp;
