@@ -1,3 +1,4 @@
+using UnityEngine;
 using WelroLor;
 using Xunit;
 
@@ -33,6 +34,34 @@ public class GearProgressionTests
         Assert.Equal(softBefore - cost + 250, profile.Resources.Currencies[(int)MightyCurrencyType.Soft]);
         Assert.Equal(materialBefore + 3, profile.Resources.Materials[(int)MaterialType.A_1, (int)MaterialElement.Fire]);
         Assert.DoesNotContain(sword, profile.Stash.StashedGear);
+    }
+
+    [Fact]
+    public void RecyclingAGearFromTheMenuGivesTheRewardsItsElementAndRankShipWith()
+    {
+        TestSetup.FreshPlayer();
+        MightyPlayerProfile profile = GameDataBoot.ProfileWithSaves();
+        RecycleDropManager recycling = new GameObject("MenuSystem").AddComponent<MightyMenuSystem>().RecycleDropManager;
+        Gear sword = GearGenerator.GenerateNewGear(0.5f, 3, 1, GearType.OneHandSword, "Stuff_OneHandSword_Fire", GearElement.Fire);
+        profile.Stash.AddStuffToStash(sword);
+        uint soft = profile.Resources.SoftCurrency;
+        uint fire = profile.Resources.Materials[(int)MaterialType.A_1, (int)MaterialElement.Fire];
+
+        var preview = new GearRecycleResults();
+        recycling.ComputePotentialRecycleResults(sword, ref preview, 6);
+        var results = new GearRecycleResults();
+        recycling.ComputeRecycleResults(sword, ref results);
+        profile.RecycleGear(sword, results);
+
+        Assert.Equal(50u, preview.SoftCurrency);
+        Assert.Equal(1u, preview.GetMaterialCount(MaterialType.A_1, MaterialElement.Fire));
+        Assert.Equal(soft + 50, profile.Resources.SoftCurrency);
+        Assert.Equal(fire + 1, profile.Resources.Materials[(int)MaterialType.A_1, (int)MaterialElement.Fire]);
+        Assert.DoesNotContain(sword, profile.Stash.StashedGear);
+
+        // A rank past the shipped data has nothing to give.
+        sword.RankLevel = 6;
+        Assert.Throws<System.Exception>(() => recycling.ComputeRecycleResults(sword, ref results));
     }
 
     [Fact]
