@@ -61,6 +61,33 @@ public class AffixTests
     }
 
     [Fact]
+    public void AGearsAffixFromTheShippedDatabaseIsDescribedAndRunsOnTheHeroWhoEquipsIt()
+    {
+        TestSetup.FreshPlayer();
+        Assert.NotNull(GameDataBoot.GlobalData);
+        var rng = new System.Random(1);
+        Gear sword = Singleton<GearGenerator>.Instance.GenerateNewGear(new GearDrop(GearType.OneHandSword, 3, 2, GearElement.Fire, DropRarity.Common), rng, null);
+        Gear helmet = Singleton<GearGenerator>.Instance.GenerateNewGear(new GearDrop(GearType.Helmet, 3, 2, GearElement.Fire, DropRarity.Common), rng, null);
+        Gear plain = Singleton<GearGenerator>.Instance.GenerateNewGear(new GearDrop(GearType.Helmet, 3, 0, GearElement.Fire, DropRarity.Common), rng, null);
+
+        Assert.Equal("Affix_LongerDots", sword.AffixGUID);
+        Assert.Equal("Affix_SkillCooldown", helmet.AffixGUID);
+        Assert.False(plain.HasAffix);
+        Assert.Contains("35%", AffixDefinition.GetAffixDescriptionFormat(sword.AffixGUID, 2));
+        Assert.Equal(AffixDefinition.GetAffixDescriptionFormat(sword.AffixGUID, 1), AffixDefinition.GetAffixDescriptionFormat(sword.AffixGUID, 0));
+
+        HumanGamePlayer player = Hero<HumanGamePlayer>();
+        GamePlayer foe = Hero();
+        player.AffixEventListener.PlugAffix(sword.AffixGUID, 2);
+        for (int i = 0; i < 40; i++)
+            player.AffixEventListener.Trigger_OnEnemyHit(foe);
+        float duration = player.GetAfflictionDataModifiers(AfflictionType.Dot).Duration;
+        Assert.InRange(duration, 1.35f, 1f + 40 * 0.35f - 0.01f);
+        float steps = (duration - 1f) / 0.35f;
+        Assert.Equal(Math.Round(steps), steps, 3);
+    }
+
+    [Fact]
     public void AffixConditionAndAssignmentRules()
     {
         TestSetup.FreshPlayer();

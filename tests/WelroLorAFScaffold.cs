@@ -12,6 +12,12 @@ static class WelroLorAFScaffold
     /// </summary>
     public static GamePlayer Hero(float strength = 100f, float hp = 500f)
     {
+        return Hero<GamePlayer>(strength, hp);
+    }
+
+    /// <summary>The same, for a hero of the given class (the player's own hero is a HumanGamePlayer).</summary>
+    public static T Hero<T>(float strength = 100f, float hp = 500f) where T : GamePlayer
+    {
         if (!Rendavio.SingletonMonoBehaviour<MightyDeviceParams>.IsCreated())
             new GameObject("DeviceParams").AddComponent<MightyDeviceParams>();
         if (!Rendavio.SingletonMonoBehaviour<MightyDataManager>.IsCreated())
@@ -25,7 +31,7 @@ static class WelroLorAFScaffold
         var model = new GameObject("Model");
         model.transform.SetParent(go.transform, false);
         model.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
-        GamePlayer hero = go.AddComponent<GamePlayer>();
+        T hero = go.AddComponent<T>();
         typeof(GameCharacter).GetMethod("ResetAfflictionDataModifiers", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(hero, null);
         hero.BaseStats.STR = hero.CurrentStats.STR = strength;
         hero.BaseStats.HP = hero.CurrentStats.HP = hp;
