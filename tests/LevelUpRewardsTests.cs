@@ -31,6 +31,31 @@ public class LevelUpRewardsTests
     }
 
     [Fact]
+    public void TheShippedLevelUpsUnlockASkillAtEachSlotsLevelThenModesAndCurrencies()
+    {
+        TestSetup.FreshPlayer();
+        new GameObject("SaveManager").AddComponent<Rendavio.SaveManager>();
+        var manager = new MightyLevelUpManager(Resources.Load<MightyLevelUpsData>("Data/LevelUps/LevelUpsData"));
+
+        var skills = new List<MightyLevelUpManager.RichSkillData>();
+        manager.GetSkills(ref skills);
+        Assert.Equal(new[] { 1, 2, 3 }, skills.ConvertAll(skill => skill.UnlockLevel));
+        foreach (MightyLevelUpManager.RichSkillData skill in skills)
+        {
+            Assert.Equal(skill.UnlockLevel, skill.SkillData.m_level);
+            skill.SkillData.Load();
+            Assert.NotNull(new MightyCharacterAction(skill.SkillData.ActionData).ActionEffectLogic);
+        }
+        Assert.Equal(4, manager.GetGameMode(GameModeId.Rift).UnlockLevel);
+        Assert.Equal(5, manager.GetGameMode(GameModeId.Guild).UnlockLevel);
+
+        MightyResourcesPack wallet = GameDataBoot.GlobalData.PlayerProfile.Resources;
+        uint soft = wallet.SoftCurrency;
+        manager.SaveLevelUpRewards(2);
+        Assert.Equal(soft + 500, wallet.SoftCurrency);
+    }
+
+    [Fact]
     public void ALevelsRewardsArePreviewedThenItsCurrenciesGrantedAndSaved()
     {
         TestSetup.FreshPlayer();

@@ -46,7 +46,7 @@ namespace WelroLor
         public void Load()
         {
             // Iterate all fields to check which are of this class type and have the LoadOnDemand attribute.           
-            foreach (FieldInfo field in GetType().GetFields(BindingFlags.Public|BindingFlags.Instance))
+            foreach (FieldInfo field in GetType().GetFields(BindingFlags.Public|BindingFlags.NonPublic|BindingFlags.Instance))
             {                
                 object[] att = field.GetCustomAttributes(typeof(LoadOnDemand), true);
                 if(att.Length != 1)
@@ -67,7 +67,7 @@ namespace WelroLor
         public void Unload()
         {
            // Iterate all fields to check which are of this class type and have the LoadOnDemand attribute.           
-            foreach (FieldInfo field in GetType().GetFields(BindingFlags.Public|BindingFlags.Instance))
+            foreach (FieldInfo field in GetType().GetFields(BindingFlags.Public|BindingFlags.NonPublic|BindingFlags.Instance))
             {
                 object[] att = field.GetCustomAttributes(typeof(LoadOnDemand), true);
                 if(att.Length != 1)
