@@ -194,7 +194,7 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             return transform.SelfAndDescendants()
-                .Where(t => includeInactive || t.gameObject.activeInHierarchy)
+                .Where(t => includeInactive || t.gameObject.activeInHierarchy || PrefabConverter.ActiveInAsset(t.gameObject))
                 .SelectMany(t => t.gameObject.GetComponents(type)).ToArray();
         }
 

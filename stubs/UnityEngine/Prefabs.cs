@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine's prefab assets: an asset read through JsonUtility (Resources.Load of a
 // .json ScriptableObject) may name a prefab where a GameObject field is, as
 // {"name": "...", "components": ["Namespace.Type", ...], "children": [ ...the same... ]}. The prefab is
-// built under an inactive holder kept across scene loads, so it never wakes or updates itself; an
-// Instantiate of it gives a live copy, as from a prefab asset.
+// built under an inactive holder kept across scene loads, so it never wakes or updates itself, though a search
+// of its children finds their components as on an asset; an Instantiate of it gives a live copy, as from a
+// prefab asset.
 // A field that holds another asset (a ScriptableObject) names it by its Resources path, or holds it
 // inline as an object; either may name its own class as "$class", for a field of an abstract type.
 using System;
@@ -41,6 +42,17 @@ namespace UnityEngine
             foreach (JToken child in description["children"] ?? new JArray())
                 Build((JObject)child, go.transform);
             return go;
+        }
+
+        /// <summary>An object of a prefab asset counts as active when it and its parents in the prefab are, as in the engine.</summary>
+        internal static bool ActiveInAsset(GameObject go)
+        {
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                if (s_holder != null && t.gameObject == s_holder) return true;
+                if (!t.gameObject.activeSelf) return false;
+            }
+            return false;
         }
 
         internal static Type TypeNamed(string name)
