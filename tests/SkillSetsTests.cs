@@ -26,6 +26,21 @@ public class SkillSetsTests
     }
 
     [Fact]
+    public void AnEquippedShippedSkillIsReadBackFromItsIdThroughTheAssetDatabase()
+    {
+        TestSetup.FreshPlayer();
+        MightyPlayerProfile profile = GameDataBoot.GlobalData.PlayerProfile;
+        var spin = (SkillData)MightyAssetDatabase.GetAsset("Skill_Spin", MightyAssetDatabase.c_objectResourcePath);
+        profile.EquippedSkills[0] = spin;
+
+        var loaded = new MightyPlayerProfile();
+        loaded.SetupFromSavableObject(profile.GetSavableObject());
+
+        Assert.Equal("Skill_Spin", loaded.EquippedSkills[0].Guid);
+        Assert.Null(loaded.EquippedSkills[1]);
+    }
+
+    [Fact]
     public void SkillWatchersAreCalledOnceEachUntilUnregisteredAndSetsExistOnlyForTheFourElements()
     {
         TestSetup.FreshPlayer();
