@@ -6,7 +6,7 @@ using static WelroLorAFScaffold;
 public class MovementTests
 {
     /// <summary>The game scene's controller, which loads the roll tuning shipped in Resources.</summary>
-    static void StartGame(string data)
+    static void StartGame()
     {
         new GameObject("Game").AddComponent<MightyBaseGame>();
         Assert.Equal(4f, MightyBaseGame.GameData.m_rollInitialDistance);
@@ -37,7 +37,8 @@ public class MovementTests
     [Fact]
     public void ARollCarriesTheHeroItsDistanceAlongTheDirectionAndTurnsItThatWay()
     {
-        StartGame(TestSetup.FreshPlayer());
+        TestSetup.FreshPlayer();
+        StartGame();
         GamePlayer hero = Hero();
         hero.MovementComponent.Initialize(1f);
         GameData tuning = MightyBaseGame.GameData;
@@ -54,7 +55,8 @@ public class MovementTests
     [Fact]
     public void MovementRules()
     {
-        StartGame(TestSetup.FreshPlayer());
+        TestSetup.FreshPlayer();
+        StartGame();
         GamePlayer hero = Hero();
 
         // A slow shortens the roll.
