@@ -12,12 +12,13 @@ using static WelroLorAFScaffold;
 /// </summary>
 public class TouchInputTests
 {
-    /// <summary>The hero's input mode over its commands, registered with the control manager, as the human player's Awake does.</summary>
-    static ControlManager Controls(GamePlayer hero)
+    /// <summary>The player's own hero in the dungeon scene, whose Awake registers its input mode with the control manager.</summary>
+    static ControlManager Controls(out GamePlayer hero)
     {
         ControlManager controls = Singleton<ControlManager>.Instance;
         controls.Initialize();
-        controls.AddControllable(new InputMode(new CommandsReceiver(hero)));
+        new GameObject("Game").AddComponent<MightyBaseGame>();
+        hero = Hero<HumanGamePlayer>();
         return controls;
     }
 
@@ -44,8 +45,7 @@ public class TouchInputTests
     public void AFingerHeldStillOnTheGroundMakesTheHeroAttack()
     {
         TestSetup.FreshPlayer();
-        GamePlayer hero = Hero();
-        ControlManager controls = Controls(hero);
+        ControlManager controls = Controls(out GamePlayer hero);
 
         PressAndHold(controls, new Vector2(400f, 300f), 0.2f);
         Assert.Equal(ActionType.None, RequestedAction(hero));
@@ -59,8 +59,7 @@ public class TouchInputTests
     public void ATouchThatStartsOnTheInterfaceDoesNotReachTheHero()
     {
         TestSetup.FreshPlayer();
-        GamePlayer hero = Hero();
-        ControlManager controls = Controls(hero);
+        ControlManager controls = Controls(out GamePlayer hero);
         new GameObject("EventSystem").AddComponent<EventSystem>();
         var canvas = new GameObject("Canvas");
         canvas.AddComponent<Canvas>();

@@ -16,6 +16,17 @@ static class WelroLorAFScaffold
     }
 
     /// <summary>The same, for a hero of the given class (the player's own hero is a HumanGamePlayer).</summary>
+    /// <summary>The player's target marker prefab: a sprite of a blank texture.</summary>
+    static GameObject TargetMarker(GameObject parent)
+    {
+        var marker = new GameObject("TargetMarker");
+        marker.transform.SetParent(parent.transform, false);
+        var sprite = new Sprite();
+        Set(sprite, "m_Texture", new Texture2D(256, 256, TextureFormat.RGB24, false));
+        marker.AddComponent<SpriteRenderer>().sprite = sprite;
+        return marker;
+    }
+
     public static T Hero<T>(float strength = 100f, float hp = 500f) where T : GamePlayer
     {
         if (!Rendavio.SingletonMonoBehaviour<MightyDeviceParams>.IsCreated())
@@ -24,7 +35,10 @@ static class WelroLorAFScaffold
         {
             var dataObject = new GameObject("DataManager");
             dataObject.SetActive(false);
-            Set(dataObject.AddComponent<MightyDataManager>(), "m_characterPlanarShadowMaterial", new Material((Shader)null));
+            var dataManager = dataObject.AddComponent<MightyDataManager>();
+            Set(dataManager, "m_characterPlanarShadowMaterial", new Material((Shader)null));
+            Set(dataManager, "m_currentTargetPrefab", TargetMarker(dataObject));
+            Set(dataManager, "m_currentDestructibleTargetPrefab", TargetMarker(dataObject));
             dataObject.SetActive(true);
         }
         var go = new GameObject("Hero");
