@@ -32,48 +32,6 @@ public class GearCardTests
         return component;
     }
 
-    /// <summary>A value of one of the card's own serialized structs, with its fields as the prefab sets them.</summary>
-    static object Struct(string type, params (string field, object value)[] fields)
-    {
-        object value = Activator.CreateInstance(typeof(MightyCard).GetNestedType(type, BindingFlags.NonPublic));
-        foreach ((string field, object fieldValue) in fields)
-            value.GetType().GetField(field).SetValue(value, fieldValue);
-        return value;
-    }
-
-    /// <summary>The card prefab: its images and texts, its corners, stars and affix level patterns.</summary>
-    static GameObject CardPrefab(GameObject assets)
-    {
-        GameObject card = Ui<Button>(assets, "MightyCard").gameObject;
-        var mightyCard = card.AddComponent<MightyCard>();
-        foreach (string image in new[] { "m_background", "m_shadow", "m_genericThumbnail", "m_genericShadow", "m_thumbnail", "m_thumbnailCurrency", "m_equipMarker", "m_betterMarker", "m_elementThumbnail" })
-            TestSetup.Set(mightyCard, image, Ui<Image>(card, image.Substring(2)));
-        TestSetup.Set(mightyCard, "m_level", Ui<Text>(card, "Level"));
-        TestSetup.Set(mightyCard, "m_amountCurrency", Ui<Text>(card, "Amount"));
-        TestSetup.Set(mightyCard, "m_genericGameObject", Child(card, "Generic"));
-        GameObject stars = Child(card, "Stars");
-        TestSetup.Set(mightyCard, "m_starsGameObject", stars);
-        var starImages = new Image[10];
-        for (int i = 0; i < starImages.Length; i++)
-            starImages[i] = Ui<Image>(stars, "Star" + i);
-        TestSetup.Set(mightyCard, "m_starImages", starImages);
-        TestSetup.Set(mightyCard, "m_cardCorners", Struct("CardCorners",
-            ("TopLeft", Struct("CardCorner", ("Corner", Ui<Image>(card, "TopLeft")))),
-            ("BottomRight", Struct("CardCorner", ("Corner", Ui<Image>(card, "BottomRight"))))));
-        Type patternType = typeof(MightyCard).GetNestedType("AffixLevelIconsPattern", BindingFlags.NonPublic);
-        Array patterns = Array.CreateInstance(patternType, 3);
-        for (int i = 0; i < 3; i++)
-        {
-            GameObject root = Child(card, "Affixes" + (i + 1));
-            var icons = new Image[i + 1];
-            for (int j = 0; j <= i; j++)
-                icons[j] = Ui<Image>(root, "Affix" + j);
-            patterns.SetValue(Struct("AffixLevelIconsPattern", ("PatternRoot", root), ("AffixIcons", icons)), i);
-        }
-        TestSetup.Set(mightyCard, "m_affixLevelIconsPatterns", patterns);
-        return card;
-    }
-
     /// <summary>The menu's hero: a model with its armour slots (skinned meshes) and its hand bones.</summary>
     static GameObject MenuHero()
     {
@@ -137,7 +95,7 @@ public class GearCardTests
         GameObject cardDataObject = Child(null, "MightyCardData");
         cardDataObject.SetActive(false);
         var cardData = cardDataObject.AddComponent<MightyCardData>();
-        cardData.m_mightyCardPrefab = CardPrefab(assets);
+        cardData.m_mightyCardPrefab = global::MenuScene.CardPrefab(assets);
         cardData.m_materialThumbnails = new List<MightyCardData.MaterialThumbnail>();
 
         GameObject menuObject = Child(null, "MenuSystem");

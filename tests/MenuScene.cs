@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -7,9 +8,9 @@ using static Example.BootScene;
 
 /// <summary>
 /// The engine's part of loading the Menu scene: its root with the menu system and the parts it wakes
-/// and starts with, up to the hero's equipment (whose gear visuals are data of their own), with the
-/// serialized references the scene file sets. Placeholder prefabs stand for the scene's prefabs; the
-/// story castles are the shipped castle assets.
+/// and starts with (card data, shop, pages and popups, audio), with the serialized references the
+/// scene file sets. Placeholder prefabs stand for the scene's prefabs; the story castles are the
+/// shipped castle assets.
 /// </summary>
 static class MenuScene
 {
@@ -66,11 +67,201 @@ static class MenuScene
         Set(visual, "m_objectives", objectives.AddComponent<MenuStoryQuestObjectives>());
     }
 
+    /// <summary>The shop's pack popup: its timer and buy buttons with their prices, its description and its card slots.</summary>
+    static void PurchaseInfo(PurchaseInfoPopup popup)
+    {
+        GameObject popupObject = popup.gameObject;
+        Set(popup, "m_title", Part<Text>(popupObject, "Title"));
+        Set(popup, "m_mainIcon", Part<Image>(popupObject, "Icon"));
+        Set(popup, "m_timerDisplay", Child(popupObject, "TimerDisplay"));
+        GameObject capsule = Child(popupObject, "Description");
+        Part<Text>(capsule, "Text");
+        Part<Image>(capsule, "CurrencyIcon");
+        Set(popup, "m_descriptionCapsule", capsule);
+        GameObject gain = Child(popupObject, "Gain");
+        Set(popup, "m_gainSection", gain);
+        Set(popup, "m_gainTitle", Part<Text>(gain, "Title"));
+        var slots = new Transform[3];
+        for (int i = 0; i < slots.Length; i++)
+            slots[i] = Part<RectTransform>(gain, "Slot" + i);
+        Set(popup, "m_cardSlots", slots);
+        foreach (string name in new[] { "m_buttonBuy1", "m_buttonBuy2", "m_buttonTimer" })
+        {
+            GameObject button = Child(popupObject, name.Substring(2));
+            button.AddComponent<Image>();
+            button.AddComponent<Button>();
+            var price = button.AddComponent<PriceComponent>();
+            Set(price, "m_label", Part<Text>(button, "Label"));
+            Set(price, "m_originalPriceText", Part<Text>(button, "OriginalPrice"));
+            Set(price, "m_discountedPriceText", Part<Text>(button, "Price"));
+            Set(price, "m_currencyIcon", Part<Image>(button, "Currency"));
+            Set(popup, name, button);
+        }
+        Set(popup, "m_greyScaleMaterial", new Material((Shader)null) { name = "GreyscaleUI" });
+    }
+
+    /// <summary>A serialized struct of the card's own, with its fields as the prefab sets them.</summary>
+    static object Struct(string type, params (string field, object value)[] fields)
+    {
+        object value = Activator.CreateInstance(typeof(MightyCard).GetNestedType(type, BindingFlags.NonPublic));
+        foreach ((string field, object fieldValue) in fields)
+            value.GetType().GetField(field).SetValue(value, fieldValue);
+        return value;
+    }
+
+    static T Ui<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject go = Child(parent, name);
+        go.AddComponent<RectTransform>();
+        T component = go.AddComponent<T>();
+        if (component is Button button)
+            button.targetGraphic = go.AddComponent<Image>();
+        return component;
+    }
+
+    /// <summary>The card prefab: its images and texts, its corners, stars and affix level patterns.</summary>
+    public static GameObject CardPrefab(GameObject assets)
+    {
+        GameObject card = Ui<Button>(assets, "MightyCard").gameObject;
+        var mightyCard = card.AddComponent<MightyCard>();
+        foreach (string image in new[] { "m_background", "m_shadow", "m_genericThumbnail", "m_genericShadow", "m_thumbnail", "m_thumbnailCurrency", "m_equipMarker", "m_betterMarker", "m_elementThumbnail" })
+            Set(mightyCard, image, Ui<Image>(card, image.Substring(2)));
+        Set(mightyCard, "m_level", Ui<Text>(card, "Level"));
+        Set(mightyCard, "m_amountCurrency", Ui<Text>(card, "Amount"));
+        Set(mightyCard, "m_genericGameObject", Child(card, "Generic"));
+        GameObject stars = Child(card, "Stars");
+        Set(mightyCard, "m_starsGameObject", stars);
+        var starImages = new Image[10];
+        for (int i = 0; i < starImages.Length; i++)
+            starImages[i] = Ui<Image>(stars, "Star" + i);
+        Set(mightyCard, "m_starImages", starImages);
+        Set(mightyCard, "m_cardCorners", Struct("CardCorners",
+            ("TopLeft", Struct("CardCorner", ("Corner", Ui<Image>(card, "TopLeft")))),
+            ("BottomRight", Struct("CardCorner", ("Corner", Ui<Image>(card, "BottomRight"))))));
+        Type patternType = typeof(MightyCard).GetNestedType("AffixLevelIconsPattern", BindingFlags.NonPublic);
+        Array patterns = Array.CreateInstance(patternType, 3);
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject root = Child(card, "Affixes" + (i + 1));
+            var icons = new Image[i + 1];
+            for (int j = 0; j <= i; j++)
+                icons[j] = Ui<Image>(root, "Affix" + j);
+            patterns.SetValue(Struct("AffixLevelIconsPattern", ("PatternRoot", root), ("AffixIcons", icons)), i);
+        }
+        Set(mightyCard, "m_affixLevelIconsPatterns", patterns);
+        return card;
+    }
+
+    /// <summary>A hidden page or popup of the menu.</summary>
+    static T Page<T>(GameObject root, string name) where T : Component
+    {
+        GameObject page = Child(root, name);
+        page.SetActive(false);
+        return page.AddComponent<T>();
+    }
+
+    /// <summary>A grid of card slots, as the card menus lay their cards out.</summary>
+    static GridLayoutGroup Grid(GameObject page)
+    {
+        return Ui<GridLayoutGroup>(page, "Cards");
+    }
+
+    /// <summary>
+    /// The menu's hidden pages and popups that its start sets up: the equipment list, the fusion and
+    /// stash menus, the recycle confirmation, the gear filters, the daily quests and the error popup.
+    /// Lists the scene leaves empty (element and slot buttons, popup modules) are empty, as the
+    /// engine reads an unset serialized array.
+    /// </summary>
+    static void Pages(GameObject root, GameObject assets, MightyMenuSystem menu)
+    {
+        var equipment = Page<MenuEquipmentList>(root, "EquipmentList");
+        GameObject page = equipment.gameObject;
+        Set(equipment, "m_focusPlane", Child(root, "FocusPlane"));
+        Set(equipment, "m_contentContainer", Grid(page).gameObject);
+        Set(equipment, "m_contextualMenu", Child(page, "ContextualMenu"));
+        Set(equipment, "m_contextualCardHolder", Ui<RectTransform>(page, "ContextualCard").gameObject);
+        Set(equipment, "m_titleText", Part<Text>(page, "Title"));
+        Set(equipment, "m_gearSlotButtons", new GearSlotButton[0]);
+        Set(equipment, "m_noCardSelectedEquipCardSlot", Ui<RectTransform>(page, "EquippedCard"));
+        Set(equipment, "m_comparisonEquipCardSlot", Ui<RectTransform>(page, "ComparedEquippedCard"));
+        Set(equipment, "m_comparisonSelectedCardSlot", Ui<RectTransform>(Child(page, "Selected"), "SelectedCard"));
+        Set(equipment, "m_metascoreText", Part<Text>(page, "Metascore"));
+        Set(equipment, "m_metascoreComparisonResultText", Part<Text>(page, "MetascoreComparison"));
+        Set(equipment, "m_statsLayout", Ui<RectTransform>(page, "Stats"));
+        GameObject statistic = Ui<GearStatisticUI>(assets, "GearStatistic").gameObject;
+        var statisticUi = statistic.GetComponent<GearStatisticUI>();
+        statisticUi.StatsIcon = Ui<Image>(statistic, "Icon");
+        statisticUi.ValueText = Ui<Text>(statistic, "Value");
+        statisticUi.DiffText = Ui<Text>(statistic, "Diff");
+        Set(equipment, "m_gearStatisticPrefab", statistic);
+        Set(menu, "m_equipmentList", equipment);
+
+        var fusion = Page<FusionMenu>(root, "Fusion");
+        Set(fusion, "m_cardsLayoutGroup", Grid(fusion.gameObject));
+        Set(fusion, "m_cardsLayout", fusion.GetComponentInChildren<GridLayoutGroup>(true).transform);
+        Set(fusion, "m_fuseButton", Part<Button>(fusion.gameObject, "Fuse"));
+        Set(fusion, "m_fuseReceiverCardslot", Ui<RectTransform>(fusion.gameObject, "Receiver"));
+        Set(menu, "m_fusionMenu", fusion);
+
+        var stash = Page<StashMenu>(root, "StashMenu");
+        Set(stash, "m_cardsLayoutGroup", Grid(stash.gameObject));
+        Set(stash, "m_cardsLayout", stash.GetComponentInChildren<GridLayoutGroup>(true).transform);
+        foreach (string button in new[] { "m_clearAllButton", "m_selectAllButton", "m_stopRecycleButton" })
+            Set(stash, button, Part<Button>(stash.gameObject, button.Substring(2)));
+        Set(menu, "m_stashMenu", stash);
+
+        var recycle = Page<ConfirmMassRecyclePopup>(root, "ConfirmMassRecycle");
+        Set(recycle, "m_noButton", Part<Button>(recycle.gameObject, "No"));
+        Set(recycle, "m_yesButton", Part<Button>(recycle.gameObject, "Yes"));
+        Set(menu, "m_confirmMassRecyclePopup", recycle);
+
+        var filters = Page<FilterGearsPopup>(root, "FilterGears");
+        Set(filters, "m_selectStarsLeftArrow", Part<Button>(filters.gameObject, "StarsLeft"));
+        Set(filters, "m_selectStarsRightArrow", Part<Button>(filters.gameObject, "StarsRight"));
+        foreach (string all in new[] { "m_elementAllButton", "m_slotAllButton" })
+        {
+            Button button = Ui<Button>(filters.gameObject, all.Substring(2));
+            GameObject icon = Ui<Image>(button.gameObject, "Icon").gameObject;
+            icon.AddComponent<Shadow>();
+            Set(filters, all, button);
+        }
+        foreach (string list in new[] { "m_elementButtons", "m_slotButtons" })
+        {
+            System.Reflection.FieldInfo field = typeof(FilterGearsPopup).GetField(list, BindingFlags.Instance | BindingFlags.NonPublic);
+            Set(filters, list, Array.CreateInstance(field.FieldType.GetElementType(), 0));
+        }
+        Set(menu, "m_filterGearsPopup", filters);
+
+        var dailyQuests = Page<MenuDailyQuest>(root, "DailyQuests");
+        var entry = Ui<DailyQuestEntry>(assets, "DailyQuestEntry");
+        foreach (string section in new[] { "m_dailySection", "m_guildQuestSection" })
+        {
+            var questSection = Part<DailyQuestSection>(dailyQuests.gameObject, section.Substring(2));
+            questSection.Prefab = entry;
+            questSection.Padding = Ui<RectTransform>(assets, "Padding").gameObject;
+            Set(dailyQuests, section, questSection);
+        }
+        Set(menu, "m_DailyQuestMenu", dailyQuests);
+
+        var error = Page<MightyErrorPopup>(root, "ErrorPopup");
+        Set(error, "m_okButton", Part<Button>(error.gameObject, "Ok"));
+        Set(menu, "m_errorPopup", error);
+    }
+
     public static MightyMenuSystem Build(Scene scene)
     {
         var assets = new GameObject("(menu assets)");
         assets.SetActive(false);
         SceneManager.MoveGameObjectToScene(assets, scene);
+
+        // The card data with the card prefab the menus instantiate their cards from.
+        var cardDataObject = new GameObject("MightyCardData");
+        cardDataObject.SetActive(false);
+        SceneManager.MoveGameObjectToScene(cardDataObject, scene);
+        var cardData = cardDataObject.AddComponent<MightyCardData>();
+        cardData.m_mightyCardPrefab = CardPrefab(assets);
+        cardData.m_materialThumbnails = new System.Collections.Generic.List<MightyCardData.MaterialThumbnail>();
+        cardDataObject.SetActive(true);
 
         var root = new GameObject("MenuSystem");
         root.SetActive(false);
@@ -89,7 +280,9 @@ static class MenuScene
         Set(menu, "m_playerGameObject", player);
         Set(menu, "m_playerBaseSpot", Child(root, "PlayerSpot").transform);
         Set(menu, "m_petBaseSpot", Child(root, "PetSpot").transform);
-        Set(menu, "m_betterMarkerPrefab", Prefab(assets, "BetterMarker", typeof(RectTransform), typeof(Animator)));
+        GameObject betterMarker = Prefab(assets, "BetterMarker", typeof(RectTransform), typeof(Animator));
+        Part<Text>(betterMarker, "Label");
+        Set(menu, "m_betterMarkerPrefab", betterMarker);
         foreach (string marker in new[] { "m_questButtonBetterMarker", "m_heroButtonBetterMarker", "m_shopButtonBetterMarker", "m_dailyQuestButtonBetterMarker" })
             Set(menu, marker, Part<RectTransform>(root, marker.Substring(2)));
 
@@ -205,6 +398,7 @@ static class MenuScene
         // The shop page, which registers itself with the menu; its sections hold no packs.
         GameObject shop = Child(root, "Shop");
         var purchaseInfo = Part<PurchaseInfoPopup>(shop, "PurchaseInfo");
+        PurchaseInfo(purchaseInfo);
         var shopError = Part<ShopErrorPopup>(shop, "Error");
         Set(shopError, "m_title", Part<Text>(shopError.gameObject, "Title").gameObject);
         Set(shopError, "m_body", Part<Text>(shopError.gameObject, "Body").gameObject);
@@ -216,12 +410,27 @@ static class MenuScene
         Set(menuShop, "m_errorPopup", shopError);
         Set(menu, "m_purchaseInfoPopup", purchaseInfo);
 
+        Pages(root, assets, menu);
+
         Set(menu, "m_UICanvasGroup", root.AddComponent<CanvasGroup>());
         GameObject menuAudio = Child(root, "MenuAudio");
         menuAudio.SetActive(false);
         var audio = menuAudio.AddComponent<MenuAudio>();
-        Set(audio, "m_soundPlayerSingle", Prefab(assets, "SoundPlayerSingle", typeof(AudioSource), typeof(SoundPlayerSingle)));
-        Set(audio, "m_soundPlayerRandom", Prefab(assets, "SoundPlayerRandom", typeof(AudioSource), typeof(SoundPlayerRandom)));
+        foreach (string soundPlayer in new[] { "m_soundPlayerSingle", "m_soundPlayerRandom" })
+        {
+            GameObject prefab = Prefab(assets, soundPlayer.Substring(2), typeof(AudioSource), soundPlayer == "m_soundPlayerSingle" ? typeof(SoundPlayerSingle) : typeof(SoundPlayerRandom));
+            Set(prefab.GetComponent<SoundPlayer>(), "m_AudioSource", prefab.GetComponent<AudioSource>());
+            Set(audio, soundPlayer, prefab);
+        }
+        // The menu music, intro then loop, on blank clips.
+        foreach (string music in new[] { "m_menuMusicIntro", "m_menuMusicLoop" })
+        {
+            var sound = ScriptableObject.CreateInstance<SoundData>();
+            sound.m_Sounds = new System.Collections.Generic.List<AudioClip> { AudioClip.Create(music.Substring(2), 44100, 1, 44100, false) };
+            sound.m_SoundSourceData = ScriptableObject.CreateInstance<SoundSourceData>();
+            sound.m_SoundPlayerData = ScriptableObject.CreateInstance<SoundPlayerSingleData>();
+            Set(audio, music, sound);
+        }
         menuAudio.SetActive(true);
         Set(menu, "m_menuAudio", audio);
 

@@ -5,6 +5,7 @@ using Example;
 using Rendavio;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using WelroLor;
 using Xunit;
 
@@ -90,7 +91,10 @@ public class StoryDataTests
         Assert.False(castle.IsQuestUnlocked(1));
     }
 
-    /// <summary>A player past the first dungeon boots into the Menu scene, which the engine builds as it loads.</summary>
+    /// <summary>
+    /// A player past the first dungeon boots into the Menu scene, which the engine builds as it loads;
+    /// nothing on the way logs an exception.
+    /// </summary>
     static MightyMenuSystem BootToTheMenu()
     {
         TestSetup.FreshPlayer();
@@ -99,15 +103,25 @@ public class StoryDataTests
         SingletonMonoBehaviour<SaveManager>.Instance.Save(GlobalData.PlayerProfile, true);
         PlayerLoop.Reset();
         MenuScene.BuildWhenLoaded();
-        Boot(90);
+        var exceptions = new List<string>();
+        Application.LogCallback collect = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+        Application.logMessageReceived += collect;
+        try { Boot(90); }
+        finally { Application.logMessageReceived -= collect; }
+        Assert.Empty(exceptions);
         Assert.Equal((int)ScenesIndex.Menu, SceneManager.GetActiveScene().buildIndex);
         return MightyMenuSystem.Instance;
     }
 
     [Fact]
-    public void TheMenuOpensTheFirstCastleShowsTheDefaultPetAndListsTheDailyCastle()
+    public void TheMenuStartsOpensTheFirstCastleShowsTheDefaultPetAndListsTheDailyCastle()
     {
         MightyMenuSystem menu = BootToTheMenu();
+
+        // The start ran to its end: its pages made their cards and entries, the stash button its marker.
+        Assert.Equal(150, menu.StashMenu.GetComponentsInChildren<MightyCard>(true).Length);
+        Assert.Equal(menu.DailyQuestMenu.DailySection.NbInstances, menu.DailyQuestMenu.DailySection.QuestEntries.Count);
+        Assert.NotNull(TestSetup.Get<GameObject>(TestSetup.Get<Button>(menu, "m_stashButton").GetComponent<StashButton>(), "m_betterMarker"));
 
         // The first castle and its first quest are opened and saved at once.
         var saved = new MightyPlayerProfile();

@@ -88,7 +88,8 @@ namespace WelroLor
 
       /// <summary>
       /// Safe to call more than once: only the first call caches child components and creates one
-      /// card per slot, so the card list never grows past the number of slots.
+      /// card per slot, so the card list never grows past the number of slots. The shop has closed
+      /// the popup on waking, before the menu starts it, so its parts are looked up while hidden.
       /// </summary>
       public void ManualStart()
       {
@@ -98,16 +99,16 @@ namespace WelroLor
          }
          m_isInitialized = true;
 
-         m_timerText = m_buttonTimer.gameObject.GetComponentInChildren<Text>();
-         m_descriptionText = m_descriptionCapsule.GetComponentInChildren<Text>();
-         m_descriptionIcon = m_descriptionText.transform.parent.GetComponentInChildren<Image>();
+         m_timerText = m_buttonTimer.gameObject.GetComponentInChildren<Text>(true);
+         m_descriptionText = m_descriptionCapsule.GetComponentInChildren<Text>(true);
+         m_descriptionIcon = m_descriptionText.transform.parent.GetComponentInChildren<Image>(true);
 
          m_priceComponent1 = m_buttonBuy1.GetComponent<PriceComponent>();
          m_priceComponent2 = m_buttonBuy2.GetComponent<PriceComponent>();
 
-         m_timerButtonComponent = m_buttonTimer.GetComponentInChildren<Button>();
-         m_button1Component = m_buttonBuy1.GetComponentInChildren<Button>();
-         m_button2Component = m_buttonBuy2.GetComponentInChildren<Button>();
+         m_timerButtonComponent = m_buttonTimer.GetComponentInChildren<Button>(true);
+         m_button1Component = m_buttonBuy1.GetComponentInChildren<Button>(true);
+         m_button2Component = m_buttonBuy2.GetComponentInChildren<Button>(true);
 
          m_timerImageComponent = m_timerButtonComponent.GetComponent<Image>();
          m_button1ImageComponent = m_button1Component.GetComponent<Image>();
