@@ -11,7 +11,7 @@ using Xunit;
 
 /// <summary>
 /// The shipped story data through the start: the castles and quests the asset database names, the
-/// default profile of scene 0, the daily quests and the daily castle.
+/// default profile of scene 0, the daily quests and the daily castle, the Menu scene and the dungeon camera.
 /// </summary>
 public class StoryDataTests
 {
@@ -89,6 +89,59 @@ public class StoryDataTests
         Assert.Equal(2, castle.CastleData.Quests.Count);
         Assert.True(castle.IsQuestUnlocked(0));
         Assert.False(castle.IsQuestUnlocked(1));
+    }
+
+    /// <summary>A target marker prefab of the dungeon's data manager: a sprite on a blank texture.</summary>
+    static GameObject TargetMarker(string name)
+    {
+        var marker = new GameObject(name);
+        marker.SetActive(false);
+        var sprite = new Sprite();
+        TestSetup.Set(sprite, "m_Texture", new Texture2D(256, 256, TextureFormat.RGB24, false));
+        marker.AddComponent<SpriteRenderer>().sprite = sprite;
+        return marker;
+    }
+
+    [Fact]
+    public void TheDungeonCameraOfTheCastlesLastQuestStartsBehindTheHeroFollowsItAndHoldsTheEpicBossIntro()
+    {
+        TestSetup.FreshPlayer();
+        GameDataBoot.GlobalData.SetLevelToLoad(new LevelDescriptionData("Castle_01", 2, GameModes.Story,
+            HealPotionData.GetPotionData(GameModes.Story, StoryCastleDifficulty.NORMAL), StoryCastleDifficulty.NORMAL));
+        // The dungeon scene: its data manager with the target markers, its game, its camera.
+        var dataObject = new GameObject("DataManager");
+        dataObject.SetActive(false);
+        var dataManager = dataObject.AddComponent<MightyDataManager>();
+        TestSetup.Set(dataManager, "m_characterPlanarShadowMaterial", new Material((Shader)null));
+        TestSetup.Set(dataManager, "m_currentTargetPrefab", TargetMarker("TargetMarker"));
+        TestSetup.Set(dataManager, "m_currentDestructibleTargetPrefab", TargetMarker("DestructibleTargetMarker"));
+        dataObject.SetActive(true);
+        var game = new GameObject("Game").AddComponent<MightyBaseGame>();
+        var cameraObject = new GameObject("DungeonCamera");
+        cameraObject.SetActive(false);
+        cameraObject.AddComponent<Camera>();
+        var camera = cameraObject.AddComponent<MightyCameraManager>();
+        TestSetup.Set(camera, "m_basicIntroParameters", new BossIntroCamera.BasicBossIntroParam());
+        var epicIntro = new GameObject("EpicIntro", typeof(Animator), typeof(BossIntroEpicHolder));
+        epicIntro.SetActive(false);
+        new GameObject(BossIntroEpicCamera.c_cameraBoneName).transform.SetParent(epicIntro.transform, false);
+        TestSetup.Set(camera, "m_epicIntroPrefab", epicIntro);
+        cameraObject.SetActive(true);
+        HumanGamePlayer hero = WelroLorAFScaffold.Hero<HumanGamePlayer>();
+        hero.transform.position = new Vector3(4f, 0f, -2f);
+
+        // As the dungeon's entities start: the camera follows the hero once it exists.
+        camera.Initialize(hero.gameObject);
+
+        // The quest's data asks for the epic boss intro: its animation waits, hidden, under the game.
+        Assert.True(GameDataBoot.GlobalData.CurrentLevelDesc.GetQuestData().EpicBossIntro);
+        Assert.False(Assert.Single(game.GetComponentsInChildren<BossIntroEpicHolder>(true)).gameObject.activeSelf);
+        var offset = new Vector3(9.5f, 12.6f, 8.7f);
+        Assert.Equal(hero.transform.position + offset, cameraObject.transform.position);
+        hero.transform.position += new Vector3(3f, 0f, 0f);
+        PlayerLoop.Run(90);
+        Assert.True(Vector3.Distance(hero.transform.position + offset, cameraObject.transform.position) < 0.1f,
+            "the camera is at " + cameraObject.transform.position);
     }
 
     /// <summary>
