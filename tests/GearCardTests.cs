@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Rendavio;
@@ -8,7 +7,7 @@ using WelroLor;
 using Xunit;
 
 /// <summary>
-/// The gear cards, the gear details popup and the drop opening of the Menu scene, on the parts of the scene
+/// The gear cards and the gear details popup of the Menu scene, on the parts of the scene
 /// they rest on, built as the scene sets them: the card data with its card prefab, the menu system with its
 /// hero (a model with its armour slots and hand bones) and its gear details popup.
 /// </summary>
@@ -146,54 +145,5 @@ public class GearCardTests
         Assert.Same(helmet, profile.Stash.GetEquippedGear(GearSlot.Helmet));
         Assert.Equal("Stuff_Helmet_Fire", menu.Player.EquipmentComponent.GearEquipment[GearSlot.Helmet].VisualGUID);
         Assert.True(menu.Player.VisualComponent.VisualEquipment[GearSlot.Helmet].activeSelf);
-    }
-
-    [Fact]
-    public void AQueuedRewardPackOpensIntoTheStashWithItsRewardSource()
-    {
-        TestSetup.FreshPlayer();
-        MenuScene(out Button _);
-        MightyPlayerProfile profile = MightyGlobalData.Instance.PlayerProfile;
-        var pack = new GachaRewardPack();
-        pack.Initialize("RewardSource_Gacha");
-        pack.GatherDrop(Drop.GetDrop("Gear_OneHandSword_SR_3_QU_1_Fire", 1));
-        pack.GatherDrop(Drop.GetDrop("Materials_A_1_Fire", 2));
-        pack.GatherDrop(Drop.GetDrop("SC", 100));
-        profile.RewardPacks.Add(pack);
-        int stashed = profile.Stash.StashedGear.Count;
-        uint soft = profile.Resources.SoftCurrency;
-        uint fire = profile.Resources.Materials[(int)MaterialType.A_1, (int)MaterialElement.Fire];
-
-        GameObject openingObject = Child(null, "DropOpening");
-        openingObject.SetActive(false);
-        var opening = openingObject.AddComponent<MightyDropOpening>();
-        opening.GatchaAltar = Child(openingObject, "Altar");
-        opening.GatchaAltar.AddComponent<Animator>();
-        opening.GatchaChest = Child(openingObject, "Chest");
-        Child(opening.GatchaChest, "Model").AddComponent<Animator>();
-        opening.GatchaScene3D = Child(openingObject, "Scene3D");
-        opening.LevelCompleteText = Child(openingObject, "LevelComplete");
-        opening.CardsLayout = Child(openingObject, "Cards");
-        opening.CardSlots = new Transform[6];
-        for (int i = 0; i < opening.CardSlots.Length; i++)
-            opening.CardSlots[i] = Ui<Image>(opening.CardsLayout, "Slot" + i).transform;
-        opening.MightyCardPrefab = MightyCardData.Instance.m_mightyCardPrefab;
-        opening.FullScreenTapButton = Ui<Button>(openingObject, "Tap");
-        opening.SkipButton = Ui<Button>(openingObject, "Skip");
-        opening.RetryButton = Ui<Button>(openingObject, "Retry");
-        opening.NextButton = Ui<Button>(openingObject, "Next");
-        Ui<Text>(opening.NextButton.gameObject, "Label");
-        opening.LevelCompleteRewardSources = new[] { (RewardSource)MightyAssetDatabase.GetAsset("RewardSource_Dungeon", MightyAssetDatabase.c_objectResourcePath) };
-        openingObject.SetActive(true);
-
-        opening.ManualStart();
-
-        Gear sword = Assert.Single(profile.Stash.StashedGear.GetRange(stashed, profile.Stash.StashedGear.Count - stashed));
-        Assert.Equal(GearType.OneHandSword, sword.EquipmentType);
-        Assert.Equal(GearElement.Fire, sword.Element);
-        Assert.StartsWith("Stuff_OneHandSword_Fire", sword.VisualGUID);
-        Assert.Equal(fire + 2, profile.Resources.Materials[(int)MaterialType.A_1, (int)MaterialElement.Fire]);
-        Assert.Equal(soft + 100, profile.Resources.SoftCurrency);
-        Assert.Equal(3, opening.MightyCardButtons.Count);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -123,6 +124,8 @@ static class MenuScene
     public static GameObject CardPrefab(GameObject assets)
     {
         GameObject card = Ui<Button>(assets, "MightyCard").gameObject;
+        // The card turns over on its reveal, and tells itself when it has.
+        card.AddComponent<Animator>().runtimeAnimatorController = Controller(new[] { "Idle", "Reveal" }, ("Reveal", 0.5f, "OnCardRevealed", null));
         var mightyCard = card.AddComponent<MightyCard>();
         foreach (string image in new[] { "m_background", "m_shadow", "m_genericThumbnail", "m_genericShadow", "m_thumbnail", "m_thumbnailCurrency", "m_equipMarker", "m_betterMarker", "m_elementThumbnail" })
             Set(mightyCard, image, Ui<Image>(card, image.Substring(2)));
@@ -150,6 +153,35 @@ static class MenuScene
         }
         Set(mightyCard, "m_affixLevelIconsPatterns", patterns);
         return card;
+    }
+
+    /// <summary>
+    /// An animator controller: its first state is the default, each other state is entered from any state by the
+    /// trigger of its name and lasts a second; a clip event may be given as (state, time, function, argument).
+    /// </summary>
+    static RuntimeAnimatorController Controller(string[] states, params (string state, float time, string function, string argument)[] events)
+    {
+        var controller = new RuntimeAnimatorController();
+        foreach (string state in states)
+        {
+            var clip = new AnimationClip();
+            Set(clip, "m_curves", new System.Collections.Generic.List<AnimationCurve> { AnimationCurve.Linear(0f, 0f, 1f, 1f) });
+            clip.events = events.Where(e => e.state == state)
+                .Select(e => new AnimationEvent { time = e.time, functionName = e.function, stringParameter = e.argument }).ToArray();
+            controller.states.Add(new RuntimeAnimatorController.State { name = state, motion = clip });
+            if (state != states[0])
+                controller.transitions.Add(new RuntimeAnimatorController.Transition { to = state, trigger = state });
+        }
+        return controller;
+    }
+
+    /// <summary>A visual effect of the scene: a particle system under its effect, left playing nothing.</summary>
+    static GameObject Vfx(GameObject parent, string name)
+    {
+        GameObject vfx = Child(parent, name);
+        vfx.AddComponent<ParticleVfx>();
+        Part<ParticleSystem>(vfx, "Particles");
+        return vfx;
     }
 
     /// <summary>A hidden page or popup of the menu.</summary>
@@ -253,6 +285,9 @@ static class MenuScene
         var assets = new GameObject("(menu assets)");
         assets.SetActive(false);
         SceneManager.MoveGameObjectToScene(assets, scene);
+
+        // The device's parameters, which the scene's visual effects ask whether they play on this device.
+        SceneManager.MoveGameObjectToScene(new GameObject("DeviceParams", typeof(MightyDeviceParams)), scene);
 
         // The card data with the card prefab the menus instantiate their cards from.
         var cardDataObject = new GameObject("MightyCardData");
@@ -360,13 +395,53 @@ static class MenuScene
         dropOpening.GatchaScene3D = Child(opening, "GatchaScene3D");
         dropOpening.GatchaAltar = Part<Animator>(dropOpening.GatchaScene3D, "Altar").gameObject;
         dropOpening.GatchaChest = Part<Animator>(dropOpening.GatchaAltar, "Chest").gameObject;
+        // The chest falls, then opens: its opening tells the drop opening when the chest is open.
+        dropOpening.GatchaChest.GetComponent<Animator>().runtimeAnimatorController = Controller(
+            new[] { "Idle", "StartFall", "StartOpen" }, ("StartOpen", 0.5f, "OnAnimationEvent", "ChestOpened"));
+        dropOpening.GatchaChest.AddComponent<Rendavio.AnimationEventForwarder>().Listeners = new[] { opening };
+        dropOpening.GatchaChest_VFX_Opening = Vfx(dropOpening.GatchaScene3D, "ChestOpeningVfx");
+        dropOpening.GatchaChest_VFX_Felt = Vfx(dropOpening.GatchaScene3D, "ChestFeltVfx");
+        dropOpening.Player_VFX_Fall = Vfx(dropOpening.GatchaScene3D, "PlayerFallVfx");
+        dropOpening.PlayerSpawnPoint = Child(dropOpening.GatchaScene3D, "PlayerSpawnPoint").transform;
+        dropOpening.PlayerChestOpenedSpot = Child(dropOpening.GatchaScene3D, "PlayerChestOpenedSpot").transform;
+        dropOpening.PetChestOpenedSpot = Child(dropOpening.GatchaScene3D, "PetChestOpenedSpot").transform;
         dropOpening.LevelCompleteText = Child(opening, "LevelCompleteText");
-        dropOpening.LevelCompleteRewardSources = new RewardSource[0];
+        dropOpening.LevelCompleteRewardSources = new[] { (RewardSource)MightyAssetDatabase.GetAsset("RewardSource_Dungeon", MightyAssetDatabase.c_objectResourcePath) };
         dropOpening.m_mightyMetagame = metagame;
+        dropOpening.MightyCardPrefab = cardData.m_mightyCardPrefab;
+        dropOpening.CardsLayout = Child(opening, "Cards");
+        dropOpening.CardSlots = new Transform[6];
+        for (int i = 0; i < dropOpening.CardSlots.Length; i++)
+            dropOpening.CardSlots[i] = Ui<RectTransform>(dropOpening.CardsLayout, "Slot" + i);
+        dropOpening.EjectStart = Ui<RectTransform>(opening, "EjectStart");
+        dropOpening.m_ejectCardAnimationParameters = new MightyDropOpening.EjectCardAnimationParameters
+        {
+            PositionCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f),
+            SizeCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f),
+            AlphaCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f),
+            Duration = 0.3f,
+        };
+        dropOpening.FullScreenTapButton = Ui<Button>(opening, "Tap");
+        dropOpening.SkipButton = Ui<Button>(opening, "Skip");
+        dropOpening.RetryButton = Ui<Button>(opening, "Retry");
+        dropOpening.NextButton = Ui<Button>(opening, "Next");
+        Ui<Text>(dropOpening.NextButton.gameObject, "Label");
+        Set(dropOpening, "m_disabledMaterial", new Material((Shader)null) { name = "Disabled" });
 
         // The header: currencies, level and experience, energy, the stash; the home and footer buttons.
         var camera = Part<Camera>(root, "Camera3D");
         camera.gameObject.tag = "MainCamera";
+        // The menu's camera moves from Home through the drop opening's shots, each telling the menu when it is done.
+        string[] shots = { "DropOpening_Start", "DropOpening_ZoomOnChest", "DropOpening_PlaceForOpening", "DropOpening_UnzoomFromChest", "DropOpening_MoveToVictory", "DropOpening_Final" };
+        RuntimeAnimatorController cameraMoves = Controller(new[] { "Home" }.Concat(shots).ToArray());
+        foreach (RuntimeAnimatorController.State shot in cameraMoves.states.Skip(1))
+        {
+            var notifier = ScriptableObject.CreateInstance<StateCompleteNotifier>();
+            Set(notifier, "m_stateName", shot.name);
+            shot.behaviours.Add(notifier);
+        }
+        camera.gameObject.AddComponent<Animator>().runtimeAnimatorController = cameraMoves;
+        Set(menu, "m_menuAnimators", new System.Collections.Generic.List<Animator> { camera.GetComponent<Animator>() });
         Set(menu, "m_GoldText", Part<Text>(root, "Gold"));
         Set(menu, "m_GoldButton", Part<Button>(root, "BuyGold"));
         Set(menu, "m_GemsText", Part<Text>(root, "Gems"));

@@ -148,18 +148,19 @@ public class StoryDataTests
     /// A player past the first dungeon boots into the Menu scene, which the engine builds as it loads;
     /// nothing on the way logs an exception.
     /// </summary>
-    static MightyMenuSystem BootToTheMenu()
+    static MightyMenuSystem BootToTheMenu(System.Action<MightyPlayerProfile> beforeSave = null, int frames = 90)
     {
         TestSetup.FreshPlayer();
         Boot(5);
         SingletonMonoBehaviour<MightyTutorialManager>.Instance.CompleteTutorial(TutorialPrimary.FirstDungeon);
+        beforeSave?.Invoke(GlobalData.PlayerProfile);
         SingletonMonoBehaviour<SaveManager>.Instance.Save(GlobalData.PlayerProfile, true);
         PlayerLoop.Reset();
         MenuScene.BuildWhenLoaded();
         var exceptions = new List<string>();
         Application.LogCallback collect = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
         Application.logMessageReceived += collect;
-        try { Boot(90); }
+        try { Boot(frames); }
         finally { Application.logMessageReceived -= collect; }
         Assert.Empty(exceptions);
         Assert.Equal((int)ScenesIndex.Menu, SceneManager.GetActiveScene().buildIndex);
@@ -214,5 +215,39 @@ public class StoryDataTests
         IEnumerator load = MightyAssetBundleManager.Instance.LoadPresetVariation(preset, null, null, null, null);
         while (load.MoveNext()) { }
         Assert.Equal(preset, MightyAssetBundleManager.Instance.GetPresetVariation(preset).Guid);
+    }
+
+    [Fact]
+    public void AQueuedRewardPackOpensInTheMenuIntoTheStashLeavesTheQueueAndIsSaved()
+    {
+        uint soft = 0, fire = 0;
+        int stashed = 0;
+        // A gacha pack queued before the menu boots: the menu's start opens it, the opening runs its shots.
+        MightyMenuSystem menu = BootToTheMenu(profile =>
+        {
+            var pack = new GachaRewardPack();
+            pack.Initialize("RewardSource_Gacha");
+            pack.GatherDrop(Drop.GetDrop("Gear_OneHandSword_SR_3_QU_1_Fire", 1));
+            pack.GatherDrop(Drop.GetDrop("Materials_A_1_Fire", 2));
+            pack.GatherDrop(Drop.GetDrop("SC", 100));
+            profile.RewardPacks.Add(pack);
+            soft = profile.Resources.SoftCurrency;
+            fire = profile.Resources.Materials[(int)MaterialType.A_1, (int)MaterialElement.Fire];
+            stashed = profile.Stash.StashedGear.Count;
+        }, 360);
+
+        Assert.Equal(3, MightyDropOpening.Instance.MightyCardButtons.Count);
+        Assert.All(MightyDropOpening.Instance.MightyCardButtons, card => Assert.Equal(CardType.Full, card.CardType));
+        var saved = new MightyPlayerProfile();
+        Assert.True(SingletonMonoBehaviour<SaveManager>.Instance.loadSavable(saved));
+        foreach (MightyPlayerProfile profile in new[] { GlobalData.PlayerProfile, saved })
+        {
+            Assert.Empty(profile.RewardPacks);
+            Gear sword = Assert.Single(profile.Stash.StashedGear.GetRange(stashed, profile.Stash.StashedGear.Count - stashed));
+            Assert.Equal(GearType.OneHandSword, sword.EquipmentType);
+            Assert.Equal(GearElement.Fire, sword.Element);
+            Assert.Equal(fire + 2, profile.Resources.Materials[(int)MaterialType.A_1, (int)MaterialElement.Fire]);
+            Assert.Equal(soft + 100, profile.Resources.SoftCurrency);
+        }
     }
 }

@@ -9,7 +9,9 @@ namespace UnityEngine
 {
     public sealed class AnimationEvent
     {
+        public float time;
         public string functionName;
+        public string stringParameter;
         public Object objectReferenceParameter;
     }
 

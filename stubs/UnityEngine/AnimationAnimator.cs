@@ -3,7 +3,7 @@
 // holds states (each with a clip and behaviours, maybe inside a sub-state machine with behaviours of its own)
 // and transitions taken on a trigger, a bool or an exit time;
 // the animator keeps its parameters, advances its states each frame (or on Update(dt)) and tells each state's
-// own copies of the behaviours when it enters, updates and leaves the state.
+// own copies of the behaviours when it enters, updates and leaves the state, and fires the events its clips pass.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -244,7 +244,12 @@ namespace UnityEngine
             foreach (Layer layer in Layers)
             {
                 if (!layer.entered) Enter(layer, layer.state, 0f);
+                float before = layer.time;
                 layer.time += deltaTime * speed * layer.state.speed;
+                // The events of the state's clip that this step passes call their function on the animator's object.
+                if (layer.state.motion != null)
+                    foreach (AnimationEvent e in layer.state.motion.events.Where(e => e.time >= before && e.time < layer.time))
+                        gameObject.SendMessage(e.functionName, (object)e.objectReferenceParameter ?? e.stringParameter, SendMessageOptions.RequireReceiver);
                 RuntimeAnimatorController.Transition t = m_Controller.transitions.FirstOrDefault(tr => Holds(layer, tr));
                 if (t != null)
                 {
