@@ -5,12 +5,13 @@ using Example;
 using Rendavio;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using WelroLor;
 using Xunit;
 
 /// <summary>
 /// The shipped story data through the start: the castles and quests the asset database names, the
-/// default profile of scene 0, the daily quests and the daily castle.
+/// default profile of scene 0, the daily quests and the daily castle, the Menu scene and the dungeon camera.
 /// </summary>
 public class StoryDataTests
 {
@@ -90,24 +91,91 @@ public class StoryDataTests
         Assert.False(castle.IsQuestUnlocked(1));
     }
 
-    /// <summary>A player past the first dungeon boots into the Menu scene, which the engine builds as it loads.</summary>
-    static MightyMenuSystem BootToTheMenu()
+    /// <summary>A target marker prefab of the dungeon's data manager: a sprite on a blank texture.</summary>
+    static GameObject TargetMarker(string name)
+    {
+        var marker = new GameObject(name);
+        marker.SetActive(false);
+        var sprite = new Sprite();
+        TestSetup.Set(sprite, "m_Texture", new Texture2D(256, 256, TextureFormat.RGB24, false));
+        marker.AddComponent<SpriteRenderer>().sprite = sprite;
+        return marker;
+    }
+
+    [Fact]
+    public void TheDungeonCameraOfTheCastlesLastQuestStartsBehindTheHeroFollowsItAndHoldsTheEpicBossIntro()
+    {
+        TestSetup.FreshPlayer();
+        GameDataBoot.GlobalData.SetLevelToLoad(new LevelDescriptionData("Castle_01", 2, GameModes.Story,
+            HealPotionData.GetPotionData(GameModes.Story, StoryCastleDifficulty.NORMAL), StoryCastleDifficulty.NORMAL));
+        // The dungeon scene: its data manager with the target markers, its game, its camera.
+        var dataObject = new GameObject("DataManager");
+        dataObject.SetActive(false);
+        var dataManager = dataObject.AddComponent<MightyDataManager>();
+        TestSetup.Set(dataManager, "m_characterPlanarShadowMaterial", new Material((Shader)null));
+        TestSetup.Set(dataManager, "m_currentTargetPrefab", TargetMarker("TargetMarker"));
+        TestSetup.Set(dataManager, "m_currentDestructibleTargetPrefab", TargetMarker("DestructibleTargetMarker"));
+        dataObject.SetActive(true);
+        var game = new GameObject("Game").AddComponent<MightyBaseGame>();
+        var cameraObject = new GameObject("DungeonCamera");
+        cameraObject.SetActive(false);
+        cameraObject.AddComponent<Camera>();
+        var camera = cameraObject.AddComponent<MightyCameraManager>();
+        TestSetup.Set(camera, "m_basicIntroParameters", new BossIntroCamera.BasicBossIntroParam());
+        var epicIntro = new GameObject("EpicIntro", typeof(Animator), typeof(BossIntroEpicHolder));
+        epicIntro.SetActive(false);
+        new GameObject(BossIntroEpicCamera.c_cameraBoneName).transform.SetParent(epicIntro.transform, false);
+        TestSetup.Set(camera, "m_epicIntroPrefab", epicIntro);
+        cameraObject.SetActive(true);
+        HumanGamePlayer hero = WelroLorAFScaffold.Hero<HumanGamePlayer>();
+        hero.transform.position = new Vector3(4f, 0f, -2f);
+
+        // As the dungeon's entities start: the camera follows the hero once it exists.
+        camera.Initialize(hero.gameObject);
+
+        // The quest's data asks for the epic boss intro: its animation waits, hidden, under the game.
+        Assert.True(GameDataBoot.GlobalData.CurrentLevelDesc.GetQuestData().EpicBossIntro);
+        Assert.False(Assert.Single(game.GetComponentsInChildren<BossIntroEpicHolder>(true)).gameObject.activeSelf);
+        var offset = new Vector3(9.5f, 12.6f, 8.7f);
+        Assert.Equal(hero.transform.position + offset, cameraObject.transform.position);
+        hero.transform.position += new Vector3(3f, 0f, 0f);
+        PlayerLoop.Run(90);
+        Assert.True(Vector3.Distance(hero.transform.position + offset, cameraObject.transform.position) < 0.1f,
+            "the camera is at " + cameraObject.transform.position);
+    }
+
+    /// <summary>
+    /// A player past the first dungeon boots into the Menu scene, which the engine builds as it loads;
+    /// nothing on the way logs an exception.
+    /// </summary>
+    static MightyMenuSystem BootToTheMenu(System.Action<MightyPlayerProfile> beforeSave = null, int frames = 90)
     {
         TestSetup.FreshPlayer();
         Boot(5);
         SingletonMonoBehaviour<MightyTutorialManager>.Instance.CompleteTutorial(TutorialPrimary.FirstDungeon);
+        beforeSave?.Invoke(GlobalData.PlayerProfile);
         SingletonMonoBehaviour<SaveManager>.Instance.Save(GlobalData.PlayerProfile, true);
         PlayerLoop.Reset();
         MenuScene.BuildWhenLoaded();
-        Boot(90);
+        var exceptions = new List<string>();
+        Application.LogCallback collect = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+        Application.logMessageReceived += collect;
+        try { Boot(frames); }
+        finally { Application.logMessageReceived -= collect; }
+        Assert.Empty(exceptions);
         Assert.Equal((int)ScenesIndex.Menu, SceneManager.GetActiveScene().buildIndex);
         return MightyMenuSystem.Instance;
     }
 
     [Fact]
-    public void TheMenuOpensTheFirstCastleShowsTheDefaultPetAndListsTheDailyCastle()
+    public void TheMenuStartsOpensTheFirstCastleShowsTheDefaultPetAndListsTheDailyCastle()
     {
         MightyMenuSystem menu = BootToTheMenu();
+
+        // The start ran to its end: its pages made their cards and entries, the stash button its marker.
+        Assert.Equal(150, menu.StashMenu.GetComponentsInChildren<MightyCard>(true).Length);
+        Assert.Equal(menu.DailyQuestMenu.DailySection.NbInstances, menu.DailyQuestMenu.DailySection.QuestEntries.Count);
+        Assert.NotNull(TestSetup.Get<GameObject>(TestSetup.Get<Button>(menu, "m_stashButton").GetComponent<StashButton>(), "m_betterMarker"));
 
         // The first castle and its first quest are opened and saved at once.
         var saved = new MightyPlayerProfile();
@@ -147,5 +215,39 @@ public class StoryDataTests
         IEnumerator load = MightyAssetBundleManager.Instance.LoadPresetVariation(preset, null, null, null, null);
         while (load.MoveNext()) { }
         Assert.Equal(preset, MightyAssetBundleManager.Instance.GetPresetVariation(preset).Guid);
+    }
+
+    [Fact]
+    public void AQueuedRewardPackOpensInTheMenuIntoTheStashLeavesTheQueueAndIsSaved()
+    {
+        uint soft = 0, fire = 0;
+        int stashed = 0;
+        // A gacha pack queued before the menu boots: the menu's start opens it, the opening runs its shots.
+        MightyMenuSystem menu = BootToTheMenu(profile =>
+        {
+            var pack = new GachaRewardPack();
+            pack.Initialize("RewardSource_Gacha");
+            pack.GatherDrop(Drop.GetDrop("Gear_OneHandSword_SR_3_QU_1_Fire", 1));
+            pack.GatherDrop(Drop.GetDrop("Materials_A_1_Fire", 2));
+            pack.GatherDrop(Drop.GetDrop("SC", 100));
+            profile.RewardPacks.Add(pack);
+            soft = profile.Resources.SoftCurrency;
+            fire = profile.Resources.Materials[(int)MaterialType.A_1, (int)MaterialElement.Fire];
+            stashed = profile.Stash.StashedGear.Count;
+        }, 360);
+
+        Assert.Equal(3, MightyDropOpening.Instance.MightyCardButtons.Count);
+        Assert.All(MightyDropOpening.Instance.MightyCardButtons, card => Assert.Equal(CardType.Full, card.CardType));
+        var saved = new MightyPlayerProfile();
+        Assert.True(SingletonMonoBehaviour<SaveManager>.Instance.loadSavable(saved));
+        foreach (MightyPlayerProfile profile in new[] { GlobalData.PlayerProfile, saved })
+        {
+            Assert.Empty(profile.RewardPacks);
+            Gear sword = Assert.Single(profile.Stash.StashedGear.GetRange(stashed, profile.Stash.StashedGear.Count - stashed));
+            Assert.Equal(GearType.OneHandSword, sword.EquipmentType);
+            Assert.Equal(GearElement.Fire, sword.Element);
+            Assert.Equal(fire + 2, profile.Resources.Materials[(int)MaterialType.A_1, (int)MaterialElement.Fire]);
+            Assert.Equal(soft + 100, profile.Resources.SoftCurrency);
+        }
     }
 }
