@@ -91,31 +91,13 @@ public class StoryDataTests
         Assert.False(castle.IsQuestUnlocked(1));
     }
 
-    /// <summary>A target marker prefab of the dungeon's data manager: a sprite on a blank texture.</summary>
-    static GameObject TargetMarker(string name)
-    {
-        var marker = new GameObject(name);
-        marker.SetActive(false);
-        var sprite = new Sprite();
-        TestSetup.Set(sprite, "m_Texture", new Texture2D(256, 256, TextureFormat.RGB24, false));
-        marker.AddComponent<SpriteRenderer>().sprite = sprite;
-        return marker;
-    }
-
     [Fact]
     public void TheDungeonCameraOfTheCastlesLastQuestStartsBehindTheHeroFollowsItAndHoldsTheEpicBossIntro()
     {
         TestSetup.FreshPlayer();
         GameDataBoot.GlobalData.SetLevelToLoad(new LevelDescriptionData("Castle_01", 2, GameModes.Story,
             HealPotionData.GetPotionData(GameModes.Story, StoryCastleDifficulty.NORMAL), StoryCastleDifficulty.NORMAL));
-        // The dungeon scene: its data manager with the target markers, its game, its camera.
-        var dataObject = new GameObject("DataManager");
-        dataObject.SetActive(false);
-        var dataManager = dataObject.AddComponent<MightyDataManager>();
-        TestSetup.Set(dataManager, "m_characterPlanarShadowMaterial", new Material((Shader)null));
-        TestSetup.Set(dataManager, "m_currentTargetPrefab", TargetMarker("TargetMarker"));
-        TestSetup.Set(dataManager, "m_currentDestructibleTargetPrefab", TargetMarker("DestructibleTargetMarker"));
-        dataObject.SetActive(true);
+        // The dungeon scene: its game and its camera (the hero's scaffold adds the data manager).
         var game = new GameObject("Game").AddComponent<MightyBaseGame>();
         var cameraObject = new GameObject("DungeonCamera");
         cameraObject.SetActive(false);

@@ -15,7 +15,6 @@ static class WelroLorAFScaffold
         return Hero<GamePlayer>(strength, hp);
     }
 
-    /// <summary>The same, for a hero of the given class (the player's own hero is a HumanGamePlayer).</summary>
     /// <summary>The player's target marker prefab: a sprite of a blank texture.</summary>
     static GameObject TargetMarker(GameObject parent)
     {
@@ -27,6 +26,7 @@ static class WelroLorAFScaffold
         return marker;
     }
 
+    /// <summary>The same, for a hero of the given class (the player's own hero is a HumanGamePlayer).</summary>
     public static T Hero<T>(float strength = 100f, float hp = 500f) where T : GamePlayer
     {
         if (!Rendavio.SingletonMonoBehaviour<MightyDeviceParams>.IsCreated())
