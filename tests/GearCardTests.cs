@@ -21,16 +21,6 @@ public class GearCardTests
         return go;
     }
 
-    static T Ui<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject go = Child(parent, name);
-        go.AddComponent<RectTransform>();
-        T component = go.AddComponent<T>();
-        if (component is Button button)
-            button.targetGraphic = go.AddComponent<Image>();
-        return component;
-    }
-
     /// <summary>The menu's hero: a model with its armour slots (skinned meshes) and its hand bones.</summary>
     static GameObject MenuHero()
     {
@@ -48,25 +38,25 @@ public class GearCardTests
     {
         GameObject popupObject = Child(parent, "GearDetailsPopup");
         var popup = popupObject.AddComponent<GearDetailsPopup>();
-        TestSetup.Set(popup, "m_background", Ui<Button>(popupObject, "Background"));
-        TestSetup.Set(popup, "m_gearTypeText", Ui<Text>(popupObject, "Type"));
-        TestSetup.Set(popup, "m_gearNameText", Ui<Text>(popupObject, "Name"));
+        TestSetup.Set(popup, "m_background", global::MenuScene.Ui<Button>(popupObject, "Background"));
+        TestSetup.Set(popup, "m_gearTypeText", global::MenuScene.Ui<Text>(popupObject, "Type"));
+        TestSetup.Set(popup, "m_gearNameText", global::MenuScene.Ui<Text>(popupObject, "Name"));
         TestSetup.Set(popup, "m_gearElementRootUI", Child(popupObject, "Element"));
-        TestSetup.Set(popup, "m_gearElementIcon", Ui<Image>(popupObject, "ElementIcon"));
+        TestSetup.Set(popup, "m_gearElementIcon", global::MenuScene.Ui<Image>(popupObject, "ElementIcon"));
         TestSetup.Set(popup, "m_gearElementBackgroundGraphics", new Graphic[0]);
-        TestSetup.Set(popup, "m_quitButton", Ui<Button>(popupObject, "Quit"));
-        TestSetup.Set(popup, "m_sellButton", Ui<Button>(popupObject, "Sell"));
-        equip = Ui<Button>(popupObject, "Equip");
+        TestSetup.Set(popup, "m_quitButton", global::MenuScene.Ui<Button>(popupObject, "Quit"));
+        TestSetup.Set(popup, "m_sellButton", global::MenuScene.Ui<Button>(popupObject, "Sell"));
+        equip = global::MenuScene.Ui<Button>(popupObject, "Equip");
         TestSetup.Set(popup, "m_equipButton", equip);
-        TestSetup.Set(popup, "m_cardContainer", Ui<Image>(popupObject, "Card").transform);
-        GameObject statistic = Ui<GearStatisticUI>(Child(parent, "(prefabs)"), "GearStatistic").gameObject;
+        TestSetup.Set(popup, "m_cardContainer", global::MenuScene.Ui<Image>(popupObject, "Card").transform);
+        GameObject statistic = global::MenuScene.Ui<GearStatisticUI>(Child(parent, "(prefabs)"), "GearStatistic").gameObject;
         var statisticUi = statistic.GetComponent<GearStatisticUI>();
-        statisticUi.StatsIcon = Ui<Image>(statistic, "Icon");
-        statisticUi.ValueText = Ui<Text>(statistic, "Value");
-        statisticUi.DiffText = Ui<Text>(statistic, "Diff");
+        statisticUi.StatsIcon = global::MenuScene.Ui<Image>(statistic, "Icon");
+        statisticUi.ValueText = global::MenuScene.Ui<Text>(statistic, "Value");
+        statisticUi.DiffText = global::MenuScene.Ui<Text>(statistic, "Diff");
         TestSetup.Set(popup, "m_gearStatisticPrefab", statistic);
-        TestSetup.Set(popup, "m_metascoreText", Ui<Text>(popupObject, "Metascore"));
-        TestSetup.Set(popup, "m_statsLayout", Ui<Image>(popupObject, "Stats").transform);
+        TestSetup.Set(popup, "m_metascoreText", global::MenuScene.Ui<Text>(popupObject, "Metascore"));
+        TestSetup.Set(popup, "m_statsLayout", global::MenuScene.Ui<Image>(popupObject, "Stats").transform);
         TestSetup.Set(popup, "m_additionalModules", new GearDetailsModule[0]);
         popupObject.SetActive(false);
         return popup;
@@ -103,12 +93,12 @@ public class GearCardTests
         GameObject hero = MenuHero();
         TestSetup.Set(hero.AddComponent<MenuCharacter>(), "m_characterMaterial", new Material((Shader)null));
         TestSetup.Set(menu, "m_playerGameObject", hero);
-        TestSetup.Set(menu, "m_backButton", Ui<Button>(menuObject, "Back"));
-        TestSetup.Set(menu, "m_mailButton", Ui<Button>(menuObject, "Mail").gameObject);
+        TestSetup.Set(menu, "m_backButton", global::MenuScene.Ui<Button>(menuObject, "Back"));
+        TestSetup.Set(menu, "m_mailButton", global::MenuScene.Ui<Button>(menuObject, "Mail").gameObject);
         TestSetup.Set(menu, "m_castles", Child(menuObject, "Castles"));
-        TestSetup.Set(menu, "m_betterMarkerPrefab", Ui<Image>(assets, "BetterMarker").gameObject);
+        TestSetup.Set(menu, "m_betterMarkerPrefab", global::MenuScene.Ui<Image>(assets, "BetterMarker").gameObject);
         foreach (string marker in new[] { "m_heroButtonBetterMarker", "m_questButtonBetterMarker", "m_shopButtonBetterMarker", "m_dailyQuestButtonBetterMarker" })
-            TestSetup.Set(menu, marker, Ui<Image>(menuObject, marker.Substring(2)).transform);
+            TestSetup.Set(menu, marker, global::MenuScene.Ui<Image>(menuObject, marker.Substring(2)).transform);
         TestSetup.Set(menu, "m_levelUpsData", Resources.Load<MightyLevelUpsData>("Data/LevelUps/LevelUpsData"));
         GearDetailsPopup popup = DetailsPopup(menuObject, out equip);
         TestSetup.Set(menu, "m_gearDetailsPopup", popup);

@@ -110,7 +110,8 @@ static class MenuScene
         return value;
     }
 
-    static T Ui<T>(GameObject parent, string name) where T : Component
+    /// <summary>A UI part on its own rect; a button's graphic is its image.</summary>
+    public static T Ui<T>(GameObject parent, string name) where T : Component
     {
         GameObject go = Child(parent, name);
         go.AddComponent<RectTransform>();
