@@ -48,7 +48,7 @@ static class MenuScene
     }
 
     /// <summary>A briefing's visual: its texts, buttons and objective stars.</summary>
-    static void Briefing(GameObject briefing)
+    public static void Briefing(GameObject briefing)
     {
         MenuQuestBriefingVisual visual = briefing.GetComponent<MenuQuestBriefingVisual>();
         Set(visual, "m_playButton", Part<Button>(briefing, "Play"));

@@ -280,22 +280,7 @@ public class MenuTests
     {
         var briefingObject = new GameObject("QuestBriefing");
         MenuStoryQuestBriefing briefing = briefingObject.AddComponent<MenuStoryQuestBriefing>();
-        MenuQuestBriefingVisual visual = briefingObject.GetComponent<MenuQuestBriefingVisual>();
-        TestSetup.Set(visual, "m_playButton", Child(briefingObject, "Play").AddComponent<Button>());
-        TestSetup.Set(visual, "m_prevDungeonButton", Child(briefingObject, "Previous").AddComponent<Button>());
-        TestSetup.Set(visual, "m_nextDungeonButton", Child(briefingObject, "Next").AddComponent<Button>());
-        TestSetup.Set(visual, "m_questName", Child(briefingObject, "Name").AddComponent<Text>());
-        TestSetup.Set(visual, "m_questDescription", Child(briefingObject, "Description").AddComponent<Text>());
-        TestSetup.Set(visual, "m_energyCost", Child(briefingObject, "EnergyCost").AddComponent<Text>());
-        GameObject objectives = Child(briefingObject, "Objectives");
-        objectives.AddComponent<CanvasGroup>();
-        for (int star = 0; star < 3; ++star)
-        {
-            GameObject button = Child(objectives, "Objective" + star);
-            button.AddComponent<Image>();
-            button.AddComponent<Button>();
-        }
-        TestSetup.Set(visual, "m_objectives", objectives.AddComponent<MenuStoryQuestObjectives>());
+        MenuScene.Briefing(briefingObject);
         briefing.Initialize();
         return briefing;
     }
