@@ -219,16 +219,18 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
+        // A name, or a path: "/Root/Child" from a root, "A/B" from an object named A anywhere; active objects only.
         public static GameObject Find(string name)
         {
-            if (name.Contains("/"))
+            bool fromRoot = name.StartsWith("/");
+            string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
+            foreach (GameObject g in s_all)
             {
-                string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                GameObject root = s_all.FirstOrDefault(g => !g.m_destroyed && g.activeInHierarchy && g.transform.parent == null && g.name == parts[0]);
-                Transform t = root == null ? null : root.transform.Find(parts[1]);
-                return t != null && t.gameObject.activeInHierarchy ? t.gameObject : null;
+                if (g.m_destroyed || g.name != parts[0] || (fromRoot && g.transform.parent != null)) continue;
+                Transform t = parts.Length == 1 ? g.transform : g.transform.Find(parts[1]);
+                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
             }
-            return s_all.FirstOrDefault(g => !g.m_destroyed && g.activeInHierarchy && g.name == name);
+            return null;
         }
 
         internal override void DestroyNow()

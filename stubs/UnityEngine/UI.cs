@@ -151,8 +151,12 @@ namespace UnityEngine.UI
 
     public class Dropdown : Selectable
     {
+        [Serializable] public class OptionData { public string text; }
+
+        [SerializeField] System.Collections.Generic.List<OptionData> m_Options = new System.Collections.Generic.List<OptionData>();
         [SerializeField] int m_Value;
-        public int value { get { return m_Value; } set { m_Value = value; } }
+        // Kept within the options, as the engine keeps it; with no options a set is ignored.
+        public int value { get { return m_Value; } set { if (m_Options.Count > 0) m_Value = Mathf.Clamp(value, 0, m_Options.Count - 1); } }
     }
 
     [RequireComponent(typeof(RectTransform))]
