@@ -6,7 +6,7 @@ namespace WelroLor
 {
     /// <summary>
     /// Guild creation page: the settings form starts empty, and a created guild opens on its
-    /// member list once the player's guild has been requested again.
+    /// member list.
     /// </summary>
     public sealed class GuildCreateMenu : GuildBaseMenu
     {
@@ -43,12 +43,9 @@ namespace WelroLor
                 return;
             }
 
-            res.MainThreadThen += () =>
-            {
-                MightyOnlineGuild playerGuild = OnlineMainProcess.Instance.PlayerGuild;
-                Async request = playerGuild.Request();
-                request.MainThreadThen += () => OnlineMainProcess.Instance.ListMember(playerGuild.GuildId);
-            };
+            // The result names the new guild; the player's guild keeps polling while the menu runs
+            // and its request settles only in gameplay, so it is not waited on.
+            res.MainThreadThen += () => OnlineMainProcess.Instance.ListMember(res.Value.GuildId);
         }
 
         public void OnCancelButtonClicked()
