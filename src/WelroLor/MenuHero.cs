@@ -659,7 +659,7 @@ namespace WelroLor
                     // GuildId -1 means no guild, so the guild button is hidden.
                     if (m_targetProfile.GuildId != -1)
                     {
-                        m_targetGuildButton.GetComponentInChildren<Text>().text = string.Format("{0} ({1})", m_targetProfile.GuildName, m_targetProfile.GuildRole);
+                        m_targetGuildButton.GetComponentInChildren<Text>(true).text = string.Format("{0} ({1})", m_targetProfile.GuildName, m_targetProfile.GuildRole);
                         m_targetGuildButton.gameObject.SetActive(true);
                     }
                     else

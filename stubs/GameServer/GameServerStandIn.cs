@@ -606,7 +606,7 @@ namespace GameServer
             foreach (JObject clan in m_clans.Values.Where(c => (string)c["category"] == category))
             {
                 long id = (long)clan["id"];
-                var reference = new JObject { { "id", Convert.ToString(id) }, { "category", category } };
+                var reference = new JObject { { "id", Convert.ToString(id) }, { "name", clan["name"] }, { "category", category } };
                 JObject member = Find(clan["members"], profileId);
                 if (member != null) memberships.Add(new JObject { { "clan", reference }, { "role", member["role"] } });
                 JObject ban = Find(clan["bannedMembers"], profileId);
