@@ -296,6 +296,7 @@ static class MenuScene
         SceneManager.MoveGameObjectToScene(cardDataObject, scene);
         var cardData = cardDataObject.AddComponent<MightyCardData>();
         cardData.m_mightyCardPrefab = CardPrefab(assets);
+        cardData.m_smallCardPrefab = CardPrefab(assets);
         cardData.m_materialThumbnails = new System.Collections.Generic.List<MightyCardData.MaterialThumbnail>();
         cardDataObject.SetActive(true);
 
@@ -432,9 +433,9 @@ static class MenuScene
         // The header: currencies, level and experience, energy, the stash; the home and footer buttons.
         var camera = Part<Camera>(root, "Camera3D");
         camera.gameObject.tag = "MainCamera";
-        // The menu's camera moves from Home through the drop opening's shots, each telling the menu when it is done.
+        // The menu's camera moves from Home to the guild and hero sections and through the drop opening's shots, each telling the menu when it is done.
         string[] shots = { "DropOpening_Start", "DropOpening_ZoomOnChest", "DropOpening_PlaceForOpening", "DropOpening_UnzoomFromChest", "DropOpening_MoveToVictory", "DropOpening_Final" };
-        RuntimeAnimatorController cameraMoves = Controller(new[] { "Home" }.Concat(shots).ToArray());
+        RuntimeAnimatorController cameraMoves = Controller(new[] { "Home", "Guild", "Hero" }.Concat(shots).ToArray());
         foreach (RuntimeAnimatorController.State shot in cameraMoves.states.Skip(1))
         {
             var notifier = ScriptableObject.CreateInstance<StateCompleteNotifier>();
@@ -515,6 +516,85 @@ static class MenuScene
         Set(menu, "m_menuVariationManager", variations);
 
         root.SetActive(true);
+        MenuUI(scene, assets);
         return menu;
+    }
+
+    /// <summary>
+    /// The menu's UI canvas and its guild section: the create page with its settings form (the guild
+    /// types in the form's order) and the guild's page with its list of profiles; the buttons call
+    /// their pages as the scene wires them.
+    /// </summary>
+    static void MenuUI(Scene scene, GameObject assets)
+    {
+        var ui = new GameObject("MenuUI");
+        ui.SetActive(false);
+        SceneManager.MoveGameObjectToScene(ui, scene);
+        ui.AddComponent<Canvas>();
+        GameObject guild = Child(ui, "Guild");
+        guild.AddComponent<GuildMenu>();
+
+        var create = Page<GuildCreateMenu>(guild, "Create");
+        var settings = Page<GuildSettings>(create.gameObject, "Settings");
+        foreach (string field in new[] { "m_guildNameInputField", "m_descriptionInputField", "m_mightyRequiredInputField", "m_levelRequiredInputField", "m_locationInputField" })
+            Set(settings, field, Ui<InputField>(settings.gameObject, field.Substring(2)));
+        Set(settings, "m_bannerRawImage", Ui<RawImage>(settings.gameObject, "Banner"));
+        var type = Ui<Dropdown>(settings.gameObject, "Type");
+        Set(type, "m_Options", new[] { "Open", "Moderated", "Closed" }.Select(text => new Dropdown.OptionData { text = text }).ToList());
+        Set(settings, "m_typeDropdown", type);
+        Set(create, "m_guildSettings", settings);
+        Ui<Button>(create.gameObject, "Create").onClick.AddListener(create.OnCreateButtonClicked);
+        Ui<Button>(create.gameObject, "Cancel").onClick.AddListener(create.OnCancelButtonClicked);
+
+        var details = Page<GuildDetailsMenu>(guild, "Details");
+        foreach (string text in new[] { "m_guildNameText", "m_descriptionText", "m_membersCountText", "m_listTitleText" })
+            Set(details, text, Ui<Text>(details.gameObject, text.Substring(2)));
+        Set(details, "m_scrollViewContent", Ui<RectTransform>(details.gameObject, "Content").gameObject);
+        GameObject row = Ui<Button>(assets, "ProfileListItem").gameObject;
+        Ui<Text>(row, "Label");
+        Set(details, "m_profileListItem", row);
+
+        HeroPage(ui, assets);
+        ui.SetActive(true);
+    }
+
+    /// <summary>
+    /// The hero page: its intro and equipment screens with a card anchor for each gear slot, its skill
+    /// and element icons, and the other player's info it shows for an online profile.
+    /// </summary>
+    static void HeroPage(GameObject ui, GameObject assets)
+    {
+        GameObject page = Child(ui, "Hero");
+        var hero = page.AddComponent<MenuHero>();
+        foreach (string screen in new[] { "m_introScreen", "m_equippedStuffScreen", "m_focusPlane", "m_skillButtonMarker" })
+            Set(hero, screen, Child(page, screen.Substring(2)));
+        foreach (string button in new[] { "m_equipButton", "m_skillButton", "m_optimizeButton" })
+            Set(hero, button, Ui<Button>(page, button.Substring(2)));
+        Set(hero, "m_equipmentPresetButtons", new Button[0]);
+        Set(hero, "m_metascoreLabel", Ui<Text>(page, "Metascore"));
+        Set(hero, "m_betterEquipIndicator", Part<Animator>(page, "BetterEquip").gameObject);
+        Set(hero, "m_betterMarkerPrefab", Prefab(assets, "HeroBetterMarker", typeof(RectTransform), typeof(Animator)));
+        foreach (string anchor in new[] { "m_anchorHelmet", "m_anchorChest", "m_anchorGauntlet", "m_anchorMainHand", "m_anchorShoulder", "m_anchorPants", "m_anchorBoot", "m_anchorOffHand" })
+            Set(hero, anchor, Ui<RectTransform>(page, anchor.Substring(2)).gameObject);
+        Set(hero, "m_skillsIcons", Enumerable.Range(0, 3).Select(i => Ui<Button>(page, "Skill" + i).image).ToArray());
+        var elements = new Image[(int)GearElement.Count];
+        for (int i = 0; i < elements.Length; i++)
+        {
+            elements[i] = Ui<Image>(page, "Element" + i);
+            elements[i].gameObject.AddComponent<Shadow>();
+        }
+        Set(hero, "m_elementIcons", elements);
+        GameObject target = Child(page, "TargetInfo");
+        Set(hero, "m_targetInfo", target);
+        GameObject stat = Child(target, "Stat");
+        Ui<Text>(stat, "StatName");
+        Ui<Text>(stat, "StatValue");
+        Set(hero, "m_targetStatTemplate", stat);
+        Set(hero, "m_targetStatsContainer", Child(target, "Stats"));
+        Set(hero, "m_targetNameText", Ui<Text>(target, "Name"));
+        Set(hero, "m_targetScoreText", Ui<Text>(target, "Score"));
+        Button guild = Ui<Button>(target, "Guild");
+        Ui<Text>(guild.gameObject, "Label");
+        Set(hero, "m_targetGuildButton", guild);
     }
 }

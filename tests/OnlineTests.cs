@@ -97,27 +97,40 @@ public sealed class OnlineTests : IDisposable
 
     /// <summary>
     /// The start, online, on this device: scene 0 as the start builds it with the login options saying
-    /// online; runs until the Login scene's login has connected.
+    /// online (for a player past the first dungeon, whom the login sends to the Menu); runs until the
+    /// Login scene's login has connected.
     /// </summary>
-    static void BootOnline(string device)
+    static void BootOnline(string device, bool pastFirstDungeon = false)
     {
         Oms.DeviceUid = device;
         BootScene.Build();
+        if (pastFirstDungeon)
+        {
+            UnityEngine.PlayerLoop.Run(5);
+            SingletonMonoBehaviour<MightyTutorialManager>.Instance.CompleteTutorial(TutorialPrimary.FirstDungeon);
+            SingletonMonoBehaviour<SaveManager>.Instance.Save(SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile, true);
+        }
         var loginOption = new LoginOption();
         loginOption.OnlineOption.Online = true;
         SingletonMonoBehaviour<SaveManager>.Instance.Save(loginOption, true);
         RunUntil(() => OnlineMainProcess.Instance.IsOnline);
     }
 
-    /// <summary>
-    /// The booted player earns soft currency and saves (the save goes to the online profile), then
-    /// creates a guild and waits until the player's own guild is that one.
-    /// </summary>
-    static long CreateOwnGuild(string name)
+    /// <summary>The booted player earns soft currency and saves (the save goes to the online profile).</summary>
+    static void EarnAGuildsCost()
     {
         SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile.Resources.AddCurrency(MightyCurrencyType.Soft, 1000);
         OnlineMainProcess.Instance.SaveProfile();
         RunUntil(() => OnlineMainProcess.GuildService.CanCreate());
+    }
+
+    /// <summary>
+    /// The booted player earns a guild's cost, then creates a guild and waits until the player's own
+    /// guild is that one.
+    /// </summary>
+    static long CreateOwnGuild(string name)
+    {
+        EarnAGuildsCost();
         AsyncValue<CreateResult> created = Run(OnlineMainProcess.GuildService.CreateGuild(name, "guild_icon1", "We hunt", "AutoAccepted", 2, 0, "FR"));
         Assert.False(created.IsFailed);
         RunUntil(() => OnlineMainProcess.Instance.PlayerGuild.GuildId == created.Value.GuildId);
@@ -320,5 +333,51 @@ public sealed class OnlineTests : IDisposable
         Assert.Equal(1, season.GuildRank);
         Assert.True(season.Chapters[0].IsCurrent);
         Assert.Equal("Chapter 1", content.transform.GetChild(0).GetComponent<GuildChapterMenu>().ChapterInfo.Name);
+    }
+
+    [Fact]
+    public void AGuildMadeOnTheCreatePageOpensOnItsMemberListAndTheHeroPageNamesIt()
+    {
+        MenuScene.BuildWhenLoaded();
+        BootOnline("device-k", pastFirstDungeon: true);
+        RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Menu);
+        // The player's three skills (the hero page looks each one up by its id), saved with the guild's cost.
+        SkillData[] skills = SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile.EquippedSkills;
+        string[] skillIds = { "Skill_Heal", "Skill_Spin", "Skill_WarCry" };
+        for (int i = 0; i < skills.Length; i++)
+            skills[i] = (SkillData)MightyAssetDatabase.GetAsset(skillIds[i], MightyAssetDatabase.c_objectResourcePath);
+        EarnAGuildsCost();
+
+        // The guild section's Create button: the create page opens on a blank form.
+        OnlineMainProcess.Instance.Create();
+        GuildMenu guild = MightyMenuSystem.Instance.GuildMenu;
+        UnityEngine.GameObject create = guild.GetPage<GuildCreateMenu>();
+        RunUntil(() => create.activeInHierarchy);
+        UnityEngine.PlayerLoop.RunFrame(); // the form shows its guild on the page's first frame
+        GuildSettings form = create.GetComponentInChildren<GuildSettings>();
+        var name = TestSetup.Get<UnityEngine.UI.InputField>(form, "m_guildNameInputField");
+        Assert.Equal("", name.text);
+        Assert.Equal("France (FR)", TestSetup.Get<UnityEngine.UI.InputField>(form, "m_locationInputField").text);
+
+        // The player fills the form and creates.
+        name.text = "Iron Wolves";
+        TestSetup.Get<UnityEngine.UI.InputField>(form, "m_descriptionInputField").text = "We hunt";
+        TestSetup.Get<UnityEngine.UI.InputField>(form, "m_levelRequiredInputField").text = "2";
+        TestSetup.Get<UnityEngine.UI.InputField>(form, "m_mightyRequiredInputField").text = "0";
+        create.transform.Find("Create").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+        // The new guild's page opens on its members: the player, its leader.
+        UnityEngine.GameObject details = guild.GetPage<GuildDetailsMenu>();
+        UnityEngine.Transform members = details.transform.Find("Content");
+        RunUntil(() => details.activeInHierarchy && members.childCount == 1);
+        Assert.False(create.activeSelf);
+        Assert.Equal("Iron Wolves", details.transform.Find("guildNameText").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.EndsWith(" (leader)", members.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.Equal("AutoAccepted", Run(OnlineMainProcess.GuildService.RequestClanInfo(OnlineMainProcess.Instance.TargetGuildId)).Value["applicationStatus"].Value);
+
+        // The player opens its own profile: the hero page names the guild and the player's role.
+        OnlineMainProcess.Instance.ViewProfile(null);
+        UnityEngine.UI.Text guildButton = MightyMenuSystem.Instance.HeroPage.transform.Find("TargetInfo/Guild/Label").GetComponent<UnityEngine.UI.Text>();
+        RunUntil(() => guildButton.text == "Iron Wolves (leader)");
     }
 }
