@@ -37,6 +37,8 @@ public class SkillSetsTests
         loaded.SetupFromSavableObject(profile.GetSavableObject());
 
         Assert.Equal("Skill_Spin", loaded.EquippedSkills[0].Guid);
+        // The skills menu finds an equipped skill among the level-up rewards by reference: the same asset.
+        Assert.Same(spin, loaded.EquippedSkills[0]);
         Assert.Null(loaded.EquippedSkills[1]);
     }
 

@@ -98,6 +98,10 @@ namespace UnityEngine
         /// <summary>The folder the assets are read from: Resources beside the game's assembly.</summary>
         public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
+        /// <summary>The assets loaded, by file and class: the engine gives the same asset for a path (an asset it unloads is
+        /// read again into the same object), a fresh one only once it is destroyed.</summary>
+        static readonly Dictionary<(string, Type), Object> s_loaded = new Dictionary<(string, Type), Object>();
+
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static Object Load(string path, Type systemTypeInstance)
@@ -106,18 +110,17 @@ namespace UnityEngine
             if (!Directory.Exists(dir)) return null;
             string file = Directory.GetFiles(dir, Path.GetFileName(path) + ".*").OrderBy(f => f).FirstOrDefault();
             if (file == null) return null;
-            Object asset;
             string json = file.EndsWith(".json") ? File.ReadAllText(file) : null;
             // A JSON asset that names its own class loads as that class, typed or not, as an asset does.
             Type own = json == null ? null : AssetConverter.OwnClass(Newtonsoft.Json.Linq.JObject.Parse(json));
-            if (own != null && systemTypeInstance.IsAssignableFrom(own) || own == null && json != null && typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
-            {
-                var so = ScriptableObject.CreateInstance(own ?? systemTypeInstance);
-                JsonUtility.FromJsonOverwrite(json, so);
-                asset = so;
-            }
-            else if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(File.ReadAllBytes(file));
-            else return null;
+            Type type = own != null && systemTypeInstance.IsAssignableFrom(own) ? own
+                : own == null && json != null && typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) ? systemTypeInstance
+                : systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) ? typeof(TextAsset) : null;
+            if (type == null) return null;
+            if (s_loaded.TryGetValue((file, type), out Object loaded) && loaded != null) return loaded;
+            Object asset = type == typeof(TextAsset) ? new TextAsset(File.ReadAllBytes(file)) : ScriptableObject.CreateInstance(type);
+            s_loaded[(file, type)] = asset;
+            if (json != null && type != typeof(TextAsset)) JsonUtility.FromJsonOverwrite(json, asset, true);
             asset.name = Path.GetFileName(path);
             return asset;
         }
@@ -178,9 +181,12 @@ namespace UnityEngine
             (value as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return value;
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        public static void FromJsonOverwrite(string json, object objectToOverwrite) { FromJsonOverwrite(json, objectToOverwrite, false); }
+        /// <summary>As an asset loads when asset is set: the serialized fields its data leaves out are created first.</summary>
+        internal static void FromJsonOverwrite(string json, object objectToOverwrite, bool asset)
         {
             JsonConvert.PopulateObject(json, objectToOverwrite, s_settings);
+            if (asset) SerializedFields.Fill(objectToOverwrite);
             (objectToOverwrite as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
     }

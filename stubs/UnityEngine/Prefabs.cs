@@ -6,8 +6,14 @@
 // prefab asset.
 // A field that holds another asset (a ScriptableObject) names it by its Resources path, or holds it
 // inline as an object; either may name its own class as "$class", for a field of an abstract type.
+// As the engine's serializer, a loaded asset or prefab component has every serialized field of a plain
+// [Serializable] class created (and its own such fields), and its arrays and lists empty, where its data left
+// them out; references to engine objects stay null.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -39,7 +45,7 @@ namespace UnityEngine
             var go = new GameObject((string)description["name"] ?? "Prefab");
             go.transform.SetParent(parent, false);
             foreach (JToken component in description["components"] ?? new JArray())
-                go.AddComponent(TypeNamed((string)component));
+                SerializedFields.Fill(go.AddComponent(TypeNamed((string)component)));
             foreach (JToken child in description["children"] ?? new JArray())
                 Build((JObject)child, go.transform);
             return go;
@@ -67,6 +73,7 @@ namespace UnityEngine
             Type type = OwnClass(description) ?? objectType;
             var asset = ScriptableObject.CreateInstance(type);
             serializer.Populate(description.CreateReader(), asset);
+            SerializedFields.Fill(asset);
             (asset as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return asset;
         }
@@ -76,6 +83,49 @@ namespace UnityEngine
         {
             string name = (string)description["$class"];
             return name == null ? null : PrefabConverter.TypeNamed(name);
+        }
+    }
+
+    /// <summary>What the engine's serializer creates on load where the data leaves a serialized field out.</summary>
+    static class SerializedFields
+    {
+        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        /// <summary>Creates the left-out fields of an object, and of the plain objects it holds, to the engine's depth limit.</summary>
+        internal static void Fill(object target, int depth = 0)
+        {
+            if (target == null || depth > 10) return;
+            for (Type t = target.GetType(); t != null && Own(t); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(Fields))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+                    object value = f.GetValue(target);
+                    if (value == null && (value = Create(f.FieldType)) != null) f.SetValue(target, value);
+                    if (value is IList list && !(value is Object)) { foreach (object item in list) if (item != null && Plain(item.GetType())) Fill(item, depth + 1); }
+                    else if (value != null && Plain(value.GetType())) Fill(value, depth + 1);
+                }
+        }
+
+        /// <summary>A type declared by the game, not by the engine nor the framework.</summary>
+        static bool Own(Type t) { return t.Assembly != typeof(Object).Assembly && !(t.Namespace ?? "").StartsWith("System"); }
+
+        /// <summary>A plain class the engine serializes by value: [Serializable], concrete, not an engine object nor a framework type.</summary>
+        static bool Plain(Type t)
+        {
+            return t.IsClass && !t.IsAbstract && t.IsSerializable && t != typeof(string) && !typeof(Object).IsAssignableFrom(t)
+                && !typeof(Delegate).IsAssignableFrom(t) && !(t.Namespace ?? "").StartsWith("System");
+        }
+
+        static bool Element(Type t) { return t.IsPrimitive || t.IsEnum || t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || Plain(t); }
+
+        /// <summary>The value the engine gives a left-out field of this type: an empty array or list, a new plain object, else null.</summary>
+        static object Create(Type t)
+        {
+            if (t.IsArray) return t.GetArrayRank() == 1 && Element(t.GetElementType()) ? Array.CreateInstance(t.GetElementType(), 0) : null;
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Element(t.GetGenericArguments()[0]) ? Activator.CreateInstance(t) : null;
+            if (!Plain(t)) return null;
+            return t.GetConstructor(Fields & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
         }
     }
 }
