@@ -9,7 +9,7 @@ using Xunit;
 
 /// <summary>
 /// The start through MainProcess: boot scene 0 as the example builds it, run frames, and find the
-/// player's saves; a second boot on the same data folder reads them back; with the stand-in game server
+/// player's saves; a second boot on the same data folder reads them back (its energy stock too); with the stand-in game server
 /// running and the login options saying online, the boot goes online.
 /// </summary>
 public class BootTests
@@ -33,12 +33,16 @@ public class BootTests
 
         uint soft = Profile.Resources.SoftCurrency + 1234;
         Profile.Resources.AddCurrency(MightyCurrencyType.Soft, 1234);
+        // Energy spent on a quest stays spent: the next boot does not fill the stock again.
+        int energy = Profile.Energy.MaxEnergy - 6;
+        Profile.Energy.RequestConsumeEnergy(6, null, e => Assert.Fail(e.ToString()));
         OnlineMainProcess.Instance.SaveProfile();
 
         PlayerLoop.Reset();
         Boot(5);
 
         Assert.Equal(soft, Profile.Resources.SoftCurrency);
+        Assert.Equal(energy, Profile.Energy.CurrentEnergy);
     }
 
     [Fact]

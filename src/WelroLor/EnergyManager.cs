@@ -59,6 +59,31 @@ namespace WelroLor
 			NotifyListeners();
 		}
 
+		/// <summary>
+		/// The stock and the time of its last refill, as kept with the player's saves.
+		/// </summary>
+		public int EnergyStock
+		{
+			get { return m_energyStock; }
+		}
+
+		public DateTime LastRefillTime
+		{
+			get { return m_lastRefillTime; }
+		}
+
+		/// <summary>
+		/// Takes back the stock of the player's saves; the refills due since its last refill come when it is
+		/// next read (a save that kept none, e.g. an older one, refills it to full).
+		/// </summary>
+		public void Restore(int energyStock, DateTime lastRefillTime)
+		{
+			m_energyStock		= energyStock;
+			m_lastRefillTime	= lastRefillTime;
+			m_initialized		= true;
+			NotifyListeners();
+		}
+
 		public int MaxEnergy
 		{
 			get

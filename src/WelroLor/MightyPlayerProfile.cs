@@ -625,6 +625,8 @@ namespace WelroLor
             m_profileData.m_dropTableProgression = this.DropTableProgression;
             m_profileData.m_gachaProgression = this.GachaProgression;
             m_profileData.m_name = Name;
+            m_profileData.m_energyStock = m_energyManager.EnergyStock;
+            m_profileData.m_lastEnergyRefillTime = m_energyManager.LastRefillTime;
             return m_profileData;
       }
 
@@ -670,6 +672,7 @@ namespace WelroLor
             this.LevelDescriptor = l_profileData.m_levelDescriptor;
             this.LevelDescriptionData = l_profileData.m_levelDescriptionData;
                 Name = l_profileData.m_name;
+            m_energyManager.Restore(l_profileData.m_energyStock, l_profileData.m_lastEnergyRefillTime);
             
 		}
 

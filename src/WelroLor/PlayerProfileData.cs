@@ -23,6 +23,8 @@ namespace WelroLor
 		public DropTableProgression 				m_dropTableProgression;
 		public GachaProgression						m_gachaProgression;
 		public string 								m_name; //player name
+		public int									m_energyStock;
+		public DateTime								m_lastEnergyRefillTime;
 
 		public PlayerProfileData()
 		{
@@ -44,6 +46,8 @@ namespace WelroLor
 			public const string DropTableProgression = "DropTableProgression";
 			public const string GachaProgression = "GachaProgression";
 			public const string Name = "Name";
+			public const string EnergyStock = "EnergyStock";
+			public const string LastEnergyRefillTime = "LastEnergyRefillTime";
 		}
 
 		private static class Types
@@ -123,6 +127,12 @@ namespace WelroLor
 					case PlayerProfileData.Fields.Name:
 						m_name = (string)serializationEntry.Value;
 						break;
+					case PlayerProfileData.Fields.EnergyStock:
+						m_energyStock = (int)serializationEntry.Value;
+						break;
+					case PlayerProfileData.Fields.LastEnergyRefillTime:
+						m_lastEnergyRefillTime = (DateTime)serializationEntry.Value;
+						break;
 				}
 			}
 		}
@@ -146,6 +156,8 @@ namespace WelroLor
 			info.AddValue(Fields.DropTableProgression, this.m_dropTableProgression, Types.DropTableProgression);
 			info.AddValue(Fields.GachaProgression, this.m_gachaProgression, Types.GachaProgression);
 			info.AddValue(Fields.Name, this.m_name);
+			info.AddValue(Fields.EnergyStock, this.m_energyStock);
+			info.AddValue(Fields.LastEnergyRefillTime, this.m_lastEnergyRefillTime);
 		}
 		#endregion
 	}
