@@ -90,7 +90,8 @@ static class MenuScene
         {
             GameObject button = Child(popupObject, name.Substring(2));
             button.AddComponent<Image>();
-            button.AddComponent<Button>();
+            // The buy buttons buy once or many times; the timer button, once its wait is over, buys once.
+            button.AddComponent<Button>().onClick.AddListener(name == "m_buttonBuy2" ? popup.MultipleBuyPressed : popup.SingleBuyPressed);
             var price = button.AddComponent<PriceComponent>();
             Set(price, "m_label", Part<Text>(button, "Label"));
             Set(price, "m_originalPriceText", Part<Text>(button, "OriginalPrice"));
@@ -99,6 +100,35 @@ static class MenuScene
             Set(popup, name, button);
         }
         Set(popup, "m_greyScaleMaterial", new Material((Shader)null) { name = "GreyscaleUI" });
+    }
+
+    /// <summary>
+    /// The shop's list: its section title, pack row and small pack prefabs, its content, and its one
+    /// section selling the shipped chest.
+    /// </summary>
+    static void ShopList(MenuShop shop, GameObject assets)
+    {
+        GameObject title = Prefab(assets, "SectionTitle", typeof(RectTransform));
+        Ui<Text>(title, "Label");
+        Set(shop, "m_SectionTitlePrefab", title);
+        Set(shop, "m_sectionSmallPackRow", Prefab(assets, "SectionRow", typeof(RectTransform)));
+        GameObject small = Prefab(assets, "SmallPack", typeof(RectTransform));
+        var pack = small.AddComponent<GUISmallPack>();
+        pack.BackgroundImage = small.AddComponent<Image>();
+        pack.m_button = small.AddComponent<Button>();
+        pack.m_labelText = Ui<Text>(small, "Label");
+        pack.IconImage = Ui<Image>(small, "Icon");
+        pack.m_subtitleText = Ui<Text>(small, "Subtitle");
+        pack.m_subtitleIcon = Ui<Image>(small, "SubtitleIcon");
+        pack.m_mainPrice = Ui<Text>(small, "Price");
+        pack.m_mainPriceIcon = Ui<Image>(small, "PriceIcon");
+        pack.m_slashedPrice = Ui<Text>(small, "SlashedPrice");
+        Set(shop, "m_SmallPackPrefab", small);
+        Set(shop, "m_ContentTransform", Ui<RectTransform>(shop.gameObject, "Content"));
+        Set(shop, "m_sectionList", new System.Collections.Generic.List<MenuShopSection>
+        {
+            new MenuShopSection { SectionLabel = "Chests", PackList = { Resources.Load<GachaShopPack>("Data/Shop/GachaShopPacks/Gacha_Hard") } },
+        });
     }
 
     /// <summary>A serialized struct of the card's own, with its fields as the prefab sets them.</summary>
@@ -432,9 +462,9 @@ static class MenuScene
         // The header: currencies, level and experience, energy, the stash; the home and footer buttons.
         var camera = Part<Camera>(root, "Camera3D");
         camera.gameObject.tag = "MainCamera";
-        // The menu's camera moves from Home through the drop opening's shots, each telling the menu when it is done.
+        // The menu's camera moves from Home to the shop or through the drop opening's shots, each telling the menu when it is done.
         string[] shots = { "DropOpening_Start", "DropOpening_ZoomOnChest", "DropOpening_PlaceForOpening", "DropOpening_UnzoomFromChest", "DropOpening_MoveToVictory", "DropOpening_Final" };
-        RuntimeAnimatorController cameraMoves = Controller(new[] { "Home" }.Concat(shots).ToArray());
+        RuntimeAnimatorController cameraMoves = Controller(new[] { "Home", "Shop" }.Concat(shots).ToArray());
         foreach (RuntimeAnimatorController.State shot in cameraMoves.states.Skip(1))
         {
             var notifier = ScriptableObject.CreateInstance<StateCompleteNotifier>();
@@ -459,13 +489,17 @@ static class MenuScene
         Set(stash.gameObject.AddComponent<StashButton>(), "m_betterMarkerSpot", Part<RectTransform>(stash.gameObject, "BetterMarker"));
         Set(menu, "m_stashButton", stash);
         Set(menu, "m_dailyQuestButton", Part<Button>(root, "DailyQuest"));
+        Set(menu, "m_backButton", Part<Button>(root, "Back"));
         Set(menu, "m_questMenuEventButton", Part<Button>(root, "Event"));
+        // A footer button tells the menu its name, which names the menu it opens.
+        var shopButton = Part<Button>(root, "ShopButton");
+        shopButton.onClick.AddListener(() => menu.OnFooterButtonReleased(shopButton));
         Set(menu, "m_footerButtonReferences", new MightyMenuSystem.FooterButtonReferencesContainer
         {
             HomeButton = Part<Button>(root, "Home"),
             QuestButton = Part<Button>(root, "Quest"),
             HeroButton = Part<Button>(root, "Hero"),
-            ShopButton = Part<Button>(root, "Shop"),
+            ShopButton = shopButton,
             GuildButton = Part<Button>(root, "Guild"),
             MoreButton = Part<Button>(root, "More"),
         });
@@ -485,8 +519,16 @@ static class MenuScene
         Set(menuShop, "m_purchaseInfoPopup", purchaseInfo);
         Set(menuShop, "m_errorPopup", shopError);
         Set(menu, "m_purchaseInfoPopup", purchaseInfo);
+        ShopList(menuShop, assets);
+        // The popup's buy buttons buy through the shop; the menu's gacha manager opens a bought chest.
+        Set(purchaseInfo, "m_menuShopReference", menuShop);
+        var gacha = Part<GachaManager>(root, "GachaManager");
+        Set(gacha, "m_rewardSource", MightyAssetDatabase.GetAsset("RewardSource_Gacha", MightyAssetDatabase.c_objectResourcePath));
+        Set(menu, "m_gachaManager", gacha);
 
         Pages(root, assets, menu);
+        // The guild section, which registers itself with the menu (a footer change hides its pages).
+        Child(root, "Guild").AddComponent<GuildMenu>();
 
         Set(menu, "m_UICanvasGroup", root.AddComponent<CanvasGroup>());
         GameObject menuAudio = Child(root, "MenuAudio");

@@ -68,6 +68,8 @@ public class StoryDataTests
         // The best of three is a third of the way up the list: uncommon; the others common.
         Assert.Equal(rank == 0 ? DropRarity.Uncommon : DropRarity.Common, gear.DropRarity);
         Assert.NotEmpty(drops.UndistributedDrops[(int)DropType.Coins]);
+        // The coins table holds coins alone, which a card shows (it shows no shards).
+        Assert.All(drops.GetDropTable("Story_Coins").m_lootDescriptions, d => Assert.Equal(DropType.Coins, Drop.GetDrop(d.ID, 1).GetDropType()));
         Assert.All(drops.UndistributedDrops[(int)DropType.Material],
             m => Assert.Contains(m.ToString(), quest.GetBestMaterialDrops(StoryCastleDifficulty.NORMAL)));
     }
@@ -130,7 +132,7 @@ public class StoryDataTests
     /// A player past the first dungeon boots into the Menu scene, which the engine builds as it loads;
     /// nothing on the way logs an exception.
     /// </summary>
-    static MightyMenuSystem BootToTheMenu(System.Action<MightyPlayerProfile> beforeSave = null, int frames = 90)
+    internal static MightyMenuSystem BootToTheMenu(System.Action<MightyPlayerProfile> beforeSave = null, int frames = 90)
     {
         TestSetup.FreshPlayer();
         Boot(5);

@@ -111,7 +111,7 @@ namespace WelroLor
 			{
 				GameObject title = GameObject.Instantiate<GameObject>(m_SectionTitlePrefab);
 				title.transform.SetParent(m_ContentTransform, false);
-				Text titleText = title.GetComponentInChildren<Text>();
+				Text titleText = title.GetComponentInChildren<Text>(true);
 				titleText.text = descriptor.SectionLabel;
 			}
 

@@ -861,7 +861,7 @@ namespace WelroLor
             }
             // The chest animator is taken from the current coffer, so it points at the pet in the
             // end-of-level flow.
-            GatchaChestAnimator = m_currentGatchaChest.GetComponentInChildren<Animator>();
+            GatchaChestAnimator = m_currentGatchaChest.GetComponentInChildren<Animator>(true);
         }
 
         /// <summary>

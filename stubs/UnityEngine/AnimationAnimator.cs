@@ -292,6 +292,10 @@ namespace UnityEngine
             m_behaviours = null;
         }
 
+        /// <summary>As the engine does by default, an animator whose object is deactivated starts again from its
+        /// default states and parameters.</summary>
+        internal override void OnBecameInactive() { base.OnBecameInactive(); Rebind(); }
+
         internal override void OnDestroyed() { base.OnDestroyed(); Forget(); }
     }
 }
