@@ -131,6 +131,33 @@ static class MenuScene
         });
     }
 
+    /// <summary>
+    /// The level-complete screen the end of a dungeon's drop opening shows, hidden until then: its
+    /// objectives prefab (three objective buttons), reward lines (an icon, then a value), icons and
+    /// next button; and the level-up popup it waits on, hidden.
+    /// </summary>
+    static void LevelComplete(GameObject root, GameObject assets, MightyMenuSystem menu)
+    {
+        var levelComplete = Page<LevelCompleteUI>(root, "LevelComplete");
+        GameObject page = levelComplete.gameObject;
+        GameObject objectives = Prefab(assets, "QuestObjectives", typeof(RectTransform), typeof(CanvasGroup), typeof(MenuQuestObjectives));
+        for (int i = 0; i < 3; i++)
+            Ui<Button>(objectives, "Objective" + i);
+        Set(levelComplete, "QuestObjectivesPrefab", objectives);
+        Set(levelComplete, "ObjectivesTransform", Ui<RectTransform>(page, "Objectives"));
+        Set(levelComplete, "RewardsLayout", Ui<RectTransform>(page, "Rewards"));
+        GameObject reward = Prefab(assets, "Reward", typeof(RectTransform));
+        Ui<Image>(reward, "Icon");
+        Ui<Text>(reward, "Value");
+        Set(levelComplete, "m_rewardPrefab", reward);
+        foreach (string icon in new[] { "m_rewardIconExperience", "m_rewardIconSoftCurrency", "m_rewardIconHardCurrency" })
+            Set(levelComplete, icon, new Sprite { name = icon.Substring(2) });
+        Button next = Ui<Button>(page, "Next");
+        Set(levelComplete, "m_nextButton", next);
+        Set(menu, "m_levelCompleteUI", levelComplete);
+        Set(menu, "m_levelUpPopup", Page<LevelUpPopup>(root, "LevelUpPopup"));
+    }
+
     /// <summary>A serialized struct of the card's own, with its fields as the prefab sets them.</summary>
     static object Struct(string type, params (string field, object value)[] fields)
     {
@@ -528,7 +555,8 @@ static class MenuScene
 
         Pages(root, assets, menu);
         // The guild section, which registers itself with the menu (a footer change hides its pages).
-        Child(root, "Guild").AddComponent<GuildMenu>();
+        Child(root, "GuildMenu").AddComponent<GuildMenu>();
+        LevelComplete(root, assets, menu);
 
         Set(menu, "m_UICanvasGroup", root.AddComponent<CanvasGroup>());
         GameObject menuAudio = Child(root, "MenuAudio");
