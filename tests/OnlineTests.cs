@@ -341,11 +341,8 @@ public sealed class OnlineTests : IDisposable
         MenuScene.BuildWhenLoaded();
         BootOnline("device-k", pastFirstDungeon: true);
         RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Menu);
-        // The player's three skills (the hero page looks each one up by its id), saved with the guild's cost.
-        SkillData[] skills = SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile.EquippedSkills;
-        string[] skillIds = { "Skill_Heal", "Skill_Spin", "Skill_WarCry" };
-        for (int i = 0; i < skills.Length; i++)
-            skills[i] = (SkillData)MightyAssetDatabase.GetAsset(skillIds[i], MightyAssetDatabase.c_objectResourcePath);
+        // The player's one skill (the hero page looks it up by its id and shows the free slots empty), saved with the guild's cost.
+        SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile.EquippedSkills[0] = (SkillData)MightyAssetDatabase.GetAsset("Skill_Heal", MightyAssetDatabase.c_objectResourcePath);
         EarnAGuildsCost();
 
         // The guild section's Create button: the create page opens on a blank form.

@@ -670,9 +670,9 @@ namespace WelroLor
                     for (int i = 0; i < 3; ++i)
                     {
                         SkillData asset = null;
-                        // The target may list fewer than three skills; missing or unknown ids show
+                        // The target may list fewer than three skills; a missing or empty id shows
                         // the empty icon.
-                        if (i < m_targetProfile.Skills.Count)
+                        if (i < m_targetProfile.Skills.Count && !string.IsNullOrEmpty(m_targetProfile.Skills[i]))
                         {
                             string idStr = m_targetProfile.Skills[i];
                             asset = (SkillData)MightyDatabase<string, string, MightyScriptableObject>.GetAsset(idStr, "Data/AssetDatabase");
