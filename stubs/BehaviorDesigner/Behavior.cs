@@ -1,6 +1,7 @@
 // Stand-in for the Behavior Designer plug-in's trees (BehaviorDesigner.Runtime): the tree asset
-// (ExternalBehavior / ExternalBehaviorTree: the root task and variables an asset holds; no assets are
-// written here, so a test fills them in code), the BehaviorTree component that runs its own copy of the asset's tasks on
+// (ExternalBehavior / ExternalBehaviorTree: the root task and variables an asset holds, read from Resources
+// as its fields: "RootTask" and "m_variables" inline objects naming their class as "$class"; see
+// Serialization.cs), the BehaviorTree component that runs its own copy of the asset's tasks on
 // its object, and the BehaviorManager that ticks the enabled trees each frame or when told to.
 using System;
 using System.Collections.Generic;
@@ -15,7 +16,7 @@ namespace BehaviorDesigner.Runtime
     public abstract class ExternalBehavior : ScriptableObject
     {
         public Task RootTask;
-        internal readonly List<SharedVariable> m_variables = new List<SharedVariable>();
+        [SerializeField] internal List<SharedVariable> m_variables = new List<SharedVariable>();
 
         public SharedVariable GetVariable(string name) { return m_variables.FirstOrDefault(v => v.Name == name); }
 

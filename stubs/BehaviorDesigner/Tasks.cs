@@ -1,6 +1,7 @@
 // Stand-in for the Behavior Designer plug-in's task model (BehaviorDesigner.Runtime.Tasks): the task
 // base with its lifecycle (OnAwake once, then OnStart/OnUpdate/OnEnd per run), leaf actions and
-// conditionals, decorators that gate one child, task statuses and the editor attributes.
+// conditionals, decorators that gate one child (the inverter), composites that run their children in
+// order (sequence, selector), task statuses and the editor attributes.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,6 +24,7 @@ namespace BehaviorDesigner.Runtime.Tasks
 
     /// <summary>A node of a behaviour tree. The tree that runs it sets its owner, object and transform
     /// before OnAwake.</summary>
+    [Newtonsoft.Json.JsonConverter(typeof(BehaviorDesigner.Runtime.TaskConverter))]
     public abstract class Task
     {
         protected GameObject gameObject;
@@ -127,5 +129,53 @@ namespace BehaviorDesigner.Runtime.Tasks
             if (status != TaskStatus.Running) OnChildExecuted(status);
             return status;
         }
+    }
+
+    /// <summary>Ends with the opposite of its child's result; a running child keeps it running.</summary>
+    public class Inverter : Decorator
+    {
+        internal override TaskStatus Step()
+        {
+            TaskStatus status = base.Step();
+            return status == TaskStatus.Success ? TaskStatus.Failure : status == TaskStatus.Failure ? TaskStatus.Success : status;
+        }
+    }
+
+    /// <summary>Runs its children in order within a tick, resuming at the child left running, until one
+    /// ends with the status that stops it; that status is its own, else the other one.</summary>
+    public abstract class Composite : ParentTask
+    {
+        int m_current;
+
+        internal abstract TaskStatus StopsOn { get; }
+
+        internal override TaskStatus Step()
+        {
+            for (int i = m_current; i < Children.Count; i++)
+            {
+                TaskStatus status = Children[i].Execute();
+                if (status == TaskStatus.Running) m_current = i;
+                if (status == TaskStatus.Running || status == StopsOn) return status;
+            }
+            return StopsOn == TaskStatus.Failure ? TaskStatus.Success : TaskStatus.Failure;
+        }
+
+        internal override void Stop()
+        {
+            m_current = 0;
+            base.Stop();
+        }
+    }
+
+    /// <summary>Succeeds when every child succeeds; fails at the first that fails.</summary>
+    public class Sequence : Composite
+    {
+        internal override TaskStatus StopsOn { get { return TaskStatus.Failure; } }
+    }
+
+    /// <summary>Fails when every child fails; succeeds at the first that succeeds.</summary>
+    public class Selector : Composite
+    {
+        internal override TaskStatus StopsOn { get { return TaskStatus.Success; } }
     }
 }

@@ -5,6 +5,7 @@ using System;
 
 namespace BehaviorDesigner.Runtime
 {
+    [Newtonsoft.Json.JsonConverter(typeof(SharedVariableConverter))]
     public abstract class SharedVariable
     {
         public string Name { get; set; }

@@ -116,6 +116,7 @@ namespace UnityEngine
                 JsonUtility.FromJsonOverwrite(json, so);
                 asset = so;
             }
+            else if (own == null && json != null && systemTypeInstance == typeof(GameObject)) asset = JsonUtility.FromJson<GameObject>(json);
             else if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(File.ReadAllBytes(file));
             else return null;
             asset.name = Path.GetFileName(path);

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's prefab assets: an asset read through JsonUtility (Resources.Load of a
 // .json ScriptableObject) may name a prefab where a GameObject field is, as
-// {"name": "...", "components": ["Namespace.Type", ...], "children": [ ...the same... ]}. The prefab is
+// {"name": "...", "components": ["Namespace.Type", ...], "children": [ ...the same... ]}, or by the Resources path
+// of such a prefab asset; a component given as {"$class": "Namespace.Type", ...} has its serialized fields set. The prefab is
 // built under an inactive holder kept across scene loads, so it never wakes or updates itself, though a search
 // of its children finds their components as on an asset; an Instantiate of it gives a live copy, as from a
 // prefab asset.
@@ -25,23 +26,29 @@ namespace UnityEngine
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             if (reader.TokenType == JsonToken.Null) return null;
+            if (reader.TokenType == JsonToken.String) return Resources.Load((string)reader.Value, typeof(GameObject));
             if (s_holder == null)
             {
                 s_holder = new GameObject("(prefabs)");
                 s_holder.SetActive(false);
                 Object.DontDestroyOnLoad(s_holder);
             }
-            return Build(JObject.Load(reader), s_holder.transform);
+            return Build(JObject.Load(reader), s_holder.transform, serializer);
         }
 
-        static GameObject Build(JObject description, Transform parent)
+        static GameObject Build(JObject description, Transform parent, JsonSerializer serializer)
         {
             var go = new GameObject((string)description["name"] ?? "Prefab");
             go.transform.SetParent(parent, false);
             foreach (JToken component in description["components"] ?? new JArray())
-                go.AddComponent(TypeNamed((string)component));
+            {
+                if (component.Type == JTokenType.String) { go.AddComponent(TypeNamed((string)component)); continue; }
+                Type type = AssetConverter.OwnClass((JObject)component);
+                Component added = go.GetComponent(type) ?? go.AddComponent(type);
+                serializer.Populate(component.CreateReader(), added);
+            }
             foreach (JToken child in description["children"] ?? new JArray())
-                Build((JObject)child, go.transform);
+                Build((JObject)child, go.transform, serializer);
             return go;
         }
 
