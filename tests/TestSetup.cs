@@ -130,17 +130,28 @@ public class GameDataCollection { }
 
 /// <summary>
 /// The dungeon scene's entity root as the engine builds it: WelroLorEntitiesManager beside its
-/// BehaviorManager, with its serialized pool manager set before Awake runs.
+/// BehaviorManager, with its serialized pool manager (and the pools it lists, named after their prefabs) set
+/// before Awake runs.
 /// </summary>
 static class EntitiesBoot
 {
-    public static WelroLorEntitiesManager Start()
+    public static WelroLorEntitiesManager Start(params GameObject[] pooled)
     {
         var root = new GameObject("Entities");
         root.SetActive(false);
         root.AddComponent<BehaviorManager>();
         var entities = root.AddComponent<WelroLorEntitiesManager>();
-        TestSetup.Set(entities, "m_poolManager", new WelroLorPoolManager());
+        var pools = new List<MightyPoolData>();
+        foreach (GameObject prefab in pooled)
+        {
+            var pool = new MightyPoolData();
+            TestSetup.Set(pool, "m_prefab", prefab);
+            TestSetup.Set(pool, "m_poolName", prefab.name);
+            pools.Add(pool);
+        }
+        var poolManager = new WelroLorPoolManager();
+        TestSetup.Set(poolManager, "m_poolsData", pools);
+        TestSetup.Set(entities, "m_poolManager", poolManager);
         root.SetActive(true);
         return entities;
     }
