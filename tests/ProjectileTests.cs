@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using BehaviorDesigner.Runtime;
 using Rendavio;
 using UnityEngine;
 using WelroLor;
@@ -6,14 +8,20 @@ using static WelroLorAFScaffold;
 
 public class ProjectileTests
 {
-    static BaseProjectile Arrow(out PoolManager pools)
+    static GameObject ArrowPrefab()
     {
-        new GameObject("Entities").AddComponent<WelroLorEntitiesManager>();
         var prefab = new GameObject("Arrow");
         prefab.SetActive(false);
         prefab.AddComponent<Rigidbody>();
         prefab.AddComponent<BoxCollider>();
         prefab.AddComponent<BaseProjectile>();
+        return prefab;
+    }
+
+    static BaseProjectile Arrow(out PoolManager pools)
+    {
+        new GameObject("Entities").AddComponent<WelroLorEntitiesManager>();
+        GameObject prefab = ArrowPrefab();
         pools = new PoolManager();
         pools.Initialize(new GameObject("_Pools").transform);
         pools.CreatePoolIfNeeded(prefab, "Arrows", PoolEmptyStrategy.ReturnNull, 1);
@@ -44,13 +52,20 @@ public class ProjectileTests
         Assert.Equal(Vector3.one, arrow.transform.localScale);
     }
 
-    /// <summary>The arrow set to strike for 30 (fixed damage) on behalf of one side against the other.</summary>
-    static ActionEffectLogic Shot(BaseProjectile arrow, TargetableSide side, TargetableSide attacking)
+    /// <summary>A strike for 30 (fixed damage).</summary>
+    static AttackEffect Strike30()
     {
         var effect = ScriptableObject.CreateInstance<AttackEffect>();
         effect.m_damageParametersType = DamageParametersType.Fixed;
         effect.m_damageParametersValue = 30f;
-        ActionEffectLogic logic = effect.CreateActionEffectLogic();
+        effect.m_effectVfx = new EffectVfxData();
+        return effect;
+    }
+
+    /// <summary>The arrow set to strike for 30 on behalf of one side against the other.</summary>
+    static ActionEffectLogic Shot(BaseProjectile arrow, TargetableSide side, TargetableSide attacking)
+    {
+        ActionEffectLogic logic = Strike30().CreateActionEffectLogic();
         arrow.SetEffect(logic, 0, new StatsComponent(), side, attacking);
         return logic;
     }
@@ -118,5 +133,46 @@ public class ProjectileTests
         Assert.False(arrow.gameObject.activeSelf);
         Assert.Equal(0f, crate[0]);
         Assert.Equal(0f, behind[0]);
+    }
+
+    [Fact]
+    public void AnEnemysProjectileSkillCastShootsAnArrowFromItsEmitterThatStrikesTheFoeItFaces()
+    {
+        TestSetup.FreshPlayer();
+        Dungeon(ScriptableObject.CreateInstance<DungeonInfo>());
+        GamePlayer hero = Hero(hp: 500f);
+        hero.transform.position = new Vector3(0f, 0f, 4f);
+        hero.TargetComponent.Initialize(1f);
+
+        // An archer: a variant of the shipped goblin (no brain: the test casts for it) whose skill is an emission
+        // sequence of one single emission of a pooled arrow.
+        var sequence = ScriptableObject.CreateInstance<ExternalBehaviorTree>();
+        sequence.RootTask = new ProjectileEmitter_SingleEmission { m_ProjectilePrefabIndex = 0 };
+        sequence.SetVariable("ProjectilePrefabs", new SharedVariable<List<GameObject>>());
+        sequence.SetVariable("VfxPrefabs", new SharedVariable<List<GameObject>>());
+        var form = ScriptableObject.CreateInstance<ProjectileForm>();
+        form.m_ProjectileEmitterSequence = sequence;
+        form.m_ProjectileDefinitions = new List<ProjectileDefinition> { new ProjectileDefinition { Prefab = ArrowPrefab() } };
+        form.m_killOffScreen = false;
+        var shot = ScriptableObject.CreateInstance<MightyActionData>();
+        shot.m_actionTypes = new List<ActionEffectTypes>();
+        shot.m_form = form;
+        shot.m_effect = Strike30();
+        shot.m_animationMessage = ActionAnimationAlias.Cast_FireBall;
+        GameObject goblin = Resources.Load<GameObject>("Prefabs/Enemies/Goblin");
+        EnemyData data = Object.Instantiate(goblin.GetComponent<Enemy>().EnemyData);
+        data.m_skills = new[] { shot };
+        Enemy archer = Object.Instantiate(goblin, goblin.transform.parent).GetComponent<Enemy>();
+        Set(Set(archer, "m_enemyData", data), "m_behaviour", null);
+
+        Enemy enemy = WelroLorPoolManager.GetFreeElement<Enemy>(archer.gameObject);
+        RunFor(1.1f, () => { });
+        float hp = enemy.CurrentStats.HP;
+        Assert.True(((ICharacterAIAccessor)enemy).GetCommandsReceiver().NotifySkill(0));
+        RunFor(2.5f, () => { });
+
+        Assert.Equal(470f, hero.CurrentStats.HP);
+        Assert.Equal(hp, enemy.CurrentStats.HP);
+        Assert.Empty(Object.FindObjectsOfType<BaseProjectile>());
     }
 }

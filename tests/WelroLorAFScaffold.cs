@@ -59,6 +59,9 @@ static class WelroLorAFScaffold
             alert.transform.SetParent(dataObject.transform, false);
             alert.AddComponent<Animation>();
             Set(dataManager, "m_enemyAlertPrefab", alert);
+            var emitter = new GameObject("ProjectileEmitter");
+            emitter.transform.SetParent(dataObject.transform, false);
+            Set(dataManager, "m_baseProjectileEmitterPrefab", emitter.AddComponent<ProjectileEmitter>().gameObject);
             dataObject.SetActive(true);
         }
         var go = new GameObject("Hero");

@@ -4,7 +4,8 @@
 // moves at its velocity (no gravity, nothing pushed back); once a frame, triggers overlapping another
 // collider (one of the two with a rigidbody or a character controller) get OnTriggerEnter/OnTriggerExit,
 // and solid colliders that a moving (non-kinematic) rigidbody's collider comes to touch get
-// OnCollisionEnter, on both sides, as the engine does.
+// OnCollisionEnter, on both sides, as the engine does. Layers that the project's collision matrix leaves out
+// (or IgnoreLayerCollision sets apart) do not meet.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -140,7 +141,7 @@ namespace UnityEngine
     {
         static readonly HashSet<Tuple<Collider, Collider>> s_touching = new HashSet<Tuple<Collider, Collider>>();
         static readonly HashSet<Tuple<Collider, Collider>> s_colliding = new HashSet<Tuple<Collider, Collider>>();
-        static readonly bool[,] s_ignored = new bool[32, 32];
+        static readonly bool[,] s_ignored = ProjectLayerCollisionMatrix();
         static bool s_hooked;
 
         internal static void Hook()
@@ -151,6 +152,17 @@ namespace UnityEngine
         }
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore) { s_ignored[layer1, layer2] = s_ignored[layer2, layer1] = ignore; }
+
+        /// <summary>The project's physics settings: the layer pairs its collision matrix leaves out. A side's
+        /// projectiles (the game's layers 15 for the heroes', 16 for the monsters') pass through that side's own
+        /// characters (8, 9), as they leave their caster from inside its body.</summary>
+        static bool[,] ProjectLayerCollisionMatrix()
+        {
+            var ignored = new bool[32, 32];
+            ignored[15, 8] = ignored[8, 15] = true;
+            ignored[16, 9] = ignored[9, 16] = true;
+            return ignored;
+        }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, -1); }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return Raycast(origin, direction, out _, maxDistance, layerMask); }
