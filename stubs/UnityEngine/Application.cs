@@ -115,12 +115,14 @@ namespace UnityEngine
             Type own = json == null ? null : AssetConverter.OwnClass(Newtonsoft.Json.Linq.JObject.Parse(json));
             Type type = own != null && systemTypeInstance.IsAssignableFrom(own) ? own
                 : own == null && json != null && typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) ? systemTypeInstance
+                : own == null && json != null && systemTypeInstance == typeof(GameObject) ? typeof(GameObject)
                 : systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) ? typeof(TextAsset) : null;
             if (type == null) return null;
             if (s_loaded.TryGetValue((file, type), out Object loaded) && loaded != null) return loaded;
-            Object asset = type == typeof(TextAsset) ? new TextAsset(File.ReadAllBytes(file)) : ScriptableObject.CreateInstance(type);
+            Object asset = type == typeof(TextAsset) ? new TextAsset(File.ReadAllBytes(file))
+                : type == typeof(GameObject) ? JsonUtility.FromJson<GameObject>(json) : ScriptableObject.CreateInstance(type);
             s_loaded[(file, type)] = asset;
-            if (json != null && type != typeof(TextAsset)) JsonUtility.FromJsonOverwrite(json, asset, true);
+            if (asset is ScriptableObject) JsonUtility.FromJsonOverwrite(json, asset, true);
             asset.name = Path.GetFileName(path);
             return asset;
         }
