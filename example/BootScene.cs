@@ -63,8 +63,8 @@ namespace Example
             var audio = audioObject.AddComponent<SharedAudio>();
             Set(audio, "m_soundPlayerSingle", SoundPlayerPrefab<SoundPlayerSingle>(assets));
             Set(audio, "m_soundPlayerRandom", SoundPlayerPrefab<SoundPlayerRandom>(assets));
-            Set(audio, "m_buttonReleased", ButtonSound("ButtonReleased"));
-            Set(audio, "m_buttonBackReleased", ButtonSound("ButtonBackReleased"));
+            Set(audio, "m_buttonReleased", Sound("ButtonReleased"));
+            Set(audio, "m_buttonBackReleased", Sound("ButtonBackReleased"));
             Set(audio, "m_audioMixer", new UnityEngine.Audio.AudioMixer { name = "Master" });
             Set(process, "m_sharedAudio", audio);
 
@@ -102,6 +102,8 @@ namespace Example
             var background = Child(root, "DecalBackground");
             background.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = "DecalBackground" };
             Set(fade, "m_decalBackground", background);
+            Set(fade, "m_downloadPopup", Child(root, "DownloadPopup").AddComponent<MightyLoadingDownloadPopup>());
+            Set(fade, "m_errorPopup", Child(root, "ErrorPopup").AddComponent<MightyLoadingErrorPopup>());
             foreach (string curve in new[] { "m_circleAnimationCurve", "m_FadeInCurve", "m_fadeOutAlphaCurve", "m_fadeOutScaleCurve" })
                 Set(fade, curve, AnimationCurve.Linear(0f, 0f, 1f, 1f));
             return fade;
@@ -129,15 +131,15 @@ namespace Example
         }
 
         /// <summary>A sound-player prefab: its AudioSource beside the player that plays through it.</summary>
-        static GameObject SoundPlayerPrefab<T>(GameObject assets) where T : SoundPlayer
+        public static GameObject SoundPlayerPrefab<T>(GameObject assets) where T : SoundPlayer
         {
             var prefab = Prefab(assets, typeof(T).Name, typeof(AudioSource), typeof(T));
             Set(prefab.GetComponent<T>(), "m_AudioSource", prefab.GetComponent<AudioSource>());
             return prefab;
         }
 
-        /// <summary>A button's sound data: one placeholder clip (a tenth of a second of silence) played by a single-clip player.</summary>
-        static SoundData ButtonSound(string name)
+        /// <summary>A sound's data: one placeholder clip (a tenth of a second of silence) played by a single-clip player.</summary>
+        public static SoundData Sound(string name)
         {
             var sound = ScriptableObject.CreateInstance<SoundData>();
             sound.name = name;

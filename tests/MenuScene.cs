@@ -104,7 +104,13 @@ static class MenuScene
     /// <summary>A serialized struct of the card's own, with its fields as the prefab sets them.</summary>
     static object Struct(string type, params (string field, object value)[] fields)
     {
-        object value = Activator.CreateInstance(typeof(MightyCard).GetNestedType(type, BindingFlags.NonPublic));
+        return Nested(typeof(MightyCard), type, fields);
+    }
+
+    /// <summary>A serialized value of a type private to its owner, with its fields as the scene or prefab sets them.</summary>
+    public static object Nested(Type owner, string type, params (string field, object value)[] fields)
+    {
+        object value = Activator.CreateInstance(owner.GetNestedType(type, BindingFlags.NonPublic), true);
         foreach ((string field, object fieldValue) in fields)
             value.GetType().GetField(field).SetValue(value, fieldValue);
         return value;
@@ -160,7 +166,7 @@ static class MenuScene
     /// An animator controller: its first state is the default, each other state is entered from any state by the
     /// trigger of its name and lasts a second; a clip event may be given as (state, time, function, argument).
     /// </summary>
-    static RuntimeAnimatorController Controller(string[] states, params (string state, float time, string function, string argument)[] events)
+    public static RuntimeAnimatorController Controller(string[] states, params (string state, float time, string function, string argument)[] events)
     {
         var controller = new RuntimeAnimatorController();
         foreach (string state in states)
@@ -281,6 +287,16 @@ static class MenuScene
         Set(menu, "m_errorPopup", error);
     }
 
+    /// <summary>The device's parameters, which the scene keeps across scene loads (the next scene's copy removes itself).</summary>
+    public static void DeviceParams(Scene scene)
+    {
+        var deviceParams = new GameObject("DeviceParams");
+        deviceParams.SetActive(false);
+        SceneManager.MoveGameObjectToScene(deviceParams, scene);
+        Set(deviceParams.AddComponent<MightyDeviceParams>(), "m_DontDestroyOnLoad", true);
+        deviceParams.SetActive(true);
+    }
+
     public static MightyMenuSystem Build(Scene scene)
     {
         var assets = new GameObject("(menu assets)");
@@ -288,7 +304,7 @@ static class MenuScene
         SceneManager.MoveGameObjectToScene(assets, scene);
 
         // The device's parameters, which the scene's visual effects ask whether they play on this device.
-        SceneManager.MoveGameObjectToScene(new GameObject("DeviceParams", typeof(MightyDeviceParams)), scene);
+        DeviceParams(scene);
 
         // The card data with the card prefab the menus instantiate their cards from.
         var cardDataObject = new GameObject("MightyCardData");

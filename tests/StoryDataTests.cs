@@ -130,7 +130,7 @@ public class StoryDataTests
     /// A player past the first dungeon boots into the Menu scene, which the engine builds as it loads;
     /// nothing on the way logs an exception.
     /// </summary>
-    static MightyMenuSystem BootToTheMenu(System.Action<MightyPlayerProfile> beforeSave = null, int frames = 90)
+    internal static MightyMenuSystem BootToTheMenu(System.Action<MightyPlayerProfile> beforeSave = null, int frames = 90)
     {
         TestSetup.FreshPlayer();
         Boot(5);

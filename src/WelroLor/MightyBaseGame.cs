@@ -623,7 +623,7 @@ namespace WelroLor
 			m_3C.StartGame(true);
 
 			// On floor 0 the UI and the resume signal are left to IntroComplete, which sends
-			// LoadingComplete instead.
+			// PrepareGame instead.
 			if (m_currentLevel.CurrentFloorIndex > 0)
 			{
 				SetSignal(GameSignals.ResumeGame);
@@ -728,7 +728,7 @@ namespace WelroLor
 		{
 			m_UI.ShowGameUI();
 			// If it's the beginning of the game we wait for the loading to complete, otherwise we directly go on
-			SetSignal( (m_currentLevel.CurrentFloorIndex == 0 ) ? GameSignals.LoadingComplete : GameSignals.PostLoading );
+			SetSignal( (m_currentLevel.CurrentFloorIndex == 0 ) ? GameSignals.PrepareGame : GameSignals.ResumeGame );
 
 			MainProcess.Instance.AndroidBackButton.enabled = true;
 			MainProcess.Instance.AndroidBackButton.Callback = new AndroidBackButtonCallback(StartPauseScreen);

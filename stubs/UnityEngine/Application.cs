@@ -149,6 +149,15 @@ namespace UnityEngine
                 p.Readable = p.Writable = true;
                 return p;
             }
+            // Like the engine, a class that can only be enumerated (no list or dictionary to fill) is read by its fields.
+            protected override JsonContract CreateContract(Type objectType)
+            {
+                if (typeof(System.Collections.IEnumerable).IsAssignableFrom(objectType) && objectType != typeof(string) && !objectType.IsArray
+                    && !typeof(System.Collections.IList).IsAssignableFrom(objectType) && !typeof(System.Collections.IDictionary).IsAssignableFrom(objectType)
+                    && !objectType.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ICollection<>)))
+                    return CreateObjectContract(objectType);
+                return base.CreateContract(objectType);
+            }
             // Like the engine, a class with no parameterless constructor is created without running one.
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {

@@ -158,7 +158,7 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        Mesh m_Mesh;
+        [SerializeField] Mesh m_Mesh;
         [NonSerialized] bool m_OwnsMesh;
 
         public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; m_OwnsMesh = false; } }

@@ -41,8 +41,8 @@ namespace UnityEngine
     [Serializable]
     public struct Bounds : IEquatable<Bounds>
     {
-        Vector3 m_Center;
-        Vector3 m_Extents;
+        [SerializeField] Vector3 m_Center;
+        [SerializeField] Vector3 m_Extents;
 
         public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
 

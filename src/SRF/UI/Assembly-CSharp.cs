@@ -669,9 +669,7 @@ namespace WelroLor
         PauseGame,
         ResumeGame,
         PrepareGame,
-        PrepareEndGame,
-        LoadingComplete,
-        PostLoading
+        PrepareEndGame
     }
     public enum GameStats
     {
