@@ -37,6 +37,71 @@ public class DungeonRunTests : System.IDisposable
         return MightyBaseGame.Instance;
     }
 
+    static void RunUntil(System.Func<bool> done, int frames = 900)
+    {
+        for (int frame = 0; frame < frames && !done(); frame++)
+            PlayerLoop.RunFrame();
+        Assert.True(done());
+    }
+
+    static Vector2 ScreenCentre { get { return new Vector2(Screen.width / 2f, Screen.height / 2f); } }
+
+    /// <summary>
+    /// The player's finger: pressed on the screen, dragged toward the target as the camera shows it and held
+    /// until the hero is near it; while the game holds the controls (an intro) it is lifted, then pressed again.
+    /// </summary>
+    static void WalkTo(HumanGamePlayer hero, Transform target, float distance)
+    {
+        Camera camera = Camera.main;
+        bool pressed = false;
+        Vector2 drag = Vector2.zero;
+        for (int frame = 0; frame < 900 && Vector3.Distance(hero.transform.position, target.position) > distance; frame++)
+        {
+            if (ControlManager.Instance.Lock)
+                pressed = false;
+            else if (!pressed)
+            {
+                Input.FeedTouch(0, ScreenCentre, TouchPhase.Began);
+                pressed = true;
+            }
+            else
+            {
+                Vector3 from = camera.WorldToScreenPoint(hero.transform.position), to = camera.WorldToScreenPoint(target.position);
+                drag = new Vector2(to.x - from.x, to.y - from.y).normalized * 100f;
+                Input.FeedTouch(0, ScreenCentre + drag, TouchPhase.Moved);
+            }
+            PlayerLoop.RunFrame();
+        }
+        Input.FeedTouch(0, ScreenCentre + drag, TouchPhase.Ended);
+        PlayerLoop.RunFrame();
+        Assert.InRange(Vector3.Distance(hero.transform.position, target.position), 0f, distance);
+    }
+
+    /// <summary>A tap on the screen, then the frames of a blow.</summary>
+    static void Tap()
+    {
+        Input.FeedTouch(0, ScreenCentre, TouchPhase.Began);
+        PlayerLoop.RunFrame();
+        Input.FeedTouch(0, ScreenCentre, TouchPhase.Ended);
+        PlayerLoop.RunFrame();
+    }
+
+    /// <summary>Taps until the goblin dies; the hero's first tap swings its sword and the blow lands.</summary>
+    static void Slay(HumanGamePlayer hero, Enemy goblin)
+    {
+        float health = goblin.CurrentStats.HP;
+        Tap();
+        Assert.Same(hero.Attacks[0], TestSetup.Get<MightyCharacterAction>(hero, "m_currentAction"));
+        PlayerLoop.Run(30);
+        Assert.True(goblin.CurrentStats.HP < health);
+        for (int blow = 0; blow < 20 && goblin.IsAlive(); blow++)
+        {
+            Tap();
+            PlayerLoop.Run(30);
+        }
+        Assert.False(goblin.IsAlive());
+    }
+
     [Fact]
     public void AStoryQuestOpensInItsShippedDungeonAndOnceTheHeroHasSpawnedTheModePlaysWithTheControlsUnlocked()
     {
@@ -56,5 +121,69 @@ public class DungeonRunTests : System.IDisposable
         Assert.Equal(2, Object.FindObjectsOfType<Enemy>().Length);
         Assert.Equal(WelroLorStates.Gameplay, ModeState(game));
         Assert.False(ControlManager.Instance.Lock);
+    }
+
+    [Fact]
+    public void FromTheMenuTheFirstQuestIsPlayedThroughItsDungeonToTheLevelCompleteScreenAndItsRewardsAreSaved()
+    {
+        MightyMenuSystem menu = StoryDataTests.BootToTheMenu(profile =>
+        {
+            for (TutorialPrimary tutorial = TutorialPrimary.FirstDungeonRewards; tutorial < TutorialPrimary.Count; tutorial++)
+                SingletonMonoBehaviour<MightyTutorialManager>.Instance.CompleteTutorial(tutorial);
+        });
+        MightyPlayerProfile player = GlobalData.PlayerProfile;
+        uint experience = player.Experience.CurrentExperience, soft = player.Resources.SoftCurrency, hard = player.Resources.HardCurrency;
+        int stashed = player.Stash.StashedGear.Count;
+        var kills = (Kill_X_Enemies)GlobalData.ProgressionMonitor.CurrentDailyQuests[0];
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback collect = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+        Application.logMessageReceived += collect;
+        try
+        {
+            MightyBaseGame game = PlayTheFirstQuest(menu);
+            RunUntil(() => !ControlManager.Instance.Lock);
+            HumanGamePlayer hero = WelroLorEntitiesManager.Instance.HumanPlayer;
+            RewardPack run = WelroLorSystem.Instance.RewardPack;
+
+            // The hall's goblin, then the last room's (walking into that room plays the boss intro first): each
+            // dies through its brain, leaves its loot for the pet to gather into the run's pack and counts as a kill.
+            Enemy[] goblins = Object.FindObjectsOfType<Enemy>().OrderBy(g => g.transform.position.x).ToArray();
+            for (int i = 0; i < goblins.Length; i++)
+            {
+                uint coins = run.Resources.SoftCurrency;
+                WalkTo(hero, goblins[i].transform, 3f);
+                Slay(hero, goblins[i]);
+                RunUntil(() => !goblins[i].gameObject.activeInHierarchy && run.Resources.SoftCurrency > coins);
+                Assert.Equal(i + 1, kills.CurrentValue);
+            }
+
+            // The last room is cleared: the level completes, and its end goes back to the Menu with the run's pack.
+            RunUntil(() => ModeState(game) == WelroLorStates.PrepareEndGame, 300);
+            RunUntil(() => SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Menu);
+            RewardPack pack = Assert.Single(player.RewardPacks);
+            Assert.True(pack.Experience > 0 && pack.Resources.SoftCurrency > 0);
+            Assert.NotEmpty(pack.GearDrops);
+            experience += pack.Experience;
+            soft += pack.Resources.SoftCurrency;
+            hard += pack.Resources.HardCurrency;
+            stashed += pack.GearDrops.Count;
+
+            // The level-complete screen opens the pack, counts its rewards up and waits for Next.
+            LevelCompleteUI levelComplete = MightyMenuSystem.Instance.LevelCompleteUI;
+            RunUntil(() => levelComplete.gameObject.activeSelf);
+            PlayerLoop.Run(300);
+            TestSetup.Get<UnityEngine.UI.Button>(levelComplete, "m_nextButton").onClick.Invoke();
+            PlayerLoop.Run(360);
+
+            var saved = new MightyPlayerProfile();
+            Assert.True(SingletonMonoBehaviour<SaveManager>.Instance.loadSavable(saved));
+            Assert.Empty(saved.RewardPacks);
+            Assert.Equal(experience, saved.Experience.CurrentExperience);
+            Assert.Equal(soft, saved.Resources.SoftCurrency);
+            Assert.Equal(hard, saved.Resources.HardCurrency);
+            Assert.Equal(stashed, saved.Stash.StashedGear.Count);
+        }
+        finally { Application.logMessageReceived -= collect; }
+        Assert.Empty(exceptions);
     }
 }

@@ -6,6 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using WelroLor;
 using static Example.BootScene;
+using static MenuScene;
 
 /// <summary>
 /// The engine's part of loading the Loading scene and the story dungeon's game scene: the Loading
@@ -44,34 +45,15 @@ static class GameScene
         return go;
     }
 
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static T Part<T>(GameObject parent, string name) where T : Component
-    {
-        return Child(parent, name).AddComponent<T>();
-    }
-
-    static GameObject Prefab(GameObject assets, string name, params Type[] components)
-    {
-        GameObject go = Child(assets, name);
-        foreach (Type type in components) go.AddComponent(type);
-        return go;
-    }
-
     static Material Material(string name)
     {
         return new Material((Shader)null) { name = name };
     }
 
-    /// <summary>The attacks of a weapon type, shipped in Resources.</summary>
-    static List<MightyActionData> Attacks(params string[] names)
+    /// <summary>A weapon type's attacks: its basic attack shipped in Resources.</summary>
+    static List<MightyActionData> Attacks(string name)
     {
-        return new List<MightyActionData>(Array.ConvertAll(names, name => Resources.Load<MightyActionData>("Data/Actions/" + name)));
+        return new List<MightyActionData> { Resources.Load<MightyActionData>("Data/Actions/" + name) };
     }
 
     /// <summary>The data manager: materials, the weapons' attacks, the gameplay element prefabs and the game audio.</summary>
@@ -92,13 +74,12 @@ static class GameScene
         Set(data, "m_oneHandWandActions", Attacks("OneHandCast_Atk_1"));
         Set(data, "m_oneHandStaffActions", Attacks("OneHandCast_Atk_1"));
         Set(data, "m_directionalLight", Part<Light>(root, "DirectionalLight"));
-        GameObject spawner = Prefab(assets, "Spawner", typeof(MightySpawner));
-        Set(data, "m_spawnerPrefab", spawner);
+        Set(data, "m_spawnerPrefab", Prefab(assets, "Spawner", typeof(MightySpawner)));
         Set(data, "m_gameEventTriggerPrefab", Prefab(assets, "GameEventTrigger", typeof(BoxCollider), typeof(GameEventTrigger)));
         Set(data, "m_blobShadowPrefab", Prefab(assets, "BlobShadow", typeof(MeshRenderer), typeof(BlobShadow)));
         GameObject healthBar = Prefab(assets, "EnemyHealthBar", typeof(Animator), typeof(EnemyHealthBar));
-        healthBar.GetComponent<Animator>().runtimeAnimatorController = MenuScene.Controller(new[] { "Hidden", "FadeIn", "FadeOut", "ResetState" });
-        Set(healthBar.GetComponent<EnemyHealthBar>(), "m_MainBar", MenuScene.Ui<Image>(healthBar, "MainBar"));
+        healthBar.GetComponent<Animator>().runtimeAnimatorController = Controller(new[] { "Hidden", "FadeIn", "FadeOut", "ResetState" });
+        Set(healthBar.GetComponent<EnemyHealthBar>(), "m_MainBar", Ui<Image>(healthBar, "MainBar"));
         Set(healthBar.GetComponent<EnemyHealthBar>(), "m_SecondBar", Bar(healthBar, "SecondBar"));
         Set(data, "m_enemyHealthBarPrefab", healthBar);
         GameObject alert = Prefab(assets, "EnemyAlert");
@@ -123,7 +104,7 @@ static class GameScene
     /// <summary>A progress bar filling its image.</summary>
     static ProgressBar Bar(GameObject parent, string name)
     {
-        var bar = MenuScene.Ui<ProgressBar>(parent, name);
+        var bar = Ui<ProgressBar>(parent, name);
         bar.m_Image = bar.gameObject.AddComponent<Image>();
         return bar;
     }
@@ -240,9 +221,9 @@ static class GameScene
     {
         GameObject uiObject = Child(game, "UI");
         uiObject.AddComponent<Canvas>();
-        uiObject.AddComponent<Animator>().runtimeAnimatorController = MenuScene.Controller(new[] { "Default", "Game", "Pause", "Revive", "FloorIntro", "Victory", "Confirm" });
+        uiObject.AddComponent<Animator>().runtimeAnimatorController = Controller(new[] { "Default", "Game", "Pause", "Revive", "FloorIntro", "Victory", "Confirm" });
         var ui = uiObject.AddComponent<MightyUIManager>();
-        ui.m_gamePauseButton = MenuScene.Ui<Button>(uiObject, "Pause");
+        ui.m_gamePauseButton = Ui<Button>(uiObject, "Pause");
         Set(ui, "m_screenSizeCanvas", Part<Canvas>(uiObject, "ScreenSizeCanvas"));
         Set(ui, "m_inWorldUICanvas", Part<Canvas>(uiObject, "InWorldCanvas"));
 
@@ -252,61 +233,61 @@ static class GameScene
         var thumbHandler = thumb.AddComponent<ThumbHandler>();
         Set(thumbHandler, "m_RetractCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
         Set(thumbHandler, "m_bounceCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
-        GameObject indicator = MenuScene.Ui<RectTransform>(thumb, "ThumbIndicator").gameObject;
-        MenuScene.Ui<Image>(indicator, "LeftThumb");
-        MenuScene.Ui<Image>(indicator, "RightThumb");
+        GameObject indicator = Ui<RectTransform>(thumb, "ThumbIndicator").gameObject;
+        Ui<Image>(indicator, "LeftThumb");
+        Ui<Image>(indicator, "RightThumb");
 
         GameObject canvasObject = Child(inGame, "GameCanvas");
         var canvas = canvasObject.AddComponent<GameCanvas>();
         Set(canvas, "m_SkillButtonGroupPrefab", SkillButtons(assets));
-        Set(canvas, "m_skillButtonGroupBaseTransform", MenuScene.Ui<RectTransform>(canvasObject, "Skills").transform);
+        Set(canvas, "m_skillButtonGroupBaseTransform", Ui<RectTransform>(canvasObject, "Skills").transform);
         var health = Part<Animator>(canvasObject, "HealthBar").gameObject.AddComponent<HealthBar>();
         health.m_MainBar = Bar(health.gameObject, "MainBar");
         health.m_SecondaryBar = Bar(health.gameObject, "SecondaryBar");
         Set(canvas, "m_PlayerHealthBar", health);
         var coins = Part<Animator>(canvasObject, "Coins").gameObject.AddComponent<CurrencyCounter>();
-        coins.m_Label = MenuScene.Ui<Text>(coins.gameObject, "Label");
+        coins.m_Label = Ui<Text>(coins.gameObject, "Label");
         Set(canvas, "m_CurrencyCounter", coins);
         var dps = Part<DpsCounter>(canvasObject, "Dps");
-        dps.m_Label = MenuScene.Ui<Text>(dps.gameObject, "Label");
+        dps.m_Label = Ui<Text>(dps.gameObject, "Label");
         Set(canvas, "m_DpsCounter", dps);
         GameObject tracker = Prefab(assets, "AlterationTracker", typeof(RectTransform), typeof(Image), typeof(AlterationTracker));
-        Set(tracker.GetComponent<AlterationTracker>(), "m_AlterationIconMask", MenuScene.Ui<Image>(tracker, "Mask"));
-        Set(tracker.GetComponent<AlterationTracker>(), "m_AlterationStack", MenuScene.Ui<Text>(tracker, "Stack"));
+        Set(tracker.GetComponent<AlterationTracker>(), "m_AlterationIconMask", Ui<Image>(tracker, "Mask"));
+        Set(tracker.GetComponent<AlterationTracker>(), "m_AlterationStack", Ui<Text>(tracker, "Stack"));
         GameObject alterations = Child(canvasObject, "Alterations");
         alterations.SetActive(false);
         Set(alterations.AddComponent<AlterationCoordinator>(), "m_AlterationTrackerPrefab", tracker);
         alterations.SetActive(true);
         Set(canvas, "m_AfflictionCoordinator", alterations.GetComponent<AlterationCoordinator>());
         GameObject buffIcon = Prefab(assets, "BuffIcon", typeof(RectTransform), typeof(BuffIconUI));
-        Set(buffIcon.GetComponent<BuffIconUI>(), "m_AlterationIcon", MenuScene.Ui<Image>(buffIcon, "Icon"));
-        Set(buffIcon.GetComponent<BuffIconUI>(), "m_AlterationIconMask", MenuScene.Ui<Image>(buffIcon, "Mask"));
+        Set(buffIcon.GetComponent<BuffIconUI>(), "m_AlterationIcon", Ui<Image>(buffIcon, "Icon"));
+        Set(buffIcon.GetComponent<BuffIconUI>(), "m_AlterationIconMask", Ui<Image>(buffIcon, "Mask"));
         var buffIcons = Part<BuffIconsManager>(canvasObject, "BuffIcons");
         Set(buffIcons, "m_buffIconPrefab", buffIcon);
-        Set(buffIcons, "m_buffIconsLayout", MenuScene.Ui<RectTransform>(buffIcons.gameObject, "Layout"));
+        Set(buffIcons, "m_buffIconsLayout", Ui<RectTransform>(buffIcons.gameObject, "Layout"));
         Set(canvas, "m_buffIconsManager", buffIcons);
     }
 
     /// <summary>The skill buttons: one a skill slot, each a button emitting its commands, with its icons and highlight.</summary>
     static GameObject SkillButtons(GameObject assets)
     {
-        GameObject button = MenuScene.Ui<Button>(assets, "SkillButton").gameObject;
+        GameObject button = Ui<Button>(assets, "SkillButton").gameObject;
         button.AddComponent<CommandsEmitter>();
         button.AddComponent<Animator>();
         var skillButton = button.AddComponent<SkillButton>();
         var icons = new Image[4];
         for (int i = 0; i < icons.Length; i++)
-            icons[i] = MenuScene.Ui<Image>(button, "Icon" + i);
+            icons[i] = Ui<Image>(button, "Icon" + i);
         Set(skillButton, "m_skillIconContainers", icons);
-        Set(skillButton, "m_highlightImage", MenuScene.Ui<Image>(button, "Highlight"));
-        skillButton.m_AnimatorAsset = MenuScene.Controller(new[] { "Ready", "OnCooldown", "OnReady", "OnQuickReady", "OnHide" });
+        Set(skillButton, "m_highlightImage", Ui<Image>(button, "Highlight"));
+        skillButton.m_AnimatorAsset = Controller(new[] { "Ready", "OnCooldown", "OnReady", "OnQuickReady", "OnHide" });
         skillButton.m_MainBar = Bar(button, "MainBar");
         skillButton.m_SecondaryBar = Bar(button, "SecondaryBar");
 
         GameObject group = Prefab(assets, "SkillButtonGroup", typeof(RectTransform), typeof(SkillButtonGroup));
         var areas = new RectTransform[3];
         for (int i = 0; i < areas.Length; i++)
-            areas[i] = MenuScene.Ui<RectTransform>(group, "Area" + i);
+            areas[i] = Ui<RectTransform>(group, "Area" + i);
         Set(group.GetComponent<SkillButtonGroup>(), "m_skillButtonPrefab", button);
         Set(group.GetComponent<SkillButtonGroup>(), "m_skillButtonAreas", areas);
         return group;
@@ -333,9 +314,12 @@ static class GameScene
     {
         var system = Part<MightyStoryGameSystem>(game, "GameSystem");
         Set(system, "m_objectivesManager", new StoryObjectiveManager());
-        // The drops go out on the dungeon's one floor.
+        // The drops go out on the dungeon's one floor, at least a pile of coins to each enemy.
         var distributor = new DropDistributor();
         Set(distributor, "m_dropsWeightByFloor", new[] { 1f });
+        var distribution = TestSetup.Get<DistributionData>(distributor, "m_distributionData");
+        distribution.Enemy.CurrencyDrop.MinCoinsDrop = 1;
+        Set(distributor, "m_distributionData", distribution);
         var drops = new StoryDropManager();
         Set(drops, "m_dropDistributor", distributor);
         // A drop waits on the ground a second, longer the farther it fell from the hero, before it flies to the pet.
@@ -345,13 +329,13 @@ static class GameScene
         // The drops' look: a blank mesh, idle and collect effects and sounds for each rarity.
         Type owner = typeof(MightyStoryGameSystem);
         object Rarities(string bundle, Func<string, object> each) =>
-            MenuScene.Nested(owner, bundle, ("Common", each("Common")), ("Uncommon", each("Uncommon")), ("Rare", each("Rare")));
+            Nested(owner, bundle, ("Common", each("Common")), ("Uncommon", each("Uncommon")), ("Rare", each("Rare")));
         object Meshes(string drop) => Rarities("DropRarityMeshBundle", rarity => new Mesh { name = drop + rarity });
-        Set(system, "m_dropRepresentationSettings", MenuScene.Nested(owner, "DropRepresentationSettings",
+        Set(system, "m_dropRepresentationSettings", Nested(owner, "DropRepresentationSettings",
             ("GearMeshList", Meshes("Gear")), ("MaterialMeshList", Meshes("Material")), ("CoinsMeshList", Meshes("Coins")),
-            ("VFX", Rarities("DropRarityVFXListBundle", rarity => MenuScene.Nested(owner, "DropVFXList",
+            ("VFX", Rarities("DropRarityVFXListBundle", rarity => Nested(owner, "DropVFXList",
                 ("m_idleVFX", Prefab(assets, "IdleVfx" + rarity)), ("m_collectVFX", Prefab(assets, "CollectVfx" + rarity))))),
-            ("SFX", Rarities("DropRaritySFXListBundle", rarity => MenuScene.Nested(owner, "DropSFXList",
+            ("SFX", Rarities("DropRaritySFXListBundle", rarity => Nested(owner, "DropSFXList",
                 ("m_idleSFX", Sound("Idle" + rarity)), ("m_collectSFX", Sound("Collect" + rarity))))),
             ("m_overloads", Array.CreateInstance(owner.GetNestedType("DropRepresentationOverload", System.Reflection.BindingFlags.NonPublic), 0))));
         Set(system, "m_rewardSource", MightyAssetDatabase.GetAsset("RewardSource_Dungeon", MightyAssetDatabase.c_objectResourcePath));
@@ -376,25 +360,23 @@ static class GameScene
         root.SetActive(true);
     }
 
-    public static MightyBaseGame Build(Scene scene)
+    static void Build(Scene scene)
     {
         GameObject assets = Root(scene, "(game assets)");
         assets.SetActive(false);
 
-        MenuScene.DeviceParams(scene);
+        DeviceParams(scene);
         DataManager(scene, assets);
         Vfx(scene, assets);
 
         GameObject root = Root(scene, "Game_Story");
         root.SetActive(false);
-        var game = root.AddComponent<MightyBaseGame>();
-        Set(game, "m_gameMode", GameModes.Story);
+        Set(root.AddComponent<MightyBaseGame>(), "m_gameMode", GameModes.Story);
         Level(root);
         ThreeC(root, assets);
         Hud(root, assets);
         GameSystem(root, assets);
         PostProcess(root);
         root.SetActive(true);
-        return game;
     }
 }

@@ -28,19 +28,19 @@ static class MenuScene
             Build(scene);
     }
 
-    static GameObject Child(GameObject parent, string name)
+    public static GameObject Child(GameObject parent, string name)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);
         return go;
     }
 
-    static T Part<T>(GameObject parent, string name) where T : Component
+    public static T Part<T>(GameObject parent, string name) where T : Component
     {
         return Child(parent, name).AddComponent<T>();
     }
 
-    static GameObject Prefab(GameObject assets, string name, params Type[] components)
+    public static GameObject Prefab(GameObject assets, string name, params Type[] components)
     {
         GameObject go = Child(assets, name);
         foreach (Type type in components) go.AddComponent(type);
