@@ -25,7 +25,7 @@ public class DungeonRunTests : System.IDisposable
     }
 
     /// <summary>Play on the first castle's first quest in the Menu's briefing; runs frames until the game scene has started.</summary>
-    static MightyBaseGame PlayTheFirstQuest(MightyMenuSystem menu)
+    internal static MightyBaseGame PlayTheFirstQuest(MightyMenuSystem menu)
     {
         var briefing = TestSetup.Get<GameObject>(menu, "m_menuQuestBriefingInstance").GetComponentInParent<MenuStoryQuestBriefing>();
         briefing.Initialize();
@@ -37,7 +37,7 @@ public class DungeonRunTests : System.IDisposable
         return MightyBaseGame.Instance;
     }
 
-    static void RunUntil(System.Func<bool> done, int frames = 900)
+    internal static void RunUntil(System.Func<bool> done, int frames = 900)
     {
         for (int frame = 0; frame < frames && !done(); frame++)
             PlayerLoop.RunFrame();
@@ -124,6 +124,28 @@ public class DungeonRunTests : System.IDisposable
     }
 
     [Fact]
+    public void ASwipeInTheDungeonRollsTheHeroThroughItsShippedRollAction()
+    {
+        PlayTheFirstQuest(StoryDataTests.BootToTheMenu());
+        RunUntil(() => !ControlManager.Instance.Lock);
+        HumanGamePlayer hero = WelroLorEntitiesManager.Instance.HumanPlayer;
+        Vector3 from = hero.transform.position;
+        Transform hall = Object.FindObjectsOfType<Enemy>().OrderBy(g => g.transform.position.x).First().transform;
+        Vector3 toward = Camera.main.WorldToScreenPoint(hall.position) - Camera.main.WorldToScreenPoint(from);
+
+        // A quick flick on the screen toward the hall.
+        foreach (var (length, phase) in new[] { (0f, TouchPhase.Began), (200f, TouchPhase.Moved), (400f, TouchPhase.Ended) })
+        {
+            Input.FeedTouch(0, ScreenCentre + new Vector2(toward.x, toward.y).normalized * length, phase);
+            PlayerLoop.RunFrame();
+        }
+        Assert.Same(hero.RollAction, TestSetup.Get<MightyCharacterAction>(hero, "m_currentAction"));
+        // The roll state reports its time to the action (its effect's VFX data too) while the hero moves.
+        PlayerLoop.Run(30);
+        Assert.True(Vector3.Distance(from, hero.transform.position) > 2f);
+    }
+
+    [Fact]
     public void FromTheMenuTheFirstQuestIsPlayedThroughItsDungeonToTheLevelCompleteScreenAndItsRewardsAreSaved()
     {
         MightyMenuSystem menu = StoryDataTests.BootToTheMenu(profile =>
@@ -152,6 +174,10 @@ public class DungeonRunTests : System.IDisposable
             {
                 uint coins = run.Resources.SoftCurrency;
                 WalkTo(hero, goblins[i].transform, 3f);
+                // The goblin's brain takes the hero as its target, closes in and its blow lands.
+                float health = hero.CurrentStats.HP;
+                RunUntil(() => hero.CurrentStats.HP < health, 300);
+                Assert.Same(hero.GetTargetable(), goblins[i].TargetComponent.AITarget);
                 Slay(hero, goblins[i]);
                 RunUntil(() => !goblins[i].gameObject.activeInHierarchy && run.Resources.SoftCurrency > coins);
                 Assert.Equal(i + 1, kills.CurrentValue);

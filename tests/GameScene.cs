@@ -87,6 +87,7 @@ static class GameScene
         Set(data, "m_enemyAlertPrefab", alert);
         Set(data, "m_currentTargetPrefab", TargetMarker(assets));
         Set(data, "m_currentDestructibleTargetPrefab", TargetMarker(assets));
+        Set(data, "m_baseProjectileEmitterPrefab", Prefab(assets, "ProjectileEmitter", typeof(ProjectileEmitter)));
         GameObject gameAudio = Prefab(assets, "GameAudio", typeof(GameAudio));
         Set(gameAudio.GetComponent<GameAudio>(), "m_soundPlayerSingle", SoundPlayerPrefab<SoundPlayerSingle>(assets));
         Set(gameAudio.GetComponent<GameAudio>(), "m_soundPlayerRandom", SoundPlayerPrefab<SoundPlayerRandom>(assets));

@@ -138,11 +138,17 @@ public class ProjectileTests
     [Fact]
     public void AnEnemysProjectileSkillCastShootsAnArrowFromItsEmitterThatStrikesTheFoeItFaces()
     {
-        TestSetup.FreshPlayer();
-        Dungeon(ScriptableObject.CreateInstance<DungeonInfo>());
-        GamePlayer hero = Hero(hp: 500f);
-        hero.transform.position = new Vector3(0f, 0f, 4f);
-        hero.TargetComponent.Initialize(1f);
+        GameScene.BuildWhenLoaded();
+        try { ShootTheHero(); }
+        finally { GameScene.Stop(); }
+    }
+
+    /// <summary>In the first quest's dungeon once it plays, an archer appears facing the hero and casts its skill.</summary>
+    static void ShootTheHero()
+    {
+        DungeonRunTests.PlayTheFirstQuest(StoryDataTests.BootToTheMenu());
+        DungeonRunTests.RunUntil(() => !ControlManager.Instance.Lock);
+        HumanGamePlayer hero = WelroLorEntitiesManager.Instance.HumanPlayer;
 
         // An archer: a variant of the shipped goblin (no brain: the test casts for it) whose skill is an emission
         // sequence of one single emission of a pooled arrow.
@@ -166,12 +172,14 @@ public class ProjectileTests
         Set(Set(archer, "m_enemyData", data), "m_behaviour", null);
 
         Enemy enemy = WelroLorPoolManager.GetFreeElement<Enemy>(archer.gameObject);
+        enemy.transform.position = hero.transform.position - 4f * Vector3.forward;
         RunFor(1.1f, () => { });
-        float hp = enemy.CurrentStats.HP;
+        float hp = enemy.CurrentStats.HP, heroHp = hero.CurrentStats.HP;
         Assert.True(((ICharacterAIAccessor)enemy).GetCommandsReceiver().NotifySkill(0));
         RunFor(2.5f, () => { });
 
-        Assert.Equal(470f, hero.CurrentStats.HP);
+        // The arrow's 30, less what the hero's armour takes.
+        Assert.InRange(hero.CurrentStats.HP, heroHp - 30f, heroHp - 1f);
         Assert.Equal(hp, enemy.CurrentStats.HP);
         Assert.Empty(Object.FindObjectsOfType<BaseProjectile>());
     }

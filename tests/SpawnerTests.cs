@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using WelroLor;
 using Xunit;
-using static WelroLorAFScaffold;
 
 [Collection("Engine")]
 public class SpawnerTests
@@ -55,8 +54,17 @@ public class SpawnerTests
         Assert.Null(wave.GetPrefab(0, null));
     }
 
-    static StoryObjective KillEveryEnemy()
+    [Fact]
+    public void KillingEveryEnemyAFactorySpawnsMeetsTheKillEveryEnemyObjective()
     {
+        TestSetup.FreshPlayer();
+        MightyGlobalData globalData = GameDataBoot.GlobalData;
+        TestSetup.Set(globalData, "m_progressionMonitor", new ProgressionMonitor());
+        EntitiesBoot.Start();
+        var spawner = ScriptableObject.CreateInstance<SpawnerInfo>();
+        spawner.AddWave(Prefab("Goblin", GameplayElementType.Enemy), 2);
+        var dungeon = ScriptableObject.CreateInstance<DungeonInfo>();
+        dungeon.SpawnersNEW.AddSpawner(0, 0, spawner);
         var killEveryEnemy = ScriptableObject.CreateInstance<StoryObjective>();
         killEveryEnemy.m_conditionFactories.Add(new ConditionFactory
         {
@@ -65,64 +73,27 @@ public class SpawnerTests
             m_comparator = StoryComparator.Equal,
             m_targetValue = 0,
         });
-        return killEveryEnemy;
-    }
 
-    static DungeonInfo OneSpawner(SpawnerInfo spawner)
-    {
-        var dungeon = ScriptableObject.CreateInstance<DungeonInfo>();
-        dungeon.SpawnersNEW.AddSpawner(0, 0, spawner);
-        return dungeon;
-    }
+        // The dungeon scene: the game with its level and game system as children, set before they wake.
+        var root = new GameObject("Game");
+        root.SetActive(false);
+        var level = new GameObject("Level").AddComponent<EmptyMightyLevel>();
+        level.transform.SetParent(root.transform, false);
+        level.Dungeon = dungeon;
+        TestSetup.Set(level, "m_questId", "Castle_01_Quest_01");
+        TestSetup.Set(level, "m_levelObjectives", new List<StoryObjective> { killEveryEnemy });
+        TestSetup.Set(level, "m_objectiveRewards", new[] { new SerializedDrop { ID = "SC", Amount = 10 } });
+        var system = new GameObject("GameSystem").AddComponent<MightyStoryGameSystem>();
+        system.transform.SetParent(root.transform, false);
+        TestSetup.Set(system, "m_objectivesManager", new StoryObjectiveManager());
+        var game = root.AddComponent<MightyBaseGame>();
+        root.SetActive(true);
 
-    [Fact]
-    public void KillingEveryEnemyAFactorySpawnsMeetsTheKillEveryEnemyObjective()
-    {
-        TestSetup.FreshPlayer();
-        var spawner = ScriptableObject.CreateInstance<SpawnerInfo>();
-        spawner.AddWave(Prefab("Goblin", GameplayElementType.Enemy), 2);
-        MightyStoryGameSystem system = Dungeon(OneSpawner(spawner), KillEveryEnemy());
-
+        new StoryModeLogic(game);
         var goblin = ScriptableObject.CreateInstance<EnemyData>();
         system.GameEvent.OnEnemyDeath(goblin, false);
         Assert.False(system.ObjectiveManager.IsObjectiveCompleted(0));
         system.GameEvent.OnEnemyDeath(goblin, false);
-        Assert.True(system.ObjectiveManager.IsObjectiveCompleted(0));
-    }
-
-    [Fact]
-    public void ASpawnedGoblinsBrainHuntsTheHeroAndAtZeroHPKillsItCountingTheKill()
-    {
-        TestSetup.FreshPlayer();
-        var spawner = ScriptableObject.CreateInstance<SpawnerInfo>();
-        spawner.AddWave(Resources.Load<GameObject>("Prefabs/Enemies/Goblin"), 1);
-        MightyStoryGameSystem system = Dungeon(OneSpawner(spawner), KillEveryEnemy());
-        GamePlayer hero = Hero(hp: 500f);
-        hero.transform.position = new Vector3(6f, 0f, 0f);
-        // On the heroes' side with its id, as its Initialize sets it.
-        hero.TargetComponent.Initialize(1f);
-        hero.AttachCharacterId();
-
-        spawner.GetWave(0).PreparePools(null);
-        var goblin = (Enemy)spawner.GetWave(0).SpawnObject(null, null, 0);
-        RunFor(5f, () => { });
-
-        // Its brain saw the hero, took it as its target, walked up to attack range and struck.
-        Assert.Same(hero.GetTargetable(), goblin.TargetComponent.AITarget);
-        Assert.InRange(goblin.transform.position.x, 3f, 4f);
-        Assert.True(hero.CurrentStats.HP < 500f);
-
-        // A blow from the hero takes its HP to 0; it dies once its brain runs its Death task, and the kill counts.
-        var blow = ScriptableObject.CreateInstance<AttackEffect>();
-        blow.m_damageParametersType = DamageParametersType.Fixed;
-        blow.m_damageParametersValue = 10000f;
-        ActionEffectLogic strike = blow.CreateActionEffectLogic();
-        strike.Initialize(hero);
-        strike.AddTarget(goblin.GetTargetable());
-        strike.ApplyActionEffectToTargets(hero.CurrentStats, hero.CharacterId, null);
-        Assert.False(goblin.IsAlive() || goblin.IsDying || system.ObjectiveManager.IsObjectiveCompleted(0));
-        RunFor(1.5f, () => { });
-        Assert.True(goblin.IsDying);
         Assert.True(system.ObjectiveManager.IsObjectiveCompleted(0));
     }
 

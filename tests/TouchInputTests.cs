@@ -56,47 +56,6 @@ public class TouchInputTests
     }
 
     [Fact]
-    public void ASwipeRollsTheHeroThroughItsRollActionShippedInResources()
-    {
-        TestSetup.FreshPlayer();
-        Set(EntitiesBoot.Start(), "m_gamePlayerCommonAfflictionLiabilities", new AfflictionLiabilitiesComponent());
-        ControlManager controls = Controls(out GamePlayer hero);
-        // The hero model's controller, as its prefab carries it: a roll state reporting its time to the hero.
-        var controller = new RuntimeAnimatorController();
-        controller.states.Add(new RuntimeAnimatorController.State { name = "Idle" });
-        var roll = new RuntimeAnimatorController.State { name = "Roll" };
-        roll.behaviours.Add(Set(ScriptableObject.CreateInstance<SetNormalizedTime>(), "m_stateName", "Roll"));
-        controller.states.Add(roll);
-        controller.transitions.Add(new RuntimeAnimatorController.Transition { to = "Roll", trigger = "Roll" });
-        hero.GetComponentInChildren<Animator>().runtimeAnimatorController = controller;
-        // The dungeon scene's hero effects, then the hero set up as the entities manager does (no gear: its health given).
-        var vfx = new GameObject("InGameVFX");
-        vfx.SetActive(false);
-        var teleports = vfx.AddComponent<InGameVFX>();
-        foreach (string teleport in new[] { "m_heroTeleportIn", "m_heroTeleportOut" })
-            Set(teleports, teleport, new GameObject(teleport, typeof(ComposedVfx)));
-        vfx.SetActive(true);
-        hero.PlayerInfo = new WelroLorPlayerInfo(new Gear[0]);
-        hero.Initialize();
-        hero.CurrentStats.HP = 500f;
-        Vector3 from = hero.transform.position;
-
-        // A quick flick to the right of the screen.
-        foreach (var (x, phase) in new[] { (300f, TouchPhase.Began), (500f, TouchPhase.Moved), (700f, TouchPhase.Ended) })
-        {
-            Input.FeedTouch(0, new Vector2(x, 300f), phase);
-            PlayerLoop.RunFrame();
-            controls.ManualUpdate();
-            hero.ManualUpdate();
-        }
-        Assert.Same(hero.RollAction, TestSetup.Get<MightyCharacterAction>(hero, "m_currentAction"));
-        // The roll state reports its time to the action (its effect's VFX data too) while the hero moves.
-        RunFor(0.5f, hero.ManualUpdate);
-
-        Assert.True(Vector3.Distance(from, hero.transform.position) > 2f);
-    }
-
-    [Fact]
     public void ATouchThatStartsOnTheInterfaceDoesNotReachTheHero()
     {
         TestSetup.FreshPlayer();

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using WelroLor;
@@ -73,90 +72,6 @@ static class WelroLorAFScaffold
         hero.BaseStats.STR = hero.CurrentStats.STR = strength;
         hero.BaseStats.HP = hero.CurrentStats.HP = hp;
         return hero;
-    }
-
-    /// <summary>
-    /// A story quest's dungeon scene as the engine loads it: its camera, its entities (with the damage texts'
-    /// pool) and VFX holder, and the game with its level (the dungeon, the objectives with their rewards, no drop
-    /// tables), story game system (objectives, drops over one floor) and in-world UI as children, set before they
-    /// wake. Then what the game's start sets up for a fight: the audio it makes from the data manager's prefab,
-    /// the story mode, and the drops the game system deals out to the dungeon's sources.
-    /// </summary>
-    public static MightyStoryGameSystem Dungeon(DungeonInfo dungeon, params StoryObjective[] objectives)
-    {
-        TestSetup.Set(GameDataBoot.GlobalData, "m_progressionMonitor", new ProgressionMonitor());
-        new GameObject("GameCamera") { tag = "MainCamera" }.AddComponent<Camera>();
-        EntitiesBoot.Start(PoppingText());
-        new GameObject("InGameVFX").AddComponent<InGameVFX>();
-        var root = new GameObject("Game");
-        root.SetActive(false);
-        var level = Child<EmptyMightyLevel>(root, "Level");
-        level.Dungeon = dungeon;
-        level.DropDefinitions = new MightyDropDefinition[0];
-        Set(level, "m_questId", "Castle_01_Quest_01");
-        Set(level, "m_levelObjectives", new List<StoryObjective>(objectives));
-        Set(level, "m_objectiveRewards", System.Array.ConvertAll(objectives, o => new SerializedDrop { ID = "SC", Amount = 10 }));
-        var system = Child<MightyStoryGameSystem>(root, "GameSystem");
-        Set(system, "m_objectivesManager", new StoryObjectiveManager());
-        Set(system, "m_dropManager", Set(new StoryDropManager(), "m_dropDistributor", Set(new DropDistributor(), "m_dropsWeightByFloor", new[] { 1f })));
-        var ui = Child<MightyUIManager>(root, "UI");
-        Set(ui, "m_inWorldUICanvas", ui.gameObject.AddComponent<Canvas>());
-        var game = root.AddComponent<MightyBaseGame>();
-        root.SetActive(true);
-
-        Set(game, "m_GameAudio", DungeonAudio()).GameAudio.ManualStart();
-        new StoryModeLogic(game);
-        GameDropManager drops = system.DropManager;
-        drops.Initialize();
-        drops.LoadDropTables(level.DropDefinitions);
-        drops.GenerateDrops();
-        drops.InitializeDistribute();
-        drops.DistributeDrops(0);
-        return system;
-    }
-
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform, false);
-        return child.AddComponent<T>();
-    }
-
-    /// <summary>The damage texts' prefab: a text on a rect that pops up and fades along flat curves.</summary>
-    static GameObject PoppingText()
-    {
-        var prefab = new GameObject("PoppingText", typeof(RectTransform));
-        prefab.SetActive(false);
-        prefab.AddComponent<UnityEngine.UI.Text>();
-        var text = prefab.AddComponent<PopingText>();
-        foreach (string curve in new[] { "m_scaleCurve", "m_velocityCurve", "m_alphaCurve" })
-            Set(text, curve, AnimationCurve.Linear(0f, 1f, 1f, 1f));
-        return prefab;
-    }
-
-    /// <summary>The dungeon's audio: its sound players (each an AudioSource beside its player) and its characters' default sounds.</summary>
-    static GameAudio DungeonAudio()
-    {
-        var go = new GameObject("GameAudio");
-        go.SetActive(false);
-        var audio = go.AddComponent<GameAudio>();
-        Set(audio, "m_soundPlayerSingle", Child<SoundPlayerSingle>(go, "Single").gameObject);
-        Set(audio, "m_soundPlayerRandom", Child<SoundPlayerRandom>(go, "Random").gameObject);
-        foreach (SoundPlayer player in go.GetComponentsInChildren<SoundPlayer>(true))
-            Set(player, "m_AudioSource", player.gameObject.AddComponent<AudioSource>());
-        foreach (string sound in new[] { "m_DefaultSpawn", "m_DefaultAlert", "m_DefaultDeath" })
-            Set(audio, sound, Sound(sound));
-        go.SetActive(true);
-        return audio;
-    }
-
-    /// <summary>A sound: one placeholder clip (a tenth of a second of silence) played by a single-clip player.</summary>
-    static SoundData Sound(string name)
-    {
-        var sound = ScriptableObject.CreateInstance<SoundData>();
-        sound.m_Sounds = new List<AudioClip> { AudioClip.Create(name, 4410, 1, 44100, false) };
-        sound.m_SoundPlayerData = ScriptableObject.CreateInstance<SoundPlayerSingleData>();
-        return sound;
     }
 
     /// <summary>Sets a serialized field, public or private, as the engine does when it loads an asset.</summary>
