@@ -48,14 +48,14 @@ public class DungeonRunTests : System.IDisposable
 
     /// <summary>
     /// The player's finger: pressed on the screen, dragged toward the target as the camera shows it and held
-    /// until the hero is near it; while the game holds the controls (an intro) it is lifted, then pressed again.
+    /// until done; while the game holds the controls (an intro) it is lifted, then pressed again.
     /// </summary>
-    static void WalkTo(HumanGamePlayer hero, Transform target, float distance)
+    static void Drag(HumanGamePlayer hero, System.Func<Vector3> target, System.Func<bool> done)
     {
         Camera camera = Camera.main;
         bool pressed = false;
         Vector2 drag = Vector2.zero;
-        for (int frame = 0; frame < 900 && Vector3.Distance(hero.transform.position, target.position) > distance; frame++)
+        for (int frame = 0; frame < 900 && !done(); frame++)
         {
             if (ControlManager.Instance.Lock)
                 pressed = false;
@@ -66,7 +66,7 @@ public class DungeonRunTests : System.IDisposable
             }
             else
             {
-                Vector3 from = camera.WorldToScreenPoint(hero.transform.position), to = camera.WorldToScreenPoint(target.position);
+                Vector3 from = camera.WorldToScreenPoint(hero.transform.position), to = camera.WorldToScreenPoint(target());
                 drag = new Vector2(to.x - from.x, to.y - from.y).normalized * 100f;
                 Input.FeedTouch(0, ScreenCentre + drag, TouchPhase.Moved);
             }
@@ -74,6 +74,12 @@ public class DungeonRunTests : System.IDisposable
         }
         Input.FeedTouch(0, ScreenCentre + drag, TouchPhase.Ended);
         PlayerLoop.RunFrame();
+    }
+
+    /// <summary>Drags the hero until it is near the target.</summary>
+    static void WalkTo(HumanGamePlayer hero, Transform target, float distance)
+    {
+        Drag(hero, () => target.position, () => Vector3.Distance(hero.transform.position, target.position) <= distance);
         Assert.InRange(Vector3.Distance(hero.transform.position, target.position), 0f, distance);
     }
 
@@ -143,6 +149,29 @@ public class DungeonRunTests : System.IDisposable
         // The roll state reports its time to the action (its effect's VFX data too) while the hero moves.
         PlayerLoop.Run(30);
         Assert.True(Vector3.Distance(from, hero.transform.position) > 2f);
+    }
+
+    [Fact]
+    public void TheHeroDraggedBackPastTheTeleporterItSpawnedOnIsStoppedByTheRoomsWallAndStillWalksThroughItsDoor()
+    {
+        MightyBaseGame game = PlayTheFirstQuest(StoryDataTests.BootToTheMenu());
+        RunUntil(() => !ControlManager.Instance.Lock);
+        HumanGamePlayer hero = WelroLorEntitiesManager.Instance.HumanPlayer;
+        Transform hall = Object.FindObjectsOfType<Enemy>().OrderBy(g => g.transform.position.x).First().transform;
+        Vector3 behind = hero.transform.position + (hero.transform.position - hall.position).normalized * 10f;
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback collect = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+        Application.logMessageReceived += collect;
+        try
+        {
+            int frames = 0;
+            Drag(hero, () => behind, () => ++frames > 90);
+            Assert.Equal(0, game.CurrentLevel.CurrentFloor.GetRoomIndexUnder(hero.transform.position));
+            WalkTo(hero, hall, 3f);
+            Assert.Equal(1, game.CurrentLevel.CurrentFloor.GetRoomIndexUnder(hero.transform.position));
+        }
+        finally { Application.logMessageReceived -= collect; }
+        Assert.Empty(exceptions);
     }
 
     [Fact]
