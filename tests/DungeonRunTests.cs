@@ -175,6 +175,25 @@ public class DungeonRunTests : System.IDisposable
     }
 
     [Fact]
+    public void TheAffixCheatsGearWornByTheHeroPlugsItsAffixAndAKillFillsTheNextSkillsCooldown()
+    {
+        PlayTheFirstQuest(StoryDataTests.BootToTheMenu(profile =>
+        {
+            SROptions.Current.AddAffixesStuffToStash();
+            profile.Stash.EquipStuff(profile.Stash.StashedGear.Last(g => g.EquipmentType == GearType.Helmet));
+        }));
+        RunUntil(() => !ControlManager.Instance.Lock);
+        HumanGamePlayer hero = WelroLorEntitiesManager.Instance.HumanPlayer;
+        Enemy goblin = Object.FindObjectsOfType<Enemy>().OrderBy(g => g.transform.position.x).First();
+        Assert.False(hero.CharacterConsumableEventsComponent.AnyConsumableEventData(CharacterConsumableEventType.StartActionCooldown));
+
+        WalkTo(hero, goblin.transform, 3f);
+        Slay(hero, goblin);
+
+        Assert.True(hero.CharacterConsumableEventsComponent.AnyConsumableEventData(CharacterConsumableEventType.StartActionCooldown));
+    }
+
+    [Fact]
     public void FromTheMenuTheFirstQuestIsPlayedThroughItsDungeonToTheLevelCompleteScreenAndItsRewardsAreSaved()
     {
         MightyMenuSystem menu = StoryDataTests.BootToTheMenu(profile =>

@@ -149,7 +149,10 @@ namespace WelroLor.Cheats
 				if (type == GearType.WEAPONS || type >= GearType.Max)
 					continue;
 				var drop = new GearDrop(type, gearSystem.BestRankMax, gearSystem.AffixLevelMax, GearElement.Neutral, DropRarity.Common);
-				Profile.Stash.AddStuffToStash(GearGenerator.Instance.GenerateNewGear(drop, rng, null));
+				Gear gear = GearGenerator.Instance.GenerateNewGear(drop, rng, null);
+				GearSystemData.UpgradeGearToBestOverallStatsLevel(ref gear);
+				gear.UpdateGearScores();
+				Profile.Stash.AddStuffToStash(gear);
 			}
 		}
 
