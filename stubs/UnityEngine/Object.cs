@@ -147,13 +147,14 @@ namespace UnityEngine
         }
 
         /// <summary>Tells the components of this object and of its descendants that are active
-        /// beneath it that the hierarchy became active or inactive.</summary>
+        /// beneath it that the hierarchy became active or inactive; an object a woken component
+        /// took out from under this one during the walk is not told.</summary>
         internal void PropagateHierarchyChange(bool activating)
         {
             foreach (Transform t in transform.SelfAndDescendants().ToArray())
             {
                 bool reached = true;
-                for (Transform a = t; a != transform; a = a.parent) reached &= a.gameObject.m_activeSelf;
+                for (Transform a = t; reached && a != transform; a = a.parent) reached = a != null && a.gameObject.m_activeSelf;
                 if (!reached || t.gameObject.m_destroyed) continue;
                 foreach (Component c in t.gameObject.m_components.ToArray())
                 {
