@@ -261,7 +261,7 @@ public sealed class OnlineTests : IDisposable
     }
 
     [Fact]
-    public void AChatMessageReadsBackAfterAGuildEdit()
+    public void AChatMessageReadsBackAfterAGuildEditAndTheGuildListsItsBansAndInvitations()
     {
         BootOnline("device-h");
         long guildId = CreateOwnGuild("Ash Crows");
@@ -277,6 +277,20 @@ public sealed class OnlineTests : IDisposable
         Assert.False(Run(guilds.SendChatMessage(guilds.NewChatMessage("Chat", null, "hello"), guildId)).IsFailed);
         AsyncValue<GameSessionBucketData[]> log = Run(guilds.RequestLogBucketDataLongPoll(guilds.GetGameSessionId(guildId), "guild_chatroom", "log", null));
         Assert.Contains(log.Value, entry => entry.ToString().Contains("hello"));
+
+        // A player the guild bans is listed under its bans, with the reason.
+        Assert.False(Run(OnlineMainProcess.RendezVous.BanPlayer(guilds.RdvClanCategory, guildId, "profile-cheat", "cheats")).IsFailed);
+        guild.AddRequestMembers(MightyOnlineGuild.SearchType.Bans, 0, 50);
+        RunUntil(() => guild.Bans.Collection != null);
+        Assert.Equal(1, guild.Bans.Count);
+        Assert.Equal("profile-cheat", guild.Bans.GetProfileId(0));
+        Assert.Equal("cheats", guild.Bans.GetBanReason(0));
+
+        // With an invitation pending, its leader may list the guild's invitations.
+        Assert.False(guilds.CanListInvitation(guildId));
+        Assert.False(Run(OnlineMainProcess.RendezVous.Invite(guilds.RdvClanCategory, guildId, "profile-friend", "join us")).IsFailed);
+        Run(guilds.RequestClanInfo(guildId));
+        Assert.True(guilds.CanListInvitation(guildId));
     }
 
     [Fact]

@@ -451,6 +451,8 @@ namespace GameServer
             info["applicationsCount"] = clan["applications"].Count();
             info["invitationsCount"] = clan["invitations"].Count();
             info["bannedMembersCount"] = clan["bannedMembers"].Count();
+            // The pending invitations, where the client looks for them in a clan's info.
+            info["invitation"] = clan["invitations"].DeepClone();
             return info;
         }
 
@@ -517,7 +519,7 @@ namespace GameServer
             if (path.Length == 3 && method == "GET" && new[] { "applications", "bans", "invitations", "members" }.Contains(path[2]))
             {
                 string list = path[2] == "bans" ? "bannedMembers" : path[2];
-                return Page(Clan(path[1], player)[list], path[2], request);
+                return Page(Clan(path[1], player)[list], list, request);
             }
             if (path.Length == 4 && path[2] == "profiles") return ClanProfile(path[1], path[3]);
             if (path.Length == 4 && path[2] == "seasons" && method == "GET") return Season(Clan(path[1], player), path[3]);
