@@ -605,9 +605,11 @@ static class MenuScene
     }
 
     /// <summary>
-    /// The menu's UI canvas and its guild section: the create page with its settings form (the guild
-    /// types in the form's order) and the guild's page with its list of profiles; the buttons call
-    /// their pages as the scene wires them.
+    /// The menu's UI canvas and its guild section, its landing page first: the join page; the
+    /// search page with its options and its result list holding the row template; the create page
+    /// with its settings form (the guild types in the form's order); the guild's page with its list
+    /// of profiles and its join and settings buttons; the chat page in the season layout; the
+    /// settings page with its form. The buttons call their pages as the scene wires them.
     /// </summary>
     static void MenuUI(Scene scene, GameObject assets)
     {
@@ -618,15 +620,14 @@ static class MenuScene
         GameObject guild = Child(ui, "Guild");
         guild.AddComponent<GuildMenu>();
 
+        var join = Page<GuildJoinMenu>(guild, "Join");
+        Ui<Button>(join.gameObject, "Search").onClick.AddListener(join.OnSearchButtonClicked);
+        Ui<Button>(join.gameObject, "Create").onClick.AddListener(join.OnCreateButtonClicked);
+
+        SearchPage(guild);
+
         var create = Page<GuildCreateMenu>(guild, "Create");
-        var settings = Page<GuildSettings>(create.gameObject, "Settings");
-        foreach (string field in new[] { "m_guildNameInputField", "m_descriptionInputField", "m_mightyRequiredInputField", "m_levelRequiredInputField", "m_locationInputField" })
-            Set(settings, field, Ui<InputField>(settings.gameObject, field.Substring(2)));
-        Set(settings, "m_bannerRawImage", Ui<RawImage>(settings.gameObject, "Banner"));
-        var type = Ui<Dropdown>(settings.gameObject, "Type");
-        Set(type, "m_Options", new[] { "Open", "Moderated", "Closed" }.Select(text => new Dropdown.OptionData { text = text }).ToList());
-        Set(settings, "m_typeDropdown", type);
-        Set(create, "m_guildSettings", settings);
+        Set(create, "m_guildSettings", SettingsForm(create.gameObject));
         Ui<Button>(create.gameObject, "Create").onClick.AddListener(create.OnCreateButtonClicked);
         Ui<Button>(create.gameObject, "Cancel").onClick.AddListener(create.OnCancelButtonClicked);
 
@@ -637,9 +638,89 @@ static class MenuScene
         GameObject row = Ui<Button>(assets, "ProfileListItem").gameObject;
         Ui<Text>(row, "Label");
         Set(details, "m_profileListItem", row);
+        Ui<Button>(details.gameObject, "Join").onClick.AddListener(details.OnJoinButtonClicked);
+        Ui<Button>(details.gameObject, "Settings").onClick.AddListener(details.OnSettingsButtonClicked);
+
+        var chat = Page<GuildChatMenu>(guild, "Chat");
+        Set(chat.GetComponent<GuildDefaultPage>(), "m_guildSeasonHeader", SeasonHeader(chat.gameObject));
+        Set(chat, "m_messageInputField", Ui<InputField>(chat.gameObject, "Message"));
+        Set(chat, "m_scrollViewContent", Ui<RectTransform>(chat.gameObject, "Content").gameObject);
+        GameObject line = Ui<RectTransform>(assets, "ChatLine").gameObject;
+        Ui<Text>(line, "Text");
+        Set(chat, "m_chatLineTemplate", line);
+        Ui<Button>(chat.gameObject, "Send").onClick.AddListener(chat.OnSendButtonClicked);
+
+        var settings = Page<GuildSettingsMenu>(guild, "Settings");
+        Set(settings, "m_guildSettings", SettingsForm(settings.gameObject));
+        Ui<Button>(settings.gameObject, "Ok").onClick.AddListener(settings.OnOkButtonClicked);
+        Ui<Button>(settings.gameObject, "Cancel").onClick.AddListener(settings.OnCancelButtonClick);
 
         HeroPage(ui, assets);
         ui.SetActive(true);
+    }
+
+    /// <summary>A guild's settings form, hidden until its page shows it; the guild types in the form's order.</summary>
+    static GuildSettings SettingsForm(GameObject page)
+    {
+        var settings = Page<GuildSettings>(page, "Settings");
+        foreach (string field in new[] { "m_guildNameInputField", "m_descriptionInputField", "m_mightyRequiredInputField", "m_levelRequiredInputField", "m_locationInputField" })
+            Set(settings, field, Ui<InputField>(settings.gameObject, field.Substring(2)));
+        Set(settings, "m_bannerRawImage", Ui<RawImage>(settings.gameObject, "Banner"));
+        var type = Ui<Dropdown>(settings.gameObject, "Type");
+        Set(type, "m_Options", new[] { "Open", "Moderated", "Closed" }.Select(text => new Dropdown.OptionData { text = text }).ToList());
+        Set(settings, "m_typeDropdown", type);
+        return settings;
+    }
+
+    /// <summary>
+    /// The search page: the name field and search button, the advanced options (type, location)
+    /// above the recommendations, each panel laid out at its height, and the result list holding
+    /// the guild row template (banner, name, members, country, points, rank, reward).
+    /// </summary>
+    static void SearchPage(GameObject guild)
+    {
+        var search = Page<GuildSearchMenu>(guild, "Search");
+        GameObject page = search.gameObject;
+        Set(search, "m_guildNameInputField", Ui<InputField>(page, "Name"));
+        Ui<Button>(page, "Search").onClick.AddListener(search.OnSearchClicked);
+        Button advanced = Ui<Button>(page, "Advanced");
+        advanced.onClick.AddListener(search.OnAdvancedOptionClicked);
+        Set(search, "m_advancedOptionButtonText", Ui<Text>(advanced.gameObject, "Label"));
+        GameObject options = Ui<LayoutElement>(page, "AdvancedOptions").gameObject;
+        options.GetComponent<LayoutElement>().preferredHeight = 120f;
+        var type = Ui<Dropdown>(options, "Type");
+        Set(type, "m_Options", new[] { "Any", "Open", "Moderated", "Closed" }.Select(text => new Dropdown.OptionData { text = text }).ToList());
+        Set(search, "m_typeDropdown", type);
+        Set(search, "m_locationInputField", Ui<InputField>(options, "Location"));
+        Set(search, "m_advancedOptionsPanel", options);
+        var recommendations = Ui<LayoutElement>(page, "Recommendations");
+        recommendations.preferredHeight = 600f;
+        Set(search, "m_recommandationsPanel", recommendations.gameObject);
+        GameObject content = Ui<RectTransform>(recommendations.gameObject, "Content").gameObject;
+        Set(search, "m_scrollViewContent", content);
+        GameObject row = Ui<Button>(content, "GuildListItem").gameObject;
+        var item = row.AddComponent<GuildListItem>();
+        Set(item, "m_bannerRawImage", Ui<RawImage>(row, "Banner"));
+        foreach (string text in new[] { "m_nameText", "m_membersText", "m_countryText", "m_pointsText", "m_indexText" })
+            Set(item, text, Ui<Text>(row, text.Substring(2)));
+        Set(item, "m_reward", Child(row, "Reward"));
+        Set(search, "m_guildListItem", row);
+        Ui<Button>(page, "Create").onClick.AddListener(search.OnCreateClicked);
+    }
+
+    /// <summary>The season header of a page in the season layout: its season texts and its tabs, each with its label.</summary>
+    static GuildSeasonHeader SeasonHeader(GameObject page)
+    {
+        var header = Part<GuildSeasonHeader>(page, "SeasonHeader");
+        foreach (string text in new[] { "m_seasonNameText", "m_endsInText", "m_hasBegunText" })
+            Set(header, text, Ui<Text>(header.gameObject, text.Substring(2)));
+        foreach (string tab in new[] { "m_chapterButton", "m_endlessButton", "m_rankingButton", "m_chatButton" })
+        {
+            Button button = Ui<Button>(header.gameObject, tab.Substring(2));
+            Ui<Text>(button.gameObject, "Label");
+            Set(header, tab, button);
+        }
+        return header;
     }
 
     /// <summary>

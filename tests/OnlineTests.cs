@@ -349,12 +349,115 @@ public sealed class OnlineTests : IDisposable
         Assert.Equal("Chapter 1", content.transform.GetChild(0).GetComponent<GuildChapterMenu>().ChapterInfo.Name);
     }
 
+    /// <summary>The online start on this device for a player past the first dungeon, on to the Menu scene built as the engine loads it.</summary>
+    static void BootIntoMenu(string device)
+    {
+        MenuScene.BuildWhenLoaded();
+        BootOnline(device, pastFirstDungeon: true);
+        RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Menu);
+    }
+
+    /// <summary>The guild section's page carrying a T, once shown.</summary>
+    static UnityEngine.GameObject ShownPage<T>()
+    {
+        UnityEngine.GameObject page = MightyMenuSystem.Instance.GuildMenu.GetPage<T>();
+        RunUntil(() => page.activeInHierarchy);
+        return page;
+    }
+
+    static void Click(UnityEngine.GameObject page, string button)
+    {
+        page.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+    }
+
+    /// <summary>The texts of the rows a page's list shows.</summary>
+    static List<string> Rows(UnityEngine.GameObject page)
+    {
+        var rows = new List<string>();
+        foreach (UnityEngine.Transform row in page.transform.Find("Content"))
+            rows.Add(row.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        return rows;
+    }
+
+    /// <summary>The player opens its guild's chat page and sends a line, which the page lists once (it also comes back through the room).</summary>
+    static UnityEngine.GameObject ChatPageSays(string line)
+    {
+        OnlineMainProcess.Instance.ViewChat();
+        UnityEngine.GameObject chat = ShownPage<GuildChatMenu>();
+        chat.transform.Find("Message").GetComponent<UnityEngine.UI.InputField>().text = line;
+        Click(chat, "Send");
+        RunUntil(() => Rows(chat).Exists(row => row.EndsWith(": " + line)));
+        for (int i = 0; i < 20; i++)
+        {
+            UnityEngine.PlayerLoop.RunFrame();
+            System.Threading.Thread.Sleep(10);
+        }
+        Assert.Single(Rows(chat), row => row.EndsWith(": " + line));
+        return chat;
+    }
+
+    [Fact]
+    public void APlayerJoinsAGuildFoundOnTheSearchPageItsMembersReadEachOthersChatAndItsLeaderEditsIt()
+    {
+        // A makes its guild and says hello on its chat page.
+        BootIntoMenu("device-l");
+        long guildId = CreateOwnGuild("Iron Wolves");
+        ChatPageSays("Hello from A");
+
+        // As its leader, A opens the settings page from the guild's page and saves a new description.
+        OnlineMainProcess.Instance.ListMember(guildId);
+        Click(ShownPage<GuildDetailsMenu>(), "Settings");
+        UnityEngine.GameObject settings = ShownPage<GuildSettingsMenu>();
+        GuildSettings form = settings.GetComponentInChildren<GuildSettings>();
+        RunUntil(() => TestSetup.Get<UnityEngine.UI.InputField>(form, "m_guildNameInputField").text == "Iron Wolves");
+        TestSetup.Get<UnityEngine.UI.InputField>(form, "m_descriptionInputField").text = "We hunt at dawn";
+        Click(settings, "Ok");
+        UnityEngine.GameObject details = ShownPage<GuildDetailsMenu>();
+        UnityEngine.UI.Text description = details.transform.Find("descriptionText").GetComponent<UnityEngine.UI.Text>();
+        RunUntil(() => description.text == "We hunt at dawn");
+
+        // B, on its own device, goes from the join page to the search page, which lists A's guild.
+        TestSetup.FreshPlayer();
+        NewPlay();
+        BootIntoMenu("device-m");
+        OnlineMainProcess.Instance.JoinGuild();
+        Click(ShownPage<GuildJoinMenu>(), "Search");
+        UnityEngine.GameObject search = ShownPage<GuildSearchMenu>();
+        UnityEngine.Transform results = search.transform.Find("Recommendations/Content");
+        RunUntil(() => results.childCount == 1);
+        GuildListItem found = results.GetChild(0).GetComponent<GuildListItem>();
+        Assert.Equal("Iron Wolves", found.transform.Find("nameText").GetComponent<UnityEngine.UI.Text>().text);
+
+        // Its row opens the guild's page, whose join button makes B a member beside A.
+        found.OnClicked();
+        details = ShownPage<GuildDetailsMenu>();
+        RunUntil(() => Rows(details).Count == 1);
+        Click(details, "Join");
+        RunUntil(() => Rows(details).Count == 2);
+        Assert.Contains(Rows(details), row => row.EndsWith(" (leader)"));
+        Assert.Contains(Rows(details), row => row.EndsWith(" (member)"));
+        RunUntil(() => OnlineMainProcess.Instance.PlayerGuild.GuildId == guildId);
+        // B's settings button leaves a member where it is.
+        Click(details, "Settings");
+        UnityEngine.PlayerLoop.RunFrame();
+        Assert.True(details.activeSelf);
+
+        // B's chat page shows A's line beside B's own; back on A's device, A's chat page shows B's.
+        UnityEngine.GameObject chat = ChatPageSays("Hello from B");
+        RunUntil(() => Rows(chat).Exists(row => row.EndsWith(": Hello from A")));
+        TestSetup.FreshPlayer();
+        NewPlay();
+        BootIntoMenu("device-l");
+        RunUntil(() => OnlineMainProcess.Instance.PlayerGuild.GuildId == guildId);
+        OnlineMainProcess.Instance.ViewChat();
+        chat = ShownPage<GuildChatMenu>();
+        RunUntil(() => Rows(chat).Exists(row => row.EndsWith(": Hello from B")));
+    }
+
     [Fact]
     public void AGuildMadeOnTheCreatePageOpensOnItsMemberListAndTheHeroPageNamesIt()
     {
-        MenuScene.BuildWhenLoaded();
-        BootOnline("device-k", pastFirstDungeon: true);
-        RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Menu);
+        BootIntoMenu("device-k");
         // The player's one skill (the hero page looks it up by its id and shows the free slots empty), saved with the guild's cost.
         SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile.EquippedSkills[0] = (SkillData)MightyAssetDatabase.GetAsset("Skill_Heal", MightyAssetDatabase.c_objectResourcePath);
         EarnAGuildsCost();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Rendavio.Online;
 using Rendavio.Online.Guild;
+using Rendavio.Online.OMS;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,7 +10,8 @@ namespace WelroLor
 {
     /// <summary>
     /// Chat tab of the player's guild: a typed line is posted to the guild chat room and shown
-    /// once the server has taken it.
+    /// once the server has taken it; while the tab is shown the room is read, and each chat line
+    /// a member posts to it is shown too.
     /// </summary>
     [RequireComponent(typeof(GuildDefaultPage))]
     public sealed class GuildChatMenu : GuildPlayerClanBaseMenu
@@ -19,10 +21,54 @@ namespace WelroLor
         [SerializeField] private GameObject m_chatLineTemplate;
 
         private readonly List<string> m_lines = new List<string>();
+        // The messages listed, by sender and time: a line sent from here comes back through the room.
+        private readonly HashSet<string> m_listed = new HashSet<string>();
+        private LongPollingBucketUpdater m_chatroom;
 
         public void Start()
         {
             gameObject.GetComponent<GuildDefaultPage>().GuildSeasonHeader.CurrentPage = GuildSeasonHeader.CurrentPageType.Chat;
+        }
+
+        public override void OnEnable()
+        {
+            base.OnEnable();
+            m_chatroom = m_guild.CreateChatroomUpdater();
+            if (m_chatroom != null)
+            {
+                m_chatroom.Received += OnMessagesReceived;
+            }
+        }
+
+        public override void OnDisable()
+        {
+            if (m_chatroom != null)
+            {
+                m_chatroom.Dispose();
+                m_chatroom = null;
+            }
+            base.OnDisable();
+        }
+
+        private void OnMessagesReceived(GameSessionBucketData[] entries)
+        {
+            foreach (GameSessionBucketData entry in entries)
+            {
+                AddLine(JSON.Parse(entry["data"].Value));
+            }
+            ContentUpdated();
+        }
+
+        /// <summary>
+        /// A chat message becomes "Name: text", once; the room's other messages (a member
+        /// entering, say) are not chat lines.
+        /// </summary>
+        private void AddLine(JSONNode message)
+        {
+            if (message["MessageType"].Value == "Chat" && m_listed.Add(message["ProfileId"].Value + "@" + message["Timestamp"].Value))
+            {
+                m_lines.Add(string.Format("{0}: {1}", message["PlayerName"].Value, message["Content"].Value));
+            }
         }
 
         /// <summary>
@@ -43,7 +89,7 @@ namespace WelroLor
             AsyncValue<JSONNode> res = service.SendChatMessage(message, m_guild.GuildId);
             res.MainThreadThen += () =>
             {
-                m_lines.Add(string.Format("{0}: {1}", message["PlayerName"].Value, text));
+                AddLine(message);
                 ContentUpdated();
             };
         }

@@ -1,4 +1,5 @@
 using System;
+using Rendavio.Online.Guild;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -59,6 +60,31 @@ namespace WelroLor
                 GameObject row = InstantiateInGameObject(m_scrollViewContent, m_profileListItem);
                 row.GetComponentInChildren<Text>().text = GetRowText(collection, index);
                 row.SetActive(true);
+            }
+        }
+
+        /// <summary>
+        /// Join button: a player who may enter the guild joins it, then its members show again,
+        /// the player among them.
+        /// </summary>
+        public void OnJoinButtonClicked()
+        {
+            long guildId = m_guild.GuildId;
+            GuildService service = OnlineMainProcess.GuildService;
+            if (service.CanEnter(guildId))
+            {
+                service.Enter(guildId).MainThreadThen += () => OnlineMainProcess.Instance.ListMember(guildId);
+            }
+        }
+
+        /// <summary>
+        /// Settings button: a player whose role may edit the guild opens its settings page.
+        /// </summary>
+        public void OnSettingsButtonClicked()
+        {
+            if (OnlineMainProcess.GuildService.CanEdit(m_guild.GuildId))
+            {
+                OnlineMainProcess.Instance.EditGuild(m_guild.GuildId);
             }
         }
 
