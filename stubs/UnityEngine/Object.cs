@@ -154,7 +154,8 @@ namespace UnityEngine
             foreach (Transform t in transform.SelfAndDescendants().ToArray())
             {
                 bool reached = true;
-                for (Transform a = t; reached && a != transform; a = a.parent) reached = a != null && a.gameObject.m_activeSelf;
+                for (Transform a = t; a != transform; a = a.parent)
+                    if (a == null || !a.gameObject.m_activeSelf) { reached = false; break; }
                 if (!reached || t.gameObject.m_destroyed) continue;
                 foreach (Component c in t.gameObject.m_components.ToArray())
                 {
