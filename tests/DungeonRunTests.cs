@@ -44,6 +44,17 @@ public class DungeonRunTests : System.IDisposable
         Assert.True(done());
     }
 
+    /// <summary>Runs the steps and asserts that the game logged no exception meanwhile.</summary>
+    static void WithoutExceptions(System.Action steps)
+    {
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback collect = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+        Application.logMessageReceived += collect;
+        try { steps(); }
+        finally { Application.logMessageReceived -= collect; }
+        Assert.Empty(exceptions);
+    }
+
     static Vector2 ScreenCentre { get { return new Vector2(Screen.width / 2f, Screen.height / 2f); } }
 
     /// <summary>
@@ -159,19 +170,14 @@ public class DungeonRunTests : System.IDisposable
         HumanGamePlayer hero = WelroLorEntitiesManager.Instance.HumanPlayer;
         Transform hall = Object.FindObjectsOfType<Enemy>().OrderBy(g => g.transform.position.x).First().transform;
         Vector3 behind = hero.transform.position + (hero.transform.position - hall.position).normalized * 10f;
-        var exceptions = new System.Collections.Generic.List<string>();
-        Application.LogCallback collect = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
-        Application.logMessageReceived += collect;
-        try
+        WithoutExceptions(() =>
         {
             int frames = 0;
             Drag(hero, () => behind, () => ++frames > 90);
             Assert.Equal(0, game.CurrentLevel.CurrentFloor.GetRoomIndexUnder(hero.transform.position));
             WalkTo(hero, hall, 3f);
             Assert.Equal(1, game.CurrentLevel.CurrentFloor.GetRoomIndexUnder(hero.transform.position));
-        }
-        finally { Application.logMessageReceived -= collect; }
-        Assert.Empty(exceptions);
+        });
     }
 
     [Fact]
@@ -205,10 +211,7 @@ public class DungeonRunTests : System.IDisposable
         uint experience = player.Experience.CurrentExperience, soft = player.Resources.SoftCurrency, hard = player.Resources.HardCurrency;
         int stashed = player.Stash.StashedGear.Count;
         var kills = (Kill_X_Enemies)GlobalData.ProgressionMonitor.CurrentDailyQuests[0];
-        var exceptions = new System.Collections.Generic.List<string>();
-        Application.LogCallback collect = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
-        Application.logMessageReceived += collect;
-        try
+        WithoutExceptions(() =>
         {
             MightyBaseGame game = PlayTheFirstQuest(menu);
             RunUntil(() => !ControlManager.Instance.Lock);
@@ -256,8 +259,6 @@ public class DungeonRunTests : System.IDisposable
             Assert.Equal(soft, saved.Resources.SoftCurrency);
             Assert.Equal(hard, saved.Resources.HardCurrency);
             Assert.Equal(stashed, saved.Stash.StashedGear.Count);
-        }
-        finally { Application.logMessageReceived -= collect; }
-        Assert.Empty(exceptions);
+        });
     }
 }
