@@ -87,9 +87,17 @@ public class DungeonRunTests : System.IDisposable
         PlayerLoop.RunFrame();
     }
 
-    /// <summary>Drags the hero until it is near the target.</summary>
+    /// <summary>Drags the hero until it is near the target, steering through the doors between its room and the
+    /// target's as a player does: onto each room's exit, then a tile on through its door.</summary>
     static void WalkTo(HumanGamePlayer hero, Transform target, float distance)
     {
+        MightyFloor floor = MightyBaseGame.Instance.CurrentLevel.CurrentFloor;
+        for (int room = floor.GetRoomIndexUnder(hero.transform.position); room < floor.GetRoomIndexUnder(target.position); room++)
+        {
+            Transform exit = floor.Rooms[room].RoomExit.transform;
+            foreach (Vector3 door in new[] { exit.position, exit.position + exit.forward * floor.Preset.GetTileSize().x })
+                Drag(hero, () => door, () => Vector3.Distance(hero.transform.position, door) <= 0.5f);
+        }
         Drag(hero, () => target.position, () => Vector3.Distance(hero.transform.position, target.position) <= distance);
         Assert.InRange(Vector3.Distance(hero.transform.position, target.position), 0f, distance);
     }
@@ -163,17 +171,22 @@ public class DungeonRunTests : System.IDisposable
     }
 
     [Fact]
-    public void TheHeroDraggedBackPastTheTeleporterItSpawnedOnIsStoppedByTheRoomsWallAndStillWalksThroughItsDoor()
+    public void TheHeroDraggedBackPastTheTeleporterItSpawnedOnIsStoppedByTheRoomsWallsEvenHeldInACornerAndStillWalksThroughItsDoor()
     {
         MightyBaseGame game = PlayTheFirstQuest(StoryDataTests.BootToTheMenu());
         RunUntil(() => !ControlManager.Instance.Lock);
         HumanGamePlayer hero = WelroLorEntitiesManager.Instance.HumanPlayer;
         Transform hall = Object.FindObjectsOfType<Enemy>().OrderBy(g => g.transform.position.x).First().transform;
-        Vector3 behind = hero.transform.position + (hero.transform.position - hall.position).normalized * 10f;
+        Vector3 back = (hero.transform.position - hall.position).normalized;
+        Vector3 behind = hero.transform.position + back * 10f, corner = behind + new Vector3(-back.z, 0f, back.x) * 10f;
         WithoutExceptions(() =>
         {
             int frames = 0;
             Drag(hero, () => behind, () => ++frames > 90);
+            Assert.Equal(0, game.CurrentLevel.CurrentFloor.GetRoomIndexUnder(hero.transform.position));
+            // Held against the back wall and slid along it into a corner for ten seconds.
+            frames = 0;
+            Drag(hero, () => corner, () => ++frames > 300);
             Assert.Equal(0, game.CurrentLevel.CurrentFloor.GetRoomIndexUnder(hero.transform.position));
             WalkTo(hero, hall, 3f);
             Assert.Equal(1, game.CurrentLevel.CurrentFloor.GetRoomIndexUnder(hero.transform.position));

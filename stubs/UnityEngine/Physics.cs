@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's 3D physics (UnityEngine.Physics, Collider, BoxCollider, CharacterController,
 // Rigidbody, Ray, RaycastHit, Collision): the only geometry is the box colliders and character controllers
-// the game adds. Rays hit those boxes; a character controller's Move is stopped by solid ones; a rigidbody
-// moves at its velocity (no gravity, nothing pushed back); once a frame, triggers overlapping another
+// the game adds (a character controller's stays upright as its object turns). Rays hit those boxes; a
+// character controller's Move is stopped by solid ones; a rigidbody moves at its velocity (no gravity,
+// nothing pushed back); once a frame, triggers overlapping another
 // collider (one of the two with a rigidbody or a character controller) get OnTriggerEnter/OnTriggerExit,
 // and solid colliders that a moving (non-kinematic) rigidbody's collider comes to touch get
 // OnCollisionEnter, on both sides, as the engine does. Layers that the project's collision matrix leaves out
@@ -71,7 +72,7 @@ namespace UnityEngine
         internal bool Dynamic { get { Rigidbody r = GetComponent<Rigidbody>(); return r != null && !r.isKinematic; } }
         internal bool Solid { get { return !isTrigger && !(this is CharacterController c && !c.detectCollisions); } }
 
-        internal Bounds WorldBox() { return transform.TransformBounds(LocalBox); }
+        internal virtual Bounds WorldBox() { return transform.TransformBounds(LocalBox); }
 
         internal override void OnBecameActive() { base.OnBecameActive(); Physics.Hook(); }
     }
@@ -94,6 +95,10 @@ namespace UnityEngine
 
         internal override Bounds LocalBox { get { return new Bounds(center, new Vector3(2f * radius, Mathf.Max(height, 2f * radius), 2f * radius)); } }
         public override Bounds bounds { get { return WorldBox(); } }
+
+        /// <summary>The engine's controller is an upright capsule: turning its object about the vertical changes
+        /// neither its place nor its extent, so its box stays upright at the position plus center.</summary>
+        internal override Bounds WorldBox() { return new Bounds(transform.position + center, LocalBox.size); }
 
         /// <summary>Moves by motion, axis by axis (up/down first); a step that would run into a solid collider it
         /// was not already touching is not taken, and the controller's scripts are told OnControllerColliderHit.</summary>
@@ -188,13 +193,14 @@ namespace UnityEngine
         }
 
         /// <summary>Where (distance along dir) the ray from origin enters the collider's box, worked out in the
-        /// collider's own space, where the box is axis-aligned.</summary>
+        /// collider's own space, where the box is axis-aligned (a character controller's upright box: in the world's).</summary>
         static bool Enter(Collider c, Vector3 origin, Vector3 dir, out float distance)
         {
             distance = 0f;
-            Bounds box = c.LocalBox;
-            Vector3 o = c.transform.InverseTransformPoint(origin);
-            Vector3 d = c.transform.InverseTransformPoint(origin + dir) - o;
+            bool upright = c is CharacterController;
+            Bounds box = upright ? c.WorldBox() : c.LocalBox;
+            Vector3 o = upright ? origin : c.transform.InverseTransformPoint(origin);
+            Vector3 d = upright ? dir : c.transform.InverseTransformPoint(origin + dir) - o;
             float near = 0f, far = float.PositiveInfinity;
             for (int axis = 0; axis < 3; ++axis)
             {
