@@ -160,12 +160,15 @@ namespace UnityEngine
 
         /// <summary>The project's physics settings: the layer pairs its collision matrix leaves out. A side's
         /// projectiles (the game's layers 15 for the heroes', 16 for the monsters') pass through that side's own
-        /// characters (8, 9), as they leave their caster from inside its body.</summary>
+        /// characters (8, 9), as they leave their caster from inside its body; both fly over the obstacles of the
+        /// environment-minus-projectile layer (12).</summary>
         static bool[,] ProjectLayerCollisionMatrix()
         {
             var ignored = new bool[32, 32];
             ignored[15, 8] = ignored[8, 15] = true;
             ignored[16, 9] = ignored[9, 16] = true;
+            ignored[15, 12] = ignored[12, 15] = true;
+            ignored[16, 12] = ignored[12, 16] = true;
             return ignored;
         }
 
