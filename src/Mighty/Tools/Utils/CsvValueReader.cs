@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace Mighty.Tools.Utils
@@ -37,18 +38,18 @@ namespace Mighty.Tools.Utils
 		}
 
 		/// <summary>
-		/// float.Parse and TryParse use the current culture, so the decimal separator depends on
-		/// the machine's settings.
+		/// ReadFloat parses with the invariant culture, so the decimal separator is a dot
+		/// regardless of the machine's settings.
 		/// </summary>
 		public static int ReadFloat( List< string > line, int position, out float value )
 		{
-			value = float.Parse( line[ position ] );
+			value = float.Parse( line[ position ], CultureInfo.InvariantCulture );
 			return position + 1;
 		}
 
 		public static int ReadFloat( List< string > line, int position, out float value, float defaultValue )
 		{
-			if( !float.TryParse( line[ position ], out value ) )
+			if( !float.TryParse( line[ position ], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value ) )
 			{
 				value = defaultValue;
 			}
@@ -72,31 +73,31 @@ namespace Mighty.Tools.Utils
 
 		public static int ReadVector2( List< string > line, int position, out Vector2 value )
 		{
-			var result = new Vector2( float.Parse( line[ position ] ), float.Parse( line[ position + 1 ] ) );
+			var result = new Vector2( float.Parse( line[ position ], CultureInfo.InvariantCulture ), float.Parse( line[ position + 1 ], CultureInfo.InvariantCulture ) );
 			value = result;
 			return position + 2;
 		}
 
 		public static int ReadVector3( List< string > line, int position, out Vector3 value )
 		{
-			var result = new Vector3( float.Parse( line[ position ] ), float.Parse( line[ position + 1 ] ), float.Parse( line[ position + 2 ] ) );
+			var result = new Vector3( float.Parse( line[ position ], CultureInfo.InvariantCulture ), float.Parse( line[ position + 1 ], CultureInfo.InvariantCulture ), float.Parse( line[ position + 2 ], CultureInfo.InvariantCulture ) );
 			value = result;
 			return position + 3;
 		}
 
 		public static int ReadVector4( List< string > line, int position, out Vector4 value )
 		{
-			var result = new Vector4( float.Parse( line[ position ] ), float.Parse( line[ position + 1 ] ), float.Parse( line[ position + 2 ] ), float.Parse( line[ position + 3 ] ) );
+			var result = new Vector4( float.Parse( line[ position ], CultureInfo.InvariantCulture ), float.Parse( line[ position + 1 ], CultureInfo.InvariantCulture ), float.Parse( line[ position + 2 ], CultureInfo.InvariantCulture ), float.Parse( line[ position + 3 ], CultureInfo.InvariantCulture ) );
 			value = result;
 			return position + 4;
 		}
 
 		public static int ReadQuaternion( List< string > line, int position, out Quaternion value )
 		{
-			var result = new Quaternion( float.Parse( line[ position ] ), 
-										 float.Parse( line[ position + 1 ] ), 
-										 float.Parse( line[ position + 2 ] ), 
-										 float.Parse( line[ position + 3 ] ) );
+			var result = new Quaternion( float.Parse( line[ position ], CultureInfo.InvariantCulture ), 
+										 float.Parse( line[ position + 1 ], CultureInfo.InvariantCulture ), 
+										 float.Parse( line[ position + 2 ], CultureInfo.InvariantCulture ), 
+										 float.Parse( line[ position + 3 ], CultureInfo.InvariantCulture ) );
 			value = result;
 			return position + 4;
 		}
@@ -107,10 +108,10 @@ namespace Mighty.Tools.Utils
 		/// </summary>
 		public static int ReadCosmosQuaternion( List< string > line, int position, out Quaternion value )
 		{
-			var result = new Quaternion( float.Parse( line[ position + 1 ] ), 
-										-float.Parse( line[ position + 3 ] ), 
-										 float.Parse( line[ position + 2 ] ), 
-										 float.Parse( line[ position ] ) );
+			var result = new Quaternion( float.Parse( line[ position + 1 ], CultureInfo.InvariantCulture ), 
+										-float.Parse( line[ position + 3 ], CultureInfo.InvariantCulture ), 
+										 float.Parse( line[ position + 2 ], CultureInfo.InvariantCulture ), 
+										 float.Parse( line[ position ], CultureInfo.InvariantCulture ) );
 			value = result;
 			return position + 4;
 		}
