@@ -194,8 +194,12 @@ namespace NavTestings
         /////////////////////////////////////////////////////////
         void OnUpdateChosePath()
         {
-            // Anything not complete, including a path still pending, is taken as failure and drops
-            // back to waiting for input.
+            // A path still pending is waited for; anything else not complete is taken as failure
+            // and drops back to waiting for input.
+            if (m_Agent.pathPending)
+            {
+                return;
+            }
             if (m_Agent.pathStatus == UnityEngine.AI.NavMeshPathStatus.PathComplete)
             {
                 SetState(eFakeAiState.eFakeAi_Move);

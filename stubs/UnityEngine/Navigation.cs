@@ -81,6 +81,8 @@ namespace UnityEngine.AI
 
         bool hasPath { get { return m_path.m_status != NavMeshPathStatus.PathInvalid; } }
         public NavMeshPathStatus pathStatus { get { return m_path.m_status; } }
+        /// <summary>Paths are computed at once, so none is ever pending.</summary>
+        public bool pathPending { get { return false; } }
         public Vector3 velocity { get { return m_velocity; } }
 
         public Vector3 destination
