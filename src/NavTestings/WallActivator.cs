@@ -22,8 +22,10 @@ namespace NavTestings
                 {
                     m_GameObjectsInside.Add(agentGameObject);
                 }
-                // Entering always shows the wall, but the animator flags are only changed on hide.
+                // Entering always shows the wall and cancels any pending hide.
                 m_Wall.SetActive(true);
+                m_Wall.GetComponent<Animator>().SetBool("ShouldHide", false);
+                m_Wall.GetComponent<Animator>().SetBool("ShouldShow", true);
             }
         }
 
