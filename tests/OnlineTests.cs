@@ -196,6 +196,38 @@ public sealed class OnlineTests : IDisposable
     }
 
     [Fact]
+    public void WithAnotherPlayerInItsGuildTheLeaderMayNotLeaveItAndAnElderMayNotKickTheLeader()
+    {
+        Login("device-n", "Cora", 300);
+        GuildService guilds = OnlineMainProcess.GuildService;
+        long guildId = Run(guilds.CreateGuild("Iron Wolves", "guild_icon1", "", "AutoAccepted", 1, 0, "FR")).Value.GuildId;
+        string leaderId = guilds.GetPlayerProfileId();
+        Assert.True(guilds.CanLeave(guildId));
+
+        // Another player, on another device, enters the guild.
+        Login("device-o", "Dag", 300);
+        Run(guilds.RequestClanInfo(guildId));
+        Assert.False(Run(guilds.Enter(guildId)).IsFailed);
+        string memberId = guilds.GetPlayerProfileId();
+
+        // Back on its device, the leader may not leave (that would disband the guild under the other), and promotes the other to elder.
+        Login("device-n", "Cora", 300);
+        Run(guilds.RequestClanInfo(guildId));
+        Assert.False(guilds.CanLeave(guildId));
+        Run(guilds.RequestClanProfile(memberId));
+        Run(guilds.RequestFederatedProfileByProfileId(memberId));
+        Assert.False(Run(guilds.Promote(memberId)).IsFailed);
+
+        // The elder may not kick or ban the leader.
+        Login("device-o", "Dag", 300);
+        Run(guilds.RequestClanProfile());
+        Run(guilds.RequestClanProfile(leaderId));
+        Run(guilds.RequestFederatedProfileByProfileId(leaderId));
+        Assert.Equal("elder", guilds.GetPlayerRole());
+        Assert.False(guilds.CanKickPlayer(leaderId));
+    }
+
+    [Fact]
     public void ARefusedReceiptReachesTheFailurePath()
     {
         Register("device-d");

@@ -973,9 +973,9 @@ namespace Rendavio.Online.Guild
             // Only the leader of the guild can be alone in a guild
             if (IsRoleLeader(currentRole))
             {
-                // The leader may leave only while the guild has at most two members; Leave then
+                // The leader may leave only while alone in the guild; Leave then
                 // disbands the guild instead of leaving it.
-                if (guildInfo["membersCount"].AsInt > 2)
+                if (guildInfo["membersCount"].AsInt > 1)
                     return false;
 
                 return true;
@@ -1457,7 +1457,7 @@ namespace Rendavio.Online.Guild
             } 
             else if (role1 == "elder")
             {
-                if (role2 == "elder")
+                if (role2 == "elder" || role2 == "leader")
                     return false;
 
                 return true;
