@@ -62,7 +62,7 @@ namespace Rendavio.Online
 
             if (l.Tag != r.Tag)
             {
-                if (lIsNumber != rIsNumber)
+                if (lIsNumber != rIsNumber || (!lIsNumber && !(l is SimpleJSON.JSONClass && r is SimpleJSON.JSONClass)))
                 {
                     return false;
                 }
@@ -548,7 +548,7 @@ namespace Rendavio.Online
 
         /// <summary>
         /// Tries int, then double, then bool, so "1" becomes IntValue and "1.5" becomes
-        /// DoubleValue. Double.TryParse follows the current culture. Any other unquoted token
+        /// DoubleValue. Double.TryParse uses the invariant culture. Any other unquoted token
         /// throws NotImplementedException.
         /// </summary>
         internal static SimpleJSON.JSONData Numberize(string token)
@@ -562,7 +562,7 @@ namespace Rendavio.Online
                 return new SimpleJSON.JSONData(boxedInt);
             }
 
-            if (Double.TryParse(token, out boxedDouble))
+            if (Double.TryParse(token, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out boxedDouble))
             {
                 return new SimpleJSON.JSONData(boxedDouble);
             }
