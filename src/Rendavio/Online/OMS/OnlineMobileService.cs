@@ -243,8 +243,12 @@ namespace Rendavio.Online.OMS
                     if (requestResult.ResponseHeaders.TryGetValue("Server-Time", out dateStr))
                     {
                         // The header must match exactly, e.g. "2020-01-31 23:05:09"; any other
-                        // shape makes ParseExact throw inside this callback.
-                        res.Value = DateTime.ParseExact(dateStr, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                        // shape fails the result.
+                        DateTime parsed;
+                        if (DateTime.TryParseExact(dateStr, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out parsed))
+                            res.Value = parsed;
+                        else
+                            res.FailedValue = null;
                     }
                     else
                     {
@@ -252,6 +256,8 @@ namespace Rendavio.Online.OMS
                         res.FailedValue = null;
                     }
                 };
+
+            requestResult.Except += () => { res.FailedValue = null; };
 
             return res;
         }
@@ -417,7 +423,7 @@ namespace Rendavio.Online.OMS
 
                         // Otherwise a profile is picked only when its federated_id text equals the
                         // device's id.
-                        if (((JSONNode)profile)["federated_id"] != null && ((JSONNode)profile)["federated_id"].ToString() == RegisteredDevice.device.federated_id)
+                        if (((JSONNode)profile)["federated_id"] != null && ((JSONNode)profile)["federated_id"].Value == RegisteredDevice.device.federated_id)
                         {
                             Profile = profile;
                             return;
