@@ -40,7 +40,7 @@ namespace WelroLor
         {
             return ActionTimeFactor.GetHashCode()
                     ^ 17 * Duration.GetHashCode()
-                    ^ 23 * Vfx.GetHashCode()
+                    ^ 23 * (Vfx == null ? 0 : Vfx.GetHashCode())
                     ^ 59 * Infinite.GetHashCode()
                     ^ 101 * IsSilent.GetHashCode();
         }
