@@ -69,7 +69,7 @@ namespace WelroLor
 
             //  Tell the ActionData instance that it is ok to initiate the values shot at it
             ActionDataInstance.m_effect.PowerRatio = m_affixEffectActionParameters.PowerRatio;
-            // RangeRatio is not forwarded to the action effect.
+            ActionDataInstance.m_effect.RangeRatio = m_affixEffectActionParameters.RangeRatio;
             ActionDataInstance.m_effect.DurationRatio = m_affixEffectActionParameters.DurationRatio;
 
             //  We create an action from the instance of the action widget
