@@ -72,11 +72,14 @@ namespace WelroLor
             ushort sourceId, 
             AfflictionDataModifiers afflictionDataModifiers)
         {
-            // A single-tick dot deals its raw damage immediately and skips base.Start, stacking
+            // A single-tick dot deals its stack damage immediately and skips base.Start, stacking
             // and timers.
             if (HasSingleTick())
             {
-                m_Damage = m_AfflictionEffectData.m_Damage;
+                m_SourceId = sourceId;
+                m_SourceActionTrackingMarkers = sourceActionTrackingMarkers;
+                m_afflictionDataModifiers = afflictionDataModifiers;
+                m_Damage = ComputeStackDamage(sourceStats);
                 TriggerDotTick(character);
                 return;
             }
