@@ -57,9 +57,9 @@ namespace WelroLor
         public void CloneDataTo(AlterationTracker alterationTracker)
         {
             alterationTracker.SetAlterationIcon(m_AlterationIcon.sprite);
-            // Only the shown values are copied, not the pending latest ones; the next refresh
-            // rewrites the target from its own latest values.
-            alterationTracker.OnAlterationProgressChanged(m_Progress, (byte)m_StackSize);
+            // The latest values are copied, so pending values not yet shown carry over; the next
+            // refresh writes them to the target.
+            alterationTracker.OnAlterationProgressChanged(m_ProgressLatest, (byte)m_StackSizeLatest);
         }
         
         /// <summary>
