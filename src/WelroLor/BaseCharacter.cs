@@ -54,10 +54,15 @@ namespace WelroLor
             if(attachVisual)
             {
                 var visualGUID = desc.VisualGUID;
-                // Gear without a visual GUID returns early, so it is never recorded in the
-                // equipment component either.
+                // Gear without a visual GUID clears the slot's visual but is still recorded in the
+                // equipment component.
                 if(string.IsNullOrEmpty(visualGUID))
+                {
+                    VisualComponent.UnEquipSlot(gearSlot);
+                    if(HasEquipment)
+                        m_characterEquipment.EquipStuff(gearSlot, desc);
                     return;
+                }
 
                 StuffVisual visual = StuffVisual.LoadStuffVisual(visualGUID);
 
