@@ -223,6 +223,7 @@ namespace WelroLor
 					this.SpawnEnemyWithoutRender(enemy);
 					this.m_enemiesWaitingToBeShown.Add(enemy);
 				}
+				this.m_currentEnemyDisplayIndex = upIndex;
 			}
 
 			if (this.m_bossShowcaseTimer >= this.m_bossShowcaseDuration) {
