@@ -156,9 +156,9 @@ public class BuffAndShieldTests
         Assert.Equal(7f, movement.ApplySpeedAlteration(10f), 4);
         Assert.Equal(new[] { (BuffType.MSPD, 1f), (BuffType.MSPD, 3f) }, notices);
 
-        // The same effect again restarts its timer instead of stacking.
+        // The same effect from the same source again restarts its timer instead of stacking.
         RunFor(0.8f, movement.ManualUpdate);
-        hero.StartSpeedAlteration(mire, 2);
+        hero.StartSpeedAlteration(mire, 1);
         RunFor(0.5f, movement.ManualUpdate);
         Assert.Equal(7f, movement.ApplySpeedAlteration(10f), 4);
         RunFor(0.6f, movement.ManualUpdate);
@@ -168,8 +168,12 @@ public class BuffAndShieldTests
         // Slows never push a character backwards; a stopped effect no longer counts.
         var root = new MovementEffectData(false, -50f, 1f, null) { Infinite = true, IsSilentBuff = true };
         hero.StartSpeedAlteration(root, 1);
+        hero.StartSpeedAlteration(root, 2);
         Assert.Equal(0f, movement.ApplySpeedAlteration(10f));
+        // One source's stop leaves the same effect from another source running.
         hero.StopSpeedAlteration(root, 1);
+        Assert.Equal(0f, movement.ApplySpeedAlteration(10f));
+        hero.StopSpeedAlteration(root, 2);
         Assert.Equal(12f, movement.ApplySpeedAlteration(10f), 4);
         Assert.Equal(3, notices.Count);
     }

@@ -494,8 +494,8 @@ namespace WelroLor
         /// </summary>
         public void StartSpeedAlteration(MovementEffectData movementAlterationData, ushort sourceId)
         {
-            // A repeat of the same effect only restarts its timer, so effects never stack with
-            // themselves, and no second start notification or vfx is produced.
+            // A repeat of the same effect from the same source only restarts its timer, so an
+            // effect never stacks with itself, and no second start notification or vfx is produced.
             var speedAlterationData = FindSpeedAlterationData(movementAlterationData, sourceId);
             if (speedAlterationData != null)
             {
@@ -505,9 +505,10 @@ namespace WelroLor
             {
                 // Creating speed alteration data
                 speedAlterationData = new SpeedAlterationData();
-                // SourceId is never set, and lookups match on EffectData alone, so one entry is
-                // shared by every source of the same effect.
+                // Lookups match on EffectData and SourceId, so each source of the same effect
+                // keeps its own entry.
                 speedAlterationData.EffectData = movementAlterationData;
+                speedAlterationData.SourceId = sourceId;
                 speedAlterationData.Timer = 0f;
                 speedAlterationData.Vfx = new PoolableComposedVfx();
 
@@ -636,8 +637,8 @@ namespace WelroLor
             for (int speedAlterationIndex = 0; speedAlterationIndex < speedAlterationCount; speedAlterationIndex++)
             {
                 SpeedAlterationData speedAlterationData = m_speedAlterations[speedAlterationIndex];
-                // The match uses only the effect data; the sourceId argument takes no part in it.
-                if (speedAlterationData.EffectData.Equals(movementAlterationData))
+                // The match uses both the effect data and the source identifier.
+                if (speedAlterationData.EffectData.Equals(movementAlterationData) && speedAlterationData.SourceId == sourceId)
                 {
                     return speedAlterationData;
                 }
