@@ -140,9 +140,9 @@ namespace WelroLor
 
         private static CharacterShieldData Pool_FreeToActive()
         {
-            // Only a single active entry per move is handled; the selected slot is one before the
-            // free boundary and is swapped into place.
-            int selectedIndex = Mathf.Max(0, PoolFreeIndex - 1);
+            // Only a single active entry per move is handled; the selected slot is the first free
+            // entry and is swapped into place.
+            int selectedIndex = PoolFreeIndex;
 
             if (selectedIndex < PoolFreeIndex)
             {
@@ -159,7 +159,7 @@ namespace WelroLor
 
             // Every Swap rewrites IndexInPool, and the later release steps rely on it to find an
             // entry's slot.
-            return Pool[selectedIndex];
+            return Pool[PoolReleaseIndex - 1];
         }
 
         private static void Pool_ActiveToRelease(CharacterShieldData characterShieldData)
@@ -442,7 +442,7 @@ namespace WelroLor
         private void ComputeDamageReduction(ActionEffectTypes actionEffectType, ref float damageReduction)
         {            
             // float.MaxValue means no ratio, and ApplyDamageReduction skips ratios above 1. The
-            // smallest ratio among matching unlimited shields wins, and they do not combine.
+            // smallest ratio among matching unlimited percentage shields wins, and they do not combine.
             damageReduction = float.MaxValue;
 
             int shieldCount = m_shields.Count;
@@ -452,6 +452,7 @@ namespace WelroLor
                 float shieldReductionAmount = shieldEffectData.m_OffenseReduction;
                 
                 if (!shieldEffectData.m_IsLimited && shieldEffectData.m_OffenseType.Contains(actionEffectType) && 
+                    shieldEffectData.m_OffenseReductionType == OffenseReductionType.DamagePercentage &&
                     shieldReductionAmount < damageReduction)
                 {
                     damageReduction = shieldReductionAmount;
