@@ -120,7 +120,7 @@ public class BuffAndShieldTests
 
         // Restarting a running alteration only resets its timer: no second factor, no second notice.
         RunFor(0.8f, alterations.ManualUpdate);
-        alterations.StartActionAlteration(slow, 2);
+        alterations.StartActionAlteration(slow, 1);
         RunFor(0.5f, alterations.ManualUpdate);
         Assert.Equal(0.5f, alterations.GetActionTimeFactor());
         Assert.Equal(1, announced);

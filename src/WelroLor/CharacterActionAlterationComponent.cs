@@ -156,8 +156,8 @@ namespace WelroLor
 
             /// <summary>
             /// Starting an alteration that is already running only restarts its timer. No second
-            /// entry, vfx or start watcher call is made, so the same effect never adds its factor
-            /// twice.
+            /// entry, vfx or start watcher call is made, so the same effect from the same source
+            /// never adds its factor twice.
             /// </summary>
             public void StartAlteration( ActionAlterationEffectData alterationEffectData, ushort sourceId )
             {
@@ -173,9 +173,10 @@ namespace WelroLor
                 }
                 else //Otherwise create new alteration data and add it to group
                 {
-                    // SourceId is not assigned here.
+                    // SourceId is kept so that each source owns its own entry.
                     var alterationData               = new TimeFactorAlterationData();
                           alterationData.EffectData  = alterationEffectData;
+                          alterationData.SourceId    = sourceId;
                           alterationData.Timer       = 0f;
                           alterationData.Vfx         = new PoolableComposedVfx();
                     // The vfx starts before the entry is added to the list.
@@ -303,8 +304,8 @@ namespace WelroLor
                 {
                     var alteration = m_alterations[ alterationIndex ];
 
-                    // Matching uses EffectData.Equals only.
-                    if( alteration.EffectData.Equals( alterationEffetData ) )
+                    // Matching uses EffectData.Equals and the source id.
+                    if( alteration.SourceId == sourceId && alteration.EffectData.Equals( alterationEffetData ) )
                     {
                         return alteration;
                     }
