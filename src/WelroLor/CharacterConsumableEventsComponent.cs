@@ -78,8 +78,14 @@ namespace WelroLor
         {
             foreach( var eventStackKV in m_consumableEventStacks )
             {
-                // Clearing skips StopVisual, so any HUD highlight started by a pushed event is not
-                // stopped here.
+                // Clearing skips StopVisual, so each queued event's visual is stopped first.
+                foreach( var eventData in eventStackKV.Value )
+                {
+                    if( eventData.HasVisual( character ) )
+                    {
+                        eventData.StopVisual( character );
+                    }
+                }
                 eventStackKV.Value.Clear();
             }
         }
