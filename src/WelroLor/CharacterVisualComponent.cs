@@ -22,8 +22,7 @@ namespace WelroLor
         }
 
         /// <summary>
-        /// Bone paths relative to the bone root; the main hand is looked up under m_boneRoot, while
-        /// the off hand is looked up from this component's transform in EquipAttachment.
+        /// Bone paths relative to the bone root; both hands are looked up under m_boneRoot.
         /// </summary>
         readonly string MAIN_HAND_BONE = "Bip001/Bip001 Prop1";
         readonly string OFF_HAND_BONE = "Bip001/Bip001 Prop2";
@@ -180,7 +179,13 @@ namespace WelroLor
             // The previous object is destroyed, which is why UnEquipSlot only deactivates default
             // children rather than relying on this.
             if (attachment != null)
+            {
+                foreach (Renderer oldRenderer in attachment.GetComponentsInChildren<Renderer>(true))
+                    m_renderers.Remove(oldRenderer);
+                foreach (ComposedVfx oldVfx in attachment.GetComponentsInChildren<ComposedVfx>(true))
+                    m_equipmentVfxs.Remove(oldVfx);
                 GameObject.Destroy(attachment);
+            }
 
             // Instanciate new GameObject
             GameObject newAttachment = GameObject.Instantiate(visual.m_mesh);
@@ -190,7 +195,7 @@ namespace WelroLor
             if (slot == GearSlot.MainHand)
                 parent = MainHandTransform;
             else
-                parent = transform.Find(OFF_HAND_BONE);
+                parent = m_boneRoot.Find(OFF_HAND_BONE);
 
             // The mesh prefab must carry a Renderer on its root, otherwise the material assignment
             // throws.
