@@ -63,6 +63,10 @@ namespace WelroLor
 			{
 				m_CurrencyIncrementMax = nextCurrencyValue;
 				m_CurrencyAmount = nextCurrencyValue;
+
+				m_LabelStringBuilder.Remove(0, m_LabelStringBuilder.Length);
+				m_LabelStringBuilder.AppendFormat(CultureInfo.InvariantCulture, CurrencyCounterConstants.STRING_BUILDER_FORMAT, Mathf.Round(m_CurrencyAmount));
+				m_Label.text = m_LabelStringBuilder.ToString();
 			}
 
 			if (m_CurrencyIncrementMax > m_CurrencyAmount)
