@@ -22,8 +22,8 @@ namespace WelroLor
 
         public void Initialize(GameplayElementType sourceType)
         {
-            this.m_dropsPack = WelroLorSystem.Instance.DropManager.RetrieveDropsPack(sourceType);
             this.m_dropManagerRef = WelroLorSystem.Instance.DropManager;
+            this.m_dropsPack = WelroLorSystem.Instance.DropManager.RetrieveDropsPack(sourceType);
         }
 
         public void Drop(Vector3 position, ref List<Vector3> dropDestinations)
@@ -40,8 +40,8 @@ namespace WelroLor
 
         public int GetDropCount()
         {
-            // Throws if the pack is null, which happens when no pack was left or after DropAll.
-            return (this.m_dropsPack.Drops != null)
+            // Returns zero if the pack is null, which happens when no pack was left or after DropAll.
+            return (this.m_dropsPack != null && this.m_dropsPack.Drops != null)
                 ? this.m_dropsPack.Drops.Count
                 : 0;
         }

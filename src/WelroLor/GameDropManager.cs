@@ -115,7 +115,7 @@ namespace WelroLor
         /// </summary>
         public void Drop(DropsPack dropsPack, Vector3 position, ref List<Vector3> dropDestinations)
         {
-            if (dropsPack.Drops == null || dropsPack.Drops.Count == 0) return;
+            if (dropsPack == null || dropsPack.Drops == null || dropsPack.Drops.Count == 0) return;
 
             Drop drop = dropsPack.Drops[0];
             SpawnDropPrefab(drop, position, ref dropDestinations);
@@ -125,7 +125,7 @@ namespace WelroLor
 
         public void DropAll(DropsPack dropsPack, Vector3 position, ref List<Vector3> dropDestinations)
         {
-            if (dropsPack.Drops == null) return;
+            if (dropsPack == null || dropsPack.Drops == null) return;
 
             // Always takes index 0 so the removal that follows keeps the loop moving forward.
             while (0 < dropsPack.Drops.Count)
