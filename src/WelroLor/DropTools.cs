@@ -16,12 +16,12 @@ namespace WelroLor
         }
 
         /// <summary>
-        /// Never returns 0, so equal thresholds are ordered arbitrarily, which is enough for
-        /// sorting.
+        /// Orders by threshold; equal thresholds compare as 0, so their relative order is
+        /// arbitrary after sorting.
         /// </summary>
         public int CompareTo(KeyThresholdPair<KeyType> other)
         {
-            return this.Threshold > other.Threshold ? 1 : -1;
+            return this.Threshold.CompareTo(other.Threshold);
         }
     }
 
@@ -65,10 +65,11 @@ namespace WelroLor
 
             normalizedWeights.Clear();
 
-            foreach (byte weight in rawWeights)
+            for (int index = 0; index < rawWeights.Length; ++index)
             {
+                byte weight = rawWeights[index];
                 if (weight > 0)
-                    normalizedWeights.Add(new KeyThresholdPair<int>(weight, (float)weight / weightTotal));
+                    normalizedWeights.Add(new KeyThresholdPair<int>(index, (float)weight / weightTotal));
             }
 
             normalizedWeights.Sort();
@@ -137,12 +138,12 @@ namespace WelroLor
             uint totalPickedAmount = 0;
 
             int totalRoll = 0;
-            // If every byte rolls 0, totalRoll is 0 and the ratio is NaN.
+            // If every byte rolls 0, totalRoll is 0 and the ratio falls back to an even share.
             for (int i = 0; i < dropCount; ++i)
                 totalRoll += rolledCountArray[i];
             for (int i = 0; i < dropCount; ++i)
             {
-                float dropRatio = ((float)rolledCountArray[i] / (float)totalRoll);
+                float dropRatio = totalRoll > 0 ? ((float)rolledCountArray[i] / (float)totalRoll) : (1.0f / dropCount);
                 uint amount = (uint)Mathf.CeilToInt(dropRatio * randomDropAmount); // Slightly above 0
                 uint roundDropAmount = minimumDropAmount + amount;
                 drops.Add(roundDropAmount);
@@ -157,9 +158,12 @@ namespace WelroLor
                 int iterationDirection = Math.Sign(totalMissingAmount);
                 while (totalMissingAmount != 0)
                 {
-                    drops[dropIndex] += (uint)iterationDirection;
+                    if (iterationDirection > 0 || drops[dropIndex] > 0)
+                    {
+                        drops[dropIndex] += (uint)iterationDirection;
+                        totalMissingAmount -= iterationDirection;
+                    }
                     dropIndex = ((dropIndex + 1) % drops.Count);
-                    totalMissingAmount -= iterationDirection;
                 }
             }
 
@@ -190,13 +194,13 @@ namespace WelroLor
 
             while (remainingAmount > 0)
             {
-                // Piles are grown by random single coins. A pile whose next coin would pass
-                // maxPercentage of the total is frozen into amounts from the end.
+                // Piles are grown by random single coins. While more than one pile is left, a pile
+                // whose next coin would pass maxPercentage of the total is frozen into amounts from the end.
                 int dropToGrow = RNG.Next(0, dropNumber);
                 sortedDrops[dropToGrow]++; // Grow by one coin
                 remainingAmount--;
                 float dropPercent = (((float)sortedDrops[dropToGrow] + 1) / totalCurrency );
-                if (dropPercent > maxPercentage * 0.01f)
+                if (dropNumber > 1 && dropPercent > maxPercentage * 0.01f)
                 {
                     dropNumber--;
                     amounts[dropNumber] = sortedDrops[dropToGrow];
