@@ -81,9 +81,8 @@ namespace WelroLor
                 return true;
             }
 
-            // This dereferences m_Action without a null check, so it assumes action data was
-            // assigned whenever this is reached.
-            if (m_Action.ActionEffect.m_effectVfx == null)
+            // Without action data there is no action effect to wait for.
+            if (m_Action == null || m_Action.ActionEffect.m_effectVfx == null)
             {
                 return false;
             }
