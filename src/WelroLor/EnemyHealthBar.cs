@@ -31,6 +31,7 @@ namespace WelroLor
 		public void SetTarget(GameObject newTarget)
 		{
 			m_currentEnemyHealth = 1f;
+			m_displayTimer = 0f;
 			gameObject.SetActive(false);
 		}
 
