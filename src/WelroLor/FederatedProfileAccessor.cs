@@ -77,10 +77,22 @@ namespace WelroLor
                 map["data"] = JsonHelper.ToJson(newDataFragment);
                 map["public"] = (IsPublic()) ? "1" : "0";
 
+                Dictionary<string, object> sentData = new Dictionary<string, object>();
+                foreach (KeyValuePair<string, object> item in m_data)
+                {
+                    sentData[item.Key] = item.Value;
+                }
                 AsyncValue<JSONNode> setFederatedPlayerProfileAV = service.OnlineMobileServices.SetPlayerFederatedProfileGameData(map);
                 setFederatedPlayerProfileAV.Then += delegate ()
                 {
-                    m_data.Clear();
+                    foreach (KeyValuePair<string, object> sent in sentData)
+                    {
+                        object current;
+                        if (m_data.TryGetValue(sent.Key, out current) && object.Equals(current, sent.Value))
+                        {
+                            m_data.Remove(sent.Key);
+                        }
+                    }
                 };
             }
 

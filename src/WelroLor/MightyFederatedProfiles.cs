@@ -138,8 +138,18 @@ namespace WelroLor
 			if (m_data.Count == 0)
 				return;
 
-			Async request = OnlineMainProcess.GuildService.SetPlayerContentProfile(new MetaDataCollection(m_data));
-			request.Then += () => m_data.Clear();
+			MetaDataCollection sent = new MetaDataCollection(m_data);
+			Async request = OnlineMainProcess.GuildService.SetPlayerContentProfile(sent);
+			// Only the edits sent and not changed since are cleared.
+			request.Then += () =>
+			{
+				foreach (KeyValuePair<string, object> item in sent)
+				{
+					object current;
+					if (m_data.TryGetValue(item.Key, out current) && object.Equals(current, item.Value))
+						m_data.Remove(item.Key);
+				}
+			};
 		}
 	}
 }
