@@ -306,9 +306,9 @@ namespace WelroLor
 					// Remaining fuse points this evolution required
 					ushort fpRemaining = (ushort)(fuseFPRequirement - oldFPAfter);
 					softCurrencyCost = Convert.ToUInt32(softCurrencyCost + costPerFP * fpRemaining);
-					// After the first level-up, the next charge uses the total at that point, not
+					// After the first level-up, the next level starts from zero points, not from
 					// the starting value.
-					oldFPAfter = fusePointsAfter;
+					oldFPAfter = 0;
 
 					fusePointsAfter -= fuseFPRequirement;
 					evolves = true;
