@@ -34,6 +34,7 @@ namespace WelroLor
 			//
 			// UNPACKING
 			//
+			m_rewardPack = new GachaRewardPack();
 			m_rewardPack.Clear();
 			m_rewardPack.Initialize(m_rewardSource);
 			m_rewardPack.RngSeed = MightyGlobals.GenerateRngSeed();
