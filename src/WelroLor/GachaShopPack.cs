@@ -55,7 +55,7 @@ namespace WelroLor
                         DateTime lastOpeningTime = gachaProgression.GetLastOpeningTime(this.GachaType);
             TimeSpan result = new TimeSpan((int)this.HoursToWait, 0, 0);
             result -= DateTime.Now - lastOpeningTime;
-            result = new TimeSpan(result.Hours, result.Minutes, result.Seconds);
+            result = new TimeSpan(result.Days, result.Hours, result.Minutes, result.Seconds);
             if (result < TimeSpan.Zero)
             {
                 result = TimeSpan.Zero;
