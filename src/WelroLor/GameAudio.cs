@@ -246,7 +246,7 @@ namespace WelroLor
 		
 		/// <summary>
 		/// Crossfades between music players. Each request fades the current track out and the new
-		/// one in over m_TransitionDuration seconds.
+		/// one in over m_TransitionDuration seconds; a request during a crossfade first ends it.
 		/// </summary>
 		private sealed class DungeonMusicFSM : FlexibleFSM
 		{
@@ -286,6 +286,9 @@ namespace WelroLor
 				if (IsMainPlaying() == true)
 					return;
 				
+				if (State == (int)DungeonMusicStates.Transition)
+					SetState((int)m_TransitionInState);
+				
 				if (m_Current == null)
 				{
 					m_Current = m_GameAudio.m_PersistentSoundPlayer_MusicIntro;
@@ -308,11 +311,17 @@ namespace WelroLor
 			}
 			
 			/// <summary>
-			/// Has no check like PlayMain, so asking twice starts a new fade. With no current track
+			/// Does nothing while the boss loop is current or fading in. With no current track
 			/// the state stays as it is.
 			/// </summary>
 			public void PlayBoss()
 			{
+				if (IsBossLoopPlaying() == true || m_Current == m_GameAudio.m_PersistentSoundPlayer_MusicBoss)
+					return;
+				
+				if (State == (int)DungeonMusicStates.Transition)
+					SetState((int)m_TransitionInState);
+				
 				if (m_Current == null)
 				{
 					m_Current = m_GameAudio.m_PersistentSoundPlayer_MusicBoss;
@@ -335,6 +344,9 @@ namespace WelroLor
 			/// </summary>
 			public void PlayDungeonComplete()
 			{
+				if (State == (int)DungeonMusicStates.Transition)
+					SetState((int)m_TransitionInState);
+				
 				if (m_Current == null)
 				{
 					m_Current = m_GameAudio.m_AudioComponent.Play(m_GameAudio.m_DungeonCompleteMusic);
