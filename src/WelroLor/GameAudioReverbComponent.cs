@@ -148,6 +148,8 @@ namespace WelroLor
 			float roomAudioFactorNext = 0;
 
 			this.GetRoomValues(level, humanPlayerPosition, roomIndex, out roomAudioInfoCurrent, out roomAudioDistanceCurrent);
+			if (roomAudioInfoCurrent == null)
+				return;
 			// The current room's preset is passed as the default so that a missing neighbour still
 			// has a preset to read in the blend; its factor will be 0, so it adds nothing.
 			this.GetRoomValues(level, humanPlayerPosition, roomIndex - 1, out roomAudioInfoPrevious, out roomAudioDistancePrevious, roomAudioInfoCurrent);
