@@ -124,7 +124,11 @@ namespace WelroLor
 			WelroLorSystem gameSystem = SingletonMonoBehaviour<WelroLorSystem>.Instance;
 			gameSystem.RewardPack.RegisterCurrencyDropWatcher(new OnCurrencyGathered(m_CurrencyCounter.OnCurrencyGathered));
 
-			SingletonMonoBehaviour<WelroLorEntitiesManager>.Instance.HumanPlayer.RegisterHitLandedWatcher(new OnPlayerHitLanded(m_DpsCounter.OnPlayerAttack));
+			HumanGamePlayer player = SingletonMonoBehaviour<WelroLorEntitiesManager>.Instance.HumanPlayer;
+			if (player != null)
+			{
+				player.RegisterHitLandedWatcher(new OnPlayerHitLanded(m_DpsCounter.OnPlayerAttack));
+			}
 		}
 
 		protected virtual void InitializeGameSystemWatchers()
