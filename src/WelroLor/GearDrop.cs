@@ -87,7 +87,7 @@ namespace WelroLor
 				if (Element == GearElement.Neutral || other.Element == GearElement.Neutral)
 				{
 					// Neutral sorts above any elemental drop.
-					return (other.Element == GearElement.Neutral ? 1 : -1);
+					return (Element == GearElement.Neutral ? 1 : -1);
 				}
 			}
 
