@@ -54,7 +54,11 @@ namespace WelroLor
         {
             s_recycleResults.Clear();
 
-            // A fresh card copy is created on every opening and parented under the anchor.
+            // A fresh card copy replaces the previous opening's one and is parented under the anchor.
+            if (m_mightyCard != null)
+            {
+                Destroy(m_mightyCard.gameObject);
+            }
             m_mightyCard = MightyCardData.InstantiateMightyCard(CardFormat.Normal, cardToCopy);
             m_gear = gear;
             m_onQuitCallback = onQuitCallback;
