@@ -94,6 +94,7 @@ namespace WelroLor
 
         private void GreyOutStatistic(Sprite icon)
         {
+            StatsIcon.sprite = icon;
             StatsIcon.material = m_greyScaleUIMaterial;
             ValueText.material = m_greyScaleUIMaterial;
             ValueText.text = c_noStatText;
