@@ -69,9 +69,8 @@ namespace WelroLor
 				int enumAsInt = (int)delegateType;
                 if(enumAsInt < 0 || enumAsInt >= c_nbDelegateTypes)
                     throw new System.ArgumentOutOfRangeException(delegateType + " is not a valid HudDelegateTypes");
-				// Triggering a type with no registered handlers invokes a null delegate and
-				// throws.
-				m_delegates[enumAsInt]();
+				// Triggering a type with no registered handlers does nothing.
+				m_delegates[enumAsInt]?.Invoke();
 			}
         }
 
