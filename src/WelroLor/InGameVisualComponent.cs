@@ -499,7 +499,7 @@ namespace WelroLor
 								// Adds size and centre together, and the result is scaled per axis
 								// by the buff's ratio to place a root-attached effect relative to
 								// the collider.
-								size = (bounds.size + bounds.center);
+								size = (bounds.size + this.transform.InverseTransformPoint(bounds.center));
 							}
 						}
 						vfxTransform.SetParent(this.transform, false);
