@@ -171,6 +171,21 @@ public class DungeonRunTests : System.IDisposable
     }
 
     [Fact]
+    public void ATapWhoseFingerSlipsAFewPixelsSwingsTheSwordWithoutRolling()
+    {
+        PlayTheFirstQuest(StoryDataTests.BootToTheMenu());
+        RunUntil(() => !ControlManager.Instance.Lock);
+        HumanGamePlayer hero = WelroLorEntitiesManager.Instance.HumanPlayer;
+
+        // A quick tap lifted a frame later 30 pixels aside, inside the dead zone that makes a drag a move.
+        Input.FeedTouch(0, ScreenCentre, TouchPhase.Began);
+        PlayerLoop.RunFrame();
+        Input.FeedTouch(0, ScreenCentre + new Vector2(30f, 0f), TouchPhase.Ended);
+        PlayerLoop.RunFrame();
+        Assert.Same(hero.Attacks[0], TestSetup.Get<MightyCharacterAction>(hero, "m_currentAction"));
+    }
+
+    [Fact]
     public void TheHeroDraggedBackPastTheTeleporterItSpawnedOnIsStoppedByTheRoomsWallsEvenHeldInACornerAndStillWalksThroughItsDoor()
     {
         MightyBaseGame game = PlayTheFirstQuest(StoryDataTests.BootToTheMenu());

@@ -185,7 +185,7 @@ namespace WelroLor
         /// <summary>
         /// Speed is distance over time from the oldest sample still in the window. For example, 1
         /// inch in 0.2 s is 5 in/s, which reaches 2.5 and counts as a swipe. A zero time gives
-        /// infinity or NaN.
+        /// infinity or NaN. A move that stays in the dead zone is a tap, never a swipe.
         /// </summary>
         bool HasSwiped(Vector2 position, float timeStamp, out Vector2 move)
         {
@@ -194,7 +194,7 @@ namespace WelroLor
             move = position - input.InitialPosition;
             var move2 = move / Screen.dpi;
             var speed = move2.magnitude / time;
-            bool swiped = speed >= c_targetSpeedToSwipe;
+            bool swiped = ControlManager.GetCmPosition(move).sqrMagnitude > c_swipePrecision && speed >= c_targetSpeedToSwipe;
 
             return swiped;
         }
