@@ -238,7 +238,7 @@ namespace WelroLor
 					// With no story objective list, the reveal ends after the first button.
 					// Otherwise it ends once the last index has been shown.
 					if (null == m_levelCompleteUI.StoryObjectives ||
-						m_currentObjectiveButtonIndex == m_levelCompleteUI.StoryObjectives.Count - 1)
+						m_currentObjectiveButtonIndex >= m_levelCompleteUI.StoryObjectives.Count - 1)
 					{
 						State = (int)DungeonCompleteStates.Animate_ReceivedExperience;
 					}
@@ -362,6 +362,7 @@ namespace WelroLor
 				{
 					// Get over the line !
 					playerXP -= m_levelCompleteUI.PlayerProfile.Experience.GetExperienceRequiredToLevelUp(level);
+					m_targetResourceAmount -= m_levelCompleteUI.PlayerProfile.Experience.GetExperienceRequiredToLevelUp(level);
 					level++;
 					m_levelUpPopup.LevelUp(level);
 					// The screen hides while level-up popups show. WaitForLevelUpToStabilize
