@@ -169,17 +169,17 @@ namespace WelroLor
 			{
 				casterPos = m_casterCenterBone.position;
 				targetPos = Vector3.Lerp( m_casterCenterBone.position, m_targetCenterBone.position, progress );
-				// Both vfx components are read here with no null check, even though AttachVfx
+				// Both vfx components are checked here, because AttachVfx
 				// leaves one null when its prefab is missing.
-				m_casterVfxComponent.transform.position = casterPos;
-				m_targetVfxComponent.transform.position = targetPos;
+				if ( m_casterVfxComponent != null ) m_casterVfxComponent.transform.position = casterPos;
+				if ( m_targetVfxComponent != null ) m_targetVfxComponent.transform.position = targetPos;
 			}
 			else
 			{
 				casterPos = m_targetCenterBone.position;
                 targetPos = Vector3.Lerp(m_targetCenterBone.position, m_casterCenterBone.position, progress);
-				m_casterVfxComponent.transform.position = targetPos;
-				m_targetVfxComponent.transform.position = casterPos;
+				if ( m_casterVfxComponent != null ) m_casterVfxComponent.transform.position = targetPos;
+				if ( m_targetVfxComponent != null ) m_targetVfxComponent.transform.position = casterPos;
 			}
 
             Vector3 diff = casterPos - targetPos;
