@@ -50,9 +50,12 @@ namespace WelroLor
 			// first compare material type
 			if (MaterialType != other.MaterialType)
 			{
-				// Different types are ordered by rarity only. Two types with equal rarity return
-				// -1 in both directions, which is not a consistent ordering for sorting.
-				return (GearMaterial.GetRarity(MaterialType) > GearMaterial.GetRarity(other.MaterialType) ? 1 : -1);
+				// Different types are ordered by rarity, then by type when rarities are equal.
+				if (GearMaterial.GetRarity(MaterialType) != GearMaterial.GetRarity(other.MaterialType))
+				{
+					return (GearMaterial.GetRarity(MaterialType) > GearMaterial.GetRarity(other.MaterialType) ? 1 : -1);
+				}
+				return MaterialType.CompareTo(other.MaterialType);
 			}
 
 			// then compare element
