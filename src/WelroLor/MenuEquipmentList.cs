@@ -841,9 +841,9 @@ namespace WelroLor
 
             //gear has changed!
             var gear = m_gears[index];
-            // Selecting any card other than the worn gear compares it with the worn one. Selecting
-            // the worn card shows it on its own instead.
-            if (gear != m_equippedGear.Key)
+            // When gear is worn, selecting any other card compares it with the worn one. Selecting
+            // the worn card, or any card with nothing worn, leaves the single-card banner instead.
+            if (gear != m_equippedGear.Key && null != m_equippedGear.Key && null != m_equippedGear.Value)
             {
                 StartComparison(gear, card);
             }
