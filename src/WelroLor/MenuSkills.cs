@@ -584,7 +584,7 @@ namespace WelroLor
 
 		/// <summary>
 		/// Empty slots are skipped and filled skills are packed from slot 0, so gaps close up;
-		/// profile entries past the last filled slot keep their old values.
+		/// profile entries past the last filled slot are cleared.
 		/// </summary>
 		private void SaveSelection()
 		{
@@ -607,6 +607,11 @@ namespace WelroLor
 
 				// The slot number is tracked 1-based, because it is read after the post-increment.
 				MightyTrackingManager.SkillEquipEvent(richSkillData.SkillData.Name, richSkillData.SkillData.m_level, skillLevelSetSlot);
+			}
+
+			for(; skillLevelSetSlot < playerProfile.EquippedSkills.Length; skillLevelSetSlot++)
+			{
+				playerProfile.EquippedSkills[skillLevelSetSlot] = null;
 			}
 
 			playerProfile.NotifySkillChanged();
