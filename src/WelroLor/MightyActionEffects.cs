@@ -53,7 +53,7 @@ namespace WelroLor {
         public override int GetHashCode() {
             // Multiplication binds tighter than XOR, so each field's hash is scaled by its own
             // prime before being combined.
-            return IsRelative.GetHashCode() ^ 17 * Value.GetHashCode() ^ 59 * Duration.GetHashCode() ^ 103 * Vfx.GetHashCode() ^ 157 * Infinite.GetHashCode() ^ 251 * IsSilentBuff.GetHashCode();
+            return IsRelative.GetHashCode() ^ 17 * Value.GetHashCode() ^ 59 * Duration.GetHashCode() ^ 103 * (Vfx != null ? Vfx.GetHashCode() : 0) ^ 157 * Infinite.GetHashCode() ^ 251 * IsSilentBuff.GetHashCode();
         }
 
         public override bool Equals(object obj){
