@@ -594,6 +594,7 @@ namespace WelroLor
 		private void QuitGame()
 		{
 			Input.multiTouchEnabled = false;
+			Bloomberg.BloombergUnityClient.OnReportSent -= OnBloombergReportSent;
 			m_gameSystem.RewardPack.ClearWatchers();
 			m_GameAudio.NoticeGameQuit();
 			MightyTrackingManager.SaveTrackingSave();
