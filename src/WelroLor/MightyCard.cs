@@ -241,6 +241,7 @@ namespace WelroLor
 			}
 			
 			m_cardButton = button;
+			button.enabled = true;
 			
 			button.onClick.AddListener(onClickDelegate);
 			
