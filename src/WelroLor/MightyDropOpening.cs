@@ -806,9 +806,8 @@ namespace WelroLor
 
                 if (m_endGameDropOpening)
                 {
-                    // Game modes not listed leave m_dropOpeningMode null, and the
-                    // GetQuestObjectives call below then throws; other code checks for null before
-                    // using the mode.
+                    // Game modes not listed leave m_dropOpeningMode null, and the quest objectives
+                    // are then skipped; other code checks for null before using the mode.
                     switch (mgd.CurrentLevelDesc.GameMode)
                     {
                         case GameModes.Tutorial:
@@ -825,7 +824,10 @@ namespace WelroLor
                     }
                     
                     List<MenuQuestObjectives.QuestObjectiveReport>  allQuestCompleted = new List<MenuQuestObjectives.QuestObjectiveReport>(3);
-                    m_dropOpeningMode.GetQuestObjectives(mgd.CurrentLevelDesc, ref allQuestCompleted);
+                    if (m_dropOpeningMode != null)
+                    {
+                        m_dropOpeningMode.GetQuestObjectives(mgd.CurrentLevelDesc, ref allQuestCompleted);
+                    }
 
                     // The level complete UI calls back into the FSM once its own flow ends, which
                     // moves from LevelComplete to the chest zoom.
