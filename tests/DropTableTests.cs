@@ -79,4 +79,21 @@ public class DropTableTests
             new DropDescription("XP", 1, 10, 0, DropTableRefreshRule.CurrentDraw, 0, DropTableRefreshRule.CurrentDraw, DropTableConditionalRule.MoneySpent, 0, 0));
         Assert.Equal(new[] { MightyCurrencyType.Shard, MightyCurrencyType.Shard }, Draw(conditional, 2));
     }
+
+    [Fact]
+    public void AQuestConditionOpensAnItemOnceItsCastlesQuestIsCompleted()
+    {
+        TestSetup.FreshPlayer();
+        MightyPlayerProfile profile = GameDataBoot.ProfileWithSaves();
+        CastleData castle = Resources.Load<CastleData>("Data/Castles/Castle_01");
+        profile.UnlockStoryCastle(castle);
+        profile.CompleteStoryQuest(castle.CastleId, StoryCastleDifficulty.NORMAL, 0);
+
+        // Castle 1 quest 0 is done; castle 1 quest 1 is not, nor is anything of castle 2, not reached yet.
+        MightyDropTable table = Table("quest",
+            new DropDescription("SC", 1, 10, 0, DropTableRefreshRule.CurrentDraw, 0, DropTableRefreshRule.CurrentDraw, DropTableConditionalRule.QuestFinished, 1, 0),
+            new DropDescription("HC", 1, 10, 0, DropTableRefreshRule.CurrentDraw, 0, DropTableRefreshRule.CurrentDraw, DropTableConditionalRule.QuestFinished, 1, 1),
+            new DropDescription("SH", 1, 10, 0, DropTableRefreshRule.CurrentDraw, 0, DropTableRefreshRule.CurrentDraw, DropTableConditionalRule.QuestFinished, 2, 0));
+        Assert.Equal(new[] { MightyCurrencyType.Soft, MightyCurrencyType.Soft }, Draw(table, 2));
+    }
 }

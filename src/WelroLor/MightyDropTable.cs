@@ -250,8 +250,9 @@ namespace WelroLor
                 return QuestFinishedDelegate(castle, quest);
             else
             {
-                string castleStr = string.Format("Castle_{0:3D}", castle);
-                return SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile.IsStoryQuestCompleted(castleStr, StoryCastleDifficulty.NORMAL, quest);
+                string castleStr = string.Format("Castle_{0:D2}", castle);
+                MightyPlayerProfile profile = SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile;
+                return profile.IsStoryCastleUnlocked(castleStr) && profile.IsStoryQuestCompleted(castleStr, StoryCastleDifficulty.NORMAL, quest);
             }
         }
 
@@ -460,6 +461,8 @@ namespace WelroLor
 					recomputeNeeded = false;
 
 				if (currentDescr.ReplacementDiffWeight > 0)	{
+					if (currentDescr.PickedCount == 0)
+						currentDescr.ReplacementTime = DateTime.Now;
 					currentDescr.PickedCount++;	// No need to reset draw count since picked
                     recomputeNeeded = true;
                 }
