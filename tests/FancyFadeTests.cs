@@ -64,6 +64,21 @@ public class FancyFadeTests
     }
 
     [Fact]
+    public void AnInstantFadedRequestShowsTheTitledOverlayAtOnce()
+    {
+        TestSetup.FreshPlayer();
+        MightyFancyFadeOverlay overlay = Overlay();
+
+        // As the start asks it for a new player's first dungeon: durations of zero, the quest's name and description.
+        overlay.RequestInstantFaded(new FancyFadeData(0f, 0f, 0f), "Castle", "Quest");
+        Frames(0.1f);
+
+        Assert.True(overlay.gameObject.activeSelf);
+        Assert.Equal("Castle", overlay.Title.text);
+        Assert.Equal(1f, overlay.Title.color.a);
+    }
+
+    [Fact]
     public void DurationsOfZeroKeepThePreviousOnesAndAStoredFullFadeStartsNothing()
     {
         TestSetup.FreshPlayer();

@@ -604,9 +604,10 @@ namespace WelroLor
 			Title.text = title;
 			Subtitle.text = subtitle;
 
-			// Uses the same FadeIn operation as RequestFadeIn, so it also animates from FadeIn.
+			// Uses the FadeIn operation so it parks in Faded, but snaps there without animating.
 			m_currentOperation = FadeOperation.FadeIn;
-			StartFade( fadeData, m_currentOperation );
+			m_currentFadeData = fadeData;
+			InstantFade( fadeData );
 		}
 
 		public void RequestFadeOut( FancyFadeData fadeData = null )
