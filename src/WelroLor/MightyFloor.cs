@@ -391,7 +391,7 @@ namespace WelroLor
 				int difference = 0;
 				// A room other than the last must have an exit direction, and every room after the
 				// first must have an entrance direction; otherwise the chain throws.
-				if(i < m_rooms.Count - 1 && exitDir == CardinalDirectionHelper.CardinalDirections.Null)
+				if(exitDir == CardinalDirectionHelper.CardinalDirections.Null)
 				{
 					throw new Exception("Trying to insert a Boss room at an invalid position.");
 				}
@@ -421,7 +421,7 @@ namespace WelroLor
 						}
 					}
 				}
-				second.transform.Rotate(Vector3.up, (int)difference + adjustment);
+				second.transform.rotation = Quaternion.AngleAxis((int)difference + adjustment, Vector3.up);
 				adjustment = (int)difference + adjustment;
 				//Rooms are rotated
 
