@@ -253,21 +253,23 @@ namespace WelroLor
 
         private void OnLevelUpMenuAppeared()
         {
-            // Count is read once, so watchers added during the callbacks are not called this
-            // round.
-            int count = m_levelUpMenuAppearedWatchers.Count;
+            // The watchers are copied first, so ones added or removed during the callbacks do
+            // not change this round.
+            OnLevelUpMenuTransitionCompleted[] watchers = m_levelUpMenuAppearedWatchers.ToArray();
+            int count = watchers.Length;
             for (int i = 0; i < count; ++i)
             {
-                m_levelUpMenuAppearedWatchers[i].Invoke();
+                watchers[i].Invoke();
             }
         }
 
         private void OnLevelUpMenuHidden()
         {
-            int count = m_levelUpMenuHiddenWatchers.Count;
+            OnLevelUpMenuTransitionCompleted[] watchers = m_levelUpMenuHiddenWatchers.ToArray();
+            int count = watchers.Length;
             for (int i = 0; i < count; ++i)
             {
-                m_levelUpMenuHiddenWatchers[i].Invoke();
+                watchers[i].Invoke();
             }
         }
     }
