@@ -213,9 +213,8 @@ namespace WelroLor
 
             int lvlUpsDataCount = m_serializable.LevelUps.Count;
 
-            // An existing instance is reused, so its array must already hold at least this many
-            // levels.
-            if (LevelUpsData == null)
+            // An existing instance is reused only when its array holds exactly this many levels.
+            if (LevelUpsData == null || LevelUpsData.LevelUps.Length != lvlUpsDataCount)
             {
                 LevelUpsData = new LevelUpsData<MightyLevelUpRewardData>(lvlUpsDataCount);
             }
