@@ -430,9 +430,8 @@ namespace WelroLor
                     Applications.Collection = asyncValue2.Value;
                 };
                 // Lists are fetched in the order applications, bans, invitations, members, and
-                // each one overwrites async3. Only the last list started is passed to WaitAll, so
-                // the others can still be pending when Finally runs.
-                async3 = asyncValue2;
+                // each one is combined into async3, so WaitAll covers every list started.
+                async3 = CombineWait(async3, asyncValue2);
             }
             if (m_search[1])
             {
@@ -445,7 +444,7 @@ namespace WelroLor
                     }
                     Bans.Collection = asyncValue3.Value;
                 };
-                async3 = asyncValue3;
+                async3 = CombineWait(async3, asyncValue3);
             }
             if (m_search[2])
             {
@@ -458,7 +457,7 @@ namespace WelroLor
                     }
                     Invitations.Collection = asyncValue4.Value;
                 };
-                async3 = asyncValue4;
+                async3 = CombineWait(async3, asyncValue4);
             }
             if (m_search[0])
             {
@@ -471,7 +470,7 @@ namespace WelroLor
                     }
                     Members.Collection = asyncValue5.Value;
                 };
-                async3 = asyncValue5;
+                async3 = CombineWait(async3, asyncValue5);
             }
             if (m_requestSeason)
             {
@@ -511,6 +510,19 @@ namespace WelroLor
                 }
             };
             return asyncCounter;
+        }
+        private static Rendavio.Online.Async CombineWait(Rendavio.Online.Async first, Rendavio.Online.Async second)
+        {
+            if (first == null)
+            {
+                return second;
+            }
+            Rendavio.Online.AsyncCounter counter = new Rendavio.Online.AsyncCounter
+            {
+                DebugName = "Wait MightyOnlineGuild.Request.Lists"
+            };
+            counter.WaitAll(first, second, null);
+            return counter;
         }
         public Rendavio.Online.AsyncValue<EditResult> Commit()
         {
