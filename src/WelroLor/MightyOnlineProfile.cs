@@ -137,12 +137,13 @@ namespace WelroLor
                     if (m_profileId != string.Empty) {
                         var request = Request_();
                         request.Then += onNext;
-                        // A failed fetch only records its failure value on the outer refresh. It
-                        // does not end that refresh.
+                        // A failed fetch fails the outer refresh with its failure value and
+                        // drops it, so the next Request starts a new refresh.
                         request.Except += () => {
                             if (m_requestInProgress != null) {
                                 m_requestInProgress.FailedValue = request.FailedValue;
                             }
+                            m_requestInProgress = null;
                         };
                     }
                     else
@@ -205,6 +206,9 @@ namespace WelroLor
                         if (profileJsonUpdated)
                             Interlocked.Increment(ref m_dataUpdated);
                         requestClanProfile();
+                    };
+                    profile.Except += () => {
+                        r.FailedValue = profile.FailedValue;
                     };
                 }
                 else requestClanProfile();
