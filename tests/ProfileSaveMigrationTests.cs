@@ -57,4 +57,36 @@ public class ProfileSaveMigrationTests
         Assert.False(loaded.TutorialProgression.IsTutorialCompleted(TutorialPrimary.DungeonSelection));
         Assert.Equal(TutorialPrimary.DungeonSelection, loaded.TutorialProgression.GetNextPrimaryTutorial());
     }
+
+    [Fact]
+    public void AProfileSavedBeforeOffHandsLoadsWithItsOffHandEmptyWhenItsStashHoldsNone()
+    {
+        TestSetup.FreshPlayer();
+        new GameObject("SaveManager").AddComponent<SaveManager>();
+        var defaults = new MightyPlayerProfile();
+        defaults.Stash.EquipPet(new Pet());
+        GameDataBoot.SetDefaultProfile(defaults);
+
+        // A profile as saved by the version before off-hands: a sword in hand and no off-hand gear.
+        MightyPlayerProfile old = GameDataBoot.GlobalData.PlayerProfile;
+        old.SetupDefaultStash();
+        Gear sword = GearGenerator.GenerateNewGear(0.5f, 3, 0, GearType.OneHandSword, "Stuff_OneHandSword_Fire", GearElement.Fire);
+        old.Stash.AddStuffToStash(sword);
+        old.Stash.EquipStuff(sword);
+#pragma warning disable 618
+        old.LevelDescriptor = (LevelDescriptor)Activator.CreateInstance(typeof(LevelDescriptor), true);
+#pragma warning restore 618
+        var saved = (PlayerProfileData)old.GetSavableObject();
+        saved.m_saveVersion = (int)SaveManager.SaveVersionIndex.SV_0_4_1_RC7_2H_with_OffHand;
+        string path = typeof(MightyPlayerProfile).GetCustomAttribute<SavableFileNameAttribute>().m_filePath;
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        using (FileStream file = File.Create(path))
+            new BinaryFormatter().Serialize(file, saved);
+
+        var loaded = new MightyPlayerProfile();
+        Assert.True(SaveManager.Instance.loadSavable(loaded));
+
+        Assert.Equal(GearType.OneHandSword, loaded.Stash.GetEquippedGear(GearSlot.MainHand).EquipmentType);
+        Assert.Null(loaded.Stash.GetEquippedGear(GearSlot.OffHand));
+    }
 }

@@ -540,7 +540,7 @@ namespace WelroLor
 		/// <summary>
 		/// Temporarily switches the preset so GetEquippedGear and EquipStuff act on each element,
 		/// then restores it. SetEquipmentPreset checks the live global profile, not the save being
-		/// converted. EquipStuff throws if the stash holds no off-hand gear.
+		/// converted. The off-hand slot stays empty if the stash holds no off-hand gear.
 		/// </summary>
 		private static void ConvertSaveTo_0_4_1_RC7_2H_with_OffHand(SavableData source)
 		{
@@ -563,7 +563,10 @@ namespace WelroLor
 				if (stash.GetEquippedGear(GearSlot.OffHand) == null)
 				{
 					var offHandGear = stash.GetBestGearFromStash(GearSlot.OffHand, stash.EquipmentPreset);
-					stash.EquipStuff(offHandGear);
+					if (offHandGear != null)
+					{
+						stash.EquipStuff(offHandGear);
+					}
 				}
 			}
 
