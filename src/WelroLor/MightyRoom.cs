@@ -416,7 +416,7 @@ namespace WelroLor
 				return null;
 			}
 			go.transform.SetParent(this.gameObject.transform);
-			ApplyTransform( listedTransform, m_presetInfo, m_roomInfo, go );
+			ApplyTransform( listedTransform, m_presetInfo, m_roomInfo, go, ShouldHaveSnappedOrientation( m_presetInfo, environmentInfo ) );
             // Every prop gets an extra 180-degree yaw after its transform is applied.
             // WorldPositionToRoomPosition undoes this turn.
             go.transform.Rotate( 0, 180, 0 );
