@@ -291,7 +291,7 @@ namespace WelroLor
 
         public void StartGameEvent()
         {
-            if(StartCondition != SpawnerStartCondition.GameEventTrigger && !m_isStarted)
+            if(StartCondition != SpawnerStartCondition.GameEventTrigger || m_isStarted)
             {
                 return;
             }
