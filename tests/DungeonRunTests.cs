@@ -149,6 +149,26 @@ public class DungeonRunTests : System.IDisposable
     }
 
     [Fact]
+    public void AWaveOfTwoGoblinsSpawnsBothAtItsSpawnerInTheLastRoom()
+    {
+        MightyMenuSystem menu = StoryDataTests.BootToTheMenu();
+        QuestData quest = GlobalData.StoryData.GetCastle(0).GetQuest(0);
+        var dungeon = (DungeonInfo)MightyAssetDatabase.GetAsset(quest.DungeonInfoGUID, MightyAssetDatabase.c_objectResourcePath);
+        // The last room's spawner, given a wave of two goblins: both appear at the spawner, none where the pool left it.
+        SpawnerWaveInfo.ElementFactory lastRoomGoblins = dungeon.SpawnersNEW.GetFloor(0).GetRoomSpawners(2)[0].GetWaveFactoryElement(0, 0);
+        lastRoomGoblins.Count = 2;
+        try
+        {
+            MightyBaseGame game = PlayTheFirstQuest(menu);
+            Assert.Same(dungeon, game.CurrentLevel.Dungeon);
+            RunUntil(() => Object.FindObjectsOfType<Enemy>().Length == 3, 150);
+            MightyFloor floor = game.CurrentLevel.CurrentFloor;
+            Assert.Equal(new[] { 1, 2, 2 }, Object.FindObjectsOfType<Enemy>().Select(g => floor.GetRoomIndexUnder(g.transform.position)).OrderBy(r => r));
+        }
+        finally { lastRoomGoblins.Count = 1; }
+    }
+
+    [Fact]
     public void ASwipeInTheDungeonRollsTheHeroThroughItsShippedRollAction()
     {
         PlayTheFirstQuest(StoryDataTests.BootToTheMenu());

@@ -300,10 +300,10 @@ namespace WelroLor
         void PlaceSpawnedObjectCallback(PoolElement poolElement)
         {
             var poolElementTransform = poolElement.transform;
-            if (m_currentSpawnPositionId < m_objectToSpawns.Length)
+            if (m_currentDefinitionIndex < m_objectToSpawns.Length)
             {
-                poolElementTransform.position = m_objectToSpawns[m_currentSpawnPositionId].Position;
-                poolElementTransform.rotation = m_objectToSpawns[m_currentSpawnPositionId].Rotation;
+                poolElementTransform.position = m_objectToSpawns[m_currentDefinitionIndex].Position;
+                poolElementTransform.rotation = m_objectToSpawns[m_currentDefinitionIndex].Rotation;
                 ++m_currentSpawnPositionId;
             }
         }
