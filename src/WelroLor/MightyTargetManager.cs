@@ -47,7 +47,8 @@ namespace WelroLor
 
         public static bool HasTargetable(Targetable targetable, TargetableSide eSide)
         {
-            return Instance.TargetableEntities[(int)eSide].Contains(targetable);
+            List<Targetable> list;
+            return Instance.TargetableEntities.TryGetValue((int)eSide, out list) && list.Contains(targetable);
         }
 
         public static void ClearTargettableEntities()
