@@ -246,9 +246,9 @@ namespace WelroLor
             TutorialPrimary nextPrimaryTutorialId = progression.GetNextPrimaryTutorial();
             m_tutorial = InstantiateTutorial(nextPrimaryTutorialId, shouldSkipSceneInitilizationWaiting);
 
-            // InstantiateTutorial returns null for ids outside the switch, so m_tutorial would be
-            // null here.
-            if (m_tutorial.IsTutorialReady())
+            // InstantiateTutorial returns null for ids outside the switch; such a tutorial is
+            // dropped like one that is not ready.
+            if (m_tutorial != null && m_tutorial.IsTutorialReady())
             {
                 SingletonMonoBehaviour<MainProcess>.Instance.AndroidBackButton.enabled = false;
                 m_tutorial.Start();
