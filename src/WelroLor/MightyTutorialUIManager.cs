@@ -288,10 +288,13 @@ namespace WelroLor
             RestoreThumbHandlerControl();
 
             m_thumbHandler.ResetInputs();
-            m_thumbHandler.NotifyInputPressed(m_inputId, m_inputPosition_Pressed, m_inputTime_Pressed);
-            if (m_inputTime_Moved != float.MinValue)
+            if (m_inputId != int.MinValue)
             {
-                m_thumbHandler.NotifyInputMoved(m_inputId, m_inputPosition_Moved, m_inputTime_Moved);
+                m_thumbHandler.NotifyInputPressed(m_inputId, m_inputPosition_Pressed, m_inputTime_Pressed);
+                if (m_inputTime_Moved != float.MinValue)
+                {
+                    m_thumbHandler.NotifyInputMoved(m_inputId, m_inputPosition_Moved, m_inputTime_Moved);
+                }
             }
         }
 
