@@ -25,7 +25,7 @@ namespace WelroLor {
 		}
 
 		/// <summary>
-		/// The flag is passed on, but this FSM always starts at WaitMenuSystemInitialization.
+		/// The flag is passed on; when set, this FSM skips WaitMenuSystemInitialization.
 		/// </summary>
 		protected override FlexibleFSM CreateFSM(bool shouldSkipSceneInitilizationWaiting) {
 			return new TutorialFSM(this, shouldSkipSceneInitilizationWaiting);
@@ -58,7 +58,9 @@ namespace WelroLor {
 				CreateStatesFromEnum(typeof(TutorialState));
 
 				// Set initial state
-				InitialState = (int)TutorialState.WaitMenuSystemInitialization;
+				InitialState = shouldSkipSceneInitilizationWaiting
+					? (int)TutorialState.WaitDropOpeningInitialization
+					: (int)TutorialState.WaitMenuSystemInitialization;
 			}
 
 			// --------------------------------------------------------------------
