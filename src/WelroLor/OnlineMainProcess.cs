@@ -198,7 +198,7 @@ namespace WelroLor
             string to = "support@studio.example";
             string subject = "Support for " + this.PlayerProfile.ProfileId + " " + federatedId;
             string body = "<Explain you probleme>";
-            UnityEngine.Application.OpenURL("mailto:" + to + "?subject=" + subject + "&body=" + body);
+            UnityEngine.Application.OpenURL("mailto:" + to + "?subject=" + Uri.EscapeDataString(subject) + "&body=" + Uri.EscapeDataString(body));
         }
         public void SaveProfile()
         {
