@@ -29,6 +29,7 @@ namespace WelroLor
             Vector3 direction = this.m_cameraManager.transform.forward;
 
             direction = new Vector3(direction.x, 0.0f, direction.z);
+            direction.Normalize();
 
             this.m_initialPos = newPos;
             this.m_initialTarget = newTarget;
