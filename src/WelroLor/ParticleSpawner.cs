@@ -94,7 +94,11 @@ namespace WelroLor
         public void AddCullingObject()
         {
             // link the object with the main culling group
-            m_culledObjectComponent = GetComponent<CustomCulledObject>() ?? gameObject.AddComponent<CustomCulledObject>();
+            m_culledObjectComponent = GetComponent<CustomCulledObject>();
+            if (m_culledObjectComponent == null)
+            {
+                m_culledObjectComponent = gameObject.AddComponent<CustomCulledObject>();
+            }
 
             // Needs a main camera that carries a CustomCullingGroup.
             m_culledObjectComponent.CullingGroup = Camera.main.GetComponent<CustomCullingGroup>();
