@@ -20,12 +20,13 @@ namespace WelroLor
         // Use this for initialization
         public void Start()
         {
-            // Found in Start, so calls made before Start find no system.
+            // Found in Start, or on first use when called before Start.
             m_particleSystem = GetComponentInChildren<ParticleSystem>();
         }
 
         public void SetColor(Color color)
         {
+            if (m_particleSystem == null) m_particleSystem = GetComponentInChildren<ParticleSystem>();
             var main = m_particleSystem.main;
             main.startColor = color;
         }
@@ -36,6 +37,7 @@ namespace WelroLor
             {
                 return;
             }
+            if (m_particleSystem == null) m_particleSystem = GetComponentInChildren<ParticleSystem>();
             // With ResetOnPlay, a system that is still playing is wiped and restarted so that old
             // particles do not mix with the new run.
             if (m_particleSystem.isPlaying && ResetOnPlay)
