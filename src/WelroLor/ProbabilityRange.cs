@@ -35,12 +35,12 @@ namespace WelroLor
         {
 			RawWeightDictionary.Clear ();
 
-			byte i;
+			int i;
 
-            // With Max at 255, i wraps to 0 after 255 and the loop never ends.
+            // The int counter lets the loop reach a Max of 255 without wrapping.
             for (i = Min; i <= Max; ++i)
             {
-                RawWeightDictionary.Add (i, rawWeights[ i ]);
+                RawWeightDictionary.Add ((byte)i, rawWeights[ i ]);
             }
 
 			NormalizedWeights.Clear();
