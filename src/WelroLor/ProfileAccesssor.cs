@@ -70,10 +70,10 @@ namespace WelroLor
                     return defaultValue;
                 }
                 JSONNode gameData = scopeNode[propertyName];
-                // ReferenceEquals is used because SimpleJSON nodes can compare equal to null
-                // through its overloaded ==. Only a real null reference falls back to the default
+                // SimpleJSON's overloaded == treats the placeholder node returned for a missing
+                // key as null, so a missing key also falls back to the default
                 // value.
-                if (ReferenceEquals(gameData, null))
+                if (gameData == null)
                 {
                     return defaultValue;
                 }
