@@ -221,8 +221,8 @@ namespace WelroLor
 		}
 		
 		/// <summary>
-		/// Only the save list is touched. The objective stays in the watcher dictionary and the
-		/// current daily quests.
+		/// The objective leaves the save list and the current daily quests. It stays in the
+		/// watcher dictionary.
 		/// </summary>
 		public void CancelObjective(ProgressionObjective objective)
 		{
@@ -230,6 +230,7 @@ namespace WelroLor
 			{
 				ActiveWatcher.Remove(objective);	
 			}	
+			m_CurrentDailyQuests.Remove(objective);
 		}
 
 		public DailyQuestDescriptor GetDailyQuestDescriptor(string guid)
