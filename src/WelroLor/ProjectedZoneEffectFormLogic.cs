@@ -244,6 +244,12 @@ namespace WelroLor
 		private void Abort_ProjectedZoneEffects( IMightyActionSource source, ActionEffectLogic effect, PoolElement poolElement )
 		{
 			ProjectedZoneEffect zoneEffect = poolElement as ProjectedZoneEffect;
+			if (zoneEffect == null)
+			{
+				// Landed projectiles leave plain zone effects in the same list.
+				Abort_ZoneEffect( source, effect, poolElement );
+				return;
+			}
 			zoneEffect.AbortProjectedZoneEffect( source, m_form.m_channeled );
 		}
 
