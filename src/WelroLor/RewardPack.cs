@@ -69,7 +69,7 @@ namespace WelroLor
             m_ExperienceDropWatchers.Add(watcher);
 
             //On register, initialize UI.
-            watcher((int)Resources.ExperienceCurrency);
+            watcher((int)Experience);
         }
 
         public void ClearWatchers()
