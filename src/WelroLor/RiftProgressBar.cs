@@ -59,20 +59,19 @@ namespace WelroLor
 				return;
 			}
 
-			// The bar is only fed when the raw value changes, so its damping keeps advancing only
-			// on frames with new values.
+			// The bar is fed every frame, so its damping keeps advancing between value changes.
 			if (m_TimerProgress != timerProgress)
 			{
 				m_TimerProgress = timerProgress;
 
 				float fillAmount = Mathf.Lerp(m_FillAmountStart, m_FillAmountEnd, m_TimerProgress);
 
-				m_TimerProgressBar.Update(fillAmount);
 				// The icon's anchors follow the target fill, not the damped fill, so the icon can
 				// lead the bar.
 				m_TimerIcon.anchorMin = new Vector2(fillAmount, m_TimerIcon.anchorMin.y);
 				m_TimerIcon.anchorMax = new Vector2(fillAmount, m_TimerIcon.anchorMax.y);
 			}
+			m_TimerProgressBar.Update(Mathf.Lerp(m_FillAmountStart, m_FillAmountEnd, m_TimerProgress));
 
 			if (m_CompletionProgress != completionProgress)
 			{
@@ -80,10 +79,10 @@ namespace WelroLor
 
 				float fillAmount = Mathf.Lerp(m_FillAmountStart, m_FillAmountEnd, m_CompletionProgress);
 
-				m_CompletionProgressBar.Update(fillAmount);
 				m_CompletionIcon.anchorMin = new Vector2(fillAmount, m_CompletionIcon.anchorMin.y);
 				m_CompletionIcon.anchorMax = new Vector2(fillAmount, m_CompletionIcon.anchorMax.y);
 			}
+			m_CompletionProgressBar.Update(Mathf.Lerp(m_FillAmountStart, m_FillAmountEnd, m_CompletionProgress));
 		}
 	}
 }
