@@ -38,6 +38,7 @@ namespace WelroLor
 			
 			m_musicSlider.value = settingsManager.MusicEnabled ? 1 : 0;
 			m_SFXSlider.value = settingsManager.SFXEnabled ? 1 : 0;
+			m_notificationSlider.value = settingsManager.NotificationEnabled ? 1 : 0;
 		}
 
 		#region UI callbacks
