@@ -27,7 +27,7 @@ namespace WelroLor
             CHD = chd;
             HP = hp;
             DEF = def;
-            BLOCK = 0.0f;
+            BLOCK = block;
         }
         
         public StatsComponent(StatsComponent s)
@@ -37,7 +37,7 @@ namespace WelroLor
             CHD = s.CHD;
             HP = s.HP;
             DEF = s.DEF;
-            BLOCK = 0.0f;
+            BLOCK = s.BLOCK;
         }
 
         public void SetCriticalRNG( System.Random criticalRNG )
