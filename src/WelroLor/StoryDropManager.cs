@@ -122,6 +122,7 @@ namespace WelroLor
         {
             float factor = BonusCoinsFactor;
             uint packCount = BonusCoinsPackCount;
+            m_bonusCoins.Clear();
 
             // Ex: 200 coins with factor 0.25 gives 50 split into 10 packs; 20 coins gives 5,
             // raised to 10.
