@@ -28,6 +28,7 @@ namespace WelroLor
             List<StoryObjective> objectiveList = currentLevel.LevelObjectives;
             string dungeonQuestId = currentLevel.QuestId;
 
+            m_enemyKilledByFlag.Clear();
             System.Array valuesArray = System.Enum.GetValues(typeof(StoryTrackedValueType));
             for (int i = 0; i < valuesArray.Length; i++)
             {
