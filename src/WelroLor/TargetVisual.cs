@@ -44,6 +44,14 @@ namespace WelroLor
 
         void SetCurrentTarget(Targetable t)
         {
+            if (m_targetVisualEnemy == null)
+            {
+                m_targetVisualEnemy = GameObject.Instantiate(MightyDataManager.Instance.CurrentTargetPrefab, MightyBaseGame.Instance.gameObject.transform) as GameObject;
+            }
+            if (m_targetVisualDestructible == null)
+            {
+                m_targetVisualDestructible = GameObject.Instantiate(MightyDataManager.Instance.CurrentDestructibleTargetPrefab, MightyBaseGame.Instance.gameObject.transform) as GameObject;
+            }
             m_targetVisualEnemy.SetActive(false);
             m_targetVisualDestructible.SetActive(false);
 
