@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using WelroLor;
 using Xunit;
-using static WelroLorAFScaffold;
+using static HeroScaffold;
 
 public class AfflictionTests
 {

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using WelroLor;
 using Xunit;
-using static WelroLorAFScaffold;
+using static HeroScaffold;
 
 public class BuffIconTests
 {

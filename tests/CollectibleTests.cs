@@ -2,7 +2,7 @@ using Rendavio;
 using UnityEngine;
 using WelroLor;
 using Xunit;
-using static WelroLorAFScaffold;
+using static HeroScaffold;
 
 public class CollectibleTests
 {

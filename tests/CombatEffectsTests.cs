@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using WelroLor;
 using Xunit;
-using static WelroLorAFScaffold;
+using static HeroScaffold;
 
 public class CombatEffectsTests
 {

@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using WelroLor;
 using Xunit;
-using static WelroLorAFScaffold;
+using static HeroScaffold;
 
 public class DailyEventTests
 {

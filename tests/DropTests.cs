@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using WelroLor;
 using Xunit;
-using static WelroLorAFScaffold;
+using static HeroScaffold;
 
 public class DropTests
 {

@@ -1,6 +1,6 @@
 using WelroLor;
 using Xunit;
-using static WelroLorAFScaffold;
+using static HeroScaffold;
 
 [Collection("GameData")]
 public class GearEquipAndFilterTests

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using WelroLor;
 using Xunit;
-using static WelroLorAFScaffold;
+using static HeroScaffold;
 
 public class HudCounterTests
 {

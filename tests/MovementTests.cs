@@ -1,7 +1,7 @@
 using UnityEngine;
 using WelroLor;
 using Xunit;
-using static WelroLorAFScaffold;
+using static HeroScaffold;
 
 public class MovementTests
 {

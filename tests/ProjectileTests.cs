@@ -4,7 +4,7 @@ using Rendavio;
 using UnityEngine;
 using WelroLor;
 using Xunit;
-using static WelroLorAFScaffold;
+using static HeroScaffold;
 
 public class ProjectileTests
 {

@@ -111,7 +111,7 @@ public class StoryDataTests
         new GameObject(BossIntroEpicCamera.c_cameraBoneName).transform.SetParent(epicIntro.transform, false);
         TestSetup.Set(camera, "m_epicIntroPrefab", epicIntro);
         cameraObject.SetActive(true);
-        HumanGamePlayer hero = WelroLorAFScaffold.Hero<HumanGamePlayer>();
+        HumanGamePlayer hero = HeroScaffold.Hero<HumanGamePlayer>();
         hero.transform.position = new Vector3(4f, 0f, -2f);
 
         // As the dungeon's entities start: the camera follows the hero once it exists.

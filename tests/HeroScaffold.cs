@@ -2,8 +2,8 @@ using System.Reflection;
 using UnityEngine;
 using WelroLor;
 
-/// <summary>Shared set-up for the WelroLor A-F tests: a hero to hang character components on, and assets built as the editor would.</summary>
-static class WelroLorAFScaffold
+/// <summary>Shared set-up for the tests: a hero to hang character components on, and assets built as the editor would.</summary>
+static class HeroScaffold
 {
     /// <summary>
     /// A hero woken through its own Awake (its character components, and the roll and revive actions shipped
