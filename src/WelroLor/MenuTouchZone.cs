@@ -183,7 +183,7 @@ namespace WelroLor
 			var minMargin = 0.0f;
 			var maxMargin = 109.0f;
 			var y = Mathf.Clamp( focusTransform.position.y, minMargin, maxMargin );
-			// Maps world y 0..109 onto time 1..0, e.g. y = 54.5 gives 0.5 and y = 0 gives 1.
+			// Maps world y 0..109 onto time 0..1, e.g. y = 54.5 gives 0.5 and y = 0 gives 0.
 			m_targetNormTime = 1 - ( y - maxMargin ) / ( minMargin - maxMargin );
 		}
 
