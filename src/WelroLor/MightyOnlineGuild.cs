@@ -110,10 +110,10 @@ namespace WelroLor
         {
             get
             {
-                object obj;
-                if (m_override.TryGetValue("name", out obj))
+                object overrideValue;
+                if (m_override.TryGetValue("name", out overrideValue))
                 {
-                    return (string)obj;
+                    return (string)overrideValue;
                 }
                 return (m_clanInfo != null) ? m_clanInfo["name"].Value : null;
             }
@@ -123,10 +123,10 @@ namespace WelroLor
         {
             get
             {
-                object obj;
-                if (m_override.TryGetValue("banner", out obj))
+                object overrideValue;
+                if (m_override.TryGetValue("banner", out overrideValue))
                 {
-                    return (string)obj;
+                    return (string)overrideValue;
                 }
                 return (m_clanInfo != null) ? m_clanInfo["metadata"]["banner"].Value : string.Empty;
             }
@@ -147,10 +147,10 @@ namespace WelroLor
         {
             get
             {
-                object obj;
-                if (m_override.TryGetValue("description", out obj))
+                object overrideValue;
+                if (m_override.TryGetValue("description", out overrideValue))
                 {
-                    return (string)obj;
+                    return (string)overrideValue;
                 }
                 return (m_clanInfo != null) ? m_clanInfo["metadata"]["description"].Value : string.Empty;
             }
@@ -160,10 +160,10 @@ namespace WelroLor
         {
             get
             {
-                object obj;
-                if (m_override.TryGetValue("applicationStatus", out obj))
+                object overrideValue;
+                if (m_override.TryGetValue("applicationStatus", out overrideValue))
                 {
-                    return (string)obj;
+                    return (string)overrideValue;
                 }
                 return m_clanInfo != null ? m_clanInfo["applicationStatus"].Value : string.Empty;
             }
@@ -173,10 +173,10 @@ namespace WelroLor
         {
             get
             {
-                object obj;
-                if (m_override.TryGetValue("required_mighty", out obj))
+                object overrideValue;
+                if (m_override.TryGetValue("required_mighty", out overrideValue))
                 {
-                    return (int)obj;
+                    return (int)overrideValue;
                 }
                 if (m_clanInfo == null)
                 {
@@ -192,10 +192,10 @@ namespace WelroLor
         {
             get
             {
-                object obj;
-                if (m_override.TryGetValue("required_level", out obj))
+                object overrideValue;
+                if (m_override.TryGetValue("required_level", out overrideValue))
                 {
-                    return (int)obj;
+                    return (int)overrideValue;
                 }
                 if (m_clanInfo == null)
                 {
@@ -226,10 +226,10 @@ namespace WelroLor
         {
             get
             {
-                object obj;
-                if (m_override.TryGetValue("countryCode", out obj))
+                object overrideValue;
+                if (m_override.TryGetValue("countryCode", out overrideValue))
                 {
-                    return (string)obj;
+                    return (string)overrideValue;
                 }
                 // "FR" is the default code when no clan info is loaded.
                 return m_clanInfo != null ? m_clanInfo["countryCode"].Value : "FR";
@@ -294,20 +294,20 @@ namespace WelroLor
                 {
                     return 0;
                 }
-                int num = m_clanInfo["guild_rank"].AsInt;
-                if (num != 0)
+                int rank = m_clanInfo["guild_rank"].AsInt;
+                if (rank != 0)
                 {
-                    return num;
+                    return rank;
                 }
-                num = ((this.SeasonInfo != null) ? this.SeasonInfo.GuildRank : 0);
-                if (num != 0)
+                rank = ((this.SeasonInfo != null) ? this.SeasonInfo.GuildRank : 0);
+                if (rank != 0)
                 {
-                    return num;
+                    return rank;
                 }
-                num = m_clanInfo["metadata"]["guild_rank"].AsInt;
-                if (num != 0)
+                rank = m_clanInfo["metadata"]["guild_rank"].AsInt;
+                if (rank != 0)
                 {
-                    return num;
+                    return rank;
                 }
                 return 0;
             }
@@ -398,115 +398,115 @@ namespace WelroLor
             {
                 return new Rendavio.Online.AsyncCounter();
             }
-            Rendavio.Online.Async async2 = null;
-            Rendavio.Online.Async async3 = null;
-            Rendavio.Online.Async async4 = null;
+            Rendavio.Online.Async clanInfoWait = null;
+            Rendavio.Online.Async listsWait = null;
+            Rendavio.Online.Async seasonWait = null;
             GuildService guildService = OnlineMainProcess.GuildService;
-            Rendavio.Online.AsyncValue<ClanInfo> asyncValue = guildService.RequestClanInfo(m_guildId);
-            asyncValue.Then += delegate ()
+            Rendavio.Online.AsyncValue<ClanInfo> clanInfoRequest = guildService.RequestClanInfo(m_guildId);
+            clanInfoRequest.Then += delegate ()
             {
                 // Changes are detected by comparing the serialized JSON, so any difference in
                 // content or key order counts as an update.
-                if (m_clanInfo == null || asyncValue.Value.ToString() != m_clanInfo.ToString())
+                if (m_clanInfo == null || clanInfoRequest.Value.ToString() != m_clanInfo.ToString())
                 {
                     dataUpdated = true;
                 }
-                m_clanInfo = asyncValue.Value;
+                m_clanInfo = clanInfoRequest.Value;
             };
-            asyncValue.Except += delegate ()
+            clanInfoRequest.Except += delegate ()
             {
                 m_clanInfo = null;
             };
-            async2 = asyncValue;
+            clanInfoWait = clanInfoRequest;
             if (m_search[3])
             {
-                Rendavio.Online.AsyncValue<JSONClass> asyncValue2 = guildService.RequestGuildApplications(m_guildId, m_startIndex[3], m_max[3]);
-                asyncValue2.Then += delegate ()
+                Rendavio.Online.AsyncValue<JSONClass> applicationsRequest = guildService.RequestGuildApplications(m_guildId, m_startIndex[3], m_max[3]);
+                applicationsRequest.Then += delegate ()
                 {
-                    if (Applications.Collection == null || Applications.Collection.ToString() != asyncValue2.Value.ToString())
+                    if (Applications.Collection == null || Applications.Collection.ToString() != applicationsRequest.Value.ToString())
                     {
                         dataUpdated = true;
                     }
-                    Applications.Collection = asyncValue2.Value;
+                    Applications.Collection = applicationsRequest.Value;
                 };
                 // Lists are fetched in the order applications, bans, invitations, members, and
-                // each one is combined into async3, so WaitAll covers every list started.
-                async3 = CombineWait(async3, asyncValue2);
+                // each one is combined into listsWait, so WaitAll covers every list started.
+                listsWait = CombineWait(listsWait, applicationsRequest);
             }
             if (m_search[1])
             {
-                Rendavio.Online.AsyncValue<JSONClass> asyncValue3 = guildService.RequestGuildBans(m_guildId, m_startIndex[1], m_max[1]);
-                asyncValue3.Then += delegate ()
+                Rendavio.Online.AsyncValue<JSONClass> bansRequest = guildService.RequestGuildBans(m_guildId, m_startIndex[1], m_max[1]);
+                bansRequest.Then += delegate ()
                 {
-                    if (Bans.Collection == null || Bans.Collection.ToString() != asyncValue3.Value.ToString())
+                    if (Bans.Collection == null || Bans.Collection.ToString() != bansRequest.Value.ToString())
                     {
                         dataUpdated = true;
                     }
-                    Bans.Collection = asyncValue3.Value;
+                    Bans.Collection = bansRequest.Value;
                 };
-                async3 = CombineWait(async3, asyncValue3);
+                listsWait = CombineWait(listsWait, bansRequest);
             }
             if (m_search[2])
             {
-                Rendavio.Online.AsyncValue<JSONClass> asyncValue4 = guildService.RequestGuildInvitations(m_guildId, m_startIndex[2], m_max[2]);
-                asyncValue4.Then += delegate ()
+                Rendavio.Online.AsyncValue<JSONClass> invitationsRequest = guildService.RequestGuildInvitations(m_guildId, m_startIndex[2], m_max[2]);
+                invitationsRequest.Then += delegate ()
                 {
-                    if (Invitations.Collection == null || Invitations.Collection.ToString() != asyncValue4.Value.ToString())
+                    if (Invitations.Collection == null || Invitations.Collection.ToString() != invitationsRequest.Value.ToString())
                     {
                         dataUpdated = true;
                     }
-                    Invitations.Collection = asyncValue4.Value;
+                    Invitations.Collection = invitationsRequest.Value;
                 };
-                async3 = CombineWait(async3, asyncValue4);
+                listsWait = CombineWait(listsWait, invitationsRequest);
             }
             if (m_search[0])
             {
-                Rendavio.Online.AsyncValue<JSONClass> asyncValue5 = guildService.RequestGuildMembers(m_guildId, m_startIndex[0], m_max[0]);
-                asyncValue5.Then += delegate ()
+                Rendavio.Online.AsyncValue<JSONClass> membersRequest = guildService.RequestGuildMembers(m_guildId, m_startIndex[0], m_max[0]);
+                membersRequest.Then += delegate ()
                 {
-                    if (Members.Collection == null || Members.Collection.ToString() != asyncValue5.Value.ToString())
+                    if (Members.Collection == null || Members.Collection.ToString() != membersRequest.Value.ToString())
                     {
                         dataUpdated = true;
                     }
-                    Members.Collection = asyncValue5.Value;
+                    Members.Collection = membersRequest.Value;
                 };
-                async3 = CombineWait(async3, asyncValue5);
+                listsWait = CombineWait(listsWait, membersRequest);
             }
             if (m_requestSeason)
             {
                 // Season data is fetched only once per AddRequuestSeason call, because the flag is
                 // cleared here.
                 m_requestSeason = false;
-                Rendavio.Online.AsyncValue<JSONClass> asyncValue6 = guildService.GetSeasonInfo(m_guildId, "current");
-                asyncValue6.Then += delegate ()
+                Rendavio.Online.AsyncValue<JSONClass> seasonRequest = guildService.GetSeasonInfo(m_guildId, "current");
+                seasonRequest.Then += delegate ()
                 {
-                    string text = (this.SeasonInfo.JSon != null) ? this.SeasonInfo.JSon.ToString() : null;
-                    this.SeasonInfo.JSon = asyncValue6.Value;
+                    string previousSeasonJson = (this.SeasonInfo.JSon != null) ? this.SeasonInfo.JSon.ToString() : null;
+                    this.SeasonInfo.JSon = seasonRequest.Value;
                     // Compares against the text saved before the assignment, so the first load
-                    // (text null) always counts as an update.
-                    if (this.SeasonInfo.JSon.ToString() != text)
+                    // (previousSeasonJson null) always counts as an update.
+                    if (this.SeasonInfo.JSon.ToString() != previousSeasonJson)
                     {
                         dataUpdated = true;
                     }
                 };
-                async4 = asyncValue6;
+                seasonWait = seasonRequest;
             }
             Rendavio.Online.AsyncCounter asyncCounter = new Rendavio.Online.AsyncCounter
             {
                 DebugName = "Wait MightyOnlineGuild.Request"
             };
             // Any of the three may be null when its fetch was not requested.
-            asyncCounter.WaitAll( async2, async3,async4);
+            asyncCounter.WaitAll( clanInfoWait, listsWait,seasonWait);
             asyncCounter.Finally += delegate ()
             {
                 if (!dataUpdated)
                 {
                     return;
                 }
-                Action changed2 = this.Changed;
-                if (changed2 != null)
+                Action changed = this.Changed;
+                if (changed != null)
                 {
-                    changed2();
+                    changed();
                 }
             };
             return asyncCounter;
