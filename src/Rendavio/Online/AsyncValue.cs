@@ -147,7 +147,6 @@ namespace Rendavio.Online
                 {
                     return;
                 }
-                string text = string.Empty;
                 try
                 {
                     // m_suicide is set when an emit-time handler threw. In that case no further
@@ -158,34 +157,25 @@ namespace Rendavio.Online
                         // this Then fires only for handlers added after the emit.
                         if (this.m_then && this.Then != null)
                         {
-                            text = "Then";
                             this.Then();
                         }
                         if (this.m_except && this.Except != null)
                         {
-                            text = "Except";
                             this.Except();
                         }
                         if (this.m_then && this.MainThreadThen != null)
                         {
-                            text = "MainThreadThen";
                             this.MainThreadThen();
                         }
                         if (this.m_except && this.MainThreadExcept != null)
                         {
-                            text = "MainThreadExcept";
                             this.MainThreadExcept();
                         }
                         if (this.Finally != null)
                         {
-                            text = "Finally";
                             this.Finally();
                         }
                     }
-                }
-                catch (System.Exception)
-                {
-                    throw;
                 }
                 finally
                 {
@@ -460,8 +450,8 @@ namespace Rendavio.Online
         /// </summary>
         public Rendavio.Online.AsyncCounter WaitAll(params Rendavio.Online.Async[] futures)
         {
-            bool flag = this.m_inWaitList;
-            if (flag == false)
+            bool wasInWaitList = this.m_inWaitList;
+            if (wasInWaitList == false)
             {
                 this.BeginWaitList();
             }
@@ -472,7 +462,7 @@ namespace Rendavio.Online
                     this.WaitOne(future);
                 }
             }
-            if (flag == false)
+            if (wasInWaitList == false)
             {
                 this.EndWaitList();
             }
