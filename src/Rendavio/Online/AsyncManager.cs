@@ -89,14 +89,14 @@ namespace Rendavio.Online
         /// <summary>
         /// Snapshots the tasks under the lock, then updates them outside it. Task callbacks call
         /// Register, Trigger and Unregister, which change m_tasks, so the dictionary must not be
-        /// enumerated while they run. Only the first num slots are current; the buffer grows and
-        /// never shrinks, so slots past num can hold old tasks.
+        /// enumerated while they run. Only the first taskCount slots are current; the buffer grows and
+        /// never shrinks, so slots past taskCount can hold old tasks.
         /// </summary>
         public void Update()
         {
             if (this.m_tasks.Count > 0)
             {
-                int num = 0;
+                int taskCount = 0;
                 lock (Rendavio.Online.AsyncManager.m_lock)
                 {
                     if (this.m_synchronousTasks.Length < this.m_tasks.Count)
@@ -105,10 +105,10 @@ namespace Rendavio.Online
                     }
                     foreach (Rendavio.Online.Async item in this.m_tasks.Values)
                     {
-                        this.m_synchronousTasks[num++] = item;
+                        this.m_synchronousTasks[taskCount++] = item;
                     }
                 }
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < taskCount; i++)
                 {
                     this.m_synchronousTasks[i].Update();
                 }
@@ -156,10 +156,10 @@ namespace Rendavio.Online
         {
             lock (Rendavio.Online.AsyncManager.m_lock)
             {
-                int num = ++this.m_taskId;
-                task.Id = num;
-                this.m_tasks[num] = task;
-                this.m_referenced[num] = num;
+                int taskId = ++this.m_taskId;
+                task.Id = taskId;
+                this.m_tasks[taskId] = task;
+                this.m_referenced[taskId] = taskId;
             }
         }
         
