@@ -915,19 +915,18 @@ namespace Rendavio.Online
                 // Methods are looked up by name string, so renaming Parse,
                 // FromJsonStringToJsonClass, FromJsonToJsonClassArray or FromJsonToArray breaks
                 // this dispatch at runtime.
-                var JSONNode_or_JSONArray_mi = typeof(JSONNoGarbage).GetMethod("Parse");
-                var obj = new System.Object[]{ arg };
-                return (T)JSONNode_or_JSONArray_mi.Invoke(null, obj);
+                var parseMethod = typeof(JSONNoGarbage).GetMethod("Parse");
+                var args = new System.Object[]{ arg };
+                return (T)parseMethod.Invoke(null, args);
             }
 
             if (type.IsSubclassOf(typeof(SimpleJSON.JSONNode)))
             {
                 // Reflection
-                Type gm = typeof(T);
-                var mi = typeof(JsonHelper).GetMethod("FromJsonStringToJsonClass");
-                var fi = mi.MakeGenericMethod(gm);
-                var obj = new System.Object[] {arg};
-                return (T)fi.Invoke(null, obj);
+                var openMethod = typeof(JsonHelper).GetMethod("FromJsonStringToJsonClass");
+                var method = openMethod.MakeGenericMethod(type);
+                var args = new System.Object[] {arg};
+                return (T)method.Invoke(null, args);
             }
 
             if (type.IsArray)
@@ -936,17 +935,17 @@ namespace Rendavio.Online
                 if (tElem.IsSubclassOf(typeof(SimpleJSON.JSONClass)))
                 {
                     // Reflection
-                    var mi = typeof(JsonHelper).GetMethod("FromJsonToJsonClassArray");
-                    var fi = mi.MakeGenericMethod(tElem);
-                    var obj = new System.Object[] {arg};
-                    return (T)fi.Invoke(null, obj);
+                    var openMethod = typeof(JsonHelper).GetMethod("FromJsonToJsonClassArray");
+                    var method = openMethod.MakeGenericMethod(tElem);
+                    var args = new System.Object[] {arg};
+                    return (T)method.Invoke(null, args);
                 }
 
                 // Normal Serializable Array
-                var mi2 = typeof(JsonHelper).GetMethod("FromJsonToArray");
-                var fi2 = mi2.MakeGenericMethod(tElem);
-                var obj2 = new System.Object[] {arg};
-                return (T)fi2.Invoke(null, obj2);
+                var arrayOpenMethod = typeof(JsonHelper).GetMethod("FromJsonToArray");
+                var arrayMethod = arrayOpenMethod.MakeGenericMethod(tElem);
+                var arrayArgs = new System.Object[] {arg};
+                return (T)arrayMethod.Invoke(null, arrayArgs);
             }
 
             return FromJsonObject<T>(arg);
