@@ -40,14 +40,13 @@ namespace WelroLor
 			{
 				m_tutorialRef = tutorialRef;
 				CreateStatesFromEnum(typeof(TutorialState));
-				InitialState = 0;
 				if (shouldSkipSceneInitilizationWaiting)
 				{
-					InitialState = 1;
+					InitialState = (int)TutorialState.LookForAutoComplete;
 				}
 				else
 				{
-					InitialState = 0;
+					InitialState = (int)TutorialState.WaitMenuSystemInitialization;
 				}
 			}
 
@@ -60,18 +59,18 @@ namespace WelroLor
 
 			private void OnMenuSystemInitialized()
 			{
-				base.State = 1;
+				base.State = (int)TutorialState.LookForAutoComplete;
 			}
 
 			private void OnEnterLookForAutoComplete()
 			{
 				if (m_tutorialRef.ShouldAutoCompleteTutorial())
 				{
-					base.State = 5;
+					base.State = (int)TutorialState.TutorialCompleted;
 				}
 				else
 				{
-					base.State = 2;
+					base.State = (int)TutorialState.TryEnterCampaignMenuOrDailyQuestMenu;
 				}
 			}
 
@@ -82,16 +81,16 @@ namespace WelroLor
 			private void OnEnterTryEnterCampaignMenuOrDailyQuestMenu()
 			{
 				MightyMenuSystem mightyMenuSystem = SingletonMonoBehaviour<MightyMenuSystem>.Instance;
-				MightyTutorialButton tutorialButton = m_tutorialRef.TutorialManager.GetTutorialButton();
-				tutorialButton.Attach(mightyMenuSystem.CampaignButton.transform);
-				tutorialButton.Activate();
-				tutorialButton.Hide();
-				tutorialButton.ButtonClickedEvent.AddListener(OnCampaignButtonPressed);
-				MightyTutorialButton tutorialButton2 = m_tutorialRef.TutorialManager.GetTutorialButton();
-				tutorialButton2.Attach(mightyMenuSystem.DailyQuestButton.transform);
-				tutorialButton2.Activate();
-				tutorialButton2.Hide();
-				tutorialButton2.ButtonClickedEvent.AddListener(OnDailyQuestButtonPressed);
+				MightyTutorialButton campaignTutorialButton = m_tutorialRef.TutorialManager.GetTutorialButton();
+				campaignTutorialButton.Attach(mightyMenuSystem.CampaignButton.transform);
+				campaignTutorialButton.Activate();
+				campaignTutorialButton.Hide();
+				campaignTutorialButton.ButtonClickedEvent.AddListener(OnCampaignButtonPressed);
+				MightyTutorialButton dailyQuestTutorialButton = m_tutorialRef.TutorialManager.GetTutorialButton();
+				dailyQuestTutorialButton.Attach(mightyMenuSystem.DailyQuestButton.transform);
+				dailyQuestTutorialButton.Activate();
+				dailyQuestTutorialButton.Hide();
+				dailyQuestTutorialButton.ButtonClickedEvent.AddListener(OnDailyQuestButtonPressed);
 			}
 
 			private void OnLeaveTryEnterCampaignMenuOrDailyQuestMenu()
@@ -107,14 +106,14 @@ namespace WelroLor
 					// button and the next primary tutorial is started. Firing the milestone
 					// afterwards lets that tutorial's waiting callback run.
 					SingletonMonoBehaviour<MightyMenuSystem>.Instance.CampaignButton.onClick.Invoke();
-					base.State = 5;
+					base.State = (int)TutorialState.TutorialCompleted;
 					m_tutorialRef.m_managerReference.StartPrimaryTutorial(false);
 					SingletonMonoBehaviour<MightyMenuSystem>.Instance.TutorialWatcherComponent.OnTutorialMilestoneReached();
 				}
 				else
 				{
 					m_startedFromCampaignButton = true;
-					base.State = 3;
+					base.State = (int)TutorialState.OpenDailyQuestMenu;
 				}
 			}
 
@@ -125,10 +124,10 @@ namespace WelroLor
 				tutorialButton.Attach(mightyMenuSystem.DailyQuestButton.transform);
 				tutorialButton.Activate();
 				tutorialButton.ButtonClickedEvent.AddListener(OnDailyQuestButtonPressed);
-				Transform transform = SingletonMonoBehaviour<MightyMenuSystem>.Instance.FooterButtonReferences.QuestButton.transform.root;
+				Transform menuRoot = SingletonMonoBehaviour<MightyMenuSystem>.Instance.FooterButtonReferences.QuestButton.transform.root;
 				MightyTutorialContextualMessage tutorialContextualMessage = m_tutorialRef.TutorialManager.TutorialContextualMessage;
 				tutorialContextualMessage.NextMessage = m_tutorialRef.TutorialManager.TutorialsData.Primary_DailyQuest.Message_OpenDailyQuestMenu;
-				tutorialContextualMessage.Attach(transform);
+				tutorialContextualMessage.Attach(menuRoot);
 				tutorialContextualMessage.Show(0f);
 				// Menu input stays blocked so that only the highlighted daily quest button
 				// responds; OnLeaveOpenDailyQuestMenu enables it again.
@@ -153,28 +152,28 @@ namespace WelroLor
 				SingletonMonoBehaviour<MightyMenuSystem>.Instance.DailyQuestButton.onClick.Invoke();
 				if (m_tutorialRef.ShouldAutoCompleteTutorial())
 				{
-					base.State = 5;
+					base.State = (int)TutorialState.TutorialCompleted;
 				}
 				else
 				{
-					base.State = 4;
+					base.State = (int)TutorialState.ClaimRewards;
 				}
 			}
 
 			private void OnEnterClaimRewards()
 			{
-				Transform transform = SingletonMonoBehaviour<MightyMenuSystem>.Instance.FooterButtonReferences.QuestButton.transform.root;
+				Transform menuRoot = SingletonMonoBehaviour<MightyMenuSystem>.Instance.FooterButtonReferences.QuestButton.transform.root;
 				MightyTutorialInputLayer tutorialInputLayer = m_tutorialRef.TutorialManager.TutorialInputLayer;
 				// The input layer covers the first child of the root, so taps elsewhere go to
 				// OnOtherButtonPressed.
-				tutorialInputLayer.Attach(transform.GetChild(0));
+				tutorialInputLayer.Attach(menuRoot.GetChild(0));
 				tutorialInputLayer.Activate();
 				tutorialInputLayer.onButtonClickAttempt += OnOtherButtonPressed;
 				if (m_startedFromCampaignButton)
 				{
 					MightyTutorialContextualMessage tutorialContextualMessage = m_tutorialRef.TutorialManager.TutorialContextualMessage;
 					tutorialContextualMessage.NextMessage = m_tutorialRef.TutorialManager.TutorialsData.Primary_DailyQuest.Message_ClaimRewards;
-					tutorialContextualMessage.Attach(transform);
+					tutorialContextualMessage.Attach(menuRoot);
 					tutorialContextualMessage.Show(m_tutorialRef.TutorialManager.TutorialsData.Primary_DailyQuest.Message_ClaimRewardsDuration);
 				}
 				RefreshDailyQuestToClaim();
@@ -204,7 +203,7 @@ namespace WelroLor
 				// left to claim.
 				if (!RefreshDailyQuestToClaim())
 				{
-					base.State = 5;
+					base.State = (int)TutorialState.TutorialCompleted;
 				}
 			}
 
@@ -217,10 +216,10 @@ namespace WelroLor
 					button.onClick.Invoke();
 					return;
 				}
-				Transform transform = SingletonMonoBehaviour<MightyMenuSystem>.Instance.FooterButtonReferences.QuestButton.transform.root;
+				Transform menuRoot = SingletonMonoBehaviour<MightyMenuSystem>.Instance.FooterButtonReferences.QuestButton.transform.root;
 				MightyTutorialContextualMessage tutorialContextualMessage = m_tutorialRef.TutorialManager.TutorialContextualMessage;
 				tutorialContextualMessage.NextMessage = m_tutorialRef.TutorialManager.TutorialsData.Primary_DailyQuest.Message_ClaimRewards;
-				tutorialContextualMessage.Attach(transform);
+				tutorialContextualMessage.Attach(menuRoot);
 				tutorialContextualMessage.Show(m_tutorialRef.TutorialManager.TutorialsData.Primary_DailyQuest.Message_ClaimRewardsDuration);
 			}
 
@@ -231,10 +230,10 @@ namespace WelroLor
 				m_tutorialRef.TutorialManager.ReleaseTutorialButtons();
 				m_claimButtons.Clear();
 				FindClaimButtons(ref m_claimButtons);
-				foreach (Transform item in m_claimButtons)
+				foreach (Transform claimButton in m_claimButtons)
 				{
 					MightyTutorialButton tutorialButton = m_tutorialRef.TutorialManager.GetTutorialButton();
-					tutorialButton.Attach(item);
+					tutorialButton.Attach(claimButton);
 					tutorialButton.Activate();
 					tutorialButton.Hide();
 					tutorialButton.onButtonClick += OnClaimButtonPressed;
@@ -245,13 +244,13 @@ namespace WelroLor
 			private void FindClaimButtons(ref List<Transform> claimButtonsResult)
 			{
 				List<DailyQuestEntry> questEntries = SingletonMonoBehaviour<MightyMenuSystem>.Instance.DailyQuestMenu.DailySection.QuestEntries;
-				foreach (DailyQuestEntry item in questEntries)
+				foreach (DailyQuestEntry entry in questEntries)
 				{
 					// Only active entries that show a completed quest are collected, and the
 					// tutorial button is attached to each entry's "ProgressBar" child.
-					if (!(item == null) && item.gameObject.activeInHierarchy && item.DisplayedQuest != null && item.DisplayedQuest.IsComplete())
+					if (!(entry == null) && entry.gameObject.activeInHierarchy && entry.DisplayedQuest != null && entry.DisplayedQuest.IsComplete())
 					{
-						claimButtonsResult.Add(item.transform.FindDeepChild("ProgressBar"));
+						claimButtonsResult.Add(entry.transform.FindDeepChild("ProgressBar"));
 					}
 				}
 			}
@@ -278,10 +277,10 @@ namespace WelroLor
 			{
 				return false;
 			}
-			MightyGlobalData instance = SingletonMonoBehaviour<MightyGlobalData>.Instance;
+			MightyGlobalData globalData = SingletonMonoBehaviour<MightyGlobalData>.Instance;
 			// The tour is offered only after quest 2 of the first castle is completed on normal
 			// difficulty, with no reward packs waiting, and while a daily quest can be claimed.
-			if (instance.PlayerProfile.IsStoryQuestCompleted(instance.StoryData.GetCastle(0).CastleId, StoryCastleDifficulty.NORMAL, 2) && instance.PlayerProfile.RewardPacks.Count == 0)
+			if (globalData.PlayerProfile.IsStoryQuestCompleted(globalData.StoryData.GetCastle(0).CastleId, StoryCastleDifficulty.NORMAL, 2) && globalData.PlayerProfile.RewardPacks.Count == 0)
 			{
 				return AnyClaimableQuest();
 			}
@@ -297,9 +296,9 @@ namespace WelroLor
 			ProgressionMonitor progressionMonitor = SingletonMonoBehaviour<MightyGlobalData>.Instance.ProgressionMonitor;
 			progressionMonitor.CheckDailyQuests();
 			List<ProgressionObjective> currentDailyQuests = progressionMonitor.CurrentDailyQuests;
-			foreach (ProgressionObjective item in currentDailyQuests)
+			foreach (ProgressionObjective quest in currentDailyQuests)
 			{
-				if (item.IsClaimable())
+				if (quest.IsClaimable())
 				{
 					return true;
 				}
@@ -309,7 +308,7 @@ namespace WelroLor
 
 		public override int GetTutorialId()
 		{
-			return 6;
+			return (int)TutorialPrimary.DailyQuest;
 		}
 
 		protected override FlexibleFSM CreateFSM(bool shouldSkipSceneInitilizationWaiting)
@@ -324,17 +323,15 @@ namespace WelroLor
 		/// </summary>
 		private bool ShouldAutoCompleteTutorial()
 		{
-			MightyMenuSystem instance = SingletonMonoBehaviour<MightyMenuSystem>.Instance;
+			MightyMenuSystem menuSystem = SingletonMonoBehaviour<MightyMenuSystem>.Instance;
 			ProgressionMonitor progressionMonitor = SingletonMonoBehaviour<MightyGlobalData>.Instance.ProgressionMonitor;
 			progressionMonitor.CheckDailyQuests();
 			List<ProgressionObjective> currentDailyQuests = progressionMonitor.CurrentDailyQuests;
-			int count = instance.DailyQuestMenu.DailySection.QuestEntries.Count;
-			int count2 = currentDailyQuests.Count;
-			int num = 0;
-			ProgressionObjective progressionObjective = null;
-			for (num = 0; num < count2 && num < count; num++)
+			int entryCount = menuSystem.DailyQuestMenu.DailySection.QuestEntries.Count;
+			int questCount = currentDailyQuests.Count;
+			for (int questIndex = 0; questIndex < questCount && questIndex < entryCount; questIndex++)
 			{
-				progressionObjective = currentDailyQuests[num];
+				ProgressionObjective progressionObjective = currentDailyQuests[questIndex];
 				if (progressionObjective.IsComplete())
 				{
 					return false;
