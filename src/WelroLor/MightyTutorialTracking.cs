@@ -267,9 +267,9 @@ namespace WelroLor
 		/// </summary>
 		private static int GetDungeonTrackingIndex(EmptyMightyLevel level)
 		{
-			MightyGlobalData instance = MightyGlobalData.Instance;
+			MightyGlobalData globalData = MightyGlobalData.Instance;
 			int result = 0;
-			if (instance.StoryData != null && instance.StoryData.CastleList[0].CastleId == level.CastleId)
+			if (globalData.StoryData != null && globalData.StoryData.CastleList[0].CastleId == level.CastleId)
 			{
 				result = GetDungeonTrackingIndex((int)level.QuestIndex);
 			}
@@ -281,10 +281,9 @@ namespace WelroLor
 		/// </summary>
 		private static int GetDungeonTrackingIndex(int questIndex)
 		{
-			int num = 0;
 			if (questIndex < 3)
 			{
-				return num + (1 + questIndex);
+				return 1 + questIndex;
 			}
 			return -1;
 		}
@@ -349,13 +348,13 @@ namespace WelroLor
 		/// </summary>
 		private static int GetMenuDungeonTrackingIndex()
 		{
-			MightyGlobalData instance = MightyGlobalData.Instance;
-			MightyPlayerProfile playerProfile = instance.PlayerProfile;
-			if (!playerProfile.IsStoryQuestCompleted(instance.StoryData.GetCastle(0).CastleId, StoryCastleDifficulty.NORMAL, 0))
+			MightyGlobalData globalData = MightyGlobalData.Instance;
+			MightyPlayerProfile playerProfile = globalData.PlayerProfile;
+			if (!playerProfile.IsStoryQuestCompleted(globalData.StoryData.GetCastle(0).CastleId, StoryCastleDifficulty.NORMAL, 0))
 			{
 				return 1;
 			}
-			if (!playerProfile.IsStoryQuestCompleted(instance.StoryData.GetCastle(0).CastleId, StoryCastleDifficulty.NORMAL, 1))
+			if (!playerProfile.IsStoryQuestCompleted(globalData.StoryData.GetCastle(0).CastleId, StoryCastleDifficulty.NORMAL, 1))
 			{
 				return 2;
 			}
