@@ -39,13 +39,12 @@ namespace WelroLor
                 this.m_mainPrice.text = NumberFormatter.Format((ulong)price.Amount, NumberFormatter.NumberFormat.Separators);
                                                 this.m_mainPriceIcon.gameObject.SetActive(true);
                 Sprite sprite = null;
-                ShopPackCurrency currency2 = price.Currency;
 
-                if (currency2 != ShopPackCurrency.HC)
+                if (currency != ShopPackCurrency.HC)
                 {
-                    if (currency2 != ShopPackCurrency.SC)
+                    if (currency != ShopPackCurrency.SC)
                     {
-                        if (currency2 == ShopPackCurrency.HardGachaKey)
+                        if (currency == ShopPackCurrency.HardGachaKey)
                         {
                             sprite = menuSystem.HardGachaKeyTexture;
                         }
