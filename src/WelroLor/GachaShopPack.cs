@@ -28,8 +28,8 @@ namespace WelroLor
 
         public override void GivePack(ShopPackCurrency priceCurrency, float priceAmount)
         {
-            MightyGlobalData instance = MightyGlobalData.Instance;
-            instance.ProgressionMonitor.NotifyProgression(TrackedProgressionValue.GatchaOpen, null, true);
+            MightyGlobalData globalData = MightyGlobalData.Instance;
+            globalData.ProgressionMonitor.NotifyProgression(TrackedProgressionValue.GatchaOpen, null, true);
                         if (this.HoursToWait > 0U)
             {
                 MightyPlayerProfile playerProfile = MightyGlobalData.Instance.PlayerProfile;
