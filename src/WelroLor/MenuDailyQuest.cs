@@ -53,9 +53,9 @@ namespace WelroLor
             section.QuestEntries = new List<DailyQuestEntry>(m_dailySection.NbInstances);
             for (int i = 0; i < m_dailySection.NbInstances; i++)
             {
-                GameObject go = GameObject.Instantiate(padding, section.transform, false);
-                GameObject go2 = GameObject.Instantiate(prefab, section.transform, false);
-                section.QuestEntries.Add(go2.GetComponent<DailyQuestEntry>());
+                GameObject paddingObject = GameObject.Instantiate(padding, section.transform, false);
+                GameObject entryObject = GameObject.Instantiate(prefab, section.transform, false);
+                section.QuestEntries.Add(entryObject.GetComponent<DailyQuestEntry>());
             }
         }
 
