@@ -192,8 +192,8 @@ namespace WelroLor
             TapInput input = m_moveInputs[0];
             var time = timeStamp - input.InitialTimestamp;
             move = position - input.InitialPosition;
-            var move2 = move / Screen.dpi;
-            var speed = move2.magnitude / time;
+            var moveInInches = move / Screen.dpi;
+            var speed = moveInInches.magnitude / time;
             bool swiped = ControlManager.GetCmPosition(move).sqrMagnitude > c_swipePrecision && speed >= c_targetSpeedToSwipe;
 
             return swiped;
