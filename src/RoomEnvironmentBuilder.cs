@@ -342,10 +342,10 @@ public sealed class RoomEnvironmentBuilder
         }
 
         // When no neighbour matches, orientation stays Null before it is inverted.
-        CommonGeneration.Orientation orientation2 = CommonGeneration.GetInverseOrientation(orientation);
+        CommonGeneration.Orientation inverseOrientation = CommonGeneration.GetInverseOrientation(orientation);
         if (floorNeighbourCount == 1)
         {
-            AddEnvironment(position, WelroLor.EnvironmentAliases.BridgeStart, 0, orientation2, roomInfo);
+            AddEnvironment(position, WelroLor.EnvironmentAliases.BridgeStart, 0, inverseOrientation, roomInfo);
         }
         else
         {
