@@ -690,7 +690,7 @@ namespace WelroLor
 
         public override int GetTutorialId()
         {
-            return 5;
+            return (int)TutorialPrimary.InventoryUpgrade;
         }
 
 
@@ -715,13 +715,13 @@ namespace WelroLor
 
             float playerMetascore = playerProfile.Metascore;
 
-            CastleData story2 = MightyGlobalData.Instance.StoryData.GetCastle(TutorialManager.TutorialsData.Primary_DungeonSelection.CastleIndex);
-            QuestData story2Quest = story2.GetQuest((byte)TutorialManager.TutorialsData.Primary_InventoryUpgrade.QuestIndex);
-            uint story2Metascore = story2Quest.GetMetascore(StoryCastleDifficulty.NORMAL);
+            CastleData castle = MightyGlobalData.Instance.StoryData.GetCastle(TutorialManager.TutorialsData.Primary_DungeonSelection.CastleIndex);
+            QuestData quest = castle.GetQuest((byte)TutorialManager.TutorialsData.Primary_InventoryUpgrade.QuestIndex);
+            uint questMetascore = quest.GetMetascore(StoryCastleDifficulty.NORMAL);
 
             // The player's metascore is truncated to uint, so for example 123.9 is compared as
             // 123. The gap output is not used.
-            MightyMenuSystem.DungeonMetascoreDifficulty difficultyMetascoreDelta = MightyMenuSystem.ComputeDungeonMetascoreDifficulty(story2Metascore, (uint)playerMetascore, out upgradeMetascoreGap);
+            MightyMenuSystem.DungeonMetascoreDifficulty difficultyMetascoreDelta = MightyMenuSystem.ComputeDungeonMetascoreDifficulty(questMetascore, (uint)playerMetascore, out upgradeMetascoreGap);
 
             return difficultyMetascoreDelta != MightyMenuSystem.DungeonMetascoreDifficulty.Hard && difficultyMetascoreDelta != MightyMenuSystem.DungeonMetascoreDifficulty.Impossible;
         }
