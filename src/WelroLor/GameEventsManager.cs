@@ -8,7 +8,7 @@ namespace WelroLor {
 	/// </summary>
 	public class GameEventSystem {
 		// Used for subscribing delegate methods on player
-		public delegate void D_EnemyDeathEvent(EnemyData argument1, bool argument2);
+		public delegate void D_EnemyDeathEvent(EnemyData enemyData, bool isSpawnedEnemy);
 		public delegate void D_propsActivaed(RewardingProp.RewardingPropType propsType);
         public delegate void D_playerDeath();
 
