@@ -64,13 +64,12 @@ namespace WelroLor
             // Repeat calls reuse the existing instance.
             if (m_particleInstance == null)
             {
-                var obj = default(UnityEngine.GameObject);
-                obj = (GameObject)Instantiate(ParticlePrefab);
+                GameObject particleObject = Instantiate(ParticlePrefab);
 
-                obj.transform.SetParent(gameObject.transform, false);
-                obj.transform.localPosition = Vector3.zero;
+                particleObject.transform.SetParent(gameObject.transform, false);
+                particleObject.transform.localPosition = Vector3.zero;
 
-                m_particleInstance = obj;
+                m_particleInstance = particleObject;
             }
         }
 
