@@ -452,8 +452,8 @@ namespace WelroLor
             //Spawn VFX
             VfxComponentBase vfx = WelroLorPoolManager.GetFreeElement<VfxComponentBase>(SingletonMonoBehaviour<MightyDataManager>.Instance.SpawnedEnemyVfxPrefab, null);
 
-            GameObject gameObject = vfx.GetGameObject();
-            gameObject.transform.position = spawnPosition;
+            GameObject vfxObject = vfx.GetGameObject();
+            vfxObject.transform.position = spawnPosition;
             vfx.ActivateVFX();
 
             //SpawnObject
