@@ -355,8 +355,8 @@ namespace WelroLor
 	
 		private RoomAccessBlocker ResetAccessBlocker( PresetInfo presetInfo, bool isEntrance )
 		{
-			Transform transform = ( isEntrance ) ? m_entrance.transform : m_exit.transform;
-			GameObject doorObject = ObjectHelpers.InstanciatePrefab( presetInfo.Door, transform.position, transform.localRotation );
+			Transform doorAnchor = ( isEntrance ) ? m_entrance.transform : m_exit.transform;
+			GameObject doorObject = ObjectHelpers.InstanciatePrefab( presetInfo.Door, doorAnchor.position, doorAnchor.localRotation );
 			RoomAccessBlocker doorBlockerComponent = doorObject.AddComponent<RoomAccessBlocker>();
 			BoxCollider boxCollider = doorObject.AddComponent<BoxCollider>();
 			boxCollider.size = ComputeDoorColliderSize( m_presetInfo, doorObject );
