@@ -96,8 +96,8 @@ namespace WelroLor
         {
             m_CharacterId = character.GetCharacterId();
             m_Action.Initialize(character);
-            bool toto;
-            m_Action.StartAction(character, out toto);
+            bool isFollowingTarget;
+            m_Action.StartAction(character, out isFollowingTarget);
             m_IsActionStarted = true;
         }
 
