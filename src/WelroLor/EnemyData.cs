@@ -102,14 +102,14 @@ namespace WelroLor
         [Range(0, 1)]
         public float FadeOutTime;
 
-        public EnemyBossIntroParameters(string bn, EpicBossIntroAnimation ebia, float id, AnimationCurve tfc, float dnt, float fot)
+        public EnemyBossIntroParameters(string bossName, EpicBossIntroAnimation epicBossIntroAnimation, float introDuration, AnimationCurve timeFactorCurve, float displayNameTimeStamp, float fadeOutTime)
         {
-            BossName = bn;
-            EpicBossIntroAnimation = ebia;
-            IntroDuration = id;
-            TimeFactorCurve = tfc;
-            DisplayNameTimeStamp = dnt;
-            FadeOutTime = fot;
+            BossName = bossName;
+            EpicBossIntroAnimation = epicBossIntroAnimation;
+            IntroDuration = introDuration;
+            TimeFactorCurve = timeFactorCurve;
+            DisplayNameTimeStamp = displayNameTimeStamp;
+            FadeOutTime = fadeOutTime;
         }
 
         public EnemyBossIntroParameters()
