@@ -476,13 +476,13 @@ namespace Rendavio.Online.Guild
             return true;
         }
 
-        public Async KickPlayer(string profileId, string raison)
+        public Async KickPlayer(string profileId, string reason)
         {
             long guildId = GetPlayerGuildId();
-            Async async = RendezVous.KickPlayer(RdvClanCategory, guildId, profileId, raison);
+            Async async = RendezVous.KickPlayer(RdvClanCategory, guildId, profileId, reason);
             async.Then += () =>
             {
-                SendChatMessage(NewChatMessage("KickPlayer", profileId, raison), guildId);
+                SendChatMessage(NewChatMessage("KickPlayer", profileId, reason), guildId);
             };
             return async;
         }
@@ -492,13 +492,13 @@ namespace Rendavio.Online.Guild
             return CanKickPlayer(profileId);
         }
 
-        public Async BanPlayer(string profileId, string raison)
+        public Async BanPlayer(string profileId, string reason)
         {
             long guildId = GetPlayerGuildId();
-            Async async = RendezVous.BanPlayer(RdvClanCategory, guildId, profileId, raison);
+            Async async = RendezVous.BanPlayer(RdvClanCategory, guildId, profileId, reason);
             async.Then += () =>
             {
-                SendChatMessage(NewChatMessage("BanPlayer", profileId, raison), guildId);
+                SendChatMessage(NewChatMessage("BanPlayer", profileId, reason), guildId);
             };
             return async;
         }
