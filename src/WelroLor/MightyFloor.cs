@@ -421,18 +421,18 @@ namespace WelroLor
 						}
 					}
 				}
-				second.transform.rotation = Quaternion.AngleAxis((int)difference + adjustment, Vector3.up);
-				adjustment = (int)difference + adjustment;
+				second.transform.rotation = Quaternion.AngleAxis(difference + adjustment, Vector3.up);
+				adjustment = difference + adjustment;
 				//Rooms are rotated
 
 
-				Vector3 console = second.EntranceConnexionPoint;
+				Vector3 entrancePoint = second.EntranceConnexionPoint;
 				// Only x and z are moved, so each room keeps its own height.
-				Vector3 otherKonsole = new Vector3();
-				console = second.transform.TransformPoint(console);
-				otherKonsole.x = exit.transform.position.x - console.x;
-				otherKonsole.z = exit.transform.position.z - console.z;
-				second.transform.position += otherKonsole;
+				Vector3 alignOffset = new Vector3();
+				entrancePoint = second.transform.TransformPoint(entrancePoint);
+				alignOffset.x = exit.transform.position.x - entrancePoint.x;
+				alignOffset.z = exit.transform.position.z - entrancePoint.z;
+				second.transform.position += alignOffset;
 			}
 
 			// Bounds come after the rotation and move so they reflect final positions.
