@@ -84,12 +84,12 @@ namespace Rendavio.Online
 
             if (this.UrlEncoded != null)
             {
-                var urls = UrlEncoded.Split('&');
-                foreach (var url in urls)
+                var pairs = UrlEncoded.Split('&');
+                foreach (var pair in pairs)
                 {
                     // Each pair is written as key and value separated by spaces, one pair per
                     // line.
-                    msg += url.Replace('=', ' ') + '\n';
+                    msg += pair.Replace('=', ' ') + '\n';
                 }
             }
 
