@@ -330,7 +330,7 @@ namespace WelroLor
                     m_contentProfile = value;
                     if (m_contentProfile == null)
                         return;
-                    m_timezone = (float)m_contentProfile["document"]["timezone"].AsFloat;
+                    m_timezone = m_contentProfile["document"]["timezone"].AsFloat;
 
                     m_level = (ushort)m_contentProfile["document"]["level"].AsInt;
                 }
