@@ -63,9 +63,9 @@ namespace WelroLor
 
             // The count is read once before the loop, so events added by a started event are not
             // run in this pass.
-            for (int _index = m_gameEvents.Count, _loop = 0; _loop < _index; ++_loop)
+            for (int eventCount = m_gameEvents.Count, eventIndex = 0; eventIndex < eventCount; ++eventIndex)
             {
-                m_gameEvents[_loop].StartGameEvent();
+                m_gameEvents[eventIndex].StartGameEvent();
             }
 
             // On désactive le trigger pour ne jamais lancer l'event

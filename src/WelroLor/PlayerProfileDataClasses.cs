@@ -323,11 +323,10 @@ namespace WelroLor
             for (int i = (int)GearSlot.Helmet, l = (int)GearSlot.GearSlots; i < l; i++)
             {
                 List<Gear> gears = profileData.m_stash.GetStashedGears((GearSlot)i, profileData.m_stash.EquipmentPreset, true);
-                // Loose names: ii is the count and l1 is the index. Only unequipped gear is
-                // removed from the stash.
-                for (int ii = gears.Count, l1 = 0; l1 < ii; l1++)
+                // Only unequipped gear is removed from the stash.
+                for (int gearCount = gears.Count, gearIndex = 0; gearIndex < gearCount; gearIndex++)
                 {
-                    Gear gear = gears[l1];
+                    Gear gear = gears[gearIndex];
                     if (!profileData.m_stash.IsStuffEquipped(gear, true))
                     {
                         profileData.m_stash.RemoveStuffFromStash(gear);

@@ -354,9 +354,9 @@ namespace WelroLor
 		{
 			int ClaimableQuestCount = 0;
 			// The first variable in this loop is the count and the second is the index.
-			for(int i = m_CurrentDailyQuests.Count, count = 0; count < i; count++)
+			for(int questCount = m_CurrentDailyQuests.Count, questIndex = 0; questIndex < questCount; questIndex++)
 			{
-				ProgressionObjective qo = m_CurrentDailyQuests[count];
+				ProgressionObjective qo = m_CurrentDailyQuests[questIndex];
 				if (qo.IsClaimable())
 				{
 					ClaimableQuestCount++;
