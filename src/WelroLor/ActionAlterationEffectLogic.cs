@@ -26,7 +26,7 @@ namespace WelroLor
             GameCharacter characterSource = SingletonMonoBehaviour<WelroLorEntitiesManager>.Instance.GetCharacter(sourceId);
             if(characterSource)
             {
-                characterSource.WIP_RageSkillIndexNotify();
+                characterSource.RecordRageSkill();
             }
         }
 

@@ -122,7 +122,7 @@ namespace WelroLor
 
 		protected CharacterController m_characterController;
 		protected CommandsReceiver m_commandsReceiver;
-		private int WIP_RageSkillIndex = int.MinValue;
+		private int m_rageSkillIndex = int.MinValue;
 		private float m_currentAnimationLength = 0.0f;
 
 		private Dictionary<AnimationVfxInfo, ComposedVfx> m_attachedAnimationVfx = new Dictionary<AnimationVfxInfo, ComposedVfx>();
@@ -598,7 +598,7 @@ namespace WelroLor
 			}
 		}
 
-		public void WIP_RageSkillIndexNotify()
+		public void RecordRageSkill()
 		{
 			int skillCount = m_skills.Count;
 			for (int i = 0; i < skillCount; i++)
@@ -607,7 +607,7 @@ namespace WelroLor
 				{
 					// Remembers the last skill whose action is the current action. It stays unset
 					// until this is called during such a skill.
-					WIP_RageSkillIndex = i;
+					m_rageSkillIndex = i;
 				}
 			}
 		}
@@ -615,9 +615,9 @@ namespace WelroLor
 		private float GetCooldownDecreaseFactor(MightyAction mightyAction)
 		{
 			// While the action time factor is above 1, the skill recorded by
-			// WIP_RageSkillIndexNotify gets no cooldown progress. Every other action gets full
+			// RecordRageSkill gets no cooldown progress. Every other action gets full
 			// progress.
-			if(WIP_RageSkillIndex != int.MinValue && m_skills[WIP_RageSkillIndex].SkillAction == mightyAction && ActionAlterationComponent.GetActionTimeFactor() > 1f)
+			if(m_rageSkillIndex != int.MinValue && m_skills[m_rageSkillIndex].SkillAction == mightyAction && ActionAlterationComponent.GetActionTimeFactor() > 1f)
 			{
 				return 0f;
 			}
