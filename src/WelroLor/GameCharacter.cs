@@ -2093,7 +2093,7 @@ namespace WelroLor
 			// tell a released wind-up from a plain cast.
 			action.StartAction(this, out m_isFollowingTarget, m_prepareActionState == PrepareActionState.Executing || m_chargeActionState == ChargeActionState.Hit, animationSpeed);
 
-			//Hotfix for bug 16244 : the animation proxyhas to be removed but animation proxies are going to be show up.
+			//Hotfix: the animation proxyhas to be removed but animation proxies are going to be show up.
 			if(action.AnimationName == ActionAnimationAlias.NoAnimation)
 			{
 				// An action with no animation would never receive a completion callback, so it is

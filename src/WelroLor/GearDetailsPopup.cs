@@ -247,7 +247,7 @@ namespace WelroLor
             m_sellDelegate = new UnityAction(SellGear);
             InstantiateMightyCard();
             InstantiateGearStatistics();
-            // CF issue: make sure to remove all listener on quit button. there is issues (clics are unresponsive) without this.
+            // make sure to remove all listener on quit button. there is issues (clics are unresponsive) without this.
             m_quitButton.onClick.RemoveAllListeners();
             m_quitButton.onClick.AddListener(SingletonMonoBehaviour<MightyMenuSystem>.Instance.HistoryPop);
             m_historyCallback = OnUserWantsToQuit;

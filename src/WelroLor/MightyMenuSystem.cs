@@ -1636,7 +1636,7 @@ namespace WelroLor
         private static string[] s_dungeonDifficultyTexts = { "Piece of cake", "Doable", "Challenging", "Impossible!" };
         /// <summary>
         /// One entry per difficulty except Impossible, in ascending order. Its length must stay one
-        /// less than the enum count, because line 1507 indexes it with Impossible - 1.
+        /// less than the enum count, because ComputeDungeonMetascoreDifficulty indexes it with Impossible - 1.
         /// </summary>
         private static float[] s_dungeonMetascoreDifficultyThresholds = { 0.9f, 1.3f, 1.6f };
 

@@ -599,11 +599,11 @@ namespace WelroLor
     public struct CrossPromotionEventArgs : DNA.DNATrackingManager.IDNAEventArgs
     {
       public string cpAdZone;//"Emplacement of ad in game" [set in: app-config.json]
-      public string cpCampaignID;//"CP Campaign ID" [GAMEDEV-205]
+      public string cpCampaignID;//"CP Campaign ID"
       public CrossPromotionType cpType;//"Ad cross promotion type" [set in: app-config.json]
       public string cpGameCode;//"Targeted game code ie. MQ_HC or MF_WP" [set in: tracking file]
-      public CrossPromotionTargetType targetType;//"Type of cross promo target (ie. In App purchase or Game)" [GAMEDEV-205]
-      public CrossPromotionTargetStore targetStore;//"Store of targeted game" [GAMEDEV-205]
+      public CrossPromotionTargetType targetType;//"Type of cross promo target (ie. In App purchase or Game)"
+      public CrossPromotionTargetStore targetStore;//"Store of targeted game"
       public string targetURL;//"URL of ad destination" [set in: tracking file]
       public int playerProgress;//"Total Story Quests Player Completed" [set in: tracking file]
 
