@@ -50,7 +50,7 @@ namespace NavTestings
                     m_GameObjectsToKill.Remove(key);
                     // Tell the wall trigger first so its count drops before the object is gone,
                     // since a destroyed object fires no exit event.
-                    m_WallActivator.RemoveMongoloid(key);
+                    m_WallActivator.RemoveAgent(key);
                     Destroy(key);
                 }
             }

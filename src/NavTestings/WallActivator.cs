@@ -34,16 +34,16 @@ namespace NavTestings
         {
             if (other.GetComponent<UnityEngine.AI.NavMeshAgent>())
             {
-                RemoveMongoloid(other.gameObject);
+                RemoveAgent(other.gameObject);
             }
         }
 
         /////////////////////////////////////////////////////////
-        public void RemoveMongoloid(GameObject go)
+        public void RemoveAgent(GameObject agent)
         {
             // Removing an agent that is not present is harmless, but still checks the count and
             // can hide an empty wall.
-            m_GameObjectsInside.Remove(go);
+            m_GameObjectsInside.Remove(agent);
             if (m_GameObjectsInside.Count == 0)
             {
                 m_Wall.GetComponent<Animator>().SetBool("ShouldHide", true);
