@@ -190,16 +190,16 @@ namespace WelroLor
                     attackCooldown.Value = 3.0f;
                 }
 
-                var skillCooldown = m_bt.GetVariable(SharedVariableNames.AttackCooldown) as SharedFloat;
+                var repeatedAttackCooldown = m_bt.GetVariable(SharedVariableNames.AttackCooldown) as SharedFloat;
+                if(repeatedAttackCooldown != null)
+                {
+                    repeatedAttackCooldown.Value = 3.0f;
+                }
+
+                var skillCooldown = m_bt.GetVariable(SharedVariableNames.SkillCooldown) as SharedFloat;
                 if(skillCooldown != null)
                 {
                     skillCooldown.Value = 3.0f;
-                }
-
-                var skillCooldown2 = m_bt.GetVariable(SharedVariableNames.SkillCooldown) as SharedFloat;
-                if(skillCooldown2 != null)
-                {
-                    skillCooldown2.Value = 3.0f;
                 }
             }
 
