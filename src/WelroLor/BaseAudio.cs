@@ -37,12 +37,12 @@ namespace WelroLor
 			m_soundPlayers = new List<SoundPlayer>(10);
 			
 			// create audio player prefab to object pool
-			m_soundPlayerSinglePoolable = (GameObject) GameObject.Instantiate(m_soundPlayerSingle);
+			m_soundPlayerSinglePoolable = GameObject.Instantiate(m_soundPlayerSingle);
 			m_soundPlayerSinglePoolable.AddComponent<PoolElement>();
 			m_soundPlayerSinglePoolable.transform.SetParent(transform);
 			m_soundPlayerSinglePoolable.name = POOLABLE_SOUND_PLAYER_NAME_SINGLE;
 			
-			m_soundPlayerRandomPoolable = (GameObject) GameObject.Instantiate(m_soundPlayerRandom);
+			m_soundPlayerRandomPoolable = GameObject.Instantiate(m_soundPlayerRandom);
 			m_soundPlayerRandomPoolable.AddComponent<PoolElement>();
 			m_soundPlayerRandomPoolable.transform.SetParent(transform);
 			m_soundPlayerRandomPoolable.name = POOLABLE_SOUND_PLAYER_NAME_RANDOM;

@@ -116,7 +116,7 @@ namespace WelroLor
             out ComposedVfx resultingVFX)
         {
             // The copy keeps the prefab's local pose relative to the new parent.
-            var vfx_go = (GameObject)Instantiate(originalPrefab);
+            var vfx_go = Instantiate(originalPrefab);
             vfx_go.transform.SetParent(attachedTransform);
             vfx_go.transform.localPosition = originalPrefab.transform.localPosition;
             vfx_go.transform.localRotation = originalPrefab.transform.localRotation;

@@ -23,7 +23,7 @@ private void Start() {
 	m_statNames = new Text[m_propertyNames.Count];
 
 	for (var i = 0; i < m_propertyNames.Count; ++i) {		
-		var instantiatedTemplate = (GameObject) Instantiate(m_statTemplate, this.transform.position, this.transform.rotation);
+		var instantiatedTemplate = Instantiate(m_statTemplate, this.transform.position, this.transform.rotation);
 		instantiatedTemplate.transform.SetParent(m_statsContainer.transform, false);
 
 		m_statValues[i] = instantiatedTemplate.transform.Find("StatValue").GetComponent<Text>();

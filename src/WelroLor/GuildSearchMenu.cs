@@ -104,7 +104,7 @@ namespace WelroLor
                 // one list item.
                 foreach (JSONClass item in m_searchResult["clans"].AsArray)
                 {
-                    GameObject obj = (GameObject) Instantiate(m_guildListItem, Vector3.zero, Quaternion.identity);
+                    GameObject obj = Instantiate(m_guildListItem, Vector3.zero, Quaternion.identity);
                     var guildListItem = obj.GetComponent<GuildListItem>();
 
                     var guild = new MightyOnlineGuild { ClanInfo = JsonHelper.FromJsonJsonNodeToJsonClass<Rendavio.Online.RendezVous.ClanInfo>(item) };

@@ -272,7 +272,7 @@ namespace WelroLor
 
 			public void AddPrefab(Sprite rewardIcon, uint value)
 			{
-				GameObject reward = (GameObject)Instantiate(
+				GameObject reward = Instantiate(
 					m_levelCompleteUI.m_rewardPrefab, m_levelCompleteUI.RewardsLayout, false);
 				Transform rewardIconObject = reward.transform.GetChild(0);
 				Image image = rewardIconObject.GetComponent<Image>();
@@ -326,7 +326,7 @@ namespace WelroLor
 				{
 					m_remainingResourceToDistribute = m_resourceAmountPerTick;
 					_ResourceDistributionTick();
-					m_updateResourceCounterDelegate((uint)m_targetResourceAmount, 0);
+					m_updateResourceCounterDelegate(m_targetResourceAmount, 0);
 					return true;
 				}
 				return false;

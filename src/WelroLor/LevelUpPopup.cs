@@ -363,7 +363,7 @@ namespace WelroLor
 
 			private void AddPrefab(Sprite rewardIcon, uint value)
 			{
-				GameObject reward = (GameObject)Instantiate(
+				GameObject reward = Instantiate(
 					m_levelUpPopup.m_rewardPrefab, m_levelUpPopup.m_rewardsLayout, false);
 				Transform rewardIconObject = reward.transform.GetChild(0);
 				Image image = rewardIconObject.GetComponent<Image>();
@@ -420,7 +420,7 @@ namespace WelroLor
 				TransformHelper.DestroyChildren(m_levelUpPopup.m_newFeaturesLayout);
 				foreach(var currentFeatureName in m_featureNames)
 				{
-					var newFeatureTextGO = (GameObject)Instantiate(m_levelUpPopup.m_newFeatureTextPrefab, m_levelUpPopup.m_newFeaturesLayout, false);
+					var newFeatureTextGO = Instantiate(m_levelUpPopup.m_newFeatureTextPrefab, m_levelUpPopup.m_newFeaturesLayout, false);
 					var newFeatureText = newFeatureTextGO.GetComponent<Text>();
 					newFeatureText.text = String.Format(c_newFeatureTextFormat,
 						m_levelUpPopup.m_newFeatureNameColorHexa, currentFeatureName);

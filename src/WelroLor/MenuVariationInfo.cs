@@ -61,7 +61,7 @@ namespace WelroLor
 			// update menu generative elements here
 			foreach (MenuElement element in MenuElements)
 			{
-				GameObject go = (GameObject)Object.Instantiate(element.Prefab, sceneTransform);
+				GameObject go = Object.Instantiate(element.Prefab, sceneTransform);
 				go.transform.localPosition = element.Position;
 				go.GetComponent<Renderer>().sharedMaterial = material;
 				menuElements.Add(go);

@@ -254,7 +254,7 @@ namespace WelroLor
 				throw new Exception("Can't create MightyCard as prefab is null!");
 			}
 
-			GameObject mightyCardInstance = (GameObject)Instantiate(instantiateTarget);
+			GameObject mightyCardInstance = Instantiate(instantiateTarget);
 			if (null == mightyCardInstance)
 			{
 				throw new Exception("Instance of m_mightyCardPrefab is null!");

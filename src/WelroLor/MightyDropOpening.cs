@@ -1324,7 +1324,7 @@ namespace WelroLor
                     mcContainer = CardSlots[MightyCards.Count];
 
                     RectTransform rt = mcContainer.GetComponent<RectTransform>();
-                    GameObject go = (GameObject)GameObject.Instantiate(MightyCardPrefab, rt, false);
+                    GameObject go = GameObject.Instantiate(MightyCardPrefab, rt, false);
 
                     RectTransform newrt = go.GetComponent<RectTransform>();
                     UITools.FitToParentHomothetically(newrt, rt);

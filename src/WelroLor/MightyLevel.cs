@@ -196,7 +196,7 @@ namespace WelroLor
 				for(int j = 0; j < spawners.Count; ++j)
 				{
 					SpawnerInfo spawnerInfo = spawners[j];
-					GameObject instance = UnityEngine.Object.Instantiate(MightyDataManager.Instance.SpawnerPrefab) as GameObject;
+					GameObject instance = UnityEngine.Object.Instantiate(MightyDataManager.Instance.SpawnerPrefab);
 
 					MightySpawner spawner = instance.GetComponent<MightySpawner>();
 					spawner.Reset(spawnerInfo, room, true);
