@@ -28,7 +28,7 @@ namespace WelroLor
 		//! Inherited from MightyTutorial
 		public override int GetTutorialId()
 		{
-			return 3;
+			return (int)TutorialPrimary.DungeonSelection;
 		}
 
 

@@ -23,7 +23,7 @@ namespace WelroLor
 		
 		public override int GetTutorialId()
 		{
-			return 0;
+			return (int)TutorialPrimary.FirstDungeon;
 		}
 		
 		

@@ -21,7 +21,7 @@ namespace WelroLor {
 		}
 
 		public override int GetTutorialId() {
-			return 1;
+			return (int)TutorialPrimary.FirstDungeonRewards;
 		}
 
 		/// <summary>

@@ -20,7 +20,7 @@ namespace WelroLor {
 		}
 
 		public override int GetTutorialId() {
-			return 2;
+			return (int)TutorialPrimary.InventoryEquip;
 		}
 
 		protected override FlexibleFSM CreateFSM(bool shouldSkipSceneInitilizationWaiting) {

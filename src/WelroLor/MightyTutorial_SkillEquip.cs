@@ -448,7 +448,7 @@ namespace WelroLor
         public override int GetTutorialId()
         {
             // Identifier for this tutorial; it has to stay unique among tutorials.
-            return 4;
+            return (int)TutorialPrimary.SkillEquip;
         }
         #endregion
 
