@@ -455,8 +455,7 @@ namespace WelroLor
          if (IsStoryCastleUnlocked(castleId))
          {
             MightyStoryCastleDifficultyProgressionData l_storyDifficultyProgressionData = GetStoryDifficultyProgressionData(castleId, castleDifficulty);
-            // 5 matches MightyStoryCastleDifficultyProgressionData.c_nbQuest.
-            for (int i = 0; i < 5; ++i)
+            for (int i = 0; i < MightyStoryCastleDifficultyProgressionData.c_nbQuest; ++i)
             {
                l_completedObjectivesCount += l_storyDifficultyProgressionData.GetObjectivesCompletedCount(i);
             }
