@@ -20,7 +20,7 @@ namespace WelroLor
 
             // Must match the number of GameplayElementType values used as the first index, or a
             // cast type indexes past the end.
-            int sourceTypeLength = 4; // Enum_GameplayElementType.Length AND this->m_sourceCount.Length
+            int sourceTypeLength = (int)GameplayElementType.Count; // Enum_GameplayElementType.Length AND this->m_sourceCount.Length
             m_sourceCount = new int[sourceTypeLength][];
             for (int i = 0; i < sourceTypeLength; ++i)
             {
@@ -194,7 +194,7 @@ namespace WelroLor
         {
             m_sourceDropPacksDictionary.Clear();
 
-            int gameplayElementTypeCount = 4;
+            int gameplayElementTypeCount = (int)GameplayElementType.Count;
 
             for (int i = 0, length = gameplayElementTypeCount; i < length; ++i)
             {
@@ -299,8 +299,8 @@ namespace WelroLor
             if (m_dropsWeightByFloor[floorIndex] == 0.0f)
                 return;
 
-            const int dropTypeCount = 10;
-            const int gameplayElementTypeCount = 4;
+            const int dropTypeCount = (int)DropType.Count;
+            const int gameplayElementTypeCount = (int)GameplayElementType.Count;
 
             for (int dropTypeIndex = 0; dropTypeIndex < dropTypeCount; ++dropTypeIndex)
             {
@@ -337,8 +337,8 @@ namespace WelroLor
         /// </summary>
         private void _DistributeRemainingDrops(int floorIndex, ref Dictionary<int, List<Drop>> undistributedDrops)
         {
-            const int dropTypeCount = 10;
-            const int gameplayElementTypeCount = 4;
+            const int dropTypeCount = (int)DropType.Count;
+            const int gameplayElementTypeCount = (int)GameplayElementType.Count;
 
             int[] dropCountByDropType = new int[dropTypeCount];
             float weight = 0;

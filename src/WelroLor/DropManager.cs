@@ -43,7 +43,7 @@ namespace WelroLor
         /// </summary>
         protected virtual void GenerateDropLists()
         {
-            const int dropTypeCount = 10;
+            const int dropTypeCount = (int)DropType.Count;
 
             // Create as much lists as drop types
             for (int i = 0; i < dropTypeCount; ++i)
