@@ -63,7 +63,7 @@ namespace WelroLor
         {
             string s = "[";
             // Prints only the first 6 stats that are set, in the form "[[STR +5]]".
-            for (GameStats i = GameStats.STR; (int)i < 6; ++i)
+            for (GameStats i = GameStats.STR; (int)i < (int)GameStats.COUNT; ++i)
             {
                 BuffStatEffectData buffStatEffectData = BuffStatEffects[(int)i];
                 if (buffStatEffectData.IsSet())

@@ -333,7 +333,7 @@ namespace WelroLor
                 // SetEquipmentPreset accepts one. If it accepts none, this loop never ends.
                 do
                 {
-                    nextPreset = (GearElement)(((int)nextPreset + 1) % 4);
+                    nextPreset = (GearElement)(((int)nextPreset + 1) % (int)GearElement.Count);
                 }
                 while (!MightyMenuSystem.Instance.SetEquipmentPreset(nextPreset));
 
