@@ -36,7 +36,7 @@ namespace WelroLor
         /// 16384 is 1 &lt;&lt; 14, so during the name display the main camera renders only layer
         /// c_bossDisplayLayer.
         /// </summary>
-        private const int c_bossCullingMask = 16384;
+        private const int c_bossCullingMask = 1 << c_bossDisplayLayer;
 
         private GameObject m_animationObject;
 
