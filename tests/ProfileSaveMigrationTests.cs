@@ -37,15 +37,7 @@ public class ProfileSaveMigrationTests
         old.LevelDescriptor = descriptor;
         // Tutorial layout before skill equip moved after dungeon selection: SkillEquip done, DungeonSelection not.
         old.TutorialProgression.m_primaryTutorialCompletions = new[] { true, true, true, true, false, false, false, false, false };
-        var saved = (PlayerProfileData)old.GetSavableObject();
-        saved.m_saveVersion = (int)SaveManager.SaveVersionIndex.SV_0_4_1_RC7_FixGearAffixLevels;
-        string path = typeof(MightyPlayerProfile).GetCustomAttribute<SavableFileNameAttribute>().m_filePath;
-        Directory.CreateDirectory(Path.GetDirectoryName(path));
-        using (FileStream file = File.Create(path))
-            new BinaryFormatter().Serialize(file, saved);
-
-        var loaded = new MightyPlayerProfile();
-        Assert.True(SaveManager.Instance.loadSavable(loaded));
+        MightyPlayerProfile loaded = SavedAtVersionThenLoaded(old, SaveManager.SaveVersionIndex.SV_0_4_1_RC7_FixGearAffixLevels);
 
         Gear loadedSword = Assert.Single(loaded.Stash.StashedGear);
         Assert.Equal(0, loadedSword.AffixLevel);
@@ -76,8 +68,17 @@ public class ProfileSaveMigrationTests
 #pragma warning disable 618
         old.LevelDescriptor = (LevelDescriptor)Activator.CreateInstance(typeof(LevelDescriptor), true);
 #pragma warning restore 618
+        MightyPlayerProfile loaded = SavedAtVersionThenLoaded(old, SaveManager.SaveVersionIndex.SV_0_4_1_RC7_2H_with_OffHand);
+
+        Assert.Equal(GearType.OneHandSword, loaded.Stash.GetEquippedGear(GearSlot.MainHand).EquipmentType);
+        Assert.Null(loaded.Stash.GetEquippedGear(GearSlot.OffHand));
+    }
+
+    /// <summary>Writes the profile's save file as the given older version wrote it, and loads it back into a new profile.</summary>
+    static MightyPlayerProfile SavedAtVersionThenLoaded(MightyPlayerProfile old, SaveManager.SaveVersionIndex version)
+    {
         var saved = (PlayerProfileData)old.GetSavableObject();
-        saved.m_saveVersion = (int)SaveManager.SaveVersionIndex.SV_0_4_1_RC7_2H_with_OffHand;
+        saved.m_saveVersion = (int)version;
         string path = typeof(MightyPlayerProfile).GetCustomAttribute<SavableFileNameAttribute>().m_filePath;
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         using (FileStream file = File.Create(path))
@@ -85,8 +86,6 @@ public class ProfileSaveMigrationTests
 
         var loaded = new MightyPlayerProfile();
         Assert.True(SaveManager.Instance.loadSavable(loaded));
-
-        Assert.Equal(GearType.OneHandSword, loaded.Stash.GetEquippedGear(GearSlot.MainHand).EquipmentType);
-        Assert.Null(loaded.Stash.GetEquippedGear(GearSlot.OffHand));
+        return loaded;
     }
 }
