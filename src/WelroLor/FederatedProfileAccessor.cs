@@ -77,11 +77,7 @@ namespace WelroLor
                 map["data"] = JsonHelper.ToJson(newDataFragment);
                 map["public"] = (IsPublic()) ? "1" : "0";
 
-                Dictionary<string, object> sentData = new Dictionary<string, object>();
-                foreach (KeyValuePair<string, object> item in m_data)
-                {
-                    sentData[item.Key] = item.Value;
-                }
+                Dictionary<string, object> sentData = new Dictionary<string, object>(m_data);
                 AsyncValue<JSONNode> setFederatedPlayerProfileAV = service.OnlineMobileServices.SetPlayerFederatedProfileGameData(map);
                 setFederatedPlayerProfileAV.Then += delegate ()
                 {
