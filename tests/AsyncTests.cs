@@ -83,6 +83,13 @@ public class AsyncTests
 
         Assert.Equal("timeout", failure);
         Assert.True(counter.IsFailed);
+
+        bool completed = false;
+        AsyncCounter late = new AsyncCounter().WaitAll(ok, failing);
+        late.Then += () => completed = true;
+        PlayerLoop.Run(3);
+        Assert.Equal("timeout", late.FailedValue);
+        Assert.False(completed);
     }
 
     [Fact]

@@ -391,9 +391,9 @@ namespace Rendavio.Online
         }
         
         /// <summary>
-        /// Futures that have already completed, including failed ones, since IsValid is also set on
-        /// failure, are not counted. A failure reported only through IsFailed is copied at once.
-        /// Only pending futures add to EmitValue.
+        /// Futures that have already succeeded are not counted. A future that has already failed
+        /// (IsValid is also set on failure) has its failure copied at once. Only pending futures
+        /// add to EmitValue.
         /// </summary>
         public Rendavio.Online.AsyncCounter WaitOne(Rendavio.Online.Async future)
         {
@@ -405,7 +405,7 @@ namespace Rendavio.Online
             {
                 return this;
             }
-            if (future.IsValid)
+            if (future.IsValid && future.IsFailed == false)
             {
                 return this;
             }
