@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using WelroLor;
 using Xunit;
 
@@ -102,5 +103,25 @@ public class LevelUpRewardsTests
         manager.GetLevelUpRewards(1, currencies, new List<SkillData>(), modes);
         Assert.Empty(modes);
         Assert.Equal(0u, currencies[(int)MightyCurrencyType.Soft]);
+    }
+
+    [Fact]
+    public void TwoLevelsGainedAtOnceShowOneAfterTheOtherThenTheFooterComesBack()
+    {
+        MightyMenuSystem menu = StoryDataTests.BootToTheMenu();
+        LevelUpPopup popup = menu.LevelUpPopup;
+        GameObject footer = menu.transform.Find("Footer").gameObject;
+        Text level = popup.transform.Find("Level").GetComponent<Text>();
+
+        popup.LevelUp(5);
+        popup.LevelUp(6);
+        Assert.Equal("5", level.text);
+        Assert.False(footer.activeSelf);
+        popup.NextButton.onClick.Invoke();
+        Assert.Equal("6", level.text);
+        popup.NextButton.onClick.Invoke();
+
+        Assert.True(popup.IsStable);
+        Assert.True(footer.activeSelf);
     }
 }

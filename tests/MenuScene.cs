@@ -134,7 +134,8 @@ static class MenuScene
     /// <summary>
     /// The level-complete screen the end of a dungeon's drop opening shows, hidden until then: its
     /// objectives prefab (three objective buttons), reward lines (an icon, then a value), icons and
-    /// next button; and the level-up popup it waits on, hidden.
+    /// next button; and the level-up popup it waits on, hidden, with its level text, reward lines,
+    /// unlocked-feature lines, the footer it hides while open and its next button.
     /// </summary>
     static void LevelComplete(GameObject root, GameObject assets, MightyMenuSystem menu)
     {
@@ -155,7 +156,24 @@ static class MenuScene
         Button next = Ui<Button>(page, "Next");
         Set(levelComplete, "m_nextButton", next);
         Set(menu, "m_levelCompleteUI", levelComplete);
-        Set(menu, "m_levelUpPopup", Page<LevelUpPopup>(root, "LevelUpPopup"));
+        var levelUp = Page<LevelUpPopup>(root, "LevelUpPopup");
+        GameObject popup = levelUp.gameObject;
+        Set(levelUp, "m_levelText", Part<Text>(popup, "Level"));
+        Set(levelUp, "m_rewardsLayout", Ui<RectTransform>(popup, "Rewards"));
+        Set(levelUp, "m_rewardPrefab", reward);
+        foreach (string icon in new[] { "m_rewardIconExperience", "m_rewardIconSoftCurrency", "m_rewardIconHardCurrency" })
+            Set(levelUp, icon, new Sprite { name = icon.Substring(2) });
+        Set(levelUp, "m_newFeaturesLayout", Ui<RectTransform>(popup, "Features"));
+        Set(levelUp, "m_newFeatureTextPrefab", Prefab(assets, "FeatureText", typeof(RectTransform), typeof(Text)));
+        Set(levelUp, "m_footer", Child(root, "Footer"));
+        Set(levelUp, "m_popupRectTransform", popup.AddComponent<RectTransform>());
+        foreach (string configuration in new[] { "m_configurationDefault", "m_configurationNewSkill", "m_configurationFeatures" })
+            Set(levelUp, configuration, Nested(typeof(LevelUpPopup), "PopupConfiguration", ("PopupAnchorMaxY", 1f), ("DisabledObjects", new GameObject[0])));
+        Button nextLevel = Ui<Button>(popup, "Next");
+        nextLevel.onClick.AddListener(levelUp.OnNextTapped);
+        Set(levelUp, "m_nextButton", nextLevel);
+        Set(menu, "m_levelUpPopup", levelUp);
+        Set(menu, "m_levelUpsData", Resources.Load<MightyLevelUpsData>("Data/LevelUps/LevelUpsData"));
     }
 
     /// <summary>A serialized struct of the card's own, with its fields as the prefab sets them.</summary>

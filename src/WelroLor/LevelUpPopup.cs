@@ -131,6 +131,13 @@ namespace WelroLor
 		{
 			m_onDoneDelegate = onDone;
 
+			// The footer's visibility is remembered when the popup opens and restored in HidePopup;
+			// a level shown while the popup is open keeps it.
+			if (null != m_footer && !gameObject.activeInHierarchy)
+			{
+				m_footerActiveState = m_footer.activeInHierarchy;
+			}
+
 			// Computed before Refresh because the features step formats its text with this value.
 			m_newFeatureNameColorHexa = ColorUtility.ToHtmlStringRGB(m_newFeatureNameColor);
 
@@ -143,8 +150,6 @@ namespace WelroLor
 		{
 			if (null != m_footer)
 			{
-				// The footer's visibility is remembered here and restored in HidePopup.
-				m_footerActiveState = m_footer.activeInHierarchy;
 				m_footer.SetActive(false);
 			}
 			m_levelText.text = newLevel.ToString();
