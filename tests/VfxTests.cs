@@ -63,4 +63,35 @@ public class VfxTests
         Assert.Equal(1, done);
         Assert.False(rich.GetComponentInChildren<ParticleSystem>(true).IsAlive());
     }
+
+    [Fact]
+    public void APooledVfxAttachedTwiceGoesBackToItsPoolOnceItCompletes()
+    {
+        TestSetup.FreshPlayer();
+        new GameObject("Device").AddComponent<MightyDeviceParams>();
+        MightyDeviceParams.Instance.VfxLodLevel = 1;
+        GameObject prefab = Burst(0, 0.3f).gameObject;
+        prefab.AddComponent<Rendavio.PoolElement>();
+        EntitiesBoot.Start(prefab);
+        var settings = Set(new PoolableComposedVfx(), "m_VfxPoolElementPrefab", prefab);
+        var vfx = new PoolableComposedVfx();
+        vfx.Initialize(settings);
+        var exceptions = new List<string>();
+        Application.LogCallback collect = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+        Application.logMessageReceived += collect;
+
+        try
+        {
+            var holder = new GameObject("Holder").transform;
+            vfx.Attach(holder, new Bounds(), Vector3.zero);
+            vfx.Attach(holder, new Bounds(), Vector3.zero);
+            vfx.ActivateVFX();
+            Assert.True(vfx.IsRunning());
+            RunFor(8f, () => { });
+        }
+        finally { Application.logMessageReceived -= collect; }
+
+        Assert.Empty(exceptions);
+        Assert.False(vfx.CanBeDetached());
+    }
 }

@@ -77,10 +77,8 @@ namespace WelroLor
                 // Get Callback wrappers.
                 m_Vfx = m_VfxPoolElement.GetComponent<ComposedVfx>();
                 m_Vfx.SetCompletionDelegate(OnCompleted);
+                WatchReturnToPool(OnReturnToPool);
             }
-
-            // Adds a watcher on every Attach call, so repeat calls pile up entries.
-            WatchReturnToPool(OnReturnToPool);
 
             // Attach
             m_Vfx.Attach(attachmentTransform, attachmentWorldBounds, attachmentOffsetFactor);
