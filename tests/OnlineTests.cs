@@ -438,11 +438,22 @@ public sealed class OnlineTests : IDisposable
 
         // As its leader, A opens the settings page from the guild's page and saves a new description.
         OnlineMainProcess.Instance.ListMember(guildId);
-        Click(ShownPage<GuildDetailsMenu>(), "Settings");
+        UnityEngine.GameObject guildPage = ShownPage<GuildDetailsMenu>();
+        // The menu's camera is done moving to the guild section, so the settings page shows once.
+        UnityEngine.Animator camera = UnityEngine.Camera.main.GetComponent<UnityEngine.Animator>();
+        RunUntil(() => camera.GetCurrentAnimatorStateInfo(0).IsName("Guild") && camera.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f);
+        UnityEngine.PlayerLoop.RunFrame();
+        Click(guildPage, "Settings");
         UnityEngine.GameObject settings = ShownPage<GuildSettingsMenu>();
         GuildSettings form = settings.GetComponentInChildren<GuildSettings>();
         RunUntil(() => TestSetup.Get<UnityEngine.UI.InputField>(form, "m_guildNameInputField").text == "Iron Wolves");
-        TestSetup.Get<UnityEngine.UI.InputField>(form, "m_descriptionInputField").text = "We hunt at dawn";
+        // An edit made elsewhere while the page is open reaches the form with the guild's next refresh.
+        var descriptionField = TestSetup.Get<UnityEngine.UI.InputField>(form, "m_descriptionInputField");
+        Run(OnlineMainProcess.GuildService.EditGuild("Iron Wolves", form.Guild.Banner, "Edited elsewhere", form.Guild.ApplicationStatus, 1, 0, form.Guild.CountryCode));
+        RunUntil(() => descriptionField.text == "Edited elsewhere");
+        // A cleared required-level field keeps the guild's requirement.
+        descriptionField.text = "We hunt at dawn";
+        TestSetup.Get<UnityEngine.UI.InputField>(form, "m_levelRequiredInputField").text = "";
         Click(settings, "Ok");
         UnityEngine.GameObject details = ShownPage<GuildDetailsMenu>();
         UnityEngine.UI.Text description = details.transform.Find("descriptionText").GetComponent<UnityEngine.UI.Text>();

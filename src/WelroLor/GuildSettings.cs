@@ -70,13 +70,18 @@ namespace WelroLor
 
         /// <summary>
         /// Replaces Guild with a fresh object and keeps only the id, so all unsaved edits are
-        /// dropped.
+        /// dropped. While enabled, this form's handler moves to the new object; other handlers
+        /// stay on the old one.
         /// </summary>
         public void Revert()
         {
             long id = Guild.GuildId;
-            // Handlers already attached to the old Guild's Changed event stay on the old object.
+            Guild.Changed -= ContentUpdated;
             Guild = new MightyOnlineGuild { GuildId = id };
+            if (isActiveAndEnabled)
+            {
+                Guild.Changed += ContentUpdated;
+            }
         }
 
         public override void OnEnable()
@@ -122,10 +127,12 @@ namespace WelroLor
             Guild.Description = m_descriptionInputField.text;
             // The dropdown order must match m_guildTypes: AutoAccepted, Moderated, Closed.
             Guild.ApplicationStatus = m_guildTypes[m_typeDropdown.value];
-            // Convert.ToInt32 throws on non-numeric text and returns 0 for null; an empty field
-            // throws.
-            Guild.RequiredMighty = Convert.ToInt32(m_mightyRequiredInputField.text);
-            Guild.RequiredLevel = Convert.ToInt32(m_levelRequiredInputField.text);
+            // A field that does not hold a number, such as an empty one, keeps the guild's value.
+            int required;
+            if (int.TryParse(m_mightyRequiredInputField.text, out required))
+                Guild.RequiredMighty = required;
+            if (int.TryParse(m_levelRequiredInputField.text, out required))
+                Guild.RequiredLevel = required;
         }
 
         public void OnLocationButtonClicked()

@@ -305,7 +305,8 @@ namespace UnityEngine
                 if (value) Enable(); else Disable();
             }
         }
-        public bool isActiveAndEnabled { get { return m_enabled && m_gameObject.activeInHierarchy; } }
+        /// <summary>As the engine's: true once OnEnable has been called, until OnDisable.</summary>
+        public bool isActiveAndEnabled { get { return m_enabled && m_gameObject.activeInHierarchy && m_onEnableCalled; } }
 
         internal override void OnBecameActive()
         {
