@@ -216,6 +216,31 @@ public class BuffAndShieldTests
     }
 
     [Fact]
+    public void AShieldSkillCastOnAnotherTargetStopsTheShieldItLeftThere()
+    {
+        TestSetup.FreshPlayer();
+        new GameObject("Entities").AddComponent<WelroLorEntitiesManager>();
+        GamePlayer first = Hero();
+        GamePlayer second = Hero();
+        first.AttachCharacterId();
+        second.AttachCharacterId();
+        var guard = ScriptableObject.CreateInstance<ShieldEffect>();
+        guard.m_shieldData = Shield(Effect(false, OffenseReductionType.DamagePercentage, 0.5f));
+        ActionEffectLogic logic = guard.CreateActionEffectLogic();
+        logic.Initialize(null);
+
+        logic.AddTarget(first.TargetComponent.Targetable);
+        logic.ApplyActionEffectToTargets(null, first.CharacterId, null);
+        Assert.Equal(50f, first.ShieldComponent.ApplyDamageReduction(ActionEffectTypes.Physical, 100f));
+        logic.ClearTargets();
+        logic.AddTarget(second.TargetComponent.Targetable);
+        logic.ApplyActionEffectToTargets(null, second.CharacterId, null);
+
+        Assert.Equal(100f, first.ShieldComponent.ApplyDamageReduction(ActionEffectTypes.Physical, 100f));
+        Assert.Equal(50f, second.ShieldComponent.ApplyDamageReduction(ActionEffectTypes.Physical, 100f));
+    }
+
+    [Fact]
     public void ShieldReductionRules()
     {
         TestSetup.FreshPlayer();

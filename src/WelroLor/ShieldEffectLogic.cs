@@ -45,11 +45,12 @@ namespace WelroLor {
                 if(m_currentShieldedTarget == target) {
                     return;
                 }
-                m_sourceId = sourceId;
-                // The previous target's shield is stopped before it moves to the new target.
+                // The previous target's shield is stopped, with the source id it was cast with,
+                // before it moves to the new target.
                 if(m_currentShieldedTarget) {
                     this.StopShield();
                 }
+                m_sourceId = sourceId;
                 ShieldEffect shieldEffect = (ShieldEffect)m_effect;
                 target.Shield(shieldEffect.m_shieldData, sourceId, m_unregisterShieldDelegate);
                 GameCharacter character = WelroLorEntitiesManager.Instance.GetCharacter(sourceId);
