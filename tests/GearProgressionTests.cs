@@ -16,6 +16,10 @@ public class GearProgressionTests
         uint softBefore = profile.Resources.Currencies[(int)MightyCurrencyType.Soft];
         float strengthBefore = sword.Stats.STR;
         uint cost = GearSystemData.ComputeUpgradeCost(sword, 1);
+        // Its full potential, at its max rank and quality, scores above the gear as it is.
+        float fullPotential = sword.ComputeFullPotential();
+        Assert.True(fullPotential > sword.Metascore);
+        Assert.True(sword.FullPotentialStats.STR > strengthBefore);
 
         profile.UpgradeGear(sword);
 

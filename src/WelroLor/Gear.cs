@@ -263,13 +263,13 @@ namespace WelroLor
         }
 
         /// <summary>
-        /// Scores the item as it is now; only the full-potential stats field is overwritten,
-        /// Metascore is left unchanged.
+        /// Scores the item at its full potential (its max rank and quality); only the
+        /// full-potential stats field is overwritten, Metascore is left unchanged.
         /// </summary>
         public float ComputeFullPotential()
         {
             float metascore = 0;
-            Singleton<GearGenerator>.Instance.GetItemInfo(this, out metascore, out m_fullPotentialStats);
+            Singleton<GearGenerator>.Instance.GetItemInfo(FullPotentialStatsLevel, EquipmentType, Alignment, out metascore, out m_fullPotentialStats);
             return metascore;
         }
 
