@@ -45,7 +45,7 @@ public class DungeonRunTests : System.IDisposable
     }
 
     /// <summary>Runs the steps and asserts that the game logged no exception meanwhile.</summary>
-    static void WithoutExceptions(System.Action steps)
+    internal static void WithoutExceptions(System.Action steps)
     {
         var exceptions = new System.Collections.Generic.List<string>();
         Application.LogCallback collect = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };

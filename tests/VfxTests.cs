@@ -76,11 +76,7 @@ public class VfxTests
         var settings = Set(new PoolableComposedVfx(), "m_VfxPoolElementPrefab", prefab);
         var vfx = new PoolableComposedVfx();
         vfx.Initialize(settings);
-        var exceptions = new List<string>();
-        Application.LogCallback collect = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
-        Application.logMessageReceived += collect;
-
-        try
+        DungeonRunTests.WithoutExceptions(() =>
         {
             var holder = new GameObject("Holder").transform;
             vfx.Attach(holder, new Bounds(), Vector3.zero);
@@ -88,10 +84,8 @@ public class VfxTests
             vfx.ActivateVFX();
             Assert.True(vfx.IsRunning());
             RunFor(8f, () => { });
-        }
-        finally { Application.logMessageReceived -= collect; }
+        });
 
-        Assert.Empty(exceptions);
         Assert.False(vfx.CanBeDetached());
     }
 }
